@@ -1,0 +1,679 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Threading;
+using System.Management;
+using System.IO.Ports;
+using GalraRix.Primitives;
+using System.Linq;
+
+namespace GalraRix
+{
+  public sealed partial class SemDevice
+  {
+    /// <summary>
+    /// Request the specified operating mode.
+    /// </summary>
+    /// <param name="op">The operating mode to query.</param>
+    /// <param name="req">The way to request information back from the Sensor.</param>
+    /// <returns>
+    /// An array of the register values associated with the requested operating mode, or <c>null</c>.
+    /// </returns>
+    private int[] RequestOperatingMode(SemOperatingModeType op, RequestOperatingModeModel req)
+    {
+      IndicationType? indication;
+      // No work callback, no explicit response count and no indications are passed, so this
+      // overload cannot be used with NotifyAsync. That combination throws.
+      int[] result = RequestOperatingMode(op, null, req, null, out indication, new IndicationType[0]);
+      return result;
+    }
+
+    /// <summary>
+    /// Request the specified operating mode, optionally executing work before the request is written.
+    /// </summary>
+    /// <exception cref="IllegalSynchronousOperationException">If the request model is not allowed in the current context.</exception>
+    private int[] RequestOperatingMode(SemOperatingModeType op, Action work, RequestOperatingModeModel req, int? expectedResponseCount, out IndicationType? indication, IndicationType[] indications)
+    {
+      indication = null;
+
+      // The only case when the parameter op is ignored is in RequestOperatingModeModel.NotifyAsync.
+      if (op == SemOperatingModeType.Undefined && req != RequestOperatingModeModel.NotifyAsync)
+        return null;
+
+      // Only TimedSession may be issued from a context that needs async invocation. Every other
+      // model blocks the calling thread while it waits.
+      if (AsyncInvokeRequired && req != RequestOperatingModeModel.TimedSession)
+        throw new IllegalSynchronousOperationException("Async calls are not supported.");
+
+      // We support a synchronous request-respond cycle when Echo Full is set by user. 
+      if (req == RequestOperatingModeModel.EchoTermination && !sz)
+        throw new IllegalSynchronousOperationException("'EchoTermination' requires that 'EnableEchoOptions.Full' is selected explicitly.");
+
+      if (req == RequestOperatingModeModel.NotifyAsync)
+      {
+        if (indications == null || indications.Length == 0)
+          throw new IllegalSynchronousOperationException("Calls with null work only supported in asynchronous mode.");
+      }
+
+      if( req == RequestOperatingModeModel.Automatic )
+      {
+        // Automatic resolves to EchoTermination when sz is set, otherwise to ResponseCounter. It
+        // never stays Automatic, so the branches below never see that value.
+        req = (sz ? RequestOperatingModeModel.EchoTermination : RequestOperatingModeModel.ResponseCounter );
+      }
+
+      // The requested mode is only written while in command mode with a live connection that
+      // expects responses. Otherwise the method returns null without writing anything.
+      if (DeviceState != SemDeviceOperationState.CommandMode)
+        return null;
+
+      if (ConnectionState == SemDeviceConnectionState.Disconnected || !IsConnected)
+        return null;
+
+      if (!Connection.ResponseExpected)
+        return null;
+
+      // An explicit count overrides the per-mode table in sq. Modes missing from sq expect 0
+      // replies, which makes the request fire and forget.
+      int respCount = expectedResponseCount ?? ( sq.ContainsKey(op) ? sq[op] : 0 );
+      int opMode = (int)op;
+
+      // When Lock fails, nothing is sent and the method returns null.
+      if (Lock())
+      {
+        try
+        {
+          lock (sp)
+          {
+            // This branch is checked before the retry loop, so a negative count writes the mode
+            // exactly once and never waits for replies.
+            if (req != RequestOperatingModeModel.NotifyAsync && respCount < 0)
+            {
+              // a negative response count sends the request without awaiting any responses
+              DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, ur) + ": Request " + op);
+              if (work != null)
+                work.Invoke();
+              Write('m', (uint)opMode);
+              return null;
+            }
+
+            xs = (req == RequestOperatingModeModel.NotifyAsync ? indications : null);
+            xr = null;
+            List<int> result = new List<int>();
+            bool succeeded = false;
+
+            // At most three attempts are made. An early return, a cache hit or a break ends the
+            // loop sooner.
+            for (int i = 0; !succeeded && i < 3; ++i)
+            {
+              succeeded = false;
+              sv = opMode;
+
+              if (op == SemOperatingModeType.Undefined && req == RequestOperatingModeModel.NotifyAsync)
+                DebugOutputFilter.Log(
+                  DebugOutputFilter.SemRequestResponse,
+                  GetLogPrefix(SensorId, ur) + ": Notify request " + req + " " +
+                  (i > 0 ? (" (attempt " + (i + 1) + ")") : string.Empty)
+                  );
+              else
+                DebugOutputFilter.Log(
+                  DebugOutputFilter.SemRequestResponse,
+                  GetLogPrefix(SensorId, ur) + ": Request " + req + " " + op +
+                  (i > 0 ? (" (attempt " + (i + 1) + ")") : string.Empty)
+                  );
+
+              if (req == RequestOperatingModeModel.EchoTermination || req == RequestOperatingModeModel.ResponseCounter)
+              {
+                lock (tb)
+                {
+                  if (ta != null && ta.ContainsKey(op))
+                  {
+                    // A cached array is returned as is, with no request sent and no retry. Callers
+                    // share the same array instance that is stored in ta.
+                    int[] cached = ta[op];
+                    DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, ur) + ": Cached response(s): " + cached.Length);
+                    return cached;
+                  }
+                }
+              }
+
+              if (req == RequestOperatingModeModel.EchoTermination || (req == RequestOperatingModeModel.TimedSession && sz))
+              {
+                lock (su)
+                {
+                  su.Clear();
+                  sy = respCount;
+                  if (work != null)
+                    work.Invoke();
+                  Write('m', (uint)opMode);
+                  // When the connection is not shared the first wait is capped at 200 ms so that a
+                  // stalled reply can be nudged before the full timeout is spent. On a shared
+                  // connection the whole timeout is used at once.
+                  bool res = Monitor.Wait(su, IsConnectionShared ? OperationModeResponseTimeout : Math.Min(200, OperationModeResponseTimeout));
+
+                  if (!IsConnectionShared && !res && OperationModeResponseTimeout > 200)
+                  {
+                    DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, ur) + ": Received " + respCount
+                      + " when " + ((SemOperatingModeType)sv) + " response expected"
+                      );
+
+                    // Sends "q" and waits for whatever remains of the timeout. With a timeout of
+                    // 1000 ms the total wait is 200 + 800 ms, so the overall timeout is kept.
+                    Write("q");
+                    res = Monitor.Wait(su, OperationModeResponseTimeout - 200);
+                  }
+
+                  if (!res)
+                  {
+                    DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, ur) + ": Received " + respCount
+                      + " when " + ((SemOperatingModeType)sv) + " response expected and only " + su.Count + " message(s) fit in queue"
+                      );
+                  }
+
+                  // TimedSession and a zero response count return null even when the wait
+                  // succeeded. For them only the side effect of sending the request matters.
+                  if (req == RequestOperatingModeModel.TimedSession || respCount == 0)
+                    return null;
+
+                  if (res)
+                  {
+                    // Success needs both the mode that was answered (sw) to match the mode that
+                    // was requested (sv) and at least respCount replies. Extra replies are trimmed
+                    // later, keeping the last ones.
+                    if (sv == sw && su.Count >= respCount)
+                    {
+                      DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, ur) + ": Expected response count reached: " + su.Count);
+                      succeeded = true;
+                    }
+                    else if (IsConnectionShared && sv == sw && su.Count == 0)
+                    {
+                      // the current mode has been requested but no responses were received
+                      break;
+                    }
+                    else
+                      DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, ur) + ": Expected " + respCount + " message(s) when entering '" + ((SemOperatingModeType)sv) + "' but received response count " + su.Count + " and the mode we must change into was " + ((SemOperatingModeType)sw));
+                  }
+                }
+              }
+              else
+              {
+                lock (sx)
+                {
+                  lock (su)
+                  {
+                    su.Clear();
+                    sy = respCount;
+                    // On a shared connection the request is written only on the first attempt.
+                    // Later attempts just wait again for replies that another client's request may
+                    // produce.
+                    if (i == 0 || !IsConnectionShared)
+                    {
+                      if (work != null)
+                        work.Invoke();
+                      if (opMode > 0)
+                        Write('m', (uint)opMode);
+                    }
+
+                    if (req == RequestOperatingModeModel.TimedSession || respCount == 0)
+                    {
+                      DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, ur) + ": No waiting for respond messages.");
+                      return null;
+                    }
+                  }
+
+                  // The wait is on sx, not su. su is released before waiting so that the receive
+                  // side can fill the queue while this thread blocks.
+                  bool res = Monitor.Wait(sx, OperationModeResponseTimeout);
+                  if (req == RequestOperatingModeModel.NotifyAsync)
+                  {
+                    if (!res)
+                    {
+                      DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, ur) + ": Failed to complete operation.");
+                      return null;
+                    }
+                    else if (respCount >= 0 && su.Count != respCount)
+                    {
+                      DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, ur) + ": Expected " + respCount + " message(s) when entering '" + ((SemOperatingModeType)sv) + "' but received " + su.Count + "; ignoring response messages.");
+                      return null;
+                    }
+                    else
+                    {
+                      indication = xr;
+                    }
+                  }
+                  else if (su.Count < respCount)
+                  {
+                    DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, ur) + ": Expected " + respCount + " message(s) when entering '" + ((SemOperatingModeType)sv) + "' but received " + su.Count + "; ignoring response messages.");
+                    // Too few replies causes a retry, up to three attempts in total. If all three
+                    // fall short, succeeded stays false and the method returns null.
+                    continue;
+                  }
+                }
+
+                DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, ur) + ": Ready, responses received: " + su.Count);
+                succeeded = true;
+              }
+            }
+
+            if (succeeded && respCount > 0 && opMode > 0 && req != RequestOperatingModeModel.TimedSession)
+            {
+              lock (su)
+              {
+                // Only the last respCount replies are kept. For example, with 5 queued and
+                // respCount 3, iFirst is 2, so the first two are dequeued and dropped and three
+                // are returned. The queue is always drained completely.
+                int iFirst = su.Count - respCount;
+
+                for (int p = 0, pLen = su.Count; p < pLen; p++)
+                {
+                  int reg = su.Dequeue();
+                  if (p < iFirst)
+                    continue; // iFirst-p responses are ignored
+
+                  result.Add(reg);
+                }
+                int[] res = result.ToArray();
+
+                // Only EchoTermination replies on a non-shared connection are cached, and modes
+                // listed in ss are never cached. Later EchoTermination or ResponseCounter requests
+                // for the same op return the cached array without writing to the device.
+                if (req == RequestOperatingModeModel.EchoTermination && !IsConnectionShared)
+                {
+                  lock (tb)
+                  {
+                    if (ta != null && !ss.Contains(op))
+                      ta[op] = res; // cache the response for next time
+                  }
+                }
+                return res;
+              }
+            }
+          } // lock (sp)
+        } // try
+        finally
+        {
+          // These are cleared on every exit, including the early returns and exceptions. This
+          // keeps a stale indication filter or result from leaking into the next request.
+          xs = null;
+          xr = null;
+          Unlock();
+        }
+      }
+      return null;
+    }
+
+    /// <summary>
+    /// Gets or sets a value indicating whether to produce summary data output every minute.
+    /// </summary>
+    public SemSummaryReportingMode SummaryReportingMode
+    {
+      get { return us; }
+      set { us = value; }
+    }
+
+    /// <summary>
+    /// Gets or sets a value indicating whether an incomplete first summary message is suppressed.
+    /// </summary>
+    public bool SuppressIncompleteFirstSummaryMessage
+    {
+      get { return ut; }
+      set { ut = value; }
+    }
+
+    /// <summary>
+    /// Sets the HSI algorithm version.
+    /// </summary>
+    /// <param name="version">Version to utilize.</param>
+    public static void SetHSIAlgorithmVersion(Int16 version)
+    {
+      // This is static, so the selected version applies to every device instance.
+      CTE.SelectAlgorithmVersion(version);
+    }
+
+    /// <summary>
+    /// Gets or sets a value indicating whether to automatically reset the CTE algorithm.
+    /// </summary>
+    public bool HSIAutoResetOnConnectionStartEnabled
+    {
+      get { return uu; }
+      set { uu = value; }
+    }
+
+    /// <summary>
+    /// Reset the HSI algorithm.
+    /// </summary>
+    public void ResetHSIAlgorithm()
+    {
+      if (ri != null)
+        ri.ResetAll(qu, HSIStateFlags.Explicit, HSICorePillFilterId);
+    }
+
+    /// <summary>
+    /// Gets the hardware type of the circulation module.
+    /// </summary>
+    public DeviceHardwareType? SensorType
+    {
+      get
+      {
+        if (!SensorTypeId.HasValue)
+          return null;
+
+        switch (SensorTypeId.Value)
+        {
+          case 0:
+            return DeviceHardwareType.EQ01;
+          case 1:
+            return DeviceHardwareType.EQ02;
+          case 2:
+            return DeviceHardwareType.EQ02_GiantGecko;
+          case 3:
+            return DeviceHardwareType.EQ02_Atmel;
+          default:
+            break;
+        }
+        // Ids outside 0 to 3 map to Undefined. Only a missing id gives null.
+        return DeviceHardwareType.Undefined;
+      }
+    }
+
+    /// <summary>
+    /// Gets the unique identifier of the module circulation.
+    /// </summary>
+    public byte? SensorTypeId
+    {
+      get
+      {
+        return uk;
+      }
+    }
+
+    /// <summary>
+    ///   Gets the variant tag the current hardware.
+    /// </summary>
+    public byte? SensorTypeVariantId
+    {
+      get
+      {
+        return ul;
+      }      
+    }
+
+    /// <summary>
+    ///   Gets the safety tag of the current hardware.
+    /// </summary>
+    public bool? SensorTypeVariantSafeFlag
+    {
+      get
+      {
+        return um;
+      }
+    }
+
+    /// <summary>
+    /// Gets or sets the amount of time in milliseconds to wait for the operation mode response messages.
+    /// </summary>
+    public int OperationModeResponseTimeout
+    {
+      get { return uv; }
+      set {
+        uv = value; 
+      }
+    }
+
+    /// <summary>
+    /// Gets the unique identifier of the previous sensor module (if any).
+    /// </summary>
+    public string PreviousSensorId
+    {
+      get
+      {
+        return uw;
+      }
+    }
+
+    /// <summary>
+    ///   Stores the given sensor ID as the previous sensor ID.
+    /// </summary>
+    /// <param name="sensorId">SensorId to store</param>
+    void SaveSensorId(string sensorId)
+    {
+      uw = sensorId;
+    }    
+
+    /// <summary>
+    /// Gets the statistics for the session in progress.
+    /// </summary>
+    /// <remarks>
+    /// <para>
+    ///   Note that the details are very much dependent on the Operating Mode.
+    /// </para>
+    /// </remarks>
+    public SemSummaryInfo SummaryData
+    {
+      get
+      {
+        if (!EnableSummaryData || !IsConnected)
+          return null;
+
+        // it seems not to be possible to aquire summary data, while subscribed
+        ISemOnDemandDataConnection onDemandConn = Connection as ISemOnDemandDataConnection;
+        if (onDemandConn != null)
+        {
+          if (!onDemandConn.IsDataStreamAcquired)
+          {
+            // GetSummaryInfo is called at most once every 5000 ms. In between, and whenever the
+            // data stream is acquired, the previously fetched tk is returned, which may be stale
+            // or null.
+            if (tk == null || Environment.TickCount - un > 5000)
+            {
+              tk = onDemandConn.GetSummaryInfo();
+              un = Environment.TickCount;
+            }
+          }
+        }
+
+        // This runs on every read. The clock is set once the summary's session time is unverified
+        // and the real-time clock has become verified.
+        if (tk != null && !tk.IsSessionTimeVerified && SessionInformation.IsRealTimeClockVerified)
+          SetClockToLocalTime();
+
+        return tk;
+      }
+    }
+
+    /// <summary>
+    /// Gets or sets a value indicating whether the raw data stream should be enabled.
+    /// </summary>
+    public bool EnableDataSubscription
+    {
+      get
+      {
+        if (!IsConnected)
+          return false;
+
+        ISemOnDemandDataConnection onDemandConn = Connection as ISemOnDemandDataConnection;
+        if (onDemandConn != null)
+        {
+            return onDemandConn.IsDataStreamAcquired;
+        }
+        else
+          return rh.HasValue ? rh.Value : true;
+      }
+      set
+      {
+        if(IsConnected)
+        {
+          ISemOnDemandDataConnection onDemandConn = Connection as ISemOnDemandDataConnection;
+          if( onDemandConn != null )
+          {
+            if (value)
+            {
+              onDemandConn.DataStreamSubscribe();
+              // If the clock is not yet verified, ra marks that the time meta message is still
+              // owed. Unsubscribing clears ra so a pending message is not logged later.
+              if (SessionInformation.IsRealTimeClockVerified)
+                LogData(SessionTimer.CreateDTMetaMessage(SessionInformation.CurrentTime));
+              else  //queue to set DT after session time is initialized.
+                ra = true;
+            }
+            else
+            {
+              ra = false;
+              onDemandConn.DataStreamUnsubscribe();
+            }
+        
+            // rh is only updated on on-demand connections. Other connections report rh, and
+            // default to true until it is set.
+            rh = value;
+          }  
+        }
+      }
+    }
+
+    /// <summary>
+    /// Gets a value indicating whether the current connection is shared with another application.
+    /// </summary>
+    public bool IsSharedConnectionSubscribed
+    {
+      get
+      {
+        if( !IsConnected )
+          return false;
+        
+        ISemOnDemandDataConnection onDemandConn = Connection as ISemOnDemandDataConnection;
+        if (onDemandConn != null)
+        {
+            return onDemandConn.IsDataStreamAcquired;
+        }
+        return false;
+      }
+    }
+
+    /// <summary>
+    /// Gets or sets a value indicating whether the summary data should be enabled.
+    /// </summary>
+    public bool EnableSummaryData
+    {
+      get
+      {
+        return tm;
+      }
+      set
+      {
+        if (value != tm)
+        {
+          // HSI is initialised with the current algorithm version only when summary data turns on
+          // with HSI enabled and ri present. Every other change passes -1. tk is dereferenced here
+          // without a null check.
+          if ( value && EnableHSI && ri != null ) // initilaize algoritm
+          {
+            tk.HSI.Reset(CTE.CurrentVersion);
+          }
+          else
+          {
+            tk.HSI.Reset(-1);       // invalidate
+          }
+
+          tm = value;
+          // tl is cleared on every change of this setting.
+          tl = false;
+        }
+      }
+    }
+
+    /// <summary>
+    /// Gets or sets a value indicating whether Haemo State Index data should be computed and device owner notified via <see cref="ECGDataReceived"/> event.
+    /// </summary>
+    public bool EnableHSI
+    {
+      get { return tn; }
+      set
+      {
+        if (value == tn)
+          return;
+
+        // Enabling HSI needs a valid "HSI" license extension and throws otherwise. Disabling HSI
+        // needs no check.
+        if( value && !License.ValidateExtension("HSI") )
+          throw new BadLicenseException("EnableHSI");
+
+        tn = value;
+        // Any change resets the algorithm state as a new session.
+        if (ri != null)
+          ri.ResetAll(qu, HSIStateFlags.NewSession, HSICorePillFilterId);
+      }
+    }
+
+    /// <summary>
+    /// Occurs when new summary data packages are available for processing.
+    /// </summary>
+    public event EventHandler<SemSummaryDataEventArgs> SummaryDataUpdated
+    {
+      add { ux += value; }
+      remove { ux -= value; }
+    }
+
+    /// <summary>
+    /// Occurs when new ECG data packages are available for processing.
+    /// </summary>
+    public event EventHandler<ECGSemMessageEventArgs> ECGDataReceived
+    {
+      add { uy += value; }
+      remove { uy -= value; }
+    }
+
+    /// <summary>
+    /// Occurs when new accelerometer data packages are available for processing.
+    /// </summary>
+    public event EventHandler<AccelerometerSemMessageEventArgs> AccelerometerDataReceived
+    {
+      add { uz += value; }
+      remove { uz -= value; }
+    }
+
+    /// <summary>
+    /// Occurs when new raw data packages are available for processing.
+    /// </summary>
+    public event EventHandler<SemMessageEventArgs> RawDataReceived
+    {
+      add { va += value; }
+      remove { va -= value; }
+    }
+
+    /// <summary>
+    /// Occurs when new unparsed raw data packages are available for processing.
+    /// </summary>
+    public event EventHandler<UnparsedSemDataEventArgs> UnparsedDataReceived
+    {
+      add { vb += value; }
+      remove { vb -= value; }
+    }
+
+    /// <summary>
+    /// Occurs when new impedance respiration data packages are available for processing.
+    /// </summary>
+    public event EventHandler<ImpedanceRespirationEventArgs> ImpedanceRespirationDataReceived
+    {
+      add { vc += value; }
+      remove { vc -= value; }
+    }
+
+    /// <summary>
+    /// Occurs when a new belt sensor data package is available for processing.
+    /// </summary>
+    public event EventHandler<BeltSensorEventArgs> BeltSensorDataReceived
+    {
+      add { vd += value; }
+      remove { vd -= value; }
+    }
+
+    /// <summary>
+    ///   Occurs when a new skin temperature data package is available for processing.
+    /// </summary>
+    public event EventHandler<SkinTemperatureEventArgs> SkinTemperatureDataReceived
+    {
+      add { ve += value; }
+      remove { ve -= value; }
+    }
+  }
+}

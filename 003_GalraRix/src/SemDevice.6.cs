@@ -1,0 +1,156 @@
+using SemReadWriteLibrary.SemData;
+using SemReadWriteLibrary.SemData.SemEvent;
+using System;
+using SemRadioProtocolParserLibrary;
+
+namespace GalraRix
+{
+    public sealed partial class SemDevice
+    {
+        /// <summary>
+        /// Event called when new event marker data has been read from the device
+        /// </summary>
+        public event EventHandler<SemEventMarkerEventArgs> EventMarkerDataReceived
+        {
+            add { xa += value; }
+            remove { xa -= value; }
+        }
+
+        /// <summary>
+        /// Event called when new HDP ancillary data has been read from the device
+        /// </summary>
+        public event EventHandler<HdpDataEventArgs> HdpAncillaryDataReceived
+        {
+            add { xb += value; }
+            remove { xb -= value; }
+        }
+
+        /// <summary>
+        /// Event called when new user panic alarm data has been read from the device
+        /// </summary>
+        public event EventHandler<SemMessageEventArgs> UserPanicAlarmDataReceived
+        {
+            add { xc += value; }
+            remove { xc -= value; }
+        }
+
+        /// <summary>
+        /// Event called when a new file date time marker is received
+        /// </summary>
+        public event EventHandler<SemFileDateTimeMarkerEventArgs> DateStampMetaMessageReceived
+        {
+            add { xd += value; }
+            remove { xd -= value; }
+        }
+
+        /// <summary>
+        /// Event called when a new data integrity marker is received
+        /// </summary>
+        public event EventHandler<SemDataIntegrityEventArgs> DataIntegrityChanged
+        {
+            add { xe += value; }
+            remove { xe -= value; }
+        }
+
+        /// <summary>
+        /// Event called when a radio protocol message is received from the device.
+        /// </summary>
+        public event EventHandler<SemRadioProtocolEventArgs> RadioProtocolDataReceived
+        {
+            add { xf += value; }
+            remove { xf -= value; }
+        }
+
+        #region Radio Protocol
+
+        /// <summary>
+        /// Query current protocol mode state
+        /// </summary>
+        public bool IsRadioProtocolEnabled => xh;
+
+        /// <summary>
+        /// Internal basis to indicate device has entered radio protocol mode.
+        /// </summary>
+        private void SetEnabledRadioProtocol(bool enabled)
+        {
+            xh = enabled;
+        }
+
+        /// <summary>
+        /// Function to enter standard mode of operation with the radio protocol. This should be
+        /// called first when attempting to use the radio protocol.
+        /// Returns the status of entering radio protocol mode.
+        /// </summary>
+        public bool EnableRadioProtocol(bool force = false)
+        {
+            // A second call while already enabled returns early, so the parser is not reset and
+            // the mode command is not sent again.
+            if (IsRadioProtocolEnabled) { return true; }
+
+            if (!force)
+            {
+                // Unless forced, enabling is refused when xg is false, the link is wired or
+                // static, the device is disconnected, or it is not in command mode. Nothing
+                // changes in that case.
+                if (!xg || IsConnectionWired || IsConnectionStatic || !IsConnected || DeviceState != SemDeviceOperationState.CommandMode) { return false; }
+            }
+
+            // Prepare to parse new responses
+            xi.Reset();
+
+            // The parser is reset before the mode switch so responses to the new mode are not read
+            // against leftover state.
+            SetOperatingMode(SemOperatingModeType.EnableRadioProtocolMode);
+
+            // The flag is set whatever the device replies, so the return value reflects only that
+            // the command was issued.
+            SetEnabledRadioProtocol(true);
+
+            return IsRadioProtocolEnabled;
+        }
+
+        /// <summary>
+        /// Function to disable radio protocol mode.
+        /// </summary>
+        public void DisableRadioProtocolMode()
+        {
+            // Prepare to parse new responses
+            xi.Reset();
+
+            // Sent even when the mode is already off. There is no early-return guard here.
+            SetOperatingMode(SemOperatingModeType.DisableRadioProtocolMode);
+
+            SetEnabledRadioProtocol(false);
+        }
+
+        #endregion
+
+        #region Header Date/Time
+
+        /// <summary>
+        /// Reads a fixed-width stamp laid out as dd?MM?yyyy?HH?mm?ss?fff, one separator character
+        /// between fields. For example, "05/03/2021 14:07:09.250" at offset 0 gives 5 March 2021,
+        /// 14:07:09.250. The text needs at least 23 characters from the offset, or Substring
+        /// throws.
+        /// </summary>
+        private DateTime ParseDateStamp(string data, int subStringStartOffset)
+        {
+            // A field that fails to parse is left at 0. A zero day, month or year then makes the
+            // DateTime constructor throw ArgumentOutOfRangeException. Zero hour, minute, second or
+            // millisecond values pass through as midnight or zero.
+            Int32.TryParse(data.Substring(subStringStartOffset, 2), out int day);
+            Int32.TryParse(data.Substring(subStringStartOffset + 3, 2), out int month);
+            Int32.TryParse(data.Substring(subStringStartOffset + 6, 4), out int year);
+            Int32.TryParse(data.Substring(subStringStartOffset + 11, 2), out int hour);
+            Int32.TryParse(data.Substring(subStringStartOffset + 14, 2), out int minute);
+            Int32.TryParse(data.Substring(subStringStartOffset + 17, 2), out int seconds);
+            Int32.TryParse(data.Substring(subStringStartOffset + 20, 3), out int milliseconds);
+
+            var dateTime = new DateTime(year, month, day, hour, minute, seconds, milliseconds);
+
+            return dateTime;
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,1274 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using Galrodor.SEM.Basetypes;
+using Galrodor.SEM.SDModel;
+using Galrodor.SEM.SEMLogger;
+using MelbeLio;
+using ad = eqo.ad;
+
+namespace GalraRix
+{
+    public sealed partial class SemDevice
+    {
+        /// <summary>
+        /// Parses SEM Protocol data extracting valid SEM Device messages out, or radio protocol structures based on whether radio protocol is supported.
+        /// An incomplete message at the end of the buffer is held back and joined with the next buffer.
+        /// </summary>
+        /// <param name="data">The data buffer to parse, as an encoding radio data or encapsulated SEM data.</param>
+        /// <param name="offset">The offset to the first byte of data that can be parsed.</param>
+        /// <param name="count">The length of the data to parse.</param>
+        private void yv(byte[] data, int offset, int count)
+        {
+            // Radio data goes straight to xi. The receive tick is updated so that the time since
+            // data last arrived is measured from this call.
+            if (IsRadioProtocolEnabled)
+            {
+                xi.Parse(data, offset, count, abe);
+                qt = Environment.TickCount;
+            }
+            else
+            {
+                bool useCompression;
+                int passThroughStart;
+                byte[] dst_buffer;
+                int invalidStart;
+                int index;
+
+                // The compression setting is read once under the sk lock and used for the whole
+                // buffer. A change made during parsing takes effect on the next call.
+                lock (sk)
+                {
+                    useCompression = LogOutput?.UseCompression ?? false;
+                }
+
+                dst_buffer = data;
+
+                // A partial message held back by the previous call comes first. The saved bytes
+                // from qx go at the front of qw and the new data follows, so parsing restarts at
+                // offset 0. For example, 2 saved bytes plus 10 new ones give count = 12. qw must
+                // have room for qv + count bytes.
+                if (qv > 0)
+                {
+                    int carryOver = (count + qv);
+
+                    dst_buffer = qw;
+                    Buffer.BlockCopy(qx, 0, dst_buffer, 0, qv);
+                    Buffer.BlockCopy(data, offset, dst_buffer, qv, count);
+                    offset = 0;
+                    count = carryOver;
+                }
+
+                // The held-back bytes are now part of dst_buffer, so the counter is cleared. Only
+                // the incomplete-message break below sets it again.
+                qv = 0;
+                invalidStart = -1;
+                passThroughStart = offset;
+
+                if (IsConnectionStatic)
+                {
+                    invalidStart = -1;
+                }
+
+                bool flushSavedData = true;
+                int end = offset + count;
+
+                // When sm is set, the input is copied before parsing so that the comparison after
+                // the loop can tell whether dst_buffer changed while this call was running.
+                if (sm)
+                {
+                    xj.Clear(count);
+                    xj.AddRange(dst_buffer, offset, count);
+                }
+
+                // Bootloader detection only runs on a wired connection, and only until xl is set.
+                // Only short chunks (40 bytes or fewer) are read as ASCII text. Text is collected
+                // until at least 25 characters are present, then checked once and discarded. A
+                // signature split across that 25-character boundary is not matched.
+                if (!xl && IsConnectionWired)
+                {
+                    if (count <= 40)
+                    {
+                        string text;
+
+                        text = Encoding.ASCII.GetString(dst_buffer, offset, count);
+                        _sbBLValidator.Append(text);
+                        if (_sbBLValidator.Length >= 25)
+                        {
+                            string str = _sbBLValidator.ToString();
+                            DeviceHardwareType? deviceHardwareType = null;
+
+                            if (str.Contains(ad.amv(-1462840646)))
+                            {
+                                deviceHardwareType = new DeviceHardwareType?(DeviceHardwareType.EQ02);
+                            }
+                            else if (str.Contains(ad.amv(-1462840654)))
+                            {
+                                deviceHardwareType =
+                                    new DeviceHardwareType?(DeviceHardwareType.EQ02_GiantGecko);
+                            }
+                            else if (str.Contains(ad.amv(-1462840758)))
+                            {
+                                deviceHardwareType = new DeviceHardwareType?(DeviceHardwareType.EQ02_Atmel);
+                            }
+                            // Bootloader mode needs both a hardware-type match and the second
+                            // marker in the same collected text. The hardware type found is stored
+                            // in uk before the connection state changes to Bootloader.
+                            if (deviceHardwareType.HasValue)
+                            {
+                                if (str.Contains((ad.amv(-1462840766))))
+                                {
+                                    xl = true;
+                                    uk = (byte) deviceHardwareType.Value;
+                                    yh(SemDeviceConnectionState.Bootloader);
+                                }
+                            }
+                            _sbBLValidator.Clear();
+                        }
+                    }
+                }
+
+                // Each pass handles one message starting at index. A device message is 3 or 4
+                // bytes, and a meta message is a text line with a three-character prefix. The
+                // loop's ++index accounts for the last byte of each, so the manual advances below
+                // add one less than the full length.
+                for (index = offset; index < end; ++index)
+                {
+                    // If we don't have the full message, save it off, don't parse it, save off any previous data
+                    //    that was saved.
+                    if ((dst_buffer[index] == 0x62 && index + 3 >= end) ||
+                        (index + 2 >= end) ||
+                        (dst_buffer[index] == 0x56 && dst_buffer[index + 1] == 0x49 && dst_buffer[index + 2] == 0x3A &&
+                         index + 9 >= end) || // VI:
+                        (dst_buffer[index] == 0x45 && dst_buffer[index + 1] == 0x56 && dst_buffer[index + 2] == 0x3A &&
+                         index + 25 >= end) || // EV:
+                        (dst_buffer[index] == 0x44 && dst_buffer[index + 1] == 0x54 && dst_buffer[index + 2] == 0x3A &&
+                         index + 25 >= end) || // DT:
+                        (dst_buffer[index] == 0x53 && dst_buffer[index + 1] == 0x59 && dst_buffer[index + 2] == 0x3A &&
+                         index + 25 >= end) || // SY:
+                        (dst_buffer[index] == 0x41 && dst_buffer[index + 1] == 0x4E && dst_buffer[index + 2] == 0x3A &&
+                         index + SemUtility.FindLengthOfHdpMetaMessage(dst_buffer, index, end) >= end)) 
+                    {
+                        if (passThroughStart < index)
+                        {
+                            yj(dst_buffer, passThroughStart, index - passThroughStart);
+                            passThroughStart = index;
+                        }
+
+                        qv = end - index;
+                        Buffer.BlockCopy(dst_buffer, index, qx, 0, qv);
+                        break;
+                    }
+
+                    // A meta message is recognised before any device-message check, so its text
+                    // bytes are never treated as invalid device data.
+                    string metamessage = SemUtility.GetMetaMessage(dst_buffer, index, end);
+                    if (metamessage != null)
+                    {
+                        if (metamessage.IndexOf(ad.amv(-1462840749)) == 0)
+                        {
+                            int result1;
+                            int result2;
+
+                            // The fields are read from fixed positions, 2 digits at position 3 and
+                            // 4 digits at position 6. Firmware is only updated when both parse as
+                            // integers.
+                            if (int.TryParse(metamessage.Substring(3, 2), out result1) &&
+                                int.TryParse(metamessage.Substring(6, 4), out result2))
+                            {
+                                Firmware.MajorRelease = result1;
+                                Firmware.MinorBuild = result2;
+                            }
+                        }
+                        else if (metamessage.IndexOf(ad.amv(-1462840727)) == 0)
+                        {
+                            // Before any meta message that raises an event, the pending
+                            // pass-through bytes are forwarded. Their order against the event is
+                            // then the same as in the stream.
+                            if (passThroughStart < index)
+                            {
+                                yj(dst_buffer, passThroughStart, index - passThroughStart);
+                                passThroughStart = index;
+                            }
+
+                            if (IsConnectionStatic)
+                            {
+                                zt(BodyCapDataMerger.DecodeMetaData(metamessage), SessionInformation.CurrentTime);
+                            }
+                        }
+                        else if (metamessage.IndexOf(ad.amv(-1462840705)) == 0)
+                        {
+                            if (passThroughStart < index)
+                            {
+                                yj(dst_buffer, passThroughStart, index - passThroughStart);
+                                passThroughStart = index;
+                            }
+
+                            // On a static connection a session-start message first clears the
+                            // current session state and resets the filters.
+                            if (IsConnectionStatic)
+                            {
+                                ya();
+                                ri?.ResetAll(qu, HSIStateFlags.NewSession, HSICorePillFilterId);
+                            }
+
+                            // A malformed time in the meta message is ignored, and parsing goes on
+                            // with the next message.
+                            try
+                            {
+                                DateTime utc;
+
+                                utc = yu(metamessage, 3);
+                                SessionInformation.Reset(utc);
+                                ri?.ResetAll(qu, HSIStateFlags.NewSession, HSICorePillFilterId);
+                                LogStateDataOut(ad.amv(-1462840715) + utc.ToString(ad.amv(-1462838745)), true);
+                                DebugOutputFilter.Log(DebugOutputFilter.SemDeviceGeneral,
+                                    (ad.amv(-1462840812)) + utc.ToString(ad.amv(-1462838745)));
+                                yy(utc);
+                            }
+                            catch
+                            {
+                            }
+                        }
+                        else if (metamessage.IndexOf(ad.amv(-1462840772)) == 0 ||
+                                 metamessage.IndexOf(ad.amv(-1462840782)) == 0)
+                        {
+                            if (passThroughStart < index)
+                            {
+                                yj(dst_buffer, passThroughStart, index - passThroughStart);
+                                passThroughStart = index;
+                            }
+
+                            try
+                            {
+                                DateTime utc = yu(metamessage, 3);
+                                DebugOutputFilter.Log(DebugOutputFilter.SemDeviceGeneral,
+                                    (ad.amv(-1462840376)) + utc.ToString(ad.amv(-1462838745)));
+                                yz(utc,
+                                    metamessage.IndexOf(ad.amv(-1462840772)) == 0
+                                        ? SemEventMarkerEventArgs.Type.Slot1
+                                        : SemEventMarkerEventArgs.Type.DateTime);
+                            }
+                            catch
+                            {
+                            }
+                        }
+                        else if (metamessage.IndexOf(ad.amv(-1462840339)) == 0)
+                        {
+                            if (passThroughStart < index)
+                            {
+                                yj(dst_buffer, passThroughStart, index - passThroughStart);
+                                passThroughStart = index;
+                            }
+
+                            try
+                            {
+                                za(metamessage);
+                            }
+                            catch
+                            {
+                            }
+                        }
+
+                        // This skips the rest of the meta message text. The loop's ++index moves
+                        // to the byte after it.
+                        index += metamessage.Length - 1;
+
+                        // On a shared connection the meta message bytes are not forwarded later as
+                        // pass-through. The start moves to the message's last byte.
+                        if (IsConnectionShared)
+                        {
+                            passThroughStart = index;
+                        }
+                    }
+                    else if (!SemUtility.IsValidMessage(dst_buffer, index)) // if not a valid message then not expected, mark error, continue parsing.
+                    {
+                        // Only the start of a run of unrecognised bytes is recorded. The run is
+                        // reported as a single block when the next valid message or the end of the
+                        // buffer is reached.
+                        if (invalidStart == -1)
+                        {
+                            invalidStart = index;
+                        }
+                    }
+                    else 
+                    {
+                        // The invalid run ends at the byte before this valid message.
+                        if (invalidStart >= 0)
+                        {
+                            yx(dst_buffer, invalidStart, index - 1);
+                            invalidStart = -1;
+                        }
+
+                        // Before the first valid message is forwarded, all data waiting in si is
+                        // written to LogOutput so that it comes out in order ahead of this buffer.
+                        // Each buffer is returned to sh after it is written. A queued buffer that
+                        // starts with "DT:" sets ra. Unless high-resolution session timing is
+                        // used, this stops later flushes in this call.
+                        if (flushSavedData)
+                        {
+                            lock (sk)
+                            {
+                                if (LogOutput != null)
+                                {
+                                    if (si.Count > 0)
+                                    {
+                                        while (si.Count > 0)
+                                        {
+                                            MemoryBuffer memoryBuffer = si.Dequeue();
+
+                                            if (memoryBuffer.Count > 3 && 
+                                                memoryBuffer[0] == (byte)'D' && 
+                                                memoryBuffer[1] == (byte)'T' && 
+                                                memoryBuffer[2] == (byte)':')
+                                            {
+                                                ra = true;
+                                            }
+
+                                            yj(memoryBuffer.GetBuffer(), 0, memoryBuffer.Count);
+                                            sh.Release(memoryBuffer);
+                                        }
+                                    }
+
+                                    if (passThroughStart < index)
+                                    {
+                                        yj(dst_buffer, passThroughStart, index - passThroughStart);
+                                        passThroughStart = index;
+                                    }
+
+                                    if (!LogOutput.UseHighResolutionSessionTiming)
+                                    {
+                                        flushSavedData = !ra;
+                                    }
+                                }
+                            }
+                        }
+
+
+                        // Messages come from the xk pool. Any message kept in a field sets
+                        // releaseMessage to false. Whoever later takes it out of that field must
+                        // return it with FlagFreeItem, or the pool is never refilled.
+                        SemMessage message = xk.GetFreeItem();
+                        message.InitMessage(dst_buffer, index, SessionInformation.CurrentTime);
+
+                        bool releaseMessage = true;
+                        // Every valid message is announced before the type-specific handling. The
+                        // handling may release the message back to the pool.
+                        zd(message);
+                        qt = Environment.TickCount;
+                        switch (message.Message)
+                        {
+                            case SemMessageType.PrimaryECG:
+                                // Signal reception of data.
+                                xu(true);
+
+                                if (tk != null)
+                                {
+                                    tk.DisclosureMode = SemDataDisclosureMode.Full;
+                                }
+
+                                // With compression on, the bytes before this message are forwarded
+                                // first. Advancing the start by 3 then leaves this message's first
+                                // 3 bytes out of the pass-through output.
+                                if (useCompression)
+                                {
+                                    if (passThroughStart < index)
+                                    {
+                                        yj(dst_buffer, passThroughStart, index - passThroughStart);
+                                        passThroughStart = index;
+                                    }
+
+                                    passThroughStart += 3;
+                                }
+
+                                // Each primary ECG message adds 3.90625 to the ECG timer, so 256
+                                // messages add exactly 1000.
+                                SessionInformation.TimerECG += 3.90625;
+
+                                // The primary ECG message is held and only released when a
+                                // secondary message pairs with it in zg. A secondary message with
+                                // no held primary is passed on alone without pairing.
+                                this.to = message;
+                                releaseMessage = false;
+                                break;
+                            case SemMessageType.SecondaryECG:
+                                // Signal reception of data.
+                                xu(true);
+
+                                if (tk != null)
+                                {
+                                    tk.DisclosureMode = SemDataDisclosureMode.Full;
+                                }
+
+                                if (useCompression)
+                                {
+                                    if (passThroughStart < index)
+                                    {
+                                        yj(dst_buffer, passThroughStart, index - passThroughStart);
+                                        passThroughStart = index;
+                                    }
+
+                                    passThroughStart += 3;
+                                }
+
+                                if (this.to != null)
+                                {
+                                    zg(this.to, message);
+                                    xk.FlagFreeItem(this.to);
+                                    this.to = null;
+                                }
+                                break;
+                            case SemMessageType.AccelerometerVerticalAxis:
+                                if (useCompression)
+                                {
+                                    if (passThroughStart < index)
+                                    {
+                                        yj(dst_buffer, passThroughStart, index - passThroughStart);
+                                        passThroughStart = index;
+                                    }
+                                    passThroughStart += 3;
+                                }
+
+                                this.tp = message;
+                                releaseMessage = false;
+
+                                // Each vertical accelerometer message adds 39.0625, ten times the
+                                // ECG step, so 25.6 messages add 1000. up counts these messages
+                                // until the next synchronisation counter.
+                                SessionInformation.TimerACC += 39.0625;
+
+                                xu(true);
+
+                                if (tk != null)
+                                {
+                                    tk.DisclosureMode = SemDataDisclosureMode.Full;
+                                }
+
+                                up++;
+                                break;
+                            case SemMessageType.AccelerometerLateralAxis:
+                                if (useCompression)
+                                {
+                                    if (passThroughStart < index)
+                                    {
+                                        yj(dst_buffer, passThroughStart, index - passThroughStart);
+                                        passThroughStart = index;
+                                    }
+
+                                    passThroughStart += 3;
+                                }
+
+                                this.tq = message;
+                                releaseMessage = false;
+                                break;
+                            case SemMessageType.AccelerometerLongitudinalAxis:
+                                if (useCompression)
+                                {
+                                    if (passThroughStart < index)
+                                    {
+                                        yj(dst_buffer, passThroughStart, index - passThroughStart);
+                                        passThroughStart = index;
+                                    }
+
+                                    passThroughStart += 3;
+                                }
+
+                                // The three accelerometer axes are combined only when both the
+                                // vertical and the lateral messages are held. Otherwise the
+                                // longitudinal message is released without an event, and the held
+                                // ones stay until replaced.
+                                if (tp != null && tq != null)
+                                {
+                                    zi(tp, tq, message);
+                                    xk.FlagFreeItem(this.tp);
+                                    xk.FlagFreeItem(this.tq);
+                                    this.tp = (this.tq = null);
+                                }
+
+                                break;
+                            case SemMessageType.BeltSensorRespiration:
+                                if (useCompression)
+                                {
+                                    if (passThroughStart < index)
+                                    {
+                                        yj(dst_buffer, passThroughStart, index - passThroughStart);
+                                        passThroughStart = index;
+                                    }
+
+                                    passThroughStart += 3;
+                                }
+
+                                zl(message);
+                                break;
+                            case SemMessageType.ImpedanceRespiration:
+                                zk(message);
+                                break;
+                            case SemMessageType.SkinTemperature:
+                                zm(message);
+                                break;
+                            case SemMessageType.RRInterval:
+                                zn(message);
+                                break;
+                            case SemMessageType.HeartRate:
+                                zr(message);
+                                break;
+                            case SemMessageType.EDRRespirationRate:
+                            case SemMessageType.ImpedanceRespirationRate:
+                            case SemMessageType.BeltRespirationRate:
+                                zw(message);
+                                break;
+                            case SemMessageType.ECGSignalQuality:
+                            case SemMessageType.HeartRateConfidence:
+                            case SemMessageType.BeltRespirationSignalQuality:
+                            case SemMessageType.EDRSignalQuality:
+                            case SemMessageType.BreathingRateConfidence:
+                            case SemMessageType.PhysiologicalWelfareIndexConfidence:
+                            case SemMessageType.ImpedanceRespirationSignalQuality:
+                                zx(message);
+                                break;
+                            case SemMessageType.BatteryVoltage:
+                                zy(message);
+                                break;
+                            case SemMessageType.Fault:
+                                zo(message);
+                                break;
+                            case SemMessageType.Indication:
+                            case SemMessageType.IndicationClear:
+                                aah(message);
+                                break;
+                            // A new core pill serial number starts a new pairing. Any held
+                            // core-temperature or dermal-patch first halves belong to the old
+                            // serial, so they are released.
+                            case SemMessageType.CorePillSerialNumber:
+                                if (tt != null)
+                                {
+                                    xk.FlagFreeItem(this.tt);
+                                }
+
+                                this.tt = message;
+                                if (this.tu != null)
+                                {
+                                    xk.FlagFreeItem(this.tu);
+                                    this.tu = null;
+                                }
+
+                                if (this.tz != null)
+                                {
+                                    xk.FlagFreeItem(this.tz);
+                                    this.tz = null;
+                                }
+
+                                releaseMessage = false;
+                                break;
+                            case SemMessageType.CoreTemperature:
+                                // Paired values come as two messages. The one with bit 11 set
+                                // (Data >= 2048) is the first half and is held until the second
+                                // half arrives. A new first half releases any older one still
+                                // held, so at most one is pending. A second half with no held
+                                // first half is dropped.
+                                if (message.Data >= 2048)
+                                {
+                                    if (this.tu != null)
+                                    {
+                                        xk.FlagFreeItem(this.tu);
+                                    }
+
+                                    this.tu = message;
+                                    releaseMessage = false;
+                                }
+                                else if (tu != null && tt != null)
+                                {
+                                    zu(this.tt, this.tu, message);
+                                    xk.FlagFreeItem(this.tt);
+                                    xk.FlagFreeItem(this.tu);
+                                    this.tt = (this.tu = null);
+                                }
+
+                                break;
+                            case SemMessageType.SensorIdLSB:
+                                if (this.tv != null)
+                                {
+                                    xk.FlagFreeItem(this.tv);
+                                }
+
+                                this.tv = message;
+                                releaseMessage = false;
+                                break;
+                            case SemMessageType.SensorIdMSB:
+                                // The sensor id is only raised when the LSB half is held. The held
+                                // sensor type information is passed along with it, then both are
+                                // released.
+                                if (this.tv != null)
+                                {
+                                    aaj(message, this.tv, this.ub);
+                                    xk.FlagFreeItem(this.tv);
+                                    this.tv = null;
+                                }
+
+                                if (this.ub != null)
+                                {
+                                    xk.FlagFreeItem(this.ub);
+                                    this.ub = null;
+                                }
+
+                                break;
+                            case SemMessageType.ReportConfiguration:
+                                aap(message);
+                                break;
+                            case SemMessageType.ExtendedMessage:
+                                switch (message.SubMessage)
+                                {
+                                    case SemMessageSubType.OperationModeComplete:
+                                        aar(message);
+                                        break;
+                                    case SemMessageSubType.SensorTypeInformation:
+                                        if (this.ub != null)
+                                        {
+                                            xk.FlagFreeItem(this.ub);
+                                        }
+
+                                        this.ub = message;
+                                        // The SensorTypeInformation word is split into three
+                                        // fields. Bits 6 to 11 go to uk, bits 1 to 5 go to ul, and
+                                        // um is true when bit 0 is clear. For example, Data =
+                                        // 0x0083 gives uk = 2, ul = 1 and um = false.
+                                        this.uk = (byte) ((message.Data >> 6) & 0x3F);
+                                        this.ul = (byte) ((message.Data & 0x003E) >> 1);
+                                        this.um = (message.Data & 0x0001) == 0;
+                                        releaseMessage = false;
+                                        break;
+                                    case SemMessageSubType.SpO2Value:
+                                        aas(message);
+                                        break;
+                                    case SemMessageSubType.NoninDerivedHR:
+                                        aat(message);
+                                        break;
+                                    case SemMessageSubType.BTOverflowTimeLSB:
+                                        releaseMessage = false;
+                                        if (this.tw != null)
+                                        {
+                                            xk.FlagFreeItem(this.tw);
+                                        }
+
+                                        this.tw = message;
+                                        break;
+                                    case SemMessageSubType.BTOverflowTimeMSB:
+                                        // A lone MSB without a held LSB is released and dropped.
+                                        if (this.tw == null)
+                                        {
+                                            break;
+                                        }
+
+                                        aau(this.tw, message);
+                                        xk.FlagFreeItem(this.tw);
+                                        this.tw = null;
+                                        break;
+                                    case SemMessageSubType.SynchronisationTimeCounter:
+                                        // If no vertical accelerometer messages arrived since the
+                                        // last synchronisation counter, reception is signalled as
+                                        // lost and the summary is marked Partial. The counter is
+                                        // then reset for the next interval.
+                                        if (this.up == 0)
+                                        {
+                                            xu(false);
+                                            if (tk != null)
+                                            {
+                                                tk.DisclosureMode = SemDataDisclosureMode.Partial;
+                                            }
+                                        }
+
+                                        this.up = 0;
+                                        aav(message);
+                                        break;
+                                    case SemMessageSubType.PredictedCoreTemperature:
+                                        if (message.Data >= 2048)
+                                        {
+                                            if (this.ty != null)
+                                            {
+                                                xk.FlagFreeItem(this.ty);
+                                            }
+
+                                            this.ty = message;
+                                            releaseMessage = false;
+                                            break;
+                                        }
+
+                                        if (this.ty == null)
+                                        {
+                                            break;
+                                        }
+
+                                        aaw(this.ty, message);
+                                        xk.FlagFreeItem(this.ty);
+                                        this.ty = null;
+                                        break;
+                                    case SemMessageSubType.CoreTemperatureEstimate:
+                                        if (message.Data >= 2048)
+                                        {
+                                            if (this.ud != null)
+                                            {
+                                                xk.FlagFreeItem(this.ud);
+                                            }
+
+                                            this.ud = message;
+                                            releaseMessage = false;
+                                            break;
+                                        }
+
+                                        if (this.ud == null)
+                                        {
+                                            break;
+                                        }
+
+                                        aam(this.ud, message);
+                                        xk.FlagFreeItem(this.ud);
+                                        this.ud = null;
+                                        break;
+                                    case SemMessageSubType.StepCount:
+                                        if (message.Data >= 2048)
+                                        {
+                                            if (this.uc != null)
+                                            {
+                                                xk.FlagFreeItem(this.uc);
+                                            }
+
+                                            this.uc = message;
+                                            releaseMessage = false;
+                                            break;
+                                        }
+
+                                        if (this.uc == null)
+                                        {
+                                            break;
+                                        }
+
+                                        aal(this.uc, message);
+                                        xk.FlagFreeItem(this.uc);
+                                        this.uc = null;
+                                        break;
+                                    case SemMessageSubType.PhysiologicalStrainIndex:
+                                        aan(message);
+                                        break;
+                                    case SemMessageSubType.EstimatedPSI:
+                                        aao(message);
+                                        break;
+                                    case SemMessageSubType.ActivityCountZeroCrossing:
+                                    case SemMessageSubType.ActivityCountIntegration:
+                                    case SemMessageSubType.ActivityCountTimeAbove:
+                                        aak(message);
+                                        break;
+                                    case SemMessageSubType.SPO2Pleth:
+                                        if (message.Data >= 2048)
+                                        {
+                                            if (this.ug != null)
+                                            {
+                                                xk.FlagFreeItem(this.ug);
+                                            }
+
+                                            this.ug = message;
+                                            releaseMessage = false;
+                                            break;
+                                        }
+
+                                        if (this.ug == null)
+                                        {
+                                            break;
+                                        }
+
+                                        zb(this.ug, message);
+                                        xk.FlagFreeItem(this.ug);
+                                        this.ug = null;
+                                        break;
+                                    case SemMessageSubType.FastAccelerometerVertical:
+                                        if (this.tr != null)
+                                        {
+                                            xk.FlagFreeItem(this.tr);
+                                        }
+
+                                        this.tr = message;
+                                        releaseMessage = false;
+                                        break;
+                                    case SemMessageSubType.FastAccelerometerLateral:
+                                        if (this.ts != null)
+                                        {
+                                            xk.FlagFreeItem(this.ts);
+                                        }
+
+                                        this.ts = message;
+                                        releaseMessage = false;
+                                        break;
+                                    case SemMessageSubType.FastAccelerometerLongitudinal:
+                                        if (this.tr == null || this.ts == null)
+                                        {
+                                            break;
+                                        }
+
+                                        zj(this.tr, this.ts, message);
+                                        xk.FlagFreeItem(this.tr);
+                                        xk.FlagFreeItem(this.ts);
+                                        this.tr = (this.ts = null);
+                                        break;
+                                    case SemMessageSubType.HeatFluxSensor1:
+                                    case SemMessageSubType.HeatFluxSensor2:
+                                        aax(message);
+                                        break;
+                                    case SemMessageSubType.ThermistorData:
+                                        aay(message);
+                                        break;
+                                    case SemMessageSubType.GalvanicSkinResistance:
+                                        aaz(message);
+                                        break;
+                                    case SemMessageSubType.AltimeterPressureValue:
+                                        if (message.Data >= 2048)
+                                        {
+                                            // Unlike the other pairs, any older held first half is
+                                            // overwritten here without being returned to xk.
+                                            this.tx = message;
+                                            releaseMessage = false;
+                                            break;
+                                        }
+
+                                        if (this.tx == null)
+                                        {
+                                            break;
+                                        }
+
+                                        aba(this.tx, message);
+                                        xk.FlagFreeItem(this.tx);
+                                        this.tx = null;
+                                        break;
+                                    case SemMessageSubType.DermalPatchTemperature:
+                                        if (message.Data >= 2048)
+                                        {
+                                            if (this.tz != null)
+                                            {
+                                                xk.FlagFreeItem(this.tz);
+                                            }
+
+                                            this.tz = message;
+                                            releaseMessage = false;
+                                            break;
+                                        }
+
+                                        if (this.tz == null || this.tt == null)
+                                        {
+                                            break;
+                                        }
+
+                                        zv(this.tt, this.tz, message);
+                                        xk.FlagFreeItem(this.tt);
+                                        xk.FlagFreeItem(this.tz);
+                                        this.tz = null;
+                                        this.tt = null;
+                                        break;
+                                    case SemMessageSubType.UnknownSourceTemperature:
+                                        if (message.Data >= 2048)
+                                        {
+                                            this.ua = message;
+                                            releaseMessage = false;
+                                            break;
+                                        }
+
+                                        if (this.ua == null)
+                                        {
+                                            break;
+                                        }
+
+                                        abb(this.ua, message);
+                                        xk.FlagFreeItem(this.ua);
+                                        this.ua = null;
+                                        break;
+                                    case SemMessageSubType.AmbientTemperatureTopThermistor:
+                                    case SemMessageSubType.AmbientTemperatureIR:
+                                    case SemMessageSubType.AmbientTemperatureBottomThermister:
+                                        abc(message);
+                                        break;
+                                    // The date-time arrives in three steps. A new hour/minute
+                                    // message restarts the sequence and discards any held
+                                    // second/day message. The month/year message completes it only
+                                    // when both earlier parts are held.
+                                    case SemMessageSubType.DateTime1HourMinute:
+                                        if (this.ue != null)
+                                        {
+                                            xk.FlagFreeItem(this.ue);
+                                        }
+
+                                        this.ue = message;
+                                        this.uf = null;
+                                        releaseMessage = false;
+                                        break;
+                                    case SemMessageSubType.DateTime2SecondDay:
+                                        if (this.ue == null)
+                                        {
+                                            break;
+                                        }
+
+                                        if (this.uf != null)
+                                        {
+                                            xk.FlagFreeItem(this.uf);
+                                        }
+
+                                        this.uf = message;
+                                        releaseMessage = false;
+                                        break;
+                                    case SemMessageSubType.DateTime3MonthYear:
+                                        if (this.ue == null || this.uf == null)
+                                        {
+                                            break;
+                                        }
+
+                                        zc(this.ue, this.uf, message);
+                                        xk.FlagFreeItem(this.ue);
+                                        xk.FlagFreeItem(this.uf);
+                                        this.ue = null;
+                                        this.uf = null;
+                                        break;
+                                    case SemMessageSubType.ExternalBatteryRawVoltage:
+                                        if (this.ui != null)
+                                        {
+                                            xk.FlagFreeItem(this.ui);
+                                        }
+
+                                        this.ui = message;
+                                        releaseMessage = false;
+                                        break;
+                                    // A held raw voltage is reported together with the scaled one.
+                                    // Without it, the scaled voltage is reported alone.
+                                    case SemMessageSubType.ExternalBatteryVoltage:
+                                        if (this.ui != null)
+                                        {
+                                            zz(message, ui);
+                                            xk.FlagFreeItem(this.ui);
+                                            this.ui = null;
+                                            break;
+                                        }
+
+                                        zz(message);
+                                        break;
+                                    case SemMessageSubType.ExternalBatteryDetectStatus:
+                                        aaa(message);
+                                        break;
+                                    case SemMessageSubType.ThresholdReportingType:
+                                        if (this.uh != null)
+                                        {
+                                            xk.FlagFreeItem(this.uh);
+                                        }
+
+                                        this.uh = message;
+                                        releaseMessage = false;
+                                        break;
+                                    // A threshold value is only reported when its type message is
+                                    // held. Otherwise it is released with no event.
+                                    case SemMessageSubType.ThresholdReportingValue:
+                                        if (this.uh != null)
+                                        {
+                                            aab(this.uh, message);
+                                            xk.FlagFreeItem(this.uh);
+                                            this.uh = null;
+                                        }
+
+                                        break;
+                                }
+
+                                break;
+                        }
+
+                        // A device message is 4 bytes when extended and 3 otherwise. The loop's
+                        // ++index supplies the last byte.
+                        index += message.Message == SemMessageType.ExtendedMessage ? 3 : 2;
+                        if (releaseMessage)
+                        {
+                            xk.FlagFreeItem(message);
+                        }
+                    }
+                }
+
+                // Bytes not yet forwarded (or all of them, when no break happened) are passed on
+                // before the call ends.
+                if (passThroughStart < index)
+                {
+                    yj(dst_buffer, passThroughStart, index - passThroughStart);
+                    passThroughStart = index;
+                }
+
+                // An invalid run that reaches the end of the buffer is reported up to and
+                // including the last byte.
+                if (invalidStart >= 0)
+                {
+                    yx(dst_buffer, invalidStart, end - 1);
+                }
+
+                // A mismatch means dst_buffer was changed while this call ran. The first differing
+                // position, the bounds, the thread and both buffers are logged.
+                if (sm)
+                {
+                    byte[] buffer = xj.GetBuffer();
+                    int compareIndex = offset;
+                    bool matches = true;
+                    while (compareIndex < end && matches)
+                    {
+                        matches = buffer[compareIndex] == dst_buffer[compareIndex];
+                        ++compareIndex;
+                    }
+
+                    if (!matches)
+                    {
+                        LogStateDataOut(ad.amv(-1462840349) + compareIndex + ad.amv(-1462840403) + end + ad.amv(-1462840416) +
+                                        offset + ad.amv(-1462840399) + Thread.CurrentThread.ManagedThreadId, true);
+                        LogStateDataOut(buffer);
+                        LogStateDataOut(dst_buffer);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Updates the summary session time from the session clock.
+        /// </summary>
+        private void yw()
+        {
+            // xl being set here also stops the wired bootloader text check in yv.
+            xl = true;
+            if (tk != null)
+            {
+                // The session time is only taken from the session clock when the real-time clock
+                // is verified. Otherwise the current UTC time is used, the time is marked
+                // unverified, and all indications are removed.
+                if (SessionInformation.IsRealTimeClockVerified)
+                {
+                    tk.IsSessionTimeVerified = true;
+                    tk.SessionTime = SessionInformation.CurrentTime;
+                    // When a sync marker exists, only indications with that marker are kept. A
+                    // negative value means no marker, so all indications are removed.
+                    if (tk.LastSyncMarker >= 0)
+                    {
+                        tk.Indications.RemoveAll(item => item.SyncMarker != this.tk.LastSyncMarker);
+                    }
+                    else
+                    {
+                        tk.Indications.Clear();
+                    }
+                }
+                else
+                {
+                    tk.IsSessionTimeVerified = false;
+                    tk.SessionTime = DateTime.UtcNow;
+                    tk.Indications.Clear();
+                }
+            }
+        }
+
+        private void yx(byte[] data, int start, int end)
+        {
+            EventHandler<UnparsedSemDataEventArgs> handler = vb;
+
+            if (handler != null)
+            {
+                UnparsedSemDataEventArgs args = new UnparsedSemDataEventArgs(data, start, end);
+                handler.Invoke(this, args);
+            }
+        }
+
+        private void yy(DateTime timestamp)
+        {
+            EventHandler<SemFileDateTimeMarkerEventArgs> handler = xd;
+
+            if (handler != null)
+            {
+                SemFileDateTimeMarkerEventArgs args = new SemFileDateTimeMarkerEventArgs(timestamp);
+                handler.Invoke(this, args);
+            }
+        }
+
+        private void yz(DateTime timestamp, SemEventMarkerEventArgs.Type markerType)
+        {
+            EventHandler<SemEventMarkerEventArgs> h = this.xa;
+
+            if (h != null)
+            {
+                SemEventMarkerEventArgs semEventMarkerEventArgs = new SemEventMarkerEventArgs(timestamp, markerType);
+
+                h(this, semEventMarkerEventArgs);
+            }
+        }
+
+        private void za(string hdpMessage)
+        {
+            EventHandler<HdpDataEventArgs> h = this.xb;
+
+            // An event args object is built when summary data is enabled, even with no subscriber,
+            // so that the summary can be updated.
+            if (h != null || EnableSummaryData)
+            {
+                HdpDataEventArgs hda = new HdpDataEventArgs(hdpMessage, SessionInformation.CurrentTime);
+
+                h?.Invoke(this, hda);
+
+                if (SummaryData != null)
+                {
+                    // The summary keeps one entry for each system id. It is only replaced when
+                    // every measurement is valid, so a partly invalid reading leaves the previous
+                    // entry in place.
+                    if (!hda.HdpData.Measurements.Any(m => !m.IsValid))
+                    {
+                        this.SummaryData.HdpAncillariesInfo[hda.HdpData.SystemId] = hda.HdpData;
+                    }
+                }
+            }
+        }
+
+        private void zb(SemMessage first, SemMessage second)
+        {
+            EventHandler<SemDataFrameReceivedEventArgs> h2 = wz;
+            EventHandler<SemPlethEventArgs> h = this.wy;
+
+            if (h != null || h2 != null)
+            {
+                SemPlethEventArgs semPlethEventArgs = new SemPlethEventArgs(first, second);
+
+                h?.Invoke(this, semPlethEventArgs);
+                // Frames are only collected in xm when the frame event has a subscriber and the
+                // collection exists.
+                if (h2 != null && xm != null)
+                {
+                    xm.Add(semPlethEventArgs);
+                }
+            }
+        }
+
+        private void zc(SemMessage hourMinute, SemMessage secondDay, SemMessage monthYear)
+        {
+            SEMDateTimeDataEventArgs args = new SEMDateTimeDataEventArgs(hourMinute, secondDay, monthYear);
+
+            // A date-time that could not be decoded (MinValue) changes nothing and raises no
+            // event.
+            if (args.DateStamp == DateTime.MinValue)
+            {
+                return;
+            }
+
+            // An unverified clock takes the device time directly. A verified clock is only reset
+            // when the two differ by more than 10 seconds, for example 10.5 s but not 9 s, so
+            // small drift does not restart the session clock.
+            if (!SessionInformation.IsRealTimeClockVerified)
+            {
+                SessionInformation.Reset(args.DateStamp);
+                LogStateDataOut((ad.amv(-1462840481) + args.DateStamp.ToString(ad.amv(-1462838745))), true);
+            }
+            else
+            {
+                TimeSpan dif = args.DateStamp - SessionInformation.CurrentTime;
+
+                if (Math.Abs((dif.TotalSeconds)) > 10.0) //synch date if over 10 seconds apart
+                {
+                    SessionInformation.Reset(args.DateStamp);
+                    LogStateDataOut((ad.amv(-1462840450) + args.DateStamp.ToString(ad.amv(-1462838745))), true);
+                }
+            }
+
+            if (tk != null)
+            {
+                this.yw();
+            }
+
+            EventHandler<SEMDateTimeDataEventArgs> handler = this.ww;
+
+            handler?.Invoke(this, args);
+        }
+
+        private void zd(SemMessage message)
+        {
+            EventHandler<SemMessageEventArgs> handler = va;
+
+            if (handler != null)
+            {
+                SemMessageEventArgs args = new SemMessageEventArgs()
+                {
+                    MessageInfo = new[] { message },
+                };
+
+                handler(this, args);
+            }
+        }
+
+        private void ze(SemMessage message)
+        {
+            EventHandler<SemMessageEventArgs> handler = xc;
+
+            if (handler != null)
+            {
+                SemMessageEventArgs args = new SemMessageEventArgs()
+                {
+                    MessageInfo = new[] { message },
+                };
+
+                handler(this, args);
+            }
+        }
+
+        private void zf(SemDataIntegrityEventArgs.IntegrityReason reason, int? value)
+        {
+            // sc records whether a fault is active. zh uses it so that a dropped frame is reported
+            // only while no other reason is signalled.
+            sc = reason != SemDataIntegrityEventArgs.IntegrityReason.None;
+            EventHandler<SemDataIntegrityEventArgs> handler = xe;
+
+            if (handler != null)
+            {
+                SemDataIntegrityEventArgs args = new SemDataIntegrityEventArgs(reason, value);
+                handler(this, args);
+            }
+        }
+
+        private void zg(SemMessage primary, SemMessage secondary)
+        {
+            EventHandler<SemDataFrameReceivedEventArgs> h2 = this.wz;
+            EventHandler<ECGSemMessageEventArgs> h = this.uy;
+            ECGSemMessageEventArgs hecgEvent = new ECGSemMessageEventArgs(primary, secondary, this.IsEQ01);
+
+            // Sequence checking only runs when the integrity event has a subscriber. Without one,
+            // xo is not updated.
+            if (xe != null)
+            {
+                zh(hecgEvent);
+            }
+
+            // If no-one is subscribed to the event we don't have to bother generating it.
+            if (h != null || h2 != null)
+            {
+                h?.Invoke(this, hecgEvent);
+                if (h2 != null && xm != null)
+                {
+                    xm.Add(hecgEvent);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Compares sequence numbers to detect dropped ECG frames and signals a data integrity fault
+        /// when no fault is signalled yet.
+        /// </summary>
+        private void zh(ECGSemMessageEventArgs ecgArgs)
+        {
+            int newSequence;
+            newSequence = ecgArgs.SequenceNumber;
+            // xo = -1 means no frame has been seen yet, so the first frame never counts as a gap.
+            // The new sequence number is always stored, so one gap is reported once and counting
+            // then continues from it.
+            bool sequenceBroken = xo != -1 && (newSequence == 0 && xo != 15 || newSequence != xo + 1);
+            xo = newSequence;
+
+            if (sequenceBroken)
+            {
+                // xn stays set after a gap, even when the event is not raised.
+                xn = true;
+                if (sc == false)
+                {
+                    zf(SemDataIntegrityEventArgs.IntegrityReason.DropFine, null);
+                }
+            }
+        }
+    }
+}

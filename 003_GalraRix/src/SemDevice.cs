@@ -1,0 +1,520 @@
+using MelbeLio.Properties;
+using SemParserBaseLibrary;
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Management;
+using System.Text;
+using System.Threading;
+using GalraRix.Response;
+
+namespace GalraRix
+{
+    /// <summary>
+    /// Every SDK object is one of these.
+    /// </summary>
+    public sealed partial class SemDevice
+    {
+        public const string BOOTLOADER_EQ02_SYMBOL = "@";
+        public const string BOOTLOADER_GG_SYMBOL = "#";
+        public const string BOOTLOADER_ATMEL_SYMBOL = "$";
+
+        private static readonly MemoryBufferPool memoryPool = new MemoryBufferPool();
+        private static Dictionary<string, string> locationDictionary = new Dictionary<string, string>();
+        private static int sm_value1 = 0;
+        private static readonly RadioProtocolParser radioProtocolParser = new RadioProtocolParser();
+        // radio state
+        private           ISemConnection m_connection;
+        private           Timer m_streamTransferTimer;
+        private           int m_messageLength;
+        private           bool m_transparentMode;
+        private           int m_waitingForAck;
+        private           int m_sockAckRetry;
+        private           int m_measurementSetSize;
+        private           byte[] m_bufferRetryPayload;
+        private           int m_socketNumber;
+        private           bool m_inMeasurement;
+        private           int m_inventoryIndex;
+        private           bool m_transferingStreamData;
+        private           bool m_transferLabel;
+        private              ManualResetEvent m_firmwareTransferAck;
+        private              long m_counter1;
+        private              StreamWriter LogFileWriter;
+        private              bool? m_optionalFlag1;
+        private              CTE cte;
+        private              int m_value1;
+        internal              object ReservedState { get; set; }
+        private              long m_iTotalBytesReceived = 0;
+
+
+
+        /// <summary>
+        ///  Gets the total number of bytes read by Read operations on the current object.<para/>
+        ///  Primarily used for diagnostics information on nework read rate.
+        /// </summary>
+        public long TotalBytesReceived { get { return m_iTotalBytesReceived; } }
+
+        private void SetTotalBytesReceived(long a) { this.m_iTotalBytesReceived = a; }
+        private byte whichFailurePacket = 0xf;
+        private readonly byte[] FailurePacket = new byte[256];
+        private uint speedOverride = 0xffff;
+        private  System.Nullable<bool> m_IsFullDisclosureTelemetry = null;
+        public  System.Nullable<bool> IsFullDisclosureTelemetry { get { return m_IsFullDisclosureTelemetry; } }
+        private void SetFullDisclosureTelemetry(System.Nullable<bool> a) { this.m_IsFullDisclosureTelemetry = a; }
+        private SessionTimer m_session;
+        public SessionTimer SessionInformation { get { return m_session; } }
+        private void SetSessionInformation(SessionTimer a) { this.m_session = a; }
+
+        public              ISemConnection Connection { get { return m_connection; } }
+        public              bool IsConnected { get { return m_connection != null ? m_connection.IsConnected : false; } }
+
+        // state fields
+        private                 int m_iDevKey;
+        private                 int m_iLicStatus;
+        private                 bool rseqInProgress;
+        private                 bool m_flag1;
+        private                 string m_surrogateId;
+        private                 bool m_flag2;
+        private readonly        object radio_receive_queue_lock = new object();
+        private                 bool m_flag3;
+        private readonly        Queue<MemoryBuffer> radio_receive_queue = new Queue<MemoryBuffer>();
+        private                 bool m_flag4;
+        private                 object file_lock = new object();
+        private                 bool RadioInitialized;
+        private                 bool MeasurementInProgress;
+        private                 bool ackChangingOperationMode;
+        private                 ISemLogger m_secondaryLogger;
+        private                 object state_lock = new object();
+        private                 Dictionary<SemOperatingModeType, int> reportTable = SemOperatingModeTypeUtility.ReportTable;
+        private                 Dictionary<string, SemOperatingModeType[]> dirtyCacheTable = SemOperatingModeTypeUtility.DirtyCacheTable;
+        private                 List<SemOperatingModeType> dirtyCacheExclusionTable = SemOperatingModeTypeUtility.DirtyCacheExclusionTable;
+        private                 List<SemOperatingModeType> commonReportTable = SemOperatingModeTypeUtility.CommonReportTable;
+        private                 Queue<int> converse_lock = new Queue<int>();
+        private                 int m_value2;
+        private                 int m_value3;
+        private                 object memory_locker = new object();
+        private                 int m_value4;
+        private                 bool m_flag5;
+        private                 Dictionary<SemOperatingModeType, int[]> m_operatingModeValues;
+        private                 object response_lock = new object();
+        private                 bool m_flag6;
+        private                 bool m_flag7;
+        private                 bool m_flag8;
+        private                 int m_value5;
+        private                 uint? m_optionalValue1;
+        private                 uint? m_optionalValue2;
+        private                 SemSummaryInfo m_summaryInfo;
+        private                 bool m_flag9;
+        private                 bool m_flag10;
+        private                 bool m_flag11;
+        private                 SemMessage m_message1;
+        private                 SemMessage m_message2;
+        private                 SemMessage m_message3;
+        private                 SemMessage m_message4;
+        private                 SemMessage m_message5;
+        private                 SemMessage m_message6;
+        private                 SemMessage m_message7;
+        private                 SemMessage m_message8;
+        private                 SemMessage m_message9;
+        private                 SemMessage m_message10;
+        private                 SemMessage m_message11;
+        private                 SemMessage m_message12;
+        private                 SemMessage m_message13;
+        private                 SemMessage m_message14;
+        private                 SemMessage m_message15;
+        private                 SemMessage m_message16;
+        private                 SemMessage m_message17;
+        private                 SemMessage m_message18;
+        private                 SemMessage m_message19;
+        private                 SemMessage m_message20;
+        private                 SemMessage m_message21;
+        private                 string SensorIdCache = null;
+        private                 byte? m_optionalByte1;
+        private                 byte? m_optionalByte2;
+        private                 bool? m_summaryFlag = new bool?(true);
+        private                 int m_value6;
+        private                 double m_timeScale = 25.6;
+        private                 int m_value7;
+        private                 int m_lastSequenceNumber = -1;
+        private                 int m_lastTickCount = Environment.TickCount;
+        private                 SemSummaryReportingMode m_lastSummaryReportingMode;
+        private                 bool m_flag12;
+        private                 bool m_firstMessage = true;
+        private                 int m_value8;
+        private                 string m_text1;
+        private                 bool m_flag13;
+        private                 bool m_flag14;
+        private readonly        MemoryBuffer m_parseBuffer = new MemoryBuffer(256);
+        private readonly        Pool<SemMessage> m_messagePool = new Pool<SemMessage>(() => new SemMessage());
+        private                 bool m_flag15;
+        public                  StringBuilder _sbBLValidator = new StringBuilder();
+        private                 SemWaveformInfo m_waveformInfo = new SemWaveformInfo();
+        private                 bool m_flag16;
+        private                 int m_lastIndicationIndex = -1;
+        private                 bool m_flag17;
+        private                 bool m_flag18;
+        private                 IndicationType? m_lastIndication;
+        private                 IndicationType[] m_indications;
+
+        private FirmwareInfo m_firmware;
+        public FirmwareInfo Firmware { get { return m_firmware; } set { m_firmware = value; } }
+
+        #region Device State
+
+        public SemDeviceOperationState DeviceState
+        {
+            get
+            {
+                // A null connection counts as not connected, so Offline is reported before the
+                // connection is inspected.
+                if (IsConnected == false) return SemDeviceOperationState.Offline;
+
+                ISemFileTransferOperations operations = m_connection as ISemFileTransferOperations;
+                // Connections without file-transfer support have only command mode.
+                if (operations == null)
+                {
+                    return SemDeviceOperationState.CommandMode; // command mode
+                }
+                switch (operations.TransferMode)
+                {
+                    case SemFileTransferOperationMode.Command:
+                        if (m_transparentMode == false) return SemDeviceOperationState.CommandMode;
+                        else return SemDeviceOperationState.TransparentMode;
+                    case SemFileTransferOperationMode.FileTransfer:
+                        return SemDeviceOperationState.FileTransferMode;
+                    case SemFileTransferOperationMode.FirmwareTransfer01:
+                        return SemDeviceOperationState.FirmwareTransferMode;
+                    case SemFileTransferOperationMode.FirmwareTransfer02:
+                        return SemDeviceOperationState.FirmwareTransferMode;
+                }
+                // Any transfer mode not listed above is reported as Offline.
+                return SemDeviceOperationState.Offline; // unknown
+            }
+        }
+
+        #endregion
+
+        /// <summary>
+        /// Runs once before the first SemDevice is built. LicenseCode starts empty, so callers must
+        /// assign License.LicenseCode before constructing a device, or the constructor throws
+        /// BadLicenseException.
+        /// </summary>
+        static SemDevice()
+        {
+            License = new SDKLicense();
+            License.ApplicationName = Process.GetCurrentProcess().MainModule.ModuleName;
+            License.DeveloperName = Resources.developer_name;
+            License.LicenseCode = string.Empty;
+        }
+
+        /// <summary>
+        /// Constructs a new SemDevice object.
+        /// </summary>
+        public SemDevice()
+        {
+            // Random.Next() is never negative. The licence check below proves itself by storing
+            // exactly twice this key, so the key has to be fixed before ValidateLicense runs.
+            m_iDevKey = new Random().Next();
+            m_summaryInfo = new SemSummaryInfo();
+            SetConnectionState(SemDeviceConnectionState.Disconnected);
+            EnableSummaryData = false;
+
+            // ValidateLicense returns quietly on any failure. It only reports success by setting
+            // m_iLicStatus, which the check at the end of this constructor reads.
+            ValidateLicense();
+
+            OperationModeResponseTimeout = 1000;
+            DefaultConnectionLockTimeout = 1000; // 1 second by default.
+
+            m_session = new SessionTimer();
+            ResponseCacheEnabled = true; // enabled by default
+            SummaryReportingMode = SemSummaryReportingMode.OnECGHeartRate; // default to heart rate summary reporting
+            SuppressIncompleteFirstSummaryMessage = true;
+
+            // The token must equal twice the per-instance key. If ValidateLicense left
+            // m_iLicStatus at 0, or doubled it again because the HSI extension failed, the
+            // instance is rejected. Both sides use the same unchecked multiply, so overflow wraps
+            // them alike.
+            if (m_iLicStatus != m_iDevKey * 2)
+            {
+                throw new BadLicenseException(); // wrong license
+            }
+        }
+
+        #region Connection State
+
+        private SemDeviceConnectionState m_connectionState;
+        /// <summary>
+        /// Gets the connection state of the radio.
+        /// </summary>
+        public SemDeviceConnectionState ConnectionState { get { return m_connectionState; } }
+        private void SetConnectionState(SemDeviceConnectionState a) { this.m_connectionState = a; }
+        #endregion
+
+        #region Events for Connection State Changing
+
+        public event            EventHandler<SemDeviceConnectionStateChangedEventArgs> ConnectionStateChanged;
+        public event            EventHandler<SemDeviceSerialNumberUpdatedEventArgs> SerialNumberUpdated;
+
+        // semdevice lifecycle events:
+        internal event EventHandler ConnectionInitialized;
+        internal event EventHandler<SemDeviceConnectionStateChangingEventArgs>  ConnectionStateChanging;
+        internal event EventHandler<SemDeviceConnectionInitializingEventArgs> ConnectionInitializing;
+
+        public event EventHandler<SemIdleConnectionEventArgs> ConnectionIdle;
+        public event EventHandler<SemDeviceDataBlockEventArgs> DataBlockReceived;
+
+        #endregion
+
+        public static SDKLicense License { get; internal set; }
+
+        private static int sm_iLastThread = 0;
+
+        private void ValidateLicense()
+        {
+            if (this.m_iDevKey == 0)
+            {
+                this.m_iDevKey = new Random().Next();
+            }
+
+            int keySize = 1024;
+            RSAEncryption rSAEncryption = new RSAEncryption();
+            try
+            {
+                rSAEncryption.LoadPublicFromXmlString(Resources.pk);
+                // Length of one Base64 block for one RSA block. For 1024 bits that is 128 bytes,
+                // and 128 % 3 = 2, so 128 / 3 * 4 + 4 = 42 * 4 + 4 = 172 characters, matching
+                // Base64 padding of 128 bytes.
+                int blockSize = keySize / 8 % 3 != 0 ? keySize / 8 / 3 * 4 + 4 : keySize / 8 / 3 * 4;
+                // Integer division, so any trailing characters shorter than a full block are
+                // ignored. An empty code gives 0 blocks, and the decoded text fails the
+                // field-count test.
+                int num = License.LicenseCode.Length / blockSize;
+                List<byte> list = new List<byte>();
+                for (int i = 0; i < num; i++)
+                {
+                    byte[] bytes = Convert.FromBase64String(License.LicenseCode.Substring(blockSize * i, blockSize));
+                    byte[] array = rSAEncryption.PublicDecryption(bytes);
+                    list.AddRange(array);
+                }
+
+                string text = Encoding.UTF8.GetString(list.ToArray());
+                string[] array2 = text.Split(new char[]
+                {
+                    ','
+                });
+                // Decrypted text is comma-separated: licensed major, licensed minor, licence
+                // format version, developer name, and an optional extension code.
+                if (array2.Length >= 4 && array2[2] == MelbeLio.Properties.Resources.license_version)
+                {
+                    int num2 = int.Parse(array2[0]);
+                    int num3 = int.Parse(array2[1]);
+                    Version version = typeof(SemDevice).Assembly.GetName().Version;
+                    // The assembly version must not exceed the licensed one. Minor only matters
+                    // when the majors are equal. With a licence of 2,3, version 2.1 and 1.9 pass,
+                    // and 2.4 and 3.0 fail.
+                    if (version.Major <= num2 &&
+                        (version.Minor <= num3 || version.Major < num2) &&
+                        array2[3].CompareTo(License.DeveloperName) == 0)
+                    {
+                        // Success token that the constructor compares against.
+                        this.m_iLicStatus = m_iDevKey * 2;
+                        if (array2.Length > 4)
+                        {
+                            License.ExtensionCode = array2[4];
+                            // EnableHSI is read during construction, so the extension is only
+                            // checked if HSI is enabled at this point.
+                            if (EnableHSI)
+                            {
+                                if (!License.ValidateExtension(MelbeLio.Properties.Resources.hsiextension))
+                                {
+                                    // A failed extension doubles the token so it no longer
+                                    // matches, and the constructor throws.
+                                    this.m_iLicStatus *= 2;
+                                }
+                            }
+                        }
+                    }
+                }
+
+                return;
+            }
+            catch
+            {
+                return;
+            }
+            finally
+            {
+                ((IDisposable)rSAEncryption).Dispose();
+            }
+        }
+
+        /// <summary>
+        /// returns a threadsafe incrementing integer value
+        /// </summary>
+        /// <returns>0 to infinite</returns>
+        private static int ThreadID()
+        {
+            // The first call returns 1. Each call gives a distinct value across threads until the
+            // counter wraps past int.MaxValue.
+            return Interlocked.Increment(ref sm_iLastThread);
+        }
+
+        private void ProcessSensorId(SensorIdEventArgs response)
+        {
+            var existingSerialNumber = this.SensorIdCache;
+            // The cache is replaced before the comparisons below. existingSerialNumber keeps the
+            // old value for them.
+            this.SensorIdCache = response.SensorId; //save the new returned value
+
+            ClearLoggingSensorID(null);
+
+            SemSummaryInfo summaryInfo = this.m_summaryInfo;
+            if (EnableSummaryData && summaryInfo != null)
+            {
+                summaryInfo.SensorId = response.SensorId;
+            }
+
+            // The first ID after connecting, with no previous ID, just marks the link as
+            // connected.
+            if (existingSerialNumber == null)
+            {
+                // new connection
+                this.UpdateConnectionState(SemDeviceConnectionState.Connected);
+            }
+            else if (existingSerialNumber != this.SensorIdCache)
+            {
+                // new device
+                if (this.rseqInProgress == false)
+                {
+                    this.ClearLoggingSensorID(existingSerialNumber);
+                    ClearResponseCache();
+                    this.UpdateConnectionState(SemDeviceConnectionState.DeviceChanged);
+                }
+                else
+                {
+                    // A new ID during a reset session is expected. The flag is consumed, listeners
+                    // get old and new IDs, and the state stays Connected with caches kept.
+                    this.rseqInProgress = false;
+                    this.SerialNumberUpdated?.Invoke(this, new SemDeviceSerialNumberUpdatedEventArgs() { SensorId = this.SensorIdCache, PreviousSensorId = existingSerialNumber });
+                    this.UpdateConnectionState(SemDeviceConnectionState.Connected);
+                }
+            }
+            else
+            {
+                // Same sensor as before: the state is refreshed to Connected.
+                this.UpdateConnectionState(SemDeviceConnectionState.Connected);
+            }
+        }
+
+        /// <summary>
+        /// Closes the radio connection(s) and releases memory. Does nothing otherwise.  Safe to call multiple times.
+        /// </summary>
+        public void Stop()
+        {
+            Stop(true);
+        }
+
+        /// <summary>
+        /// Stops all SEM operations
+        /// </summary>
+        public void Stop(bool closeConnection)
+        {
+            // Without a connection there is nothing to stop. This check also makes a second Stop
+            // after a full stop return early only if the connection is gone; the field itself is
+            // not cleared here.
+            if (m_connection == null)
+            {
+                return;
+            }
+
+            this.EnableDataSubscription = false;
+
+            if (this.cte?.OnStateChanged != null)
+            {
+                this.cte.OnStateChanged -= this.cte_OnStateChanged;
+            }
+
+            if (this.cte?.OnCTEResetTemperature != null)
+            {
+                this.cte.OnCTEResetTemperature -= this.cte_OnResetTemperature;
+            }
+
+            if (m_streamTransferTimer != null)
+            {
+                m_streamTransferTimer.Dispose();
+                m_streamTransferTimer = null;
+            }
+            // Pulse the waiters before closing, so threads blocked on these monitors wake up and
+            // see the stop instead of waiting out their timeouts.
+            lock (converse_lock)
+            {
+                Monitor.PulseAll(converse_lock);
+            }
+
+            // Prematurely exit any convers() calls.
+            lock (memory_locker)
+            {
+                Monitor.PulseAll(memory_locker); // Prematurely exit any waitForData() calls.
+            }
+            // Logged before Close so the entry is written while the connection still exists.
+            if (closeConnection) { LogStateDataOut("-Operation Completed", true); m_connection.Close(); }
+
+            lock (file_lock)
+            {
+                if (LogOutput != null) LogOutput.Dispose();
+                LogOutput = null;
+            }
+
+            radio_receive_queue.Clear();
+
+            // Detach handlers so late data or close notifications from this connection no longer
+            // reach this device.
+            m_connection.DataReceived -= new EventHandler<SemDataReceivedEventArgs>(m_buffer_RadioDataReceived);
+            m_connection.ConnectionClosed -= m_connection_ConnectionClosed;
+
+            if (m_firmwareTransferAck != null)
+            {
+                // Release anyone waiting on a firmware-transfer acknowledgement before the field
+                // is dropped, otherwise they would block indefinitely.
+                m_firmwareTransferAck.Set();
+                m_firmwareTransferAck = null;
+            }
+
+            // Raised last, after queues, handlers and waiters are cleared, so listeners see a
+            // fully stopped device.
+            UpdateConnectionState(SemDeviceConnectionState.Disconnected);
+
+            // Errors while disposing the log writer are ignored so Stop always completes.
+            try { if (LogFileWriter != null) { LogFileWriter.Dispose(); LogFileWriter = null; } }
+            catch { }
+        }
+
+        /// <summary>
+        /// Place the Sem into repower mode
+        /// </summary>
+        /// <param name="softRestartOnly"></param>
+        public void Reboot(bool softRestartOnly)
+        {
+            // true requests a soft restart and false a full restart. Both go through
+            // SetOperatingMode.
+            this.SetOperatingMode(softRestartOnly ? SemOperatingModeType.SoftRestart : SemOperatingModeType.Restart);
+        }
+
+        internal bool IsValidSerialNumberRange(string SN)
+        {
+            int num = 0;
+            // Non-numeric text, or values beyond int range, fail. Both bounds are exclusive:
+            // 109000 fails, 109001 passes, and 5299999 is the largest accepted value.
+            return int.TryParse(SN, out num) && (num > 109000 && num < 5300000);
+        }
+
+        #region rseq [reset session] related state
+        internal string SurrogateId { get { return this.m_surrogateId; } }
+        #endregion
+    }
+}

@@ -1,0 +1,17 @@
+using System;
+using System.Linq;
+
+namespace GalraRix
+{
+    /// <summary>
+    /// Represents status updates from a connection
+    /// </summary>
+    public sealed class ValnotraConnectionEventArgs : EventArgs
+    {
+        /// <summary>
+        /// Gets or sets the connection.
+        /// </summary>
+        /// <value>The connection.</value>
+        public IValnotraConnection Connection { get; set; }
+    }
+}
