@@ -235,10 +235,4 @@ namespace GalraRix
             IWrapDeviceConnection = value;
         }
     }
-
-    public interface ISemDebugOutputLogger
-    {
-        void Write(string line);
-        void Write(byte[] buffer, int index, int count);
-    }
 }

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Threading;
 using System.Management;
 using System.IO.Ports;
-using GalraRix.Primitives;
 using System.Linq;
 
 namespace GalraRix

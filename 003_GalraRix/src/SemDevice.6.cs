@@ -1,7 +1,4 @@
-using SemReadWriteLibrary.SemData;
-using SemReadWriteLibrary.SemData.SemEvent;
 using System;
-using SemRadioProtocolParserLibrary;
 
 namespace GalraRix
 {

@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Threading;
-using Galrodor.SEM.Basetypes;
-using Galrodor.SEM.SDModel;
-using Galrodor.SEM.SEMLogger;
 using MelbeLio;
 using ad = eqo.ad;
 

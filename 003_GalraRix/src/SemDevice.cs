@@ -1,5 +1,4 @@
 using MelbeLio.Properties;
-using SemParserBaseLibrary;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -10,7 +9,6 @@ using System.Linq;
 using System.Management;
 using System.Text;
 using System.Threading;
-using GalraRix.Response;
 
 namespace GalraRix
 {

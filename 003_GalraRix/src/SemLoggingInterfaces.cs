@@ -25,6 +25,17 @@ namespace GalraRix
 	}
 
 	/// <summary>
+	/// Validates summary data with the confidence thresholds of ValnotraDefaultDataValidator.
+	/// </summary>
+	public interface IValnotraDataValidator
+	{
+		/// <summary>
+		/// Validates the data.
+		/// </summary>
+		ValnotraDataValidatorStatus Validate(SemSummaryInfo data);
+	}
+
+	/// <summary>
 	/// Debug output logger.
 	/// </summary>
 	public interface ISemDebugOutputLogger : IDisposable

@@ -6,20 +6,20 @@ namespace GalraRix
 	/// <summary>
 	/// Represents a CORE data connection.
 	/// </summary>
-	public abstract class ValnotraConnectionManager : IValnotraConnectionManager, IValnotraConnectionDiagnostics
+	public abstract class SemConnectionManager : ISemConnectionManager, ISemConnectionDiagnostics
 	{
 		#region ctors
 		/// <summary>
 		/// Constructs a connection manager.
 		/// </summary>
-		protected ValnotraConnectionManager()
+		protected SemConnectionManager()
 		{
 			// Logging stays off until a caller assigns LogHandler; Log() checks for null so
 			// derived managers can call it at any time.
 			LogHandler = null;
 			// The connection list is only changed under _updateLock, in OnConnectionAdded and
 			// OnConnectionRemoved.
-			_connections = new List<IValnotraConnection>();
+			_connections = new List<ISemConnection>();
 		}
 
 		#endregion
@@ -49,34 +49,34 @@ namespace GalraRix
 		}
 
 		#endregion
-		#region IValnotraConnectionManager members
+		#region ISemConnectionManager members
 		/// <summary>
 		/// Forwards event from on any of the connections that becomes
 		/// available, i.e. a serial port becomes available, or an oximeter
 		/// is attached to the computer.
 		/// </summary>
-		public event EventHandler<ValnotraConnectionEventArgs> ConnectionAdded;
+		public event EventHandler<SemConnectionEventArgs> ConnectionAdded;
 
 		/// <summary>
 		/// Forwards event from on any of the connections that becomes
 		/// unavailable, i.e. a serial port is unplugged, or an oximeter
 		/// is removed to the computer.
 		/// </summary>
-		public event EventHandler<ValnotraConnectionEventArgs> ConnectionRemoved;
+		public event EventHandler<SemConnectionEventArgs> ConnectionRemoved;
 
 		#endregion
-		#region IValnotraConnectionDiagnostics members
+		#region ISemConnectionDiagnostics members
 		/// <summary>
 		/// Never handed out directly; Connections returns a copy taken under the lock.
 		/// </summary>
-		private List<IValnotraConnection> _connections;
+		private List<ISemConnection> _connections;
 		private object _updateLock = new object();
 
 		/// <summary>
 		/// Gets a list of available connections detected by this manager,
 		/// and the most recently reported status for each connection.
 		/// </summary>
-		public IList<IValnotraConnection> Connections
+		public IList<ISemConnection> Connections
 		{
 			get
 			{
@@ -84,7 +84,7 @@ namespace GalraRix
 				{
 					// Copy under the lock so callers can enumerate while another thread adds or
 					// removes a connection.
-					return new List<IValnotraConnection>(_connections);
+					return new List<ISemConnection>(_connections);
 				}
 			}
 		}
@@ -93,7 +93,7 @@ namespace GalraRix
 		/// Performs thread-safe add of a new connection.
 		/// </summary>
 		/// <param name="args">The connectio to add to the manager.</param>
-		protected void OnConnectionAdded(ValnotraConnectionEventArgs args)
+		protected void OnConnectionAdded(SemConnectionEventArgs args)
 		{
 			// The list is updated before the event fires, so a handler that reads Connections
 			// already sees the new entry.
@@ -103,7 +103,7 @@ namespace GalraRix
 			}
 			// Copy the delegate to a local first so an unsubscribe on another thread between the
 			// null check and the call cannot cause a null reference.
-			EventHandler<ValnotraConnectionEventArgs> handler = ConnectionAdded;
+			EventHandler<SemConnectionEventArgs> handler = ConnectionAdded;
 			if (handler != null)
 			{
 				// Handlers run outside the lock, so a handler may read Connections without
@@ -121,7 +121,7 @@ namespace GalraRix
 		/// behaving connection managers.
 		/// </remarks>
 		/// <param name="args">The connection to remove.</param>
-		protected void OnConnectionRemoved(ValnotraConnectionEventArgs args)
+		protected void OnConnectionRemoved(SemConnectionEventArgs args)
 		{
 			// Remove only drops the first matching entry; if the same connection was added twice,
 			// one copy stays.
@@ -130,7 +130,7 @@ namespace GalraRix
 				_connections.Remove(args.Connection);
 			}
 			// The event is raised even when the connection was not in the list.
-			EventHandler<ValnotraConnectionEventArgs> handler = ConnectionRemoved;
+			EventHandler<SemConnectionEventArgs> handler = ConnectionRemoved;
 			if (handler != null)
 			{
 				handler(this, args);
@@ -142,7 +142,7 @@ namespace GalraRix
 		/// update, i.e. a  serial port status becomes inactive/active, or 
 		/// the oximeter stops/starts sending data.
 		/// </summary>
-		public event EventHandler<ValnotraConnectionDiagnosticsEventArgs> StatusUpdated;
+		public event EventHandler<SemConnectionDiagnosticsEventArgs> StatusUpdated;
 
 		/// <summary>
 		/// Manager must implement a method to request current statuses be re-sent.
@@ -167,7 +167,7 @@ namespace GalraRix
 		/// <param name="managerName">The name of the byte connection manager.</param>
 		/// <param name="connectionId">A unique identifier for the byte connection.</param>
 		/// <param name="status">The status value.</param>
-		protected void FireStatusEvent(string managerName, string connectionId, ValnotraConnectionDiagnosticsStatus status)
+		protected void FireStatusEvent(string managerName, string connectionId, SemConnectionDiagnosticsStatus status)
 		{
 			// An empty context message is passed instead of null, so listeners can read
 			// ContextMessage without a null check.
@@ -181,16 +181,16 @@ namespace GalraRix
 		/// <param name="connectionId">A unique identifier for the connection.</param>
 		/// <param name="status">The status value.</param>
 		/// <param name="contextMessage">The reason for the change of status.</param>
-		protected void FireStatusEvent(string managerName, string connectionId, ValnotraConnectionDiagnosticsStatus status, string contextMessage)
+		protected void FireStatusEvent(string managerName, string connectionId, SemConnectionDiagnosticsStatus status, string contextMessage)
 		{
 			// Same local-copy pattern as the add and remove events; each call builds a new args
 			// object only when a listener exists.
-			EventHandler<ValnotraConnectionDiagnosticsEventArgs> handler = StatusUpdated;
+			EventHandler<SemConnectionDiagnosticsEventArgs> handler = StatusUpdated;
 			if (handler != null)
 			{
 				handler(
 					this,
-					new ValnotraConnectionDiagnosticsEventArgs(
+					new SemConnectionDiagnosticsEventArgs(
 						managerName,
 						connectionId,
 						status,
@@ -198,76 +198,6 @@ namespace GalraRix
 			}
 		}
 
-		#endregion
-	}
-
-	/// <summary>
-	/// Extra data for the connection discovery event.
-	/// </summary>
-	public sealed class ValnotraConnectionEventArgs : EventArgs
-	{
-		#region members
-		/// <summary>
-		/// The connection to notify of discovery event.
-		/// </summary>
-		public IValnotraConnection Connection { get; private set; }
-
-		#endregion
-		#region ctors
-		/// <summary>
-		/// Constructs event args.
-		/// </summary>
-		/// <param name="conn">The connection to notify of the event.</param>
-		public ValnotraConnectionEventArgs(IValnotraConnection conn)
-		{
-			Connection = conn;
-		}
-
-		#endregion
-	}
-
-	/// <summary>
-	/// Event args for a status change event.
-	/// </summary>
-	public sealed class ValnotraConnectionDiagnosticsEventArgs : EventArgs
-	{
-		#region members
-		/// <summary>
-		/// The name of the connection manager that generated the event.
-		/// </summary>
-		public string ManagerName { get; private set; }
-
-		/// <summary>
-		/// The unique Id of the connection.
-		/// </summary>
-		public string ConnectionId { get; private set; }
-
-		/// <summary>
-		/// The state of the connection.
-		/// </summary>
-		public ValnotraConnectionDiagnosticsStatus Status { get; private set; }
-
-		/// <summary>
-		/// Human-readable text description of the condition causing 
-		/// the state change.
-		/// </summary>
-		public string ContextMessage { get; private set; }
-		#endregion
-		#region ctors
-		/// <summary>
-		/// Constructs event args.
-		/// </summary>
-		/// <param name="managerName">The name of the connection manager.</param>
-		/// <param name="connectionId">A unique id of the connection.</param>
-		/// <param name="status">The status.</param>
-		/// <param name="contextMessage">Human-readable context information.</param>
-		public ValnotraConnectionDiagnosticsEventArgs(string managerName, string connectionId, ValnotraConnectionDiagnosticsStatus status, string contextMessage)
-		{
-			ManagerName = managerName;
-			ConnectionId = connectionId;
-			Status = status;
-			ContextMessage = contextMessage;
-		}
 		#endregion
 	}
 }

@@ -4,13 +4,13 @@ using System.Runtime.Serialization;
 namespace GalraRix
 {
     [DataContract]
-    public sealed class ValnotraConnectionDiagnosticsEventArgs : EventArgs
+    public sealed class SemConnectionDiagnosticsEventArgs : EventArgs
     {
         /// <summary>
         /// The timestamp is the local time when the args are built, not when the diagnostic
         /// happened at the sensor.
         /// </summary>
-        public ValnotraConnectionDiagnosticsEventArgs(string managerName, string connectionId, ValnotraConnectionDiagnosticsStatus status, string connectionMessage)
+        public SemConnectionDiagnosticsEventArgs(string managerName, string connectionId, SemConnectionDiagnosticsStatus status, string connectionMessage)
         {
             ManagerName = managerName;
             ConnectionId = connectionId;
@@ -33,7 +33,7 @@ namespace GalraRix
         public string ConnectionId { get; private set; }
 
         [DataMember]
-        public ValnotraConnectionDiagnosticsStatus Status { get; private set; }
+        public SemConnectionDiagnosticsStatus Status { get; private set; }
 
         [DataMember]
         public string Message { get; private set; }

@@ -6,12 +6,12 @@ namespace GalraRix
     /// <summary>
     /// Represents status updates from a connection
     /// </summary>
-    public sealed class ValnotraConnectionEventArgs : EventArgs
+    public sealed class SemConnectionEventArgs : EventArgs
     {
         /// <summary>
         /// Gets or sets the connection.
         /// </summary>
         /// <value>The connection.</value>
-        public IValnotraConnection Connection { get; set; }
+        public ISemConnection Connection { get; set; }
     }
 }

@@ -19,25 +19,25 @@ namespace GalraRix
         /// Gets the waveform record. If no waveform data received, the record is returned without
         /// populating any of the waveform information.
         /// </summary>
-        public ValnotraWaveformInfo Waveforms { get; internal set; }
+        public SemWaveformInfo Waveforms { get; internal set; }
 
         /// <summary>
         /// Gets the data decoded from a valid sensor summary record.
         /// </summary>
-        public ValnotraSummaryInfo Summary { get; internal set; }
+        public SemSummaryInfo Summary { get; internal set; }
 
         /// <summary>
         /// Constructs an empty data frame object.
         /// </summary>
         /// <param name="frameNumber">The frame number to use for this frame.</param>
         /// <param name="ssi">The summary frame to use for this frame.</param>
-        public ValnotraDataFrame(int frameNumber, ValnotraSummaryInfo ssi)
+        public ValnotraDataFrame(int frameNumber, SemSummaryInfo ssi)
         {
             FrameNumber = frameNumber;
             Summary = ssi;
             // Waveforms always starts as an empty record, never null, so readers can use it before
             // any waveform data has been added.
-            Waveforms = new ValnotraWaveformInfo();
+            Waveforms = new SemWaveformInfo();
         }
     }
 }

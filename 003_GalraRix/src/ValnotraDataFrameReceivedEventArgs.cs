@@ -4,7 +4,7 @@ namespace GalraRix
 	/// <summary>
 	/// Even arguments for the frame received event.
 	/// </summary>
-	public sealed class ValnotraDataFrameReceivedEventArgs : EventArgs
+	public sealed class SemDataFrameReceivedEventArgs : EventArgs
 	{
 		#region members
 
@@ -16,7 +16,7 @@ namespace GalraRix
 		/// <summary>
 		/// Gets the raw bytes that comprise this frame.
 		/// </summary>
-		public ValnotraDataReceivedEventArgs RawData { get; private set; }
+		public SemDataReceivedEventArgs RawData { get; private set; }
 
 		/// <summary>
 		/// Gets the session time associated with this frame.
@@ -33,7 +33,7 @@ namespace GalraRix
         /// <param name="sessionTime">The session time to use for this frame.</param>
         /// <param name="newFrame">The parsed frame data.</param>
         /// <param name="rawDataArgs">The raw data received (from byte streaming connection).</param>
-        public ValnotraDataFrameReceivedEventArgs(DateTime sessionTime, ValnotraDataFrame newFrame, ValnotraDataReceivedEventArgs rawDataArgs)
+        public SemDataFrameReceivedEventArgs(DateTime sessionTime, ValnotraDataFrame newFrame, SemDataReceivedEventArgs rawDataArgs)
         {
             // Only references are stored; the frame and the raw-data args stay shared with the
             // caller.

@@ -4,7 +4,7 @@ namespace GalraRix
     /// <summary>
     /// Event args for the data integrity event.
     /// </summary>
-    public sealed class ValnotraDataIntegrityEventArgs : EventArgs
+    public sealed class SemDataIntegrityEventArgs : EventArgs
     {
         #region members
 
@@ -41,7 +41,7 @@ namespace GalraRix
         /// </summary>
         /// <param name="reason">The reason for data integrity loss.</param>
         /// <param name="approxLoss">The approximate amount of data lost.</param>
-        public ValnotraDataIntegrityEventArgs(IntegrityReason reason, int? approxLoss = null)
+        public SemDataIntegrityEventArgs(IntegrityReason reason, int? approxLoss = null)
         {
             // ApproximateLoss stays null when the amount lost cannot be determined; zero would
             // mean nothing was lost.

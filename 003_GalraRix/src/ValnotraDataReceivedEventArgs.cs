@@ -4,7 +4,7 @@ namespace GalraRix
 	/// <summary>
 	/// Event args for incoming byte stream.
 	/// </summary>
-	public sealed class ValnotraDataReceivedEventArgs : EventArgs
+	public sealed class SemDataReceivedEventArgs : EventArgs
 	{
 		#region members
 

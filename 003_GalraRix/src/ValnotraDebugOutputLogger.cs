@@ -8,7 +8,7 @@ namespace GalraRix
 	/// Default data logger class to accept a stream of bytes representing CORE
 	/// output and write to a log file.
 	/// </summary>
-	public sealed class ValnotraDebugOutputLogger : IValnotraDebugOutputLogger, IDisposable
+	public sealed class ValnotraDebugOutputLogger : ISemDebugOutputLogger, IDisposable
 	{
 		#region members
 		private FileStream _fs = null;
@@ -32,7 +32,7 @@ namespace GalraRix
 		}
 
 		#endregion
-		#region IValnotraDebugOutputLogger members
+		#region ISemDebugOutputLogger members
 
 		private bool _emitDateTime = false;
 

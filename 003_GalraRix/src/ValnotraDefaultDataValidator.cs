@@ -67,7 +67,7 @@ namespace GalraRix
 		/// </summary>
 		/// <param name="data">The sensor response data to parse.</param>
 		/// <returns>Whether or not the data is valid.</returns>
-		public ValnotraDataValidatorStatus Validate(ValnotraSummaryInfo data)
+		public ValnotraDataValidatorStatus Validate(SemSummaryInfo data)
 		{
 			ValnotraDataValidatorStatus valid = ValnotraDataValidatorStatus.Valid;
 			// Negative ECG rate, unverified session time or null data all set the Invalid flag.
