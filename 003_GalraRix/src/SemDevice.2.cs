@@ -51,68 +51,68 @@ namespace GalraRix
         /// </summary>
         private void clearParserState()
         {
-            this.rb = 0;
-            this.su.Clear();
-            this.tk = new SemSummaryInfo();
-            this.tl = false;
-            this.qr = false;
-            this.xo = -1;
-            this.xn = false;
-            this.sc = false;
-            this.xu(null);
-            this.up = 0;
+            this.m_inventoryIndex = 0;
+            this.converse_lock.Clear();
+            this.summaryData = new SemSummaryInfo();
+            this.m_flag9 = false;
+            this.m_transparentMode = false;
+            this.m_lastIndicationIndex = -1;
+            this.m_flag16 = false;
+            this.m_flag1 = false;
+            this.SetFullDisclosureTelemetry(null);
+            this.m_value7 = 0;
 
             this.SessionInformation.Reset();
             this.LogStateDataOut("Session information reset.", true);
 
-            xi.Reset();
+            radioProtocolParser.Reset();
 
-            this.to = null;
-            this.tp = null;
-            this.tq = null;
-            this.tt = null;
-            this.tu = null;
-            this.tv = null;
-            this.tw = null;
-            this.tx = null;
-            this.tz = null;
-            this.ua = null;
-            this.ub = null;
-            this.ue = null;
-            this.uf = null;
-            this.ug = null;
+            this.m_message1 = null;
+            this.m_message2 = null;
+            this.m_message3 = null;
+            this.m_message6 = null;
+            this.m_message7 = null;
+            this.m_message8 = null;
+            this.m_message9 = null;
+            this.m_message10 = null;
+            this.m_message12 = null;
+            this.m_message13 = null;
+            this.m_message14 = null;
+            this.m_message17 = null;
+            this.m_message18 = null;
+            this.m_message19 = null;
 
-            this.sb = false;
-            this.xl = false;
+            this.rseqInProgress = false;
+            this.m_flag15 = false;
 
-            this.uo = 25.6;
+            this.accelerometerMultiplier = 25.6;
 
             // Clean out cached responses
             this.ClearResponseCache();
-            this.rh = null;
+            this.m_optionalFlag1 = null;
 
-            this.xt(0L);
+            this.SetTotalBytesReceived(0L);
 
             // All three timestamps start from the same tick so that the stall, connection and
             // parser idle windows are measured from this reset rather than from a previous
             // session.
-            this.qs = Environment.TickCount;
-            this.qq = Environment.TickCount;
-            this.qt = Environment.TickCount;
+            this.m_waitingForAck = Environment.TickCount;
+            this.m_messageLength = Environment.TickCount;
+            this.m_sockAckRetry = Environment.TickCount;
 
             // Setup system idle timer to detect lost connection
-            this.qp = new Timer((a) =>
+            this.m_streamTransferTimer = new Timer((a) =>
             {
-                this.rj = this.rj + 1;
+                this.m_value1 = this.m_value1 + 1;
 
-                if ((this.rj % 12) == 0)
+                if ((this.m_value1 % 12) == 0)
                 {
-                    this.ry = 0;
-                    this.rz = 0;
-                    this.xx();
+                    this.m_iDevKey = 0;
+                    this.m_iLicStatus = 0;
+                    this.ValidateLicense();
                 }
 
-                if (this.rz != (this.ry * 2))
+                if (this.m_iLicStatus != (this.m_iDevKey * 2))
                 {
                     this.Stop();
                     throw new BadLicenseException();
@@ -121,7 +121,7 @@ namespace GalraRix
                 //
                 // Periodic driven stalled, timeout and idle checks
                 //
-                if (this.IsConnected && (this.qr == false))
+                if (this.IsConnected && (this.m_transparentMode == false))
                 {
                     try
                     {
@@ -129,7 +129,7 @@ namespace GalraRix
 
                         // Environment.TickCount wraps, but subtracting two ticks still gives the
                         // right elapsed time for gaps under about 24.8 days.
-                        int periodicRuntimeDuration = currentTime - this.qs;
+                        int periodicRuntimeDuration = currentTime - this.m_waitingForAck;
 
                         // on firmware update, the sensor will not respond with data until later resulting in a stalled state.
                         if ((this.DeviceState != SemDeviceOperationState.FirmwareTransferMode) && (periodicRuntimeDuration >= TimerTimeoutDataReceiveDuration))
@@ -146,7 +146,7 @@ namespace GalraRix
                             if (this.onDeviceConnectionIdle(SemIdleConnectionEventArgs.SemIdleReason.FailedToReceiveData, periodicRuntimeDuration))
                             {
                                 // Disconnect
-                                this.qo.Close();
+                                this.m_connection.Close();
                             }
                         }
                         else if ((periodicRuntimeDuration >= (TimerTimeoutDataReceiveDuration * 5)) && (this.IsConnectionStatic == false) && (this.DeviceState != SemDeviceOperationState.FirmwareTransferMode))
@@ -160,7 +160,7 @@ namespace GalraRix
                         if (this.DeviceState == SemDeviceOperationState.CommandMode)
                         {
                             // Idle timeout
-                            int diff = currentTime - this.qq;
+                            int diff = currentTime - this.m_messageLength;
 
                             switch (this.ConnectionState)
                             {
@@ -176,7 +176,7 @@ namespace GalraRix
                                         if (this.onDeviceConnectionIdle(SemIdleConnectionEventArgs.SemIdleReason.FailedToConnect, diff))
                                         {
                                             // Disconnect
-                                            this.qo.Close();
+                                            this.m_connection.Close();
                                         }
 
                                         // Returning here skips the parser idle check on this tick,
@@ -187,14 +187,14 @@ namespace GalraRix
                                     break;
                             }
 
-                            diff = currentTime - this.qt;
+                            diff = currentTime - this.m_sockAckRetry;
 
                             // The parser idle handler runs only after 60000 ms without a parse.
                             // Because of the && operator, the handler is not called at all before
                             // then.
                             if ((diff >= IdleTimeoutFromLastParserDuration) && (this.onDeviceConnectionIdle(SemIdleConnectionEventArgs.SemIdleReason.FailedToParseData, diff)))
                             {
-                                this.qo.Close();
+                                this.m_connection.Close();
                             }
                         }
                     }
@@ -214,7 +214,7 @@ namespace GalraRix
         {
             // The session timer is locked first and then reset. A disabled override resets the
             // timer without a time, while an enabled one resets it to the current UTC time.
-            this.se = overrideTime;
+            this.m_flag2 = overrideTime;
             
             this.SessionInformation.LockToCurrent(overrideTime);
             
@@ -327,9 +327,9 @@ namespace GalraRix
                 throw new ArgumentException("Start command already invoked - invoke Stop first");
             }
 
-            this.rc = false;
-            this.yt(false);
-            this.xg = false;
+            this.m_transferingStreamData = false;
+            this.SetEnabledRadioProtocol(false);
+            this.m_flag13 = false;
 
             DebugOutputFilter.Log(DebugOutputFilter.SemDeviceGeneral, "Connected to sensor: " + connectedDevice.ConnectionInfo);
 
@@ -342,19 +342,19 @@ namespace GalraRix
                 // Three registry values are tried in turn: the lowercased module name, then that
                 // name without ".vshost", then that name without spaces. For example, "My
                 // App.vshost.exe" tries "my app.vshost.exe", then "my app.exe", then "myapp.exe".
-                if ((this.sl = reg.GetBoolean(modName = Process.GetCurrentProcess().MainModule.ModuleName.ToLower(), false)) == false)
+                if ((this.RadioInitialized = reg.GetBoolean(modName = Process.GetCurrentProcess().MainModule.ModuleName.ToLower(), false)) == false)
                 {
-                    if ((this.sl = reg.GetBoolean(modName = modName.Replace(".vshost", string.Empty), false)) == false)
+                    if ((this.RadioInitialized = reg.GetBoolean(modName = modName.Replace(".vshost", string.Empty), false)) == false)
                     {
-                        this.sl = reg.GetBoolean(modName.Replace(" ", string.Empty), false);
+                        this.RadioInitialized = reg.GetBoolean(modName.Replace(" ", string.Empty), false);
                     }
                 }
 
-                if (this.sl)
+                if (this.RadioInitialized)
                 {
                     // The second flag is only read when logging is enabled. Otherwise it keeps its
                     // previous value.
-                    this.sm = reg.GetBoolean("Enable key search enhancim", false);
+                    this.MeasurementInProgress = reg.GetBoolean("Enable key search enhancim", false);
                 }
             }
             catch
@@ -367,12 +367,12 @@ namespace GalraRix
             // is 65535.
             this.qz = filterId;
 
-            this.sj = setHSIResetFlag;
+            this.m_flag4 = setHSIResetFlag;
 
-            this.sz = false;
+            this.m_flag5 = false;
 
-            this.sw = 0;
-            this.sy = 0;
+            this.m_value3 = 0;
+            this.m_value4 = 0;
 
             this.Firmware = new FirmwareInfo();
 
@@ -380,23 +380,23 @@ namespace GalraRix
             // handlers are removed and it is dropped otherwise, so a restart never doubles them.
             if (License.ValidateExtension("HSIReliabilityTester"))
             {
-                if (this.ri == null)
+                if (this.cte == null)
                 {
-                    this.ri = new CTE();
+                    this.cte = new CTE();
                 }
 
-                this.ri.OnStateChanged += this.zp;
-                this.ri.OnCTEResetTemperature += this.zq;
+                this.cte.OnStateChanged += this.OnHSIStateReset;
+                this.cte.OnCTEResetTemperature += this.OnCTEResetTemperatureThresholdChanged;
             }
             else
             {
-                if (this.ri != null)
+                if (this.cte != null)
                 {
-                    this.ri.OnStateChanged -= this.zp;
-                    this.ri.OnCTEResetTemperature -= this.zq;
+                    this.cte.OnStateChanged -= this.OnHSIStateReset;
+                    this.cte.OnCTEResetTemperature -= this.OnCTEResetTemperatureThresholdChanged;
                 }
 
-                this.ri = null;
+                this.cte = null;
             }
 
             // Clear variables
@@ -404,46 +404,46 @@ namespace GalraRix
 
             if (this.HSIAutoResetOnConnectionStartEnabled)
             {
-                (this.ri)?.ResetAll(this.qu, HSIStateFlags.NewSession, this.HSICorePillFilterId);
+                (this.cte)?.ResetAll(this.qu, HSIStateFlags.NewSession, this.HSICorePillFilterId);
             }
 
             this.CorePillFilterId = null;
 
-            this.sd = string.Format("unknown (wire: P{0:N02})", this.xy());
+            this.m_surrogateId = string.Format("unknown (wire: P{0:N02})", this.ThreadID());
 
             // Setup and start
-            this.re = null;
-            this.rf = 0;
+            this.m_firmwareTransferAck = null;
+            this.m_counter1 = 0;
 
-            this.ra = false;
+            this.m_inMeasurement = false;
 
             // The buffer holds one full decoder chunk plus the suffix, which matches the chunking
             // in Port_DataReceived.
-            this.qw = new byte[this.qz + this.qx.Length];
+            this.m_bufferRetryPayload = new byte[this.qz + this.qx.Length];
 
-            this.uj = null;
-            this.uk = null;
-            this.ul = null;
+            this.SensorIdCache = null;
+            this.m_optionalByte1 = null;
+            this.m_optionalByte2 = null;
 
-            this.xq = false;
+            this.m_flag18 = false;
 
-            this.xp = false;
+            this.m_flag17 = false;
 
-            this.rd = connectedDevice.IsSharedConnection;
-            this.qo = connectedDevice;
+            this.m_transferLabel = connectedDevice.IsSharedConnection;
+            this.m_connection = connectedDevice;
 
             // The handlers are attached before any command is written, so replies to the start-up
             // sequence are not missed.
-            this.qo.ConnectionClosed += this.Port_Disconnected;
-            this.qo.DataReceived += this.Port_DataReceived;
+            this.m_connection.ConnectionClosed += this.Port_Disconnected;
+            this.m_connection.DataReceived += this.Port_DataReceived;
 
-            this.rh = this.EnableDataSubscription;
+            this.m_optionalFlag1 = this.EnableDataSubscription;
 
             if (staticConnection != null)
             {
                 // Playback of static data
-                this.rc = true;
-                this.ra = true;
+                this.m_transferingStreamData = true;
+                this.m_inMeasurement = true;
 
                 DebugOutputFilter.Log(DebugOutputFilter.SemDeviceGeneral, "Reading data from static file.  Session time: " + staticConnection.SessionTime.ToString("T"));
 
@@ -455,15 +455,15 @@ namespace GalraRix
 
                 if (autoBlocking)
                 {
-                    this.re = new ManualResetEvent(false);
-                    this.rf = staticConnection.DataLength;
+                    this.m_firmwareTransferAck = new ManualResetEvent(false);
+                    this.m_counter1 = staticConnection.DataLength;
                 }
 
                 staticConnection.Start();
             }
             else
             {
-                this.rc = false;
+                this.m_transferingStreamData = false;
 
                 // Serial port connection
                 this.onDeviceConnectionStateChanged(SemDeviceConnectionState.Establishing);
@@ -500,7 +500,7 @@ namespace GalraRix
                     this.Ping();
 
                     SemDeviceConnectionInitializingEventArgs initArgs = new SemDeviceConnectionInitializingEventArgs() { Handled = false };
-                    EventHandler<SemDeviceConnectionInitializingEventArgs> dele = this.ru;
+                    EventHandler<SemDeviceConnectionInitializingEventArgs> dele = this.ConnectionInitializing;
 
                     if (dele != null)
                     {
@@ -521,9 +521,9 @@ namespace GalraRix
             if (autoBlocking)
             {
                 // Wait for a stopped event
-                if (this.re != null)
+                if (this.m_firmwareTransferAck != null)
                 {
-                    this.re.WaitOne();
+                    this.m_firmwareTransferAck.WaitOne();
                     this.Stop();
 
                     // Wait for connection to be no more...
@@ -544,7 +544,7 @@ namespace GalraRix
             {
                 // With no sensor ID, the text starts with " unknown@". With no connection, "none"
                 // is appended right after the ID, with no space between them.
-                string sensorId = (this.SensorId ?? " unknown@"), portInfo = ((this.qo != null) ? (" using " + qo.ConnectionInfo) : "none");
+                string sensorId = (this.SensorId ?? " unknown@"), portInfo = ((this.m_connection != null) ? (" using " + m_connection.ConnectionInfo) : "none");
 
                 return sensorId + portInfo;
             }
@@ -560,7 +560,7 @@ namespace GalraRix
             v callbackState = new v();
             callbackState.abg = this;
             callbackState.abi = initFromUI;
-            callbackState.abh = this.rs;
+            callbackState.abh = this.ConnectionInitialized;
 
             // A shared connection sends no RTC commands; only the completion handler is raised.
             if (this.IsConnectionShared == false)
@@ -611,7 +611,7 @@ namespace GalraRix
                 {
                     // When this flag is false, command mode is re-entered before the ping, with
                     // the same 25 ms gap used during start-up.
-                    if (this.xl == false)  
+                    if (this.m_flag15 == false)  
                     {
                         this.Write("!\r");
                         Thread.Sleep(25); 
@@ -640,7 +640,7 @@ namespace GalraRix
         {
             get
             {
-                ISemWiredConnection wireless = (this.qo as ISemWiredConnection);
+                ISemWiredConnection wireless = (this.m_connection as ISemWiredConnection);
 
                 if (wireless != null)
                 {
@@ -662,7 +662,7 @@ namespace GalraRix
             // With no idle subscriber, the result is always to disconnect. With a subscriber, the
             // default is to disconnect only when the connection is not static.
             bool result = true;
-            EventHandler<SemIdleConnectionEventArgs> evIdle = this.rv;
+            EventHandler<SemIdleConnectionEventArgs> evIdle = this.ConnectionIdle;
 
             if (evIdle != null)
             {
@@ -698,12 +698,12 @@ namespace GalraRix
         {
             // The receive time is updated before the empty-data check, so even an empty
             // notification resets the stall and idle timers.
-            this.qs = Environment.TickCount;
-            this.xt(TotalBytesReceived + e.Count);
+            this.m_waitingForAck = Environment.TickCount;
+            this.SetTotalBytesReceived(TotalBytesReceived + e.Count);
 
             if (e.Data != null && e.Data.Length > 0)
             {
-                if (this.sl == true)
+                if (this.RadioInitialized == true)
                 {
                     this.m_logRadioMessages(e);
                 }
@@ -715,7 +715,7 @@ namespace GalraRix
                     // back to 0 afterwards.
                     lock (this.sf)
                     {
-                        this.qy = Thread.CurrentThread.ManagedThreadId;
+                        this.m_socketNumber = Thread.CurrentThread.ManagedThreadId;
 
                         int dataLength = e.Count;
                         int absOffset = e.Offset;
@@ -729,19 +729,19 @@ namespace GalraRix
                             dataLength -= length;
                         }
 
-                        this.qy = 0;
+                        this.m_socketNumber = 0;
                     }
 
                     // Block numbers count up from 0 after each parser reset, one for each
                     // notification received in command mode.
                     SemDeviceDataBlockEventArgs cancelEvent = new SemDeviceDataBlockEventArgs()
                     {
-                        BlockNumber = this.rb++,
+                        BlockNumber = this.m_inventoryIndex++,
                         BlockSize = e.Count,
                         CancelOperation = false
                     };
 
-                    EventHandler<SemDeviceDataBlockEventArgs> evDD = this.rw;
+                    EventHandler<SemDeviceDataBlockEventArgs> evDD = this.DataBlockReceived;
 
                     if (evDD != null)
                     {
@@ -750,7 +750,7 @@ namespace GalraRix
 
                     // A cancel request is honored only in blocking static playback. Elsewhere it
                     // is ignored.
-                    if ((this.re != null) && cancelEvent.CancelOperation)
+                    if ((this.m_firmwareTransferAck != null) && cancelEvent.CancelOperation)
                     {
                         this.Stop();
                     }
@@ -768,22 +768,22 @@ namespace GalraRix
         {
             get
             {
-                return this.sg;
+                return this.m_flag3;
             }
 
             set
             {
-                if (value != this.sg)
+                if (value != this.m_flag3)
                 {
                     // Reset the state so we keep the connection alive...
-                    this.qq = Environment.TickCount;
+                    this.m_messageLength = Environment.TickCount;
 
                     // Releasing the hold reports Connected again, but only if connection data
                     // exists and the state is not Disconnected.
-                    if ((this.sg = value) == false)
+                    if ((this.m_flag3 = value) == false)
                     {
                         // Verify we are still connected...
-                        if ((this.uj != null) && (this.ConnectionState != SemDeviceConnectionState.Disconnected))
+                        if ((this.SensorIdCache != null) && (this.ConnectionState != SemDeviceConnectionState.Disconnected))
                         {
                             this.onDeviceConnectionStateChanged(SemDeviceConnectionState.Connected);
                         }
@@ -818,23 +818,23 @@ namespace GalraRix
             }
             else
             {
-                this.xw(newState);
+                this.SetConnectionState(newState);
             }
 
             if (changeConnectionState == true)
             {
-                if (this.sl == true)
+                if (this.RadioInitialized == true)
                 {
                     this.yn();
                 }
 
-                this.qq = Environment.TickCount;
+                this.m_messageLength = Environment.TickCount;
 
-                EventHandler<SemDeviceConnectionStateChangingEventArgs> evc = this.rt;
+                EventHandler<SemDeviceConnectionStateChangingEventArgs> evc = this.ConnectionStateChanging;
 
                 evc?.Invoke(this, ev);
 
-                EventHandler<SemDeviceConnectionStateChangedEventArgs> evr = this.rq;
+                EventHandler<SemDeviceConnectionStateChangedEventArgs> evr = this.ConnectionStateChanged;
 
                 // A changing-event subscriber that sets Handled suppresses the changed event. The
                 // Disconnected handling below still runs.
@@ -863,7 +863,7 @@ namespace GalraRix
         {
             get
             {
-                return this.rd;
+                return this.m_transferLabel;
             }
         }
 
@@ -891,7 +891,7 @@ namespace GalraRix
         {
             get
             {
-                return this.rc;
+                return this.m_transferingStreamData;
             }
         }
 
@@ -902,7 +902,7 @@ namespace GalraRix
         {
             get
             {
-                return this.qy;
+                return this.m_socketNumber;
             }
         }
 
@@ -925,11 +925,11 @@ namespace GalraRix
         {
             get
             {
-                return this.sn;
+                return this.ackChangingOperationMode;
             }
             set
             {
-                this.sn = value;
+                this.ackChangingOperationMode = value;
             }
         }
 
@@ -940,27 +940,27 @@ namespace GalraRix
         {
             get
             {
-                return this.so;
+                return this.m_secondaryLogger;
             }
             set
             {
                 // The previous logger is disposed before the new one is stored, and both steps
                 // happen under the same lock as LogData.
-                lock (this.sk)
+                lock (this.file_lock)
                 {
-                    if (value != this.so)
+                    if (value != this.m_secondaryLogger)
                     {
-                        if (this.so != null)
+                        if (this.m_secondaryLogger != null)
                         {
-                            this.so.Dispose();
+                            this.m_secondaryLogger.Dispose();
                         }
 
                         //
                         // Force new session, regardless of what may or may not happen below
                         //
-                        this.ra = false;
+                        this.m_inMeasurement = false;
 
-                        this.so = value;
+                        this.m_secondaryLogger = value;
 
                         // Dump the DT message out since we know what time it is from the RTC
                         if (this.SessionInformation.IsRealTimeClockVerified != false)
@@ -970,7 +970,7 @@ namespace GalraRix
                         else
                         {
                             // Time to update
-                            this.ra = true;
+                            this.m_inMeasurement = true;
                         }
                     }
                 }
@@ -1006,17 +1006,17 @@ namespace GalraRix
         /// <returns>Returns true if able to log specified data</returns>
         public bool LogData(byte[] data, int startOffset, int dataLength)
         {
-            lock (this.sk)
+            lock (this.file_lock)
             {
                 // Empty or null input is rejected and returns false. Accepted data is copied into
                 // a pooled buffer and queued rather than written immediately.
                 if (dataLength > 0 && null != data)
                 {
-                    var buffer = sh.GetBuffer(dataLength);
+                    var buffer = memoryPool.GetBuffer(dataLength);
 
                     buffer.AddRange(data, startOffset, dataLength);
 
-                    this.si.Enqueue(buffer);
+                    this.radio_receive_queue.Enqueue(buffer);
 
                     return true;
                 }
@@ -1035,12 +1035,12 @@ namespace GalraRix
         {
             // Nothing is written until a time-valid session has been flagged, so logged data
             // always carries a meaningful session time.
-            if (this.ra == false)
+            if (this.m_inMeasurement == false)
             {
                 return;
             }
 
-            lock (this.sk)
+            lock (this.file_lock)
             {
                 ISemLogger logOutput = this.LogOutput;
 
@@ -1098,7 +1098,7 @@ namespace GalraRix
         /// <param name="e">Supplies the data read notification event arguments</param>
         private void m_logRadioMessages(SemDataReceivedEventArgs e)
         {
-            if (this.sl == false)
+            if (this.RadioInitialized == false)
             {
                 return;
             }
@@ -1107,7 +1107,7 @@ namespace GalraRix
             {
                 this.yl();
 
-                if (this.rg == null)
+                if (this.LogFileWriter == null)
                 {
                     return;
                 }
@@ -1124,7 +1124,7 @@ namespace GalraRix
                         stString += "...";
                     }
 
-                    this.rg.WriteLine("[" + DateTime.Now.ToString("yy-MM-dd HH:mm:ss") + " ByteFC {" + (this.SensorId ?? "unknown@") + "} (" + (this.ConnectionState + ")] " + stString));
+                    this.LogFileWriter.WriteLine("[" + DateTime.Now.ToString("yy-MM-dd HH:mm:ss") + " ByteFC {" + (this.SensorId ?? "unknown@") + "} (" + (this.ConnectionState + ")] " + stString));
                 }
                 else
                 {
@@ -1146,11 +1146,11 @@ namespace GalraRix
                         first = false;
                     }
 
-                    this.rg.WriteLine("[" + DateTime.Now.ToString("yy-MM-dd HH:mm:ss") + " Str {" + (this.SensorId ?? "unknown@") + "} - " + srcMsg);
-                    this.rg.WriteLine("[" + DateTime.Now.ToString("yy-MM-dd HH:mm:ss") + " MemDmp {" + (this.SensorId ?? "unknown@") + "}  " + msg.ToString());
+                    this.LogFileWriter.WriteLine("[" + DateTime.Now.ToString("yy-MM-dd HH:mm:ss") + " Str {" + (this.SensorId ?? "unknown@") + "} - " + srcMsg);
+                    this.LogFileWriter.WriteLine("[" + DateTime.Now.ToString("yy-MM-dd HH:mm:ss") + " MemDmp {" + (this.SensorId ?? "unknown@") + "}  " + msg.ToString());
                 }
 
-                this.rg.Flush();
+                this.LogFileWriter.Flush();
             }
             catch
             {

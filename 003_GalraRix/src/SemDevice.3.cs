@@ -31,7 +31,7 @@ namespace GalraRix
             {
                 try
                 {
-                    object rtcLock = this.sp;
+                    object rtcLock = this.state_lock;
                     bool cx = false;
                     try
                     {
@@ -150,7 +150,7 @@ namespace GalraRix
             {
                 try
                 {
-                    object rtcLock = sp;
+                    object rtcLock = state_lock;
                     bool cx = false;
                     try
                     {
@@ -231,7 +231,7 @@ namespace GalraRix
         {
             SetOperatingMode(SemOperatingModeType.SendEventMarker);
         }
-        public string SensorId { get { return uj; } }
+        public string SensorId { get { return SensorIdCache; } }
         #region Calibration and Disclosure Support
         /// <summary>
         /// Returns false, without sending anything, when the device is not in command mode or the
@@ -556,7 +556,7 @@ namespace GalraRix
         /// </summary>
         public int? GetOperatingMode(SemOperatingModeType requestType)
         {
-            if ((sq.ContainsKey(requestType) ? sq[requestType] : 0) > 1)
+            if ((reportTable.ContainsKey(requestType) ? reportTable[requestType] : 0) > 1)
             {
                 throw new InvalidOperationException("Operation not supported, for multiple responses; kindly use array returned function instead");
             }
@@ -581,7 +581,7 @@ namespace GalraRix
                             if (Firmware.MajorRelease.Value < 7)
                             {
                                 SetOperatingMode(SemOperatingModeType.SendSynchronisationMessage);
-                                uq = -1;
+                                m_lastSequenceNumber = -1;
                             }
                         }
                         break;
@@ -600,12 +600,12 @@ namespace GalraRix
         /// </summary>
         public int[] GetOperatingModeArray(SemOperatingModeType requestType)
         {
-            return yr(requestType, RequestOperatingModeModel.Automatic);
+            return RequestOperatingMode(requestType, RequestOperatingModeModel.Automatic);
         }
         public void SetOperatingMode(SemOperatingModeType opMode)
         {
             // Sends the mode with RequestOperatingModeModel.None, so no reply is collected.
-            yr(opMode, RequestOperatingModeModel.None);
+            RequestOperatingMode(opMode, RequestOperatingModeModel.None);
         }        
     }
 }

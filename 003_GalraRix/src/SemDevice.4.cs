@@ -45,7 +45,7 @@ namespace GalraRix
         throw new IllegalSynchronousOperationException("Async calls are not supported.");
 
       // We support a synchronous request-respond cycle when Echo Full is set by user. 
-      if (req == RequestOperatingModeModel.EchoTermination && !sz)
+      if (req == RequestOperatingModeModel.EchoTermination && !m_flag5)
         throw new IllegalSynchronousOperationException("'EchoTermination' requires that 'EnableEchoOptions.Full' is selected explicitly.");
 
       if (req == RequestOperatingModeModel.NotifyAsync)
@@ -58,7 +58,7 @@ namespace GalraRix
       {
         // Automatic resolves to EchoTermination when sz is set, otherwise to ResponseCounter. It
         // never stays Automatic, so the branches below never see that value.
-        req = (sz ? RequestOperatingModeModel.EchoTermination : RequestOperatingModeModel.ResponseCounter );
+        req = (m_flag5 ? RequestOperatingModeModel.EchoTermination : RequestOperatingModeModel.ResponseCounter );
       }
 
       // The requested mode is only written while in command mode with a live connection that
@@ -74,7 +74,7 @@ namespace GalraRix
 
       // An explicit count overrides the per-mode table in sq. Modes missing from sq expect 0
       // replies, which makes the request fire and forget.
-      int respCount = expectedResponseCount ?? ( sq.ContainsKey(op) ? sq[op] : 0 );
+      int respCount = expectedResponseCount ?? ( reportTable.ContainsKey(op) ? reportTable[op] : 0 );
       int opMode = (int)op;
 
       // When Lock fails, nothing is sent and the method returns null.
@@ -82,22 +82,22 @@ namespace GalraRix
       {
         try
         {
-          lock (sp)
+          lock (state_lock)
           {
             // This branch is checked before the retry loop, so a negative count writes the mode
             // exactly once and never waits for replies.
             if (req != RequestOperatingModeModel.NotifyAsync && respCount < 0)
             {
               // a negative response count sends the request without awaiting any responses
-              DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, ur) + ": Request " + op);
+              DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_lastTickCount) + ": Request " + op);
               if (work != null)
                 work.Invoke();
               Write('m', (uint)opMode);
               return null;
             }
 
-            xs = (req == RequestOperatingModeModel.NotifyAsync ? indications : null);
-            xr = null;
+            m_indications = (req == RequestOperatingModeModel.NotifyAsync ? indications : null);
+            m_lastIndication = null;
             List<int> result = new List<int>();
             bool succeeded = false;
 
@@ -106,66 +106,66 @@ namespace GalraRix
             for (int i = 0; !succeeded && i < 3; ++i)
             {
               succeeded = false;
-              sv = opMode;
+              m_value2 = opMode;
 
               if (op == SemOperatingModeType.Undefined && req == RequestOperatingModeModel.NotifyAsync)
                 DebugOutputFilter.Log(
                   DebugOutputFilter.SemRequestResponse,
-                  GetLogPrefix(SensorId, ur) + ": Notify request " + req + " " +
+                  GetLogPrefix(SensorId, m_lastTickCount) + ": Notify request " + req + " " +
                   (i > 0 ? (" (attempt " + (i + 1) + ")") : string.Empty)
                   );
               else
                 DebugOutputFilter.Log(
                   DebugOutputFilter.SemRequestResponse,
-                  GetLogPrefix(SensorId, ur) + ": Request " + req + " " + op +
+                  GetLogPrefix(SensorId, m_lastTickCount) + ": Request " + req + " " + op +
                   (i > 0 ? (" (attempt " + (i + 1) + ")") : string.Empty)
                   );
 
               if (req == RequestOperatingModeModel.EchoTermination || req == RequestOperatingModeModel.ResponseCounter)
               {
-                lock (tb)
+                lock (response_lock)
                 {
-                  if (ta != null && ta.ContainsKey(op))
+                  if (m_operatingModeValues != null && m_operatingModeValues.ContainsKey(op))
                   {
                     // A cached array is returned as is, with no request sent and no retry. Callers
                     // share the same array instance that is stored in ta.
-                    int[] cached = ta[op];
-                    DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, ur) + ": Cached response(s): " + cached.Length);
+                    int[] cached = m_operatingModeValues[op];
+                    DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_lastTickCount) + ": Cached response(s): " + cached.Length);
                     return cached;
                   }
                 }
               }
 
-              if (req == RequestOperatingModeModel.EchoTermination || (req == RequestOperatingModeModel.TimedSession && sz))
+              if (req == RequestOperatingModeModel.EchoTermination || (req == RequestOperatingModeModel.TimedSession && m_flag5))
               {
-                lock (su)
+                lock (converse_lock)
                 {
-                  su.Clear();
-                  sy = respCount;
+                  converse_lock.Clear();
+                  m_value4 = respCount;
                   if (work != null)
                     work.Invoke();
                   Write('m', (uint)opMode);
                   // When the connection is not shared the first wait is capped at 200 ms so that a
                   // stalled reply can be nudged before the full timeout is spent. On a shared
                   // connection the whole timeout is used at once.
-                  bool res = Monitor.Wait(su, IsConnectionShared ? OperationModeResponseTimeout : Math.Min(200, OperationModeResponseTimeout));
+                  bool res = Monitor.Wait(converse_lock, IsConnectionShared ? OperationModeResponseTimeout : Math.Min(200, OperationModeResponseTimeout));
 
                   if (!IsConnectionShared && !res && OperationModeResponseTimeout > 200)
                   {
-                    DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, ur) + ": Received " + respCount
-                      + " when " + ((SemOperatingModeType)sv) + " response expected"
+                    DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_lastTickCount) + ": Received " + respCount
+                      + " when " + ((SemOperatingModeType)m_value2) + " response expected"
                       );
 
                     // Sends "q" and waits for whatever remains of the timeout. With a timeout of
                     // 1000 ms the total wait is 200 + 800 ms, so the overall timeout is kept.
                     Write("q");
-                    res = Monitor.Wait(su, OperationModeResponseTimeout - 200);
+                    res = Monitor.Wait(converse_lock, OperationModeResponseTimeout - 200);
                   }
 
                   if (!res)
                   {
-                    DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, ur) + ": Received " + respCount
-                      + " when " + ((SemOperatingModeType)sv) + " response expected and only " + su.Count + " message(s) fit in queue"
+                    DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_lastTickCount) + ": Received " + respCount
+                      + " when " + ((SemOperatingModeType)m_value2) + " response expected and only " + converse_lock.Count + " message(s) fit in queue"
                       );
                   }
 
@@ -179,29 +179,29 @@ namespace GalraRix
                     // Success needs both the mode that was answered (sw) to match the mode that
                     // was requested (sv) and at least respCount replies. Extra replies are trimmed
                     // later, keeping the last ones.
-                    if (sv == sw && su.Count >= respCount)
+                    if (m_value2 == m_value3 && converse_lock.Count >= respCount)
                     {
-                      DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, ur) + ": Expected response count reached: " + su.Count);
+                      DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_lastTickCount) + ": Expected response count reached: " + converse_lock.Count);
                       succeeded = true;
                     }
-                    else if (IsConnectionShared && sv == sw && su.Count == 0)
+                    else if (IsConnectionShared && m_value2 == m_value3 && converse_lock.Count == 0)
                     {
                       // the current mode has been requested but no responses were received
                       break;
                     }
                     else
-                      DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, ur) + ": Expected " + respCount + " message(s) when entering '" + ((SemOperatingModeType)sv) + "' but received response count " + su.Count + " and the mode we must change into was " + ((SemOperatingModeType)sw));
+                      DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_lastTickCount) + ": Expected " + respCount + " message(s) when entering '" + ((SemOperatingModeType)m_value2) + "' but received response count " + converse_lock.Count + " and the mode we must change into was " + ((SemOperatingModeType)m_value3));
                   }
                 }
               }
               else
               {
-                lock (sx)
+                lock (memory_locker)
                 {
-                  lock (su)
+                  lock (converse_lock)
                   {
-                    su.Clear();
-                    sy = respCount;
+                    converse_lock.Clear();
+                    m_value4 = respCount;
                     // On a shared connection the request is written only on the first attempt.
                     // Later attempts just wait again for replies that another client's request may
                     // produce.
@@ -215,57 +215,57 @@ namespace GalraRix
 
                     if (req == RequestOperatingModeModel.TimedSession || respCount == 0)
                     {
-                      DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, ur) + ": No waiting for respond messages.");
+                      DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_lastTickCount) + ": No waiting for respond messages.");
                       return null;
                     }
                   }
 
                   // The wait is on sx, not su. su is released before waiting so that the receive
                   // side can fill the queue while this thread blocks.
-                  bool res = Monitor.Wait(sx, OperationModeResponseTimeout);
+                  bool res = Monitor.Wait(memory_locker, OperationModeResponseTimeout);
                   if (req == RequestOperatingModeModel.NotifyAsync)
                   {
                     if (!res)
                     {
-                      DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, ur) + ": Failed to complete operation.");
+                      DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_lastTickCount) + ": Failed to complete operation.");
                       return null;
                     }
-                    else if (respCount >= 0 && su.Count != respCount)
+                    else if (respCount >= 0 && converse_lock.Count != respCount)
                     {
-                      DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, ur) + ": Expected " + respCount + " message(s) when entering '" + ((SemOperatingModeType)sv) + "' but received " + su.Count + "; ignoring response messages.");
+                      DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_lastTickCount) + ": Expected " + respCount + " message(s) when entering '" + ((SemOperatingModeType)m_value2) + "' but received " + converse_lock.Count + "; ignoring response messages.");
                       return null;
                     }
                     else
                     {
-                      indication = xr;
+                      indication = m_lastIndication;
                     }
                   }
-                  else if (su.Count < respCount)
+                  else if (converse_lock.Count < respCount)
                   {
-                    DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, ur) + ": Expected " + respCount + " message(s) when entering '" + ((SemOperatingModeType)sv) + "' but received " + su.Count + "; ignoring response messages.");
+                    DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_lastTickCount) + ": Expected " + respCount + " message(s) when entering '" + ((SemOperatingModeType)m_value2) + "' but received " + converse_lock.Count + "; ignoring response messages.");
                     // Too few replies causes a retry, up to three attempts in total. If all three
                     // fall short, succeeded stays false and the method returns null.
                     continue;
                   }
                 }
 
-                DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, ur) + ": Ready, responses received: " + su.Count);
+                DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_lastTickCount) + ": Ready, responses received: " + converse_lock.Count);
                 succeeded = true;
               }
             }
 
             if (succeeded && respCount > 0 && opMode > 0 && req != RequestOperatingModeModel.TimedSession)
             {
-              lock (su)
+              lock (converse_lock)
               {
                 // Only the last respCount replies are kept. For example, with 5 queued and
                 // respCount 3, iFirst is 2, so the first two are dequeued and dropped and three
                 // are returned. The queue is always drained completely.
-                int iFirst = su.Count - respCount;
+                int iFirst = converse_lock.Count - respCount;
 
-                for (int p = 0, pLen = su.Count; p < pLen; p++)
+                for (int p = 0, pLen = converse_lock.Count; p < pLen; p++)
                 {
-                  int reg = su.Dequeue();
+                  int reg = converse_lock.Dequeue();
                   if (p < iFirst)
                     continue; // iFirst-p responses are ignored
 
@@ -278,10 +278,10 @@ namespace GalraRix
                 // for the same op return the cached array without writing to the device.
                 if (req == RequestOperatingModeModel.EchoTermination && !IsConnectionShared)
                 {
-                  lock (tb)
+                  lock (response_lock)
                   {
-                    if (ta != null && !ss.Contains(op))
-                      ta[op] = res; // cache the response for next time
+                    if (m_operatingModeValues != null && !dirtyCacheExclusionTable.Contains(op))
+                      m_operatingModeValues[op] = res; // cache the response for next time
                   }
                 }
                 return res;
@@ -293,8 +293,8 @@ namespace GalraRix
         {
           // These are cleared on every exit, including the early returns and exceptions. This
           // keeps a stale indication filter or result from leaking into the next request.
-          xs = null;
-          xr = null;
+          m_indications = null;
+          m_lastIndication = null;
           Unlock();
         }
       }
@@ -306,8 +306,8 @@ namespace GalraRix
     /// </summary>
     public SemSummaryReportingMode SummaryReportingMode
     {
-      get { return us; }
-      set { us = value; }
+      get { return m_lastSummaryReportingMode; }
+      set { m_lastSummaryReportingMode = value; }
     }
 
     /// <summary>
@@ -315,8 +315,8 @@ namespace GalraRix
     /// </summary>
     public bool SuppressIncompleteFirstSummaryMessage
     {
-      get { return ut; }
-      set { ut = value; }
+      get { return m_flag12; }
+      set { m_flag12 = value; }
     }
 
     /// <summary>
@@ -334,8 +334,8 @@ namespace GalraRix
     /// </summary>
     public bool HSIAutoResetOnConnectionStartEnabled
     {
-      get { return uu; }
-      set { uu = value; }
+      get { return m_firstMessage; }
+      set { m_firstMessage = value; }
     }
 
     /// <summary>
@@ -343,8 +343,8 @@ namespace GalraRix
     /// </summary>
     public void ResetHSIAlgorithm()
     {
-      if (ri != null)
-        ri.ResetAll(qu, HSIStateFlags.Explicit, HSICorePillFilterId);
+      if (cte != null)
+        cte.ResetAll(qu, HSIStateFlags.Explicit, HSICorePillFilterId);
     }
 
     /// <summary>
@@ -382,7 +382,7 @@ namespace GalraRix
     {
       get
       {
-        return uk;
+        return m_optionalByte1;
       }
     }
 
@@ -393,7 +393,7 @@ namespace GalraRix
     {
       get
       {
-        return ul;
+        return m_optionalByte2;
       }      
     }
 
@@ -404,7 +404,7 @@ namespace GalraRix
     {
       get
       {
-        return um;
+        return m_summaryFlag;
       }
     }
 
@@ -413,9 +413,9 @@ namespace GalraRix
     /// </summary>
     public int OperationModeResponseTimeout
     {
-      get { return uv; }
+      get { return m_value8; }
       set {
-        uv = value; 
+        m_value8 = value; 
       }
     }
 
@@ -426,7 +426,7 @@ namespace GalraRix
     {
       get
       {
-        return uw;
+        return m_text1;
       }
     }
 
@@ -436,7 +436,7 @@ namespace GalraRix
     /// <param name="sensorId">SensorId to store</param>
     void SaveSensorId(string sensorId)
     {
-      uw = sensorId;
+      m_text1 = sensorId;
     }    
 
     /// <summary>
@@ -463,20 +463,20 @@ namespace GalraRix
             // GetSummaryInfo is called at most once every 5000 ms. In between, and whenever the
             // data stream is acquired, the previously fetched tk is returned, which may be stale
             // or null.
-            if (tk == null || Environment.TickCount - un > 5000)
+            if (summaryData == null || Environment.TickCount - m_value6 > 5000)
             {
-              tk = onDemandConn.GetSummaryInfo();
-              un = Environment.TickCount;
+              summaryData = onDemandConn.GetSummaryInfo();
+              m_value6 = Environment.TickCount;
             }
           }
         }
 
         // This runs on every read. The clock is set once the summary's session time is unverified
         // and the real-time clock has become verified.
-        if (tk != null && !tk.IsSessionTimeVerified && SessionInformation.IsRealTimeClockVerified)
+        if (summaryData != null && !summaryData.IsSessionTimeVerified && SessionInformation.IsRealTimeClockVerified)
           SetClockToLocalTime();
 
-        return tk;
+        return summaryData;
       }
     }
 
@@ -496,7 +496,7 @@ namespace GalraRix
             return onDemandConn.IsDataStreamAcquired;
         }
         else
-          return rh.HasValue ? rh.Value : true;
+          return m_optionalFlag1.HasValue ? m_optionalFlag1.Value : true;
       }
       set
       {
@@ -513,17 +513,17 @@ namespace GalraRix
               if (SessionInformation.IsRealTimeClockVerified)
                 LogData(SessionTimer.CreateDTMetaMessage(SessionInformation.CurrentTime));
               else  //queue to set DT after session time is initialized.
-                ra = true;
+                m_inMeasurement = true;
             }
             else
             {
-              ra = false;
+              m_inMeasurement = false;
               onDemandConn.DataStreamUnsubscribe();
             }
         
             // rh is only updated on on-demand connections. Other connections report rh, and
             // default to true until it is set.
-            rh = value;
+            m_optionalFlag1 = value;
           }  
         }
       }
@@ -555,27 +555,27 @@ namespace GalraRix
     {
       get
       {
-        return tm;
+        return m_flag10;
       }
       set
       {
-        if (value != tm)
+        if (value != m_flag10)
         {
           // HSI is initialised with the current algorithm version only when summary data turns on
           // with HSI enabled and ri present. Every other change passes -1. tk is dereferenced here
           // without a null check.
-          if ( value && EnableHSI && ri != null ) // initilaize algoritm
+          if ( value && EnableHSI && cte != null ) // initilaize algoritm
           {
-            tk.HSI.Reset(CTE.CurrentVersion);
+            summaryData.HSI.Reset(CTE.CurrentVersion);
           }
           else
           {
-            tk.HSI.Reset(-1);       // invalidate
+            summaryData.HSI.Reset(-1);       // invalidate
           }
 
-          tm = value;
+          m_flag10 = value;
           // tl is cleared on every change of this setting.
-          tl = false;
+          m_flag9 = false;
         }
       }
     }
@@ -585,10 +585,10 @@ namespace GalraRix
     /// </summary>
     public bool EnableHSI
     {
-      get { return tn; }
+      get { return m_flag11; }
       set
       {
-        if (value == tn)
+        if (value == m_flag11)
           return;
 
         // Enabling HSI needs a valid "HSI" license extension and throws otherwise. Disabling HSI
@@ -596,10 +596,10 @@ namespace GalraRix
         if( value && !License.ValidateExtension("HSI") )
           throw new BadLicenseException("EnableHSI");
 
-        tn = value;
+        m_flag11 = value;
         // Any change resets the algorithm state as a new session.
-        if (ri != null)
-          ri.ResetAll(qu, HSIStateFlags.NewSession, HSICorePillFilterId);
+        if (cte != null)
+          cte.ResetAll(qu, HSIStateFlags.NewSession, HSICorePillFilterId);
       }
     }
 
@@ -608,8 +608,8 @@ namespace GalraRix
     /// </summary>
     public event EventHandler<SemSummaryDataEventArgs> SummaryDataUpdated
     {
-      add { ux += value; }
-      remove { ux -= value; }
+      add { SummaryDataRecorded += value; }
+      remove { SummaryDataRecorded -= value; }
     }
 
     /// <summary>
@@ -626,8 +626,8 @@ namespace GalraRix
     /// </summary>
     public event EventHandler<AccelerometerSemMessageEventArgs> AccelerometerDataReceived
     {
-      add { uz += value; }
-      remove { uz -= value; }
+      add { AccelerometerSampleRecorded += value; }
+      remove { AccelerometerSampleRecorded -= value; }
     }
 
     /// <summary>
@@ -653,8 +653,8 @@ namespace GalraRix
     /// </summary>
     public event EventHandler<ImpedanceRespirationEventArgs> ImpedanceRespirationDataReceived
     {
-      add { vc += value; }
-      remove { vc -= value; }
+      add { ImpedanceRespirationWaveformSampleRecorded += value; }
+      remove { ImpedanceRespirationWaveformSampleRecorded -= value; }
     }
 
     /// <summary>
@@ -662,8 +662,8 @@ namespace GalraRix
     /// </summary>
     public event EventHandler<BeltSensorEventArgs> BeltSensorDataReceived
     {
-      add { vd += value; }
-      remove { vd -= value; }
+      add { BeltSensorSampleRecorded += value; }
+      remove { BeltSensorSampleRecorded -= value; }
     }
 
     /// <summary>
@@ -671,8 +671,8 @@ namespace GalraRix
     /// </summary>
     public event EventHandler<SkinTemperatureEventArgs> SkinTemperatureDataReceived
     {
-      add { ve += value; }
-      remove { ve -= value; }
+      add { SkinTemperatureRecorded += value; }
+      remove { SkinTemperatureRecorded -= value; }
     }
   }
 }

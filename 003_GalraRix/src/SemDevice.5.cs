@@ -12,14 +12,14 @@ namespace GalraRix
         /// </summary>
         public event EventHandler<RRIntervalEventArgs> RRIntervalDataReceived
         {
-            add { AddEventHandler(ref vf, value); }
-            remove { RemoveEventHandler(ref vf, value); }
+            add { AddEventHandler(ref RRIntervalRecorded, value); }
+            remove { RemoveEventHandler(ref RRIntervalRecorded, value); }
         }
 
         public event EventHandler<HeartRateEventArgs> HeartRateDataReceived
         {
-            add { AddEventHandler(ref vg, value); }
-            remove { RemoveEventHandler(ref vg, value); }
+            add { AddEventHandler(ref HeartRateRecorded, value); }
+            remove { RemoveEventHandler(ref HeartRateRecorded, value); }
         }
 
         public event EventHandler<HSIStateArgs> HSIStateChanged
@@ -30,14 +30,14 @@ namespace GalraRix
 
         public event EventHandler<CTEResetTemperatureEventArgs> CTEResetTemperature
         {
-            add { AddEventHandler(ref vi, value); }
-            remove { RemoveEventHandler(ref vi, value); }
+            add { AddEventHandler(ref CTEResetTemperatureThresholdChanged, value); }
+            remove { RemoveEventHandler(ref CTEResetTemperatureThresholdChanged, value); }
         }
 
         public event EventHandler<HSIEventArgs> HSIDataReceived
         {
-            add { AddEventHandler(ref vj, value); }
-            remove { RemoveEventHandler(ref vj, value); }
+            add { AddEventHandler(ref HSIUpdated, value); }
+            remove { RemoveEventHandler(ref HSIUpdated, value); }
         }
 
         /// <summary>
@@ -46,86 +46,86 @@ namespace GalraRix
         /// </summary>
         public event EventHandler<RespirationRateEventArgs> EDRRespirationRateDataReceived
         {
-            add { AddEventHandler(ref vk, value); }
-            remove { RemoveEventHandler(ref vk, value); }
+            add { AddEventHandler(ref EDRRespirationRateRecorded, value); }
+            remove { RemoveEventHandler(ref EDRRespirationRateRecorded, value); }
         }
 
         public event EventHandler<RespirationRateEventArgs> BeltRespirationRateDataReceived
         {
-            add { AddEventHandler(ref vl, value); }
-            remove { RemoveEventHandler(ref vl, value); }
+            add { AddEventHandler(ref BeltSensorRespirationRateRecorded, value); }
+            remove { RemoveEventHandler(ref BeltSensorRespirationRateRecorded, value); }
         }
 
         public event EventHandler<RespirationRateEventArgs> ImpedanceRespirationRateDataReceived
         {
-            add { AddEventHandler(ref vm, value); }
-            remove { RemoveEventHandler(ref vm, value); }
+            add { AddEventHandler(ref ImpedanceRespirationRateRecorded, value); }
+            remove { RemoveEventHandler(ref ImpedanceRespirationRateRecorded, value); }
         }
 
         public event EventHandler<QualityConfidenceEventArgs> PhysiologcalWelfareIndexConfidenceDataReceived
         {
-            add { AddEventHandler(ref vn, value); }
-            remove { RemoveEventHandler(ref vn, value); }
+            add { AddEventHandler(ref PwiConfidenceRecorded, value); }
+            remove { RemoveEventHandler(ref PwiConfidenceRecorded, value); }
         }
 
         public event EventHandler<QualityConfidenceEventArgs> ImpedanceRespirationSignalQualityDataReceived
         {
-            add { AddEventHandler(ref vo, value); }
-            remove { RemoveEventHandler(ref vo, value); }
+            add { AddEventHandler(ref ImpedanceSignalQualityRecorded, value); }
+            remove { RemoveEventHandler(ref ImpedanceSignalQualityRecorded, value); }
         }
 
         public event EventHandler<QualityConfidenceEventArgs> ECGSignalQualityDataReceived
         {
-            add { AddEventHandler(ref vp, value); }
-            remove { RemoveEventHandler(ref vp, value); }
+            add { AddEventHandler(ref ECGSignalQualityRecorded, value); }
+            remove { RemoveEventHandler(ref ECGSignalQualityRecorded, value); }
         }
 
         public event EventHandler<QualityConfidenceEventArgs> HeartRateConfidenceDataReceived
         {
-            add { AddEventHandler(ref vq, value); }
-            remove { RemoveEventHandler(ref vq, value); }
+            add { AddEventHandler(ref ECGConfidenceRecorded, value); }
+            remove { RemoveEventHandler(ref ECGConfidenceRecorded, value); }
         }
 
         public event EventHandler<QualityConfidenceEventArgs> BeltRespirationSignalQualityDataReceived
         {
-            add { AddEventHandler(ref vr, value); }
-            remove { RemoveEventHandler(ref vr, value); }
+            add { AddEventHandler(ref BeltSensorSignalQualityRecorded, value); }
+            remove { RemoveEventHandler(ref BeltSensorSignalQualityRecorded, value); }
         }
 
         public event EventHandler<QualityConfidenceEventArgs> EDRSignalQualityDataReceived
         {
-            add { AddEventHandler(ref vs, value); }
-            remove { RemoveEventHandler(ref vs, value); }
+            add { AddEventHandler(ref EDRSignalQualityRecorded, value); }
+            remove { RemoveEventHandler(ref EDRSignalQualityRecorded, value); }
         }
 
         public event EventHandler<QualityConfidenceEventArgs> BreathingRateConfidenceDataReceived
         {
-            add { AddEventHandler(ref vt, value); }
-            remove { RemoveEventHandler(ref vt, value); }
+            add { AddEventHandler(ref RespirationConfidenceRecorded, value); }
+            remove { RemoveEventHandler(ref RespirationConfidenceRecorded, value); }
         }
 
         public event EventHandler<BatteryVoltageEventArgs> BatteryVoltageDataReceived
         {
-            add { AddEventHandler(ref vu, value); }
-            remove { RemoveEventHandler(ref vu, value); }
+            add { AddEventHandler(ref InternalBatteryVoltageRecorded, value); }
+            remove { RemoveEventHandler(ref InternalBatteryVoltageRecorded, value); }
         }
 
         public event EventHandler<BatteryVoltageEventArgs> ExternalBatteryVoltageDataReceived
         {
-            add { AddEventHandler(ref vv, value); }
-            remove { RemoveEventHandler(ref vv, value); }
+            add { AddEventHandler(ref ExternalBatteryVoltageRecorded, value); }
+            remove { RemoveEventHandler(ref ExternalBatteryVoltageRecorded, value); }
         }
 
         public event EventHandler<ExternalBatteryDetectStatusEventArgs> ExternalBatteryDetectStatusDataReceived
         {
-            add { AddEventHandler(ref vw, value); }
-            remove { RemoveEventHandler(ref vw, value); }
+            add { AddEventHandler(ref ExternalBatteryDetectStatusRecorded, value); }
+            remove { RemoveEventHandler(ref ExternalBatteryDetectStatusRecorded, value); }
         }
 
         public event EventHandler<ThresholdDisclousreEventArgs> ThresholdDisclosureDataReceived
         {
-            add { AddEventHandler(ref vx, value); }
-            remove { RemoveEventHandler(ref vx, value); }
+            add { AddEventHandler(ref ThreshContentsDisclosureRecorded, value); }
+            remove { RemoveEventHandler(ref ThreshContentsDisclosureRecorded, value); }
         }
 
         public event EventHandler<IndicationEventArgs> IndicationDataReceived
@@ -136,14 +136,14 @@ namespace GalraRix
 
         public event EventHandler<CorePatchTemperatureEventArgs> CoreTemperatureDataReceived
         {
-            add { AddEventHandler(ref vz, value); }
-            remove { RemoveEventHandler(ref vz, value); }
+            add { AddEventHandler(ref PillCorePatchTemperatureRecorded, value); }
+            remove { RemoveEventHandler(ref PillCorePatchTemperatureRecorded, value); }
         }
 
         public event EventHandler<BodyCapCorePillDataEventArgs> BodyCapCoreTemperatureDataReceived
         {
-            add { AddEventHandler(ref wa, value); }
-            remove { RemoveEventHandler(ref wa, value); }
+            add { AddEventHandler(ref BodyCapCorePillDataRecorded, value); }
+            remove { RemoveEventHandler(ref BodyCapCorePillDataRecorded, value); }
         }
 
         public event EventHandler<ConfigurationResponseEventArgs> ConfigurationResponseDataReceived

@@ -63,14 +63,14 @@ namespace GalraRix
         /// <summary>
         /// Query current protocol mode state
         /// </summary>
-        public bool IsRadioProtocolEnabled => xh;
+        public bool IsRadioProtocolEnabled => m_flag14;
 
         /// <summary>
         /// Internal basis to indicate device has entered radio protocol mode.
         /// </summary>
         private void SetEnabledRadioProtocol(bool enabled)
         {
-            xh = enabled;
+            m_flag14 = enabled;
         }
 
         /// <summary>
@@ -89,11 +89,11 @@ namespace GalraRix
                 // Unless forced, enabling is refused when xg is false, the link is wired or
                 // static, the device is disconnected, or it is not in command mode. Nothing
                 // changes in that case.
-                if (!xg || IsConnectionWired || IsConnectionStatic || !IsConnected || DeviceState != SemDeviceOperationState.CommandMode) { return false; }
+                if (!m_flag13 || IsConnectionWired || IsConnectionStatic || !IsConnected || DeviceState != SemDeviceOperationState.CommandMode) { return false; }
             }
 
             // Prepare to parse new responses
-            xi.Reset();
+            radioProtocolParser.Reset();
 
             // The parser is reset before the mode switch so responses to the new mode are not read
             // against leftover state.
@@ -112,7 +112,7 @@ namespace GalraRix
         public void DisableRadioProtocolMode()
         {
             // Prepare to parse new responses
-            xi.Reset();
+            radioProtocolParser.Reset();
 
             // Sent even when the mode is already off. There is no early-return guard here.
             SetOperatingMode(SemOperatingModeType.DisableRadioProtocolMode);

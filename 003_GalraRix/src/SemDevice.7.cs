@@ -23,8 +23,8 @@ namespace GalraRix
             // data last arrived is measured from this call.
             if (IsRadioProtocolEnabled)
             {
-                xi.Parse(data, offset, count, abe);
-                qt = Environment.TickCount;
+                radioProtocolParser.Parse(data, offset, count, OnSemRadioProtocolEvent);
+                m_sockAckRetry = Environment.TickCount;
             }
             else
             {
@@ -36,7 +36,7 @@ namespace GalraRix
 
                 // The compression setting is read once under the sk lock and used for the whole
                 // buffer. A change made during parsing takes effect on the next call.
-                lock (sk)
+                lock (file_lock)
                 {
                     useCompression = LogOutput?.UseCompression ?? false;
                 }
@@ -47,20 +47,20 @@ namespace GalraRix
                 // from qx go at the front of qw and the new data follows, so parsing restarts at
                 // offset 0. For example, 2 saved bytes plus 10 new ones give count = 12. qw must
                 // have room for qv + count bytes.
-                if (qv > 0)
+                if (m_measurementSetSize > 0)
                 {
-                    int carryOver = (count + qv);
+                    int carryOver = (count + m_measurementSetSize);
 
-                    dst_buffer = qw;
-                    Buffer.BlockCopy(qx, 0, dst_buffer, 0, qv);
-                    Buffer.BlockCopy(data, offset, dst_buffer, qv, count);
+                    dst_buffer = m_bufferRetryPayload;
+                    Buffer.BlockCopy(qx, 0, dst_buffer, 0, m_measurementSetSize);
+                    Buffer.BlockCopy(data, offset, dst_buffer, m_measurementSetSize, count);
                     offset = 0;
                     count = carryOver;
                 }
 
                 // The held-back bytes are now part of dst_buffer, so the counter is cleared. Only
                 // the incomplete-message break below sets it again.
-                qv = 0;
+                m_measurementSetSize = 0;
                 invalidStart = -1;
                 passThroughStart = offset;
 
@@ -74,17 +74,17 @@ namespace GalraRix
 
                 // When sm is set, the input is copied before parsing so that the comparison after
                 // the loop can tell whether dst_buffer changed while this call was running.
-                if (sm)
+                if (MeasurementInProgress)
                 {
-                    xj.Clear(count);
-                    xj.AddRange(dst_buffer, offset, count);
+                    m_parseBuffer.Clear(count);
+                    m_parseBuffer.AddRange(dst_buffer, offset, count);
                 }
 
                 // Bootloader detection only runs on a wired connection, and only until xl is set.
                 // Only short chunks (40 bytes or fewer) are read as ASCII text. Text is collected
                 // until at least 25 characters are present, then checked once and discarded. A
                 // signature split across that 25-character boundary is not matched.
-                if (!xl && IsConnectionWired)
+                if (!m_flag15 && IsConnectionWired)
                 {
                     if (count <= 40)
                     {
@@ -117,9 +117,9 @@ namespace GalraRix
                             {
                                 if (str.Contains((ad.amv(-1462840766))))
                                 {
-                                    xl = true;
-                                    uk = (byte) deviceHardwareType.Value;
-                                    yh(SemDeviceConnectionState.Bootloader);
+                                    m_flag15 = true;
+                                    m_optionalByte1 = (byte) deviceHardwareType.Value;
+                                    onDeviceConnectionStateChanged(SemDeviceConnectionState.Bootloader);
                                 }
                             }
                             _sbBLValidator.Clear();
@@ -150,12 +150,12 @@ namespace GalraRix
                     {
                         if (passThroughStart < index)
                         {
-                            yj(dst_buffer, passThroughStart, index - passThroughStart);
+                            LogSensorData(dst_buffer, passThroughStart, index - passThroughStart);
                             passThroughStart = index;
                         }
 
-                        qv = end - index;
-                        Buffer.BlockCopy(dst_buffer, index, qx, 0, qv);
+                        m_measurementSetSize = end - index;
+                        Buffer.BlockCopy(dst_buffer, index, qx, 0, m_measurementSetSize);
                         break;
                     }
 
@@ -186,20 +186,20 @@ namespace GalraRix
                             // then the same as in the stream.
                             if (passThroughStart < index)
                             {
-                                yj(dst_buffer, passThroughStart, index - passThroughStart);
+                                LogSensorData(dst_buffer, passThroughStart, index - passThroughStart);
                                 passThroughStart = index;
                             }
 
                             if (IsConnectionStatic)
                             {
-                                zt(BodyCapDataMerger.DecodeMetaData(metamessage), SessionInformation.CurrentTime);
+                                ProcessBodyCapData(BodyCapDataMerger.DecodeMetaData(metamessage), SessionInformation.CurrentTime);
                             }
                         }
                         else if (metamessage.IndexOf(ad.amv(-1462840705)) == 0)
                         {
                             if (passThroughStart < index)
                             {
-                                yj(dst_buffer, passThroughStart, index - passThroughStart);
+                                LogSensorData(dst_buffer, passThroughStart, index - passThroughStart);
                                 passThroughStart = index;
                             }
 
@@ -208,7 +208,7 @@ namespace GalraRix
                             if (IsConnectionStatic)
                             {
                                 ya();
-                                ri?.ResetAll(qu, HSIStateFlags.NewSession, HSICorePillFilterId);
+                                cte?.ResetAll(qu, HSIStateFlags.NewSession, HSICorePillFilterId);
                             }
 
                             // A malformed time in the meta message is ignored, and parsing goes on
@@ -217,9 +217,9 @@ namespace GalraRix
                             {
                                 DateTime utc;
 
-                                utc = yu(metamessage, 3);
+                                utc = ParseDateStamp(metamessage, 3);
                                 SessionInformation.Reset(utc);
-                                ri?.ResetAll(qu, HSIStateFlags.NewSession, HSICorePillFilterId);
+                                cte?.ResetAll(qu, HSIStateFlags.NewSession, HSICorePillFilterId);
                                 LogStateDataOut(ad.amv(-1462840715) + utc.ToString(ad.amv(-1462838745)), true);
                                 DebugOutputFilter.Log(DebugOutputFilter.SemDeviceGeneral,
                                     (ad.amv(-1462840812)) + utc.ToString(ad.amv(-1462838745)));
@@ -234,16 +234,16 @@ namespace GalraRix
                         {
                             if (passThroughStart < index)
                             {
-                                yj(dst_buffer, passThroughStart, index - passThroughStart);
+                                LogSensorData(dst_buffer, passThroughStart, index - passThroughStart);
                                 passThroughStart = index;
                             }
 
                             try
                             {
-                                DateTime utc = yu(metamessage, 3);
+                                DateTime utc = ParseDateStamp(metamessage, 3);
                                 DebugOutputFilter.Log(DebugOutputFilter.SemDeviceGeneral,
                                     (ad.amv(-1462840376)) + utc.ToString(ad.amv(-1462838745)));
-                                yz(utc,
+                                OnEventMarker(utc,
                                     metamessage.IndexOf(ad.amv(-1462840772)) == 0
                                         ? SemEventMarkerEventArgs.Type.Slot1
                                         : SemEventMarkerEventArgs.Type.DateTime);
@@ -256,7 +256,7 @@ namespace GalraRix
                         {
                             if (passThroughStart < index)
                             {
-                                yj(dst_buffer, passThroughStart, index - passThroughStart);
+                                LogSensorData(dst_buffer, passThroughStart, index - passThroughStart);
                                 passThroughStart = index;
                             }
 
@@ -306,38 +306,38 @@ namespace GalraRix
                         // used, this stops later flushes in this call.
                         if (flushSavedData)
                         {
-                            lock (sk)
+                            lock (file_lock)
                             {
                                 if (LogOutput != null)
                                 {
-                                    if (si.Count > 0)
+                                    if (radio_receive_queue.Count > 0)
                                     {
-                                        while (si.Count > 0)
+                                        while (radio_receive_queue.Count > 0)
                                         {
-                                            MemoryBuffer memoryBuffer = si.Dequeue();
+                                            MemoryBuffer memoryBuffer = radio_receive_queue.Dequeue();
 
                                             if (memoryBuffer.Count > 3 && 
                                                 memoryBuffer[0] == (byte)'D' && 
                                                 memoryBuffer[1] == (byte)'T' && 
                                                 memoryBuffer[2] == (byte)':')
                                             {
-                                                ra = true;
+                                                m_inMeasurement = true;
                                             }
 
-                                            yj(memoryBuffer.GetBuffer(), 0, memoryBuffer.Count);
-                                            sh.Release(memoryBuffer);
+                                            LogSensorData(memoryBuffer.GetBuffer(), 0, memoryBuffer.Count);
+                                            memoryPool.Release(memoryBuffer);
                                         }
                                     }
 
                                     if (passThroughStart < index)
                                     {
-                                        yj(dst_buffer, passThroughStart, index - passThroughStart);
+                                        LogSensorData(dst_buffer, passThroughStart, index - passThroughStart);
                                         passThroughStart = index;
                                     }
 
                                     if (!LogOutput.UseHighResolutionSessionTiming)
                                     {
-                                        flushSavedData = !ra;
+                                        flushSavedData = !m_inMeasurement;
                                     }
                                 }
                             }
@@ -347,23 +347,23 @@ namespace GalraRix
                         // Messages come from the xk pool. Any message kept in a field sets
                         // releaseMessage to false. Whoever later takes it out of that field must
                         // return it with FlagFreeItem, or the pool is never refilled.
-                        SemMessage message = xk.GetFreeItem();
+                        SemMessage message = m_messagePool.GetFreeItem();
                         message.InitMessage(dst_buffer, index, SessionInformation.CurrentTime);
 
                         bool releaseMessage = true;
                         // Every valid message is announced before the type-specific handling. The
                         // handling may release the message back to the pool.
                         zd(message);
-                        qt = Environment.TickCount;
+                        m_sockAckRetry = Environment.TickCount;
                         switch (message.Message)
                         {
                             case SemMessageType.PrimaryECG:
                                 // Signal reception of data.
-                                xu(true);
+                                SetFullDisclosureTelemetry(true);
 
-                                if (tk != null)
+                                if (summaryData != null)
                                 {
-                                    tk.DisclosureMode = SemDataDisclosureMode.Full;
+                                    summaryData.DisclosureMode = SemDataDisclosureMode.Full;
                                 }
 
                                 // With compression on, the bytes before this message are forwarded
@@ -373,7 +373,7 @@ namespace GalraRix
                                 {
                                     if (passThroughStart < index)
                                     {
-                                        yj(dst_buffer, passThroughStart, index - passThroughStart);
+                                        LogSensorData(dst_buffer, passThroughStart, index - passThroughStart);
                                         passThroughStart = index;
                                     }
 
@@ -387,34 +387,34 @@ namespace GalraRix
                                 // The primary ECG message is held and only released when a
                                 // secondary message pairs with it in zg. A secondary message with
                                 // no held primary is passed on alone without pairing.
-                                this.to = message;
+                                this.m_message1 = message;
                                 releaseMessage = false;
                                 break;
                             case SemMessageType.SecondaryECG:
                                 // Signal reception of data.
-                                xu(true);
+                                SetFullDisclosureTelemetry(true);
 
-                                if (tk != null)
+                                if (summaryData != null)
                                 {
-                                    tk.DisclosureMode = SemDataDisclosureMode.Full;
+                                    summaryData.DisclosureMode = SemDataDisclosureMode.Full;
                                 }
 
                                 if (useCompression)
                                 {
                                     if (passThroughStart < index)
                                     {
-                                        yj(dst_buffer, passThroughStart, index - passThroughStart);
+                                        LogSensorData(dst_buffer, passThroughStart, index - passThroughStart);
                                         passThroughStart = index;
                                     }
 
                                     passThroughStart += 3;
                                 }
 
-                                if (this.to != null)
+                                if (this.m_message1 != null)
                                 {
-                                    zg(this.to, message);
-                                    xk.FlagFreeItem(this.to);
-                                    this.to = null;
+                                    zg(this.m_message1, message);
+                                    m_messagePool.FlagFreeItem(this.m_message1);
+                                    this.m_message1 = null;
                                 }
                                 break;
                             case SemMessageType.AccelerometerVerticalAxis:
@@ -422,13 +422,13 @@ namespace GalraRix
                                 {
                                     if (passThroughStart < index)
                                     {
-                                        yj(dst_buffer, passThroughStart, index - passThroughStart);
+                                        LogSensorData(dst_buffer, passThroughStart, index - passThroughStart);
                                         passThroughStart = index;
                                     }
                                     passThroughStart += 3;
                                 }
 
-                                this.tp = message;
+                                this.m_message2 = message;
                                 releaseMessage = false;
 
                                 // Each vertical accelerometer message adds 39.0625, ten times the
@@ -436,28 +436,28 @@ namespace GalraRix
                                 // until the next synchronisation counter.
                                 SessionInformation.TimerACC += 39.0625;
 
-                                xu(true);
+                                SetFullDisclosureTelemetry(true);
 
-                                if (tk != null)
+                                if (summaryData != null)
                                 {
-                                    tk.DisclosureMode = SemDataDisclosureMode.Full;
+                                    summaryData.DisclosureMode = SemDataDisclosureMode.Full;
                                 }
 
-                                up++;
+                                m_value7++;
                                 break;
                             case SemMessageType.AccelerometerLateralAxis:
                                 if (useCompression)
                                 {
                                     if (passThroughStart < index)
                                     {
-                                        yj(dst_buffer, passThroughStart, index - passThroughStart);
+                                        LogSensorData(dst_buffer, passThroughStart, index - passThroughStart);
                                         passThroughStart = index;
                                     }
 
                                     passThroughStart += 3;
                                 }
 
-                                this.tq = message;
+                                this.m_message3 = message;
                                 releaseMessage = false;
                                 break;
                             case SemMessageType.AccelerometerLongitudinalAxis:
@@ -465,7 +465,7 @@ namespace GalraRix
                                 {
                                     if (passThroughStart < index)
                                     {
-                                        yj(dst_buffer, passThroughStart, index - passThroughStart);
+                                        LogSensorData(dst_buffer, passThroughStart, index - passThroughStart);
                                         passThroughStart = index;
                                     }
 
@@ -476,12 +476,12 @@ namespace GalraRix
                                 // vertical and the lateral messages are held. Otherwise the
                                 // longitudinal message is released without an event, and the held
                                 // ones stay until replaced.
-                                if (tp != null && tq != null)
+                                if (m_message2 != null && m_message3 != null)
                                 {
-                                    zi(tp, tq, message);
-                                    xk.FlagFreeItem(this.tp);
-                                    xk.FlagFreeItem(this.tq);
-                                    this.tp = (this.tq = null);
+                                    HandleImpedanceRespirationSensorSample5Message(m_message2, m_message3, message);
+                                    m_messagePool.FlagFreeItem(this.m_message2);
+                                    m_messagePool.FlagFreeItem(this.m_message3);
+                                    this.m_message2 = (this.m_message3 = null);
                                 }
 
                                 break;
@@ -490,31 +490,31 @@ namespace GalraRix
                                 {
                                     if (passThroughStart < index)
                                     {
-                                        yj(dst_buffer, passThroughStart, index - passThroughStart);
+                                        LogSensorData(dst_buffer, passThroughStart, index - passThroughStart);
                                         passThroughStart = index;
                                     }
 
                                     passThroughStart += 3;
                                 }
 
-                                zl(message);
+                                HandleBeltSensorSampleMessage(message);
                                 break;
                             case SemMessageType.ImpedanceRespiration:
-                                zk(message);
+                                HandleImpedanceRespirationWaveformSample12Message(message);
                                 break;
                             case SemMessageType.SkinTemperature:
-                                zm(message);
+                                HandleSkinTemperatureMessage(message);
                                 break;
                             case SemMessageType.RRInterval:
-                                zn(message);
+                                HandleDataOutligerMessage(message);
                                 break;
                             case SemMessageType.HeartRate:
-                                zr(message);
+                                HandleHeartRateMessage(message);
                                 break;
                             case SemMessageType.EDRRespirationRate:
                             case SemMessageType.ImpedanceRespirationRate:
                             case SemMessageType.BeltRespirationRate:
-                                zw(message);
+                                HandleRespirationRateMessage(message);
                                 break;
                             case SemMessageType.ECGSignalQuality:
                             case SemMessageType.HeartRateConfidence:
@@ -523,38 +523,38 @@ namespace GalraRix
                             case SemMessageType.BreathingRateConfidence:
                             case SemMessageType.PhysiologicalWelfareIndexConfidence:
                             case SemMessageType.ImpedanceRespirationSignalQuality:
-                                zx(message);
+                                HandleSignalQualityConfidenceMessage(message);
                                 break;
                             case SemMessageType.BatteryVoltage:
-                                zy(message);
+                                HandleBatteryVoltageMessage(message);
                                 break;
                             case SemMessageType.Fault:
-                                zo(message);
+                                HandleFaultMessage(message);
                                 break;
                             case SemMessageType.Indication:
                             case SemMessageType.IndicationClear:
-                                aah(message);
+                                ProcessIndicationMessages(message);
                                 break;
                             // A new core pill serial number starts a new pairing. Any held
                             // core-temperature or dermal-patch first halves belong to the old
                             // serial, so they are released.
                             case SemMessageType.CorePillSerialNumber:
-                                if (tt != null)
+                                if (m_message6 != null)
                                 {
-                                    xk.FlagFreeItem(this.tt);
+                                    m_messagePool.FlagFreeItem(this.m_message6);
                                 }
 
-                                this.tt = message;
-                                if (this.tu != null)
+                                this.m_message6 = message;
+                                if (this.m_message7 != null)
                                 {
-                                    xk.FlagFreeItem(this.tu);
-                                    this.tu = null;
+                                    m_messagePool.FlagFreeItem(this.m_message7);
+                                    this.m_message7 = null;
                                 }
 
-                                if (this.tz != null)
+                                if (this.m_message12 != null)
                                 {
-                                    xk.FlagFreeItem(this.tz);
-                                    this.tz = null;
+                                    m_messagePool.FlagFreeItem(this.m_message12);
+                                    this.m_message12 = null;
                                 }
 
                                 releaseMessage = false;
@@ -567,403 +567,403 @@ namespace GalraRix
                                 // first half is dropped.
                                 if (message.Data >= 2048)
                                 {
-                                    if (this.tu != null)
+                                    if (this.m_message7 != null)
                                     {
-                                        xk.FlagFreeItem(this.tu);
+                                        m_messagePool.FlagFreeItem(this.m_message7);
                                     }
 
-                                    this.tu = message;
+                                    this.m_message7 = message;
                                     releaseMessage = false;
                                 }
-                                else if (tu != null && tt != null)
+                                else if (m_message7 != null && m_message6 != null)
                                 {
-                                    zu(this.tt, this.tu, message);
-                                    xk.FlagFreeItem(this.tt);
-                                    xk.FlagFreeItem(this.tu);
-                                    this.tt = (this.tu = null);
+                                    HandleCorePillTemperatureMessage(this.m_message6, this.m_message7, message);
+                                    m_messagePool.FlagFreeItem(this.m_message6);
+                                    m_messagePool.FlagFreeItem(this.m_message7);
+                                    this.m_message6 = (this.m_message7 = null);
                                 }
 
                                 break;
                             case SemMessageType.SensorIdLSB:
-                                if (this.tv != null)
+                                if (this.m_message8 != null)
                                 {
-                                    xk.FlagFreeItem(this.tv);
+                                    m_messagePool.FlagFreeItem(this.m_message8);
                                 }
 
-                                this.tv = message;
+                                this.m_message8 = message;
                                 releaseMessage = false;
                                 break;
                             case SemMessageType.SensorIdMSB:
                                 // The sensor id is only raised when the LSB half is held. The held
                                 // sensor type information is passed along with it, then both are
                                 // released.
-                                if (this.tv != null)
+                                if (this.m_message8 != null)
                                 {
-                                    aaj(message, this.tv, this.ub);
-                                    xk.FlagFreeItem(this.tv);
-                                    this.tv = null;
+                                    ProcessSensorIdentificationMessage(message, this.m_message8, this.m_message14);
+                                    m_messagePool.FlagFreeItem(this.m_message8);
+                                    this.m_message8 = null;
                                 }
 
-                                if (this.ub != null)
+                                if (this.m_message14 != null)
                                 {
-                                    xk.FlagFreeItem(this.ub);
-                                    this.ub = null;
+                                    m_messagePool.FlagFreeItem(this.m_message14);
+                                    this.m_message14 = null;
                                 }
 
                                 break;
                             case SemMessageType.ReportConfiguration:
-                                aap(message);
+                                ProcessConfigurationResponse(message);
                                 break;
                             case SemMessageType.ExtendedMessage:
                                 switch (message.SubMessage)
                                 {
                                     case SemMessageSubType.OperationModeComplete:
-                                        aar(message);
+                                        ProcessOperationModeResponse(message);
                                         break;
                                     case SemMessageSubType.SensorTypeInformation:
-                                        if (this.ub != null)
+                                        if (this.m_message14 != null)
                                         {
-                                            xk.FlagFreeItem(this.ub);
+                                            m_messagePool.FlagFreeItem(this.m_message14);
                                         }
 
-                                        this.ub = message;
+                                        this.m_message14 = message;
                                         // The SensorTypeInformation word is split into three
                                         // fields. Bits 6 to 11 go to uk, bits 1 to 5 go to ul, and
                                         // um is true when bit 0 is clear. For example, Data =
                                         // 0x0083 gives uk = 2, ul = 1 and um = false.
-                                        this.uk = (byte) ((message.Data >> 6) & 0x3F);
-                                        this.ul = (byte) ((message.Data & 0x003E) >> 1);
-                                        this.um = (message.Data & 0x0001) == 0;
+                                        this.m_optionalByte1 = (byte) ((message.Data >> 6) & 0x3F);
+                                        this.m_optionalByte2 = (byte) ((message.Data & 0x003E) >> 1);
+                                        this.m_summaryFlag = (message.Data & 0x0001) == 0;
                                         releaseMessage = false;
                                         break;
                                     case SemMessageSubType.SpO2Value:
-                                        aas(message);
+                                        ProcessSpO2Message(message);
                                         break;
                                     case SemMessageSubType.NoninDerivedHR:
-                                        aat(message);
+                                        ProcessNoninHeartRateMessage(message);
                                         break;
                                     case SemMessageSubType.BTOverflowTimeLSB:
                                         releaseMessage = false;
-                                        if (this.tw != null)
+                                        if (this.m_message9 != null)
                                         {
-                                            xk.FlagFreeItem(this.tw);
+                                            m_messagePool.FlagFreeItem(this.m_message9);
                                         }
 
-                                        this.tw = message;
+                                        this.m_message9 = message;
                                         break;
                                     case SemMessageSubType.BTOverflowTimeMSB:
                                         // A lone MSB without a held LSB is released and dropped.
-                                        if (this.tw == null)
+                                        if (this.m_message9 == null)
                                         {
                                             break;
                                         }
 
-                                        aau(this.tw, message);
-                                        xk.FlagFreeItem(this.tw);
-                                        this.tw = null;
+                                        ProcessSerialOverflowMessage(this.m_message9, message);
+                                        m_messagePool.FlagFreeItem(this.m_message9);
+                                        this.m_message9 = null;
                                         break;
                                     case SemMessageSubType.SynchronisationTimeCounter:
                                         // If no vertical accelerometer messages arrived since the
                                         // last synchronisation counter, reception is signalled as
                                         // lost and the summary is marked Partial. The counter is
                                         // then reset for the next interval.
-                                        if (this.up == 0)
+                                        if (this.m_value7 == 0)
                                         {
-                                            xu(false);
-                                            if (tk != null)
+                                            SetFullDisclosureTelemetry(false);
+                                            if (summaryData != null)
                                             {
-                                                tk.DisclosureMode = SemDataDisclosureMode.Partial;
+                                                summaryData.DisclosureMode = SemDataDisclosureMode.Partial;
                                             }
                                         }
 
-                                        this.up = 0;
-                                        aav(message);
+                                        this.m_value7 = 0;
+                                        ProcessSyncrhonisationTimerMessage(message);
                                         break;
                                     case SemMessageSubType.PredictedCoreTemperature:
                                         if (message.Data >= 2048)
                                         {
-                                            if (this.ty != null)
+                                            if (this.m_message11 != null)
                                             {
-                                                xk.FlagFreeItem(this.ty);
+                                                m_messagePool.FlagFreeItem(this.m_message11);
                                             }
 
-                                            this.ty = message;
+                                            this.m_message11 = message;
                                             releaseMessage = false;
                                             break;
                                         }
 
-                                        if (this.ty == null)
+                                        if (this.m_message11 == null)
                                         {
                                             break;
                                         }
 
-                                        aaw(this.ty, message);
-                                        xk.FlagFreeItem(this.ty);
-                                        this.ty = null;
+                                        ProcessPredictedCoreTemperatureMessage(this.m_message11, message);
+                                        m_messagePool.FlagFreeItem(this.m_message11);
+                                        this.m_message11 = null;
                                         break;
                                     case SemMessageSubType.CoreTemperatureEstimate:
                                         if (message.Data >= 2048)
                                         {
-                                            if (this.ud != null)
+                                            if (this.m_message16 != null)
                                             {
-                                                xk.FlagFreeItem(this.ud);
+                                                m_messagePool.FlagFreeItem(this.m_message16);
                                             }
 
-                                            this.ud = message;
+                                            this.m_message16 = message;
                                             releaseMessage = false;
                                             break;
                                         }
 
-                                        if (this.ud == null)
+                                        if (this.m_message16 == null)
                                         {
                                             break;
                                         }
 
-                                        aam(this.ud, message);
-                                        xk.FlagFreeItem(this.ud);
-                                        this.ud = null;
+                                        ProcessCoreTemperatureEstimateMessage(this.m_message16, message);
+                                        m_messagePool.FlagFreeItem(this.m_message16);
+                                        this.m_message16 = null;
                                         break;
                                     case SemMessageSubType.StepCount:
                                         if (message.Data >= 2048)
                                         {
-                                            if (this.uc != null)
+                                            if (this.m_message15 != null)
                                             {
-                                                xk.FlagFreeItem(this.uc);
+                                                m_messagePool.FlagFreeItem(this.m_message15);
                                             }
 
-                                            this.uc = message;
+                                            this.m_message15 = message;
                                             releaseMessage = false;
                                             break;
                                         }
 
-                                        if (this.uc == null)
+                                        if (this.m_message15 == null)
                                         {
                                             break;
                                         }
 
-                                        aal(this.uc, message);
-                                        xk.FlagFreeItem(this.uc);
-                                        this.uc = null;
+                                        ProcessStepCountMessage(this.m_message15, message);
+                                        m_messagePool.FlagFreeItem(this.m_message15);
+                                        this.m_message15 = null;
                                         break;
                                     case SemMessageSubType.PhysiologicalStrainIndex:
-                                        aan(message);
+                                        ProcessPhysiologicalStrainIndexMessage(message);
                                         break;
                                     case SemMessageSubType.EstimatedPSI:
-                                        aao(message);
+                                        ProcessEstimatedPhysiologicalStrainIndexMessage(message);
                                         break;
                                     case SemMessageSubType.ActivityCountZeroCrossing:
                                     case SemMessageSubType.ActivityCountIntegration:
                                     case SemMessageSubType.ActivityCountTimeAbove:
-                                        aak(message);
+                                        ProcessActivityCountMessage(message);
                                         break;
                                     case SemMessageSubType.SPO2Pleth:
                                         if (message.Data >= 2048)
                                         {
-                                            if (this.ug != null)
+                                            if (this.m_message19 != null)
                                             {
-                                                xk.FlagFreeItem(this.ug);
+                                                m_messagePool.FlagFreeItem(this.m_message19);
                                             }
 
-                                            this.ug = message;
+                                            this.m_message19 = message;
                                             releaseMessage = false;
                                             break;
                                         }
 
-                                        if (this.ug == null)
+                                        if (this.m_message19 == null)
                                         {
                                             break;
                                         }
 
-                                        zb(this.ug, message);
-                                        xk.FlagFreeItem(this.ug);
-                                        this.ug = null;
+                                        zb(this.m_message19, message);
+                                        m_messagePool.FlagFreeItem(this.m_message19);
+                                        this.m_message19 = null;
                                         break;
                                     case SemMessageSubType.FastAccelerometerVertical:
-                                        if (this.tr != null)
+                                        if (this.m_message4 != null)
                                         {
-                                            xk.FlagFreeItem(this.tr);
+                                            m_messagePool.FlagFreeItem(this.m_message4);
                                         }
 
-                                        this.tr = message;
+                                        this.m_message4 = message;
                                         releaseMessage = false;
                                         break;
                                     case SemMessageSubType.FastAccelerometerLateral:
-                                        if (this.ts != null)
+                                        if (this.m_message5 != null)
                                         {
-                                            xk.FlagFreeItem(this.ts);
+                                            m_messagePool.FlagFreeItem(this.m_message5);
                                         }
 
-                                        this.ts = message;
+                                        this.m_message5 = message;
                                         releaseMessage = false;
                                         break;
                                     case SemMessageSubType.FastAccelerometerLongitudinal:
-                                        if (this.tr == null || this.ts == null)
+                                        if (this.m_message4 == null || this.m_message5 == null)
                                         {
                                             break;
                                         }
 
-                                        zj(this.tr, this.ts, message);
-                                        xk.FlagFreeItem(this.tr);
-                                        xk.FlagFreeItem(this.ts);
-                                        this.tr = (this.ts = null);
+                                        HandleImpedanceRespirationSensorSample12Message(this.m_message4, this.m_message5, message);
+                                        m_messagePool.FlagFreeItem(this.m_message4);
+                                        m_messagePool.FlagFreeItem(this.m_message5);
+                                        this.m_message4 = (this.m_message5 = null);
                                         break;
                                     case SemMessageSubType.HeatFluxSensor1:
                                     case SemMessageSubType.HeatFluxSensor2:
-                                        aax(message);
+                                        ProcessHeatFluxSensor(message);
                                         break;
                                     case SemMessageSubType.ThermistorData:
-                                        aay(message);
+                                        ProcessThermistorValue(message);
                                         break;
                                     case SemMessageSubType.GalvanicSkinResistance:
-                                        aaz(message);
+                                        ProcessGalvanicSkinResistance(message);
                                         break;
                                     case SemMessageSubType.AltimeterPressureValue:
                                         if (message.Data >= 2048)
                                         {
                                             // Unlike the other pairs, any older held first half is
                                             // overwritten here without being returned to xk.
-                                            this.tx = message;
+                                            this.m_message10 = message;
                                             releaseMessage = false;
                                             break;
                                         }
 
-                                        if (this.tx == null)
+                                        if (this.m_message10 == null)
                                         {
                                             break;
                                         }
 
-                                        aba(this.tx, message);
-                                        xk.FlagFreeItem(this.tx);
-                                        this.tx = null;
+                                        ProcessAltimeterPressure(this.m_message10, message);
+                                        m_messagePool.FlagFreeItem(this.m_message10);
+                                        this.m_message10 = null;
                                         break;
                                     case SemMessageSubType.DermalPatchTemperature:
                                         if (message.Data >= 2048)
                                         {
-                                            if (this.tz != null)
+                                            if (this.m_message12 != null)
                                             {
-                                                xk.FlagFreeItem(this.tz);
+                                                m_messagePool.FlagFreeItem(this.m_message12);
                                             }
 
-                                            this.tz = message;
+                                            this.m_message12 = message;
                                             releaseMessage = false;
                                             break;
                                         }
 
-                                        if (this.tz == null || this.tt == null)
+                                        if (this.m_message12 == null || this.m_message6 == null)
                                         {
                                             break;
                                         }
 
-                                        zv(this.tt, this.tz, message);
-                                        xk.FlagFreeItem(this.tt);
-                                        xk.FlagFreeItem(this.tz);
-                                        this.tz = null;
-                                        this.tt = null;
+                                        HandleDermalPatchTemperatureMessage(this.m_message6, this.m_message12, message);
+                                        m_messagePool.FlagFreeItem(this.m_message6);
+                                        m_messagePool.FlagFreeItem(this.m_message12);
+                                        this.m_message12 = null;
+                                        this.m_message6 = null;
                                         break;
                                     case SemMessageSubType.UnknownSourceTemperature:
                                         if (message.Data >= 2048)
                                         {
-                                            this.ua = message;
+                                            this.m_message13 = message;
                                             releaseMessage = false;
                                             break;
                                         }
 
-                                        if (this.ua == null)
+                                        if (this.m_message13 == null)
                                         {
                                             break;
                                         }
 
-                                        abb(this.ua, message);
-                                        xk.FlagFreeItem(this.ua);
-                                        this.ua = null;
+                                        ProcessDiagnosticTemps(this.m_message13, message);
+                                        m_messagePool.FlagFreeItem(this.m_message13);
+                                        this.m_message13 = null;
                                         break;
                                     case SemMessageSubType.AmbientTemperatureTopThermistor:
                                     case SemMessageSubType.AmbientTemperatureIR:
                                     case SemMessageSubType.AmbientTemperatureBottomThermister:
-                                        abc(message);
+                                        ProcessAmbientTemperatureValue(message);
                                         break;
                                     // The date-time arrives in three steps. A new hour/minute
                                     // message restarts the sequence and discards any held
                                     // second/day message. The month/year message completes it only
                                     // when both earlier parts are held.
                                     case SemMessageSubType.DateTime1HourMinute:
-                                        if (this.ue != null)
+                                        if (this.m_message17 != null)
                                         {
-                                            xk.FlagFreeItem(this.ue);
+                                            m_messagePool.FlagFreeItem(this.m_message17);
                                         }
 
-                                        this.ue = message;
-                                        this.uf = null;
+                                        this.m_message17 = message;
+                                        this.m_message18 = null;
                                         releaseMessage = false;
                                         break;
                                     case SemMessageSubType.DateTime2SecondDay:
-                                        if (this.ue == null)
+                                        if (this.m_message17 == null)
                                         {
                                             break;
                                         }
 
-                                        if (this.uf != null)
+                                        if (this.m_message18 != null)
                                         {
-                                            xk.FlagFreeItem(this.uf);
+                                            m_messagePool.FlagFreeItem(this.m_message18);
                                         }
 
-                                        this.uf = message;
+                                        this.m_message18 = message;
                                         releaseMessage = false;
                                         break;
                                     case SemMessageSubType.DateTime3MonthYear:
-                                        if (this.ue == null || this.uf == null)
+                                        if (this.m_message17 == null || this.m_message18 == null)
                                         {
                                             break;
                                         }
 
-                                        zc(this.ue, this.uf, message);
-                                        xk.FlagFreeItem(this.ue);
-                                        xk.FlagFreeItem(this.uf);
-                                        this.ue = null;
-                                        this.uf = null;
+                                        zc(this.m_message17, this.m_message18, message);
+                                        m_messagePool.FlagFreeItem(this.m_message17);
+                                        m_messagePool.FlagFreeItem(this.m_message18);
+                                        this.m_message17 = null;
+                                        this.m_message18 = null;
                                         break;
                                     case SemMessageSubType.ExternalBatteryRawVoltage:
-                                        if (this.ui != null)
+                                        if (this.m_message21 != null)
                                         {
-                                            xk.FlagFreeItem(this.ui);
+                                            m_messagePool.FlagFreeItem(this.m_message21);
                                         }
 
-                                        this.ui = message;
+                                        this.m_message21 = message;
                                         releaseMessage = false;
                                         break;
                                     // A held raw voltage is reported together with the scaled one.
                                     // Without it, the scaled voltage is reported alone.
                                     case SemMessageSubType.ExternalBatteryVoltage:
-                                        if (this.ui != null)
+                                        if (this.m_message21 != null)
                                         {
-                                            zz(message, ui);
-                                            xk.FlagFreeItem(this.ui);
-                                            this.ui = null;
+                                            HandleExternalBatteryCurrentMessage(message, m_message21);
+                                            m_messagePool.FlagFreeItem(this.m_message21);
+                                            this.m_message21 = null;
                                             break;
                                         }
 
-                                        zz(message);
+                                        HandleExternalBatteryCurrentMessage(message);
                                         break;
                                     case SemMessageSubType.ExternalBatteryDetectStatus:
-                                        aaa(message);
+                                        HandleExternalBatteryDetectedStatusMessage(message);
                                         break;
                                     case SemMessageSubType.ThresholdReportingType:
-                                        if (this.uh != null)
+                                        if (this.m_message20 != null)
                                         {
-                                            xk.FlagFreeItem(this.uh);
+                                            m_messagePool.FlagFreeItem(this.m_message20);
                                         }
 
-                                        this.uh = message;
+                                        this.m_message20 = message;
                                         releaseMessage = false;
                                         break;
                                     // A threshold value is only reported when its type message is
                                     // held. Otherwise it is released with no event.
                                     case SemMessageSubType.ThresholdReportingValue:
-                                        if (this.uh != null)
+                                        if (this.m_message20 != null)
                                         {
-                                            aab(this.uh, message);
-                                            xk.FlagFreeItem(this.uh);
-                                            this.uh = null;
+                                            HandleThresholdDisclosureMessage(this.m_message20, message);
+                                            m_messagePool.FlagFreeItem(this.m_message20);
+                                            this.m_message20 = null;
                                         }
 
                                         break;
@@ -977,7 +977,7 @@ namespace GalraRix
                         index += message.Message == SemMessageType.ExtendedMessage ? 3 : 2;
                         if (releaseMessage)
                         {
-                            xk.FlagFreeItem(message);
+                            m_messagePool.FlagFreeItem(message);
                         }
                     }
                 }
@@ -986,7 +986,7 @@ namespace GalraRix
                 // before the call ends.
                 if (passThroughStart < index)
                 {
-                    yj(dst_buffer, passThroughStart, index - passThroughStart);
+                    LogSensorData(dst_buffer, passThroughStart, index - passThroughStart);
                     passThroughStart = index;
                 }
 
@@ -999,9 +999,9 @@ namespace GalraRix
 
                 // A mismatch means dst_buffer was changed while this call ran. The first differing
                 // position, the bounds, the thread and both buffers are logged.
-                if (sm)
+                if (MeasurementInProgress)
                 {
-                    byte[] buffer = xj.GetBuffer();
+                    byte[] buffer = m_parseBuffer.GetBuffer();
                     int compareIndex = offset;
                     bool matches = true;
                     while (compareIndex < end && matches)
@@ -1024,35 +1024,35 @@ namespace GalraRix
         /// <summary>
         /// Updates the summary session time from the session clock.
         /// </summary>
-        private void yw()
+        private void UpdateDateTimeInfo()
         {
             // xl being set here also stops the wired bootloader text check in yv.
-            xl = true;
-            if (tk != null)
+            m_flag15 = true;
+            if (summaryData != null)
             {
                 // The session time is only taken from the session clock when the real-time clock
                 // is verified. Otherwise the current UTC time is used, the time is marked
                 // unverified, and all indications are removed.
                 if (SessionInformation.IsRealTimeClockVerified)
                 {
-                    tk.IsSessionTimeVerified = true;
-                    tk.SessionTime = SessionInformation.CurrentTime;
+                    summaryData.IsSessionTimeVerified = true;
+                    summaryData.SessionTime = SessionInformation.CurrentTime;
                     // When a sync marker exists, only indications with that marker are kept. A
                     // negative value means no marker, so all indications are removed.
-                    if (tk.LastSyncMarker >= 0)
+                    if (summaryData.LastSyncMarker >= 0)
                     {
-                        tk.Indications.RemoveAll(item => item.SyncMarker != this.tk.LastSyncMarker);
+                        summaryData.Indications.RemoveAll(item => item.SyncMarker != this.summaryData.LastSyncMarker);
                     }
                     else
                     {
-                        tk.Indications.Clear();
+                        summaryData.Indications.Clear();
                     }
                 }
                 else
                 {
-                    tk.IsSessionTimeVerified = false;
-                    tk.SessionTime = DateTime.UtcNow;
-                    tk.Indications.Clear();
+                    summaryData.IsSessionTimeVerified = false;
+                    summaryData.SessionTime = DateTime.UtcNow;
+                    summaryData.Indications.Clear();
                 }
             }
         }
@@ -1079,7 +1079,7 @@ namespace GalraRix
             }
         }
 
-        private void yz(DateTime timestamp, SemEventMarkerEventArgs.Type markerType)
+        private void OnEventMarker(DateTime timestamp, SemEventMarkerEventArgs.Type markerType)
         {
             EventHandler<SemEventMarkerEventArgs> h = this.xa;
 
@@ -1118,8 +1118,8 @@ namespace GalraRix
 
         private void zb(SemMessage first, SemMessage second)
         {
-            EventHandler<SemDataFrameReceivedEventArgs> h2 = wz;
-            EventHandler<SemPlethEventArgs> h = this.wy;
+            EventHandler<SemDataFrameReceivedEventArgs> h2 = DataFramePacketReceived;
+            EventHandler<SemPlethEventArgs> h = this.PlethDataReceived;
 
             if (h != null || h2 != null)
             {
@@ -1128,9 +1128,9 @@ namespace GalraRix
                 h?.Invoke(this, semPlethEventArgs);
                 // Frames are only collected in xm when the frame event has a subscriber and the
                 // collection exists.
-                if (h2 != null && xm != null)
+                if (h2 != null && dataCollector != null)
                 {
-                    xm.Add(semPlethEventArgs);
+                    dataCollector.Add(semPlethEventArgs);
                 }
             }
         }
@@ -1165,12 +1165,12 @@ namespace GalraRix
                 }
             }
 
-            if (tk != null)
+            if (summaryData != null)
             {
-                this.yw();
+                this.UpdateDateTimeInfo();
             }
 
-            EventHandler<SEMDateTimeDataEventArgs> handler = this.ww;
+            EventHandler<SEMDateTimeDataEventArgs> handler = this.SEMDateTimeDataReceived;
 
             handler?.Invoke(this, args);
         }
@@ -1190,7 +1190,7 @@ namespace GalraRix
             }
         }
 
-        private void ze(SemMessage message)
+        private void HandleUserButtonMarker(SemMessage message)
         {
             EventHandler<SemMessageEventArgs> handler = xc;
 
@@ -1209,7 +1209,7 @@ namespace GalraRix
         {
             // sc records whether a fault is active. zh uses it so that a dropped frame is reported
             // only while no other reason is signalled.
-            sc = reason != SemDataIntegrityEventArgs.IntegrityReason.None;
+            m_flag1 = reason != SemDataIntegrityEventArgs.IntegrityReason.None;
             EventHandler<SemDataIntegrityEventArgs> handler = xe;
 
             if (handler != null)
@@ -1221,7 +1221,7 @@ namespace GalraRix
 
         private void zg(SemMessage primary, SemMessage secondary)
         {
-            EventHandler<SemDataFrameReceivedEventArgs> h2 = this.wz;
+            EventHandler<SemDataFrameReceivedEventArgs> h2 = this.DataFramePacketReceived;
             EventHandler<ECGSemMessageEventArgs> h = this.uy;
             ECGSemMessageEventArgs hecgEvent = new ECGSemMessageEventArgs(primary, secondary, this.IsEQ01);
 
@@ -1236,9 +1236,9 @@ namespace GalraRix
             if (h != null || h2 != null)
             {
                 h?.Invoke(this, hecgEvent);
-                if (h2 != null && xm != null)
+                if (h2 != null && dataCollector != null)
                 {
-                    xm.Add(hecgEvent);
+                    dataCollector.Add(hecgEvent);
                 }
             }
         }
@@ -1254,14 +1254,14 @@ namespace GalraRix
             // xo = -1 means no frame has been seen yet, so the first frame never counts as a gap.
             // The new sequence number is always stored, so one gap is reported once and counting
             // then continues from it.
-            bool sequenceBroken = xo != -1 && (newSequence == 0 && xo != 15 || newSequence != xo + 1);
-            xo = newSequence;
+            bool sequenceBroken = m_lastIndicationIndex != -1 && (newSequence == 0 && m_lastIndicationIndex != 15 || newSequence != m_lastIndicationIndex + 1);
+            m_lastIndicationIndex = newSequence;
 
             if (sequenceBroken)
             {
                 // xn stays set after a gap, even when the event is not raised.
-                xn = true;
-                if (sc == false)
+                m_flag16 = true;
+                if (m_flag1 == false)
                 {
                     zf(SemDataIntegrityEventArgs.IntegrityReason.DropFine, null);
                 }

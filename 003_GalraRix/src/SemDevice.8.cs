@@ -13,7 +13,7 @@ namespace GalraRix
 			// The handlers are copied to locals so that a listener unsubscribing during the call
 			// cannot make the null check and the invoke disagree.
 			EventHandler<AccelerometerSemMessageEventArgs> raiseAccelerometerSample = this.AccelerometerSampleRecorded;
-			bool raiseRaw = this.DataFrameReceived != null;
+			bool raiseRaw = this.DataFramePacketReceived != null;
 
 			if (this.EnableSummaryData || raiseAccelerometerSample != null || raiseRaw)
 			{
@@ -71,8 +71,8 @@ namespace GalraRix
 			// with 256. The next 5-bit sample also inherits 256 until that handler resets it.
 			this.accelerometerMultiplier = 256D;
 
-			EventHandler<AccelerometerSemMessageEventArgs> raiseAccelerometerSample = this.LowResolutionAccelerometerSampleRecorded;
-			EventHandler<SemDataFrameReceivedEventArgs> raiseRaw = this.DataFrameReceived;
+			EventHandler<AccelerometerSemMessageEventArgs> raiseAccelerometerSample = this.HighResolutionAccelerometerDataReceived;
+			EventHandler<SemDataFrameReceivedEventArgs> raiseRaw = this.DataFramePacketReceived;
 
 			if (raiseAccelerometerSample != null || raiseRaw != null)
 			{
@@ -104,7 +104,7 @@ namespace GalraRix
 
 		void HandleBeltSensorSampleMessage(SemMessage current)
 		{
-			EventHandler<SemDataFrameReceivedEventArgs> raiseRawData = this.DataFrameReceived;
+			EventHandler<SemDataFrameReceivedEventArgs> raiseRawData = this.DataFramePacketReceived;
 			EventHandler<BeltSensorEventArgs> raiseSample = this.BeltSensorSampleRecorded;
 
 			if (raiseSample != null || raiseRawData != null)
@@ -143,7 +143,7 @@ namespace GalraRix
 
 		private void HandleDataOutligerMessage(SemMessage current)
 		{
-			EventHandler<SemDataFrameReceivedEventArgs> raiseRaw = this.DataFrameReceived;
+			EventHandler<SemDataFrameReceivedEventArgs> raiseRaw = this.DataFramePacketReceived;
 			EventHandler<RRIntervalEventArgs> raiseSample = this.RRIntervalRecorded;
 
 			if (raiseSample != null || raiseRaw != null)
@@ -163,7 +163,7 @@ namespace GalraRix
 
 		private void HandleFaultMessage(SemMessage current)
 		{
-			EventHandler<FaultEventArgs> raiseSample = this.FaultRecorded;
+			EventHandler<FaultEventArgs> raiseSample = this.FaultDataReceived;
 			if(raiseSample != null || this.EnableSummaryData)
 			{
 				var message = new FaultEventArgs(current);
@@ -183,18 +183,18 @@ namespace GalraRix
 			{
 				// On a reset flag the HSI summary is reset to the current CTE version, or to -1
 				// when HSI is disabled or absent.
-				this.summaryData.HSI.Reset(this.EnableHSI && this.hsi != null ? CTE.CurrentVersion : (short)-1);
+				this.summaryData.HSI.Reset(this.EnableHSI && this.cte != null ? CTE.CurrentVersion : (short)-1);
 			}
 
 			// Listeners hear about state changes only when HSI is enabled and present, even though
 			// the reset above runs regardless.
-			if(this.EnableHSI && this.hsi != null)
+			if(this.EnableHSI && this.cte != null)
 				this.HSIStateChanged?.Invoke(this, e);
 		}
 
 		private void OnCTEResetTemperatureThresholdChanged(object sender, CTEResetTemperatureEventArgs e)
 		{
-			if(!this.EnableHSI || this.hsi == null)
+			if(!this.EnableHSI || this.cte == null)
 				return;
 
 			// Forward it on to any listeners.
@@ -221,8 +221,8 @@ namespace GalraRix
 				this.summaryData.HeartRate.ECGRate = unmanagedUncleanMode ? -1D : message.BeatsPerMinute;
 				this.UpdateSampleRates();
 
-				if(this.EnableHSI && this.hsi != null)
-					hsiUpdated = this.hsi?.Update(this.summaryData, 60f, 180f) ?? false;
+				if(this.EnableHSI && this.cte != null)
+					hsiUpdated = this.cte?.Update(this.summaryData, 60f, 180f) ?? false;
 
 				if(raiseHeartRate != null && !unmanagedUncleanMode)
 				{
@@ -230,7 +230,7 @@ namespace GalraRix
 				}
 				if(raiseHSIUpdate != null && hsiUpdated)
 				{
-					var args = new HSIEventArgs(this.hsi.CurrentData);
+					var args = new HSIEventArgs(this.cte.CurrentData);
 					raiseHSIUpdate(this, args);
 				}
 			}
@@ -259,7 +259,7 @@ namespace GalraRix
 			{
 				// Stale HSI data is reset before the summary is reported, so a report never
 				// carries HSI values that are not viable for the current session time.
-				if(this.hsi != null && this.EnableHSI && !this.hsi.IsViableData(this.summaryData.SessionTime))
+				if(this.cte != null && this.EnableHSI && !this.cte.IsViableData(this.summaryData.SessionTime))
 				{
 					this.summaryData.HSI.Reset(CTE.CurrentVersion);
 				}
@@ -365,7 +365,7 @@ namespace GalraRix
 
 		private void HandleDermalPatchTemperatureMessage(SemMessage previous, SemMessage current, SemMessage subsequent)
 		{
-			EventHandler<CorePatchTemperatureEventArgs> raiseSample = this.DermalPatchTemperatureRecorded;
+			EventHandler<CorePatchTemperatureEventArgs> raiseSample = this.DermalPatchTemperatureDataRecevied;
 			if(raiseSample != null || this.EnableSummaryData)
 			{
 				var args = new CorePatchTemperatureEventArgs(previous, current, subsequent);

@@ -25,27 +25,27 @@ namespace GalraRix
       switch (indication)
       {
         case IndicationType.OrientationUpright:
-              tk.Orientation = BodyPositionType.Upright;
+              summaryData.Orientation = BodyPositionType.Upright;
               break;
 
         case IndicationType.OrientationProne:
-              tk.Orientation = BodyPositionType.Prone;
+              summaryData.Orientation = BodyPositionType.Prone;
               break;
 
         case IndicationType.OrientationSupine:
-              tk.Orientation = BodyPositionType.Supine;
+              summaryData.Orientation = BodyPositionType.Supine;
               break;
 
         case IndicationType.OrientationInverted:
-              tk.Orientation = BodyPositionType.Inverted;
+              summaryData.Orientation = BodyPositionType.Inverted;
               break;
 
         case IndicationType.OrientationSide:
-              tk.Orientation = BodyPositionType.Side;
+              summaryData.Orientation = BodyPositionType.Side;
               break;
 
         case IndicationType.OrientationUnknown:
-              tk.Orientation = BodyPositionType.Unknown;
+              summaryData.Orientation = BodyPositionType.Unknown;
               break;
       }
     }
@@ -58,23 +58,23 @@ namespace GalraRix
       switch (indication)
       {
         case IndicationType.VitalSignGreen:
-              tk.PhysiologicalWelfareIndex = PhysiologicalWelfareIndexType.Green;
+              summaryData.PhysiologicalWelfareIndex = PhysiologicalWelfareIndexType.Green;
               break;
 
         case IndicationType.VitalSignYellow:
-              tk.PhysiologicalWelfareIndex = PhysiologicalWelfareIndexType.Yellow;
+              summaryData.PhysiologicalWelfareIndex = PhysiologicalWelfareIndexType.Yellow;
               break;
 
         case IndicationType.VitalSignRed:
-              tk.PhysiologicalWelfareIndex = PhysiologicalWelfareIndexType.Red;
+              summaryData.PhysiologicalWelfareIndex = PhysiologicalWelfareIndexType.Red;
               break;
 
         case IndicationType.VitalSignGrey:
-              tk.PhysiologicalWelfareIndex = PhysiologicalWelfareIndexType.Grey;
+              summaryData.PhysiologicalWelfareIndex = PhysiologicalWelfareIndexType.Grey;
               break;
 
         case IndicationType.VitalSignBlue:
-              tk.PhysiologicalWelfareIndex = PhysiologicalWelfareIndexType.Blue;
+              summaryData.PhysiologicalWelfareIndex = PhysiologicalWelfareIndexType.Blue;
               break;
       }
     }
@@ -93,22 +93,22 @@ namespace GalraRix
                     // latched history.
                     if ((e.SensorFault & FaultEventArgs.SensorFaultType.BeltOff) == FaultEventArgs.SensorFaultType.BeltOff)
                     {
-                        tk.Alarms.Sensor |= EquipmentAlarm.BeltOff;
+                        summaryData.Alarms.Sensor |= EquipmentAlarm.BeltOff;
                         faultType &= ~FaultEventArgs.SensorFaultType.BeltOff;
                     }
                     else
                     {
-                        tk.Alarms.Sensor &= ~EquipmentAlarm.BeltOff;
+                        summaryData.Alarms.Sensor &= ~EquipmentAlarm.BeltOff;
                     }
 
                     if ((e.SensorFault & FaultEventArgs.SensorFaultType.CannedDataMode) == FaultEventArgs.SensorFaultType.CannedDataMode)
                     {
-                        tk.Alarms.Sensor |= EquipmentAlarm.CannedDataMode;
+                        summaryData.Alarms.Sensor |= EquipmentAlarm.CannedDataMode;
                         faultType &= ~FaultEventArgs.SensorFaultType.CannedDataMode;
                     }
                     else
                     {
-                        tk.Alarms.Sensor &= ~EquipmentAlarm.CannedDataMode;
+                        summaryData.Alarms.Sensor &= ~EquipmentAlarm.CannedDataMode;
                     }
 
                     // Any one of the three lead-off bits raises the single LeadOff alarm. For
@@ -117,13 +117,13 @@ namespace GalraRix
                     if ((e.SensorFault &
                         (FaultEventArgs.SensorFaultType.LeadOffSensor | FaultEventArgs.SensorFaultType.LeadOffAmber | FaultEventArgs.SensorFaultType.LeadOffRed)) != 0)
                     {
-                        tk.Alarms.Sensor |= EquipmentAlarm.LeadOff;
+                        summaryData.Alarms.Sensor |= EquipmentAlarm.LeadOff;
                         faultType &=
                             ~(FaultEventArgs.SensorFaultType.LeadOffSensor | FaultEventArgs.SensorFaultType.LeadOffAmber | FaultEventArgs.SensorFaultType.LeadOffRed);
                     }
                     else
                     {
-                        tk.Alarms.Sensor &= ~EquipmentAlarm.LeadOff;
+                        summaryData.Alarms.Sensor &= ~EquipmentAlarm.LeadOff;
                     }
 
                     // Any of the three accelerometer axes raises the single Accelerometer alarm,
@@ -132,12 +132,12 @@ namespace GalraRix
                         (FaultEventArgs.SensorFaultType.LateralAccelerometer | FaultEventArgs.SensorFaultType.VerticalAccelerometer | FaultEventArgs.SensorFaultType.LongitudinalAccelerometer)) !=
                         0)
                     {
-                        tk.Alarms.Sensor |= EquipmentAlarm.Accelerometer;
+                        summaryData.Alarms.Sensor |= EquipmentAlarm.Accelerometer;
                         faultType &= ~(FaultEventArgs.SensorFaultType.LateralAccelerometer | FaultEventArgs.SensorFaultType.VerticalAccelerometer | FaultEventArgs.SensorFaultType.LongitudinalAccelerometer);
                     }
                     else
                     {
-                        tk.Alarms.Sensor &= ~EquipmentAlarm.Accelerometer;
+                        summaryData.Alarms.Sensor &= ~EquipmentAlarm.Accelerometer;
                     }
 
                     // Only the low three general-fault bits are tested here, and all three are
@@ -146,12 +146,12 @@ namespace GalraRix
                     // catch-all SensorFault.
                     if (((int) e.GeneralFault & 0x7) > 0)
                     {
-                        tk.Alarms.Sensor |= EquipmentAlarm.BufferOverflow;
+                        summaryData.Alarms.Sensor |= EquipmentAlarm.BufferOverflow;
                         generalType &= ~(FaultEventArgs.GeneralFaultType.BufferUnderflow | FaultEventArgs.GeneralFaultType.BufferOverflow | FaultEventArgs.GeneralFaultType.OxygenFirmwareCorrupt);
                     }
                     else
                     {
-                        tk.Alarms.Sensor &= ~EquipmentAlarm.BufferOverflow;
+                        summaryData.Alarms.Sensor &= ~EquipmentAlarm.BufferOverflow;
                     }
 
                     // faultType and generalType start as copies of the incoming flags, and each
@@ -160,11 +160,11 @@ namespace GalraRix
                     // above must also clear its bits here, or the fault is reported twice.
                     if (generalType == 0 && faultType == 0)
                     {
-                        this.tk.Alarms.Sensor &= ~EquipmentAlarm.SensorFault;
+                        this.summaryData.Alarms.Sensor &= ~EquipmentAlarm.SensorFault;
                     }
                     else
                     {
-                        tk.Alarms.Sensor |= EquipmentAlarm.SensorFault;
+                        summaryData.Alarms.Sensor |= EquipmentAlarm.SensorFault;
                     }
                     }
 
@@ -184,7 +184,7 @@ namespace GalraRix
         // indication, and both enter partial disclosure mode.
         if ((args.Code == IndicationType.FullDisclosureModeSet && args.State == IndicationEventArgs.IndicationState.Clear) || args.Code == IndicationType.SessionPartialDisclosureModeSet)
         {
-          this.xu(false);
+          this.SetFullDisclosureTelemetry(false);
 
           // Reset the timers for a midstream change. When PDM, we currently have
           // one of four scenarios; 1) all data already fresh, 2) partial frame ACC,
@@ -199,14 +199,14 @@ namespace GalraRix
           this.SessionInformation.TimerECG = 0;
 
           // Setting this to -1 is also done after every synchronisation timer message.
-          this.xo = -1;
+          this.m_lastIndicationIndex = -1;
           this.LogStateDataOut("[PDM] - Entering Partial Disclosure Mode", true);
           // tk is checked for null here, but the summary block further down dereferences tk
           // without a check. So tk must be non-null whenever a handler is attached or
           // EnableSummaryData is set.
-          if (this.tk != null)
+          if (this.summaryData != null)
           {
-            this.tk.DisclosureMode = SemDataDisclosureMode.Partial;
+            this.summaryData.DisclosureMode = SemDataDisclosureMode.Partial;
           }
 
           DebugOutputFilter.Log(DebugOutputFilter.SemDeviceGeneral, "Partial Disclosure Mode");
@@ -217,11 +217,11 @@ namespace GalraRix
         // both be true for one message.
         if ((args.Code == IndicationType.FullDisclosureModeSet && args.State == IndicationEventArgs.IndicationState.Set) || args.Code == IndicationType.SessionFullDisclosureModeSet)
         {
-          this.xu(true);
+          this.SetFullDisclosureTelemetry(true);
 
-          if (this.tk != null)
+          if (this.summaryData != null)
           {
-            this.tk.DisclosureMode = SemDataDisclosureMode.Full;
+            this.summaryData.DisclosureMode = SemDataDisclosureMode.Full;
           }
 
           DebugOutputFilter.Log(DebugOutputFilter.SemDeviceGeneral, "Full Disclosure Mode");
@@ -230,9 +230,9 @@ namespace GalraRix
 
       if (args.Code == IndicationType.AmbulatoryModeSet)
       {
-        if (this.tk != null)
+        if (this.summaryData != null)
         {
-          this.tk.ECGFilterMode = args.State == IndicationEventArgs.IndicationState.Set
+          this.summaryData.ECGFilterMode = args.State == IndicationEventArgs.IndicationState.Set
                            ? SemECGFilterMode.Ambulatory
                            : SemECGFilterMode.Diagnostic;
         }
@@ -256,19 +256,19 @@ namespace GalraRix
       if (args.Code == IndicationType.SynchronisationMessage)
       {
         // Pre-seed this value so the decoder does not treat this as a reset wraparound event.
-        this.uq = 3599;
+        this.m_lastSequenceNumber = 3599;
       }
 
       // When expected indication codes are registered, a matching indication is stored in xr and
       // the waiting thread is woken. The lock on sx must be held for Monitor.Pulse.
       if (this.AreIndicationResponseTypesPopulated                         &&
-          this.xs.Contains(args.Code))
+          this.m_indications.Contains(args.Code))
       {
-        lock (this.sx)
+        lock (this.memory_locker)
         {
-          DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, this.TraceParentInstanceData(this.SensorId, this.ur) + "[Indication Response] : " + args.Code);
-          this.xr = args.Code;
-          Monitor.Pulse(this.sx);
+          DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, this.GetLogPrefix(this.SensorId, this.m_lastTickCount) + "[Indication Response] : " + args.Code);
+          this.m_lastIndication = args.Code;
+          Monitor.Pulse(this.memory_locker);
         }
       }
 
@@ -293,15 +293,15 @@ namespace GalraRix
               this.UpdateDateTimeInfo();
 
               // Add this change to change list if timestamp is verified.
-        if (this.tk.IsSessionTimeVerified)
+        if (this.summaryData.IsSessionTimeVerified)
         {
           // Indications are logged only once the session time is verified. Indications that arrive
           // before that update the summary fields but are not kept in the list.
-          this.tk.Indications.Add(new SummaryIndicationItem()
+          this.summaryData.Indications.Add(new SummaryIndicationItem()
                     {
-                    TimeStamp = this.tk.SessionTime.Value,
+                    TimeStamp = this.summaryData.SessionTime.Value,
                       IndicationCode = args.Code,
-                      SyncMarker = this.tk.LastSyncMarker,
+                      SyncMarker = this.summaryData.LastSyncMarker,
                       IndicationSet = args.State == IndicationEventArgs.IndicationState.Set,
                     });
         }
@@ -317,21 +317,21 @@ namespace GalraRix
       {
         if (args.State == IndicationEventArgs.IndicationState.Set)
         {
-          this.xq = true;
+          this.m_flag18 = true;
         }
-        else if (this.xq)
+        else if (this.m_flag18)
         {
           if (this.SummaryReportingMode == SemSummaryReportingMode.OnSummaryBlock)
           {
-            this.ProcessSummaryData();
+            this.RaiseSummaryData();
           }
-          else if (this.SummaryReportingMode == SemSummaryReportingMode.Adaptive && this.xp)
+          else if (this.SummaryReportingMode == SemSummaryReportingMode.Adaptive && this.m_flag17)
           {
-            this.ProcessSummaryData();
-            this.xp = false;
+            this.RaiseSummaryData();
+            this.m_flag17 = false;
           }
 
-          this.xq = false;
+          this.m_flag18 = false;
         }
       }
     }
@@ -344,34 +344,34 @@ namespace GalraRix
       switch (indication)
       {
         case IndicationType.DesignationUnknown:
-              tk.Designation = DeviceDesignation.Unknown;
+              summaryData.Designation = DeviceDesignation.Unknown;
               break;
         case IndicationType.DesignationCustom:
-              tk.Designation = DeviceDesignation.Custom;
+              summaryData.Designation = DeviceDesignation.Custom;
               break;
         case IndicationType.DesignationActivity:
-              tk.Designation = DeviceDesignation.Activity;
+              summaryData.Designation = DeviceDesignation.Activity;
               break;
         case IndicationType.DesignationFactoryDefault:
-              tk.Designation = DeviceDesignation.FactoryDefault;
+              summaryData.Designation = DeviceDesignation.FactoryDefault;
               break;
         case IndicationType.Designation4:
-              tk.Designation = DeviceDesignation.Reserved4;
+              summaryData.Designation = DeviceDesignation.Reserved4;
               break;
         case IndicationType.Designation5:
-              tk.Designation = DeviceDesignation.Reserved5;
+              summaryData.Designation = DeviceDesignation.Reserved5;
               break;
         case IndicationType.Designation6:
-              tk.Designation = DeviceDesignation.Reserved6;
+              summaryData.Designation = DeviceDesignation.Reserved6;
               break;
         case IndicationType.Designation7:
-              tk.Designation = DeviceDesignation.Reserved7;
+              summaryData.Designation = DeviceDesignation.Reserved7;
               break;
         case IndicationType.Designation8:
-              tk.Designation = DeviceDesignation.Reserved8;
+              summaryData.Designation = DeviceDesignation.Reserved8;
               break;
         case IndicationType.Designation9:
-              tk.Designation = DeviceDesignation.Reserved9;
+              summaryData.Designation = DeviceDesignation.Reserved9;
               break;
       }
     }
@@ -383,9 +383,9 @@ namespace GalraRix
     {
       // The serial identification is always updated, even when no handler is subscribed.
       var args = new SensorIdEventArgs(message, slip, serialOne);
-      this.OnSerialIdentificationUpdated(args);
+      this.ProcessSensorId(args);
 
-            EventHandler<SensorIdEventArgs> handler = this.wd;
+            EventHandler<SensorIdEventArgs> handler = this.SensorIdDataReceived;
             if (handler != null)
             {
                 handler(this, args);
@@ -397,7 +397,7 @@ namespace GalraRix
     /// </summary>
     private void ProcessActivityCountMessage(SemMessage smem)
     {
-            EventHandler<ActivityCountEventArgs> handler = this.wr;
+            EventHandler<ActivityCountEventArgs> handler = this.ActivityCountDataReceived;
 
             // If the device is being queried for configuration, chances are someone needs to know the data, summary or otherwise.
             if (handler != null || this.EnableSummaryData)
@@ -407,15 +407,15 @@ namespace GalraRix
                 switch (activity.Type)
                 {
                     case ActivityCountEventArgs.ActivityCountType.Integration:
-              tk.ActivityCount.Integration = activity.ActivityCount;
+              summaryData.ActivityCount.Integration = activity.ActivityCount;
                         break;
 
                     case ActivityCountEventArgs.ActivityCountType.TimeAbove:
-                tk.ActivityCount.TimeAbove = activity.ActivityCount;
+                summaryData.ActivityCount.TimeAbove = activity.ActivityCount;
                         break;
 
                     case ActivityCountEventArgs.ActivityCountType.ZeroCrossing:
-                tk.ActivityCount.ZeroCrossing = activity.ActivityCount;
+                summaryData.ActivityCount.ZeroCrossing = activity.ActivityCount;
                         break;
                 }
 
@@ -432,13 +432,13 @@ namespace GalraRix
     /// </summary>
     private void ProcessStepCountMessage(SemMessage smem, SemMessage slsb)
     {
-            EventHandler<StepCountEventArgs> handler = this.ws;
+            EventHandler<StepCountEventArgs> handler = this.StepCountDataReceived;
 
             // If the device is being queried for configuration, chances are someone needs to know the data, summary or otherwise.
             if (handler != null || this.EnableSummaryData)
             {
                 var step = new StepCountEventArgs(smem, slsb);
-                this.tk.StepCount = step.Count;
+                this.summaryData.StepCount = step.Count;
 
         this.UpdateDateTimeInfo();
                 if (handler != null)
@@ -453,13 +453,13 @@ namespace GalraRix
     /// </summary>
     private void ProcessCoreTemperatureEstimateMessage(SemMessage isitg, SemMessage isithfg)
     {
-            EventHandler<CoreTemperatureEstimateEventArgs> handler = this.wv;
+            EventHandler<CoreTemperatureEstimateEventArgs> handler = this.CoreTemperatureEstimateDataReceived;
 
             // If the device is being queried for configuration, chances are someone needs to know the data, summary or otherwise.
             if (handler != null || this.EnableSummaryData)
             {
                 var core = new CoreTemperatureEstimateEventArgs(isitg, isithfg);
-        this.tk.Temperature.EstimatedCore = core.EstimatedTemp;
+        this.summaryData.Temperature.EstimatedCore = core.EstimatedTemp;
 
         this.UpdateDateTimeInfo();
                 if (handler != null)
@@ -474,13 +474,13 @@ namespace GalraRix
     /// </summary>
     private void ProcessPhysiologicalStrainIndexMessage(SemMessage message)
     {
-            EventHandler<PhysiologicalStrainIndexEventArgs> handler = this.wt;
+            EventHandler<PhysiologicalStrainIndexEventArgs> handler = this.PhysiologicalStrainIndexDataReceived;
 
             // If the device is being queried for configuration, chances are someone needs to know the data, summary or otherwise.
             if (handler != null || this.EnableSummaryData)
             {
                 var psi = new PhysiologicalStrainIndexEventArgs(message);
-        this.tk.PhysiologicalStrainIndex = psi.PSI;
+        this.summaryData.PhysiologicalStrainIndex = psi.PSI;
 
         this.UpdateDateTimeInfo();
                 if (handler != null)
@@ -495,13 +495,13 @@ namespace GalraRix
     /// </summary>
     private void ProcessEstimatedPhysiologicalStrainIndexMessage(SemMessage message)
     {
-            EventHandler<PhysiologicalStrainIndexEventArgs> handler = this.wu;
+            EventHandler<PhysiologicalStrainIndexEventArgs> handler = this.EstimatedPhysiologicalStrainIndexDataReceived;
 
             // If the device is being queried for configuration, chances are someone needs to know the data, summary or otherwise.
             if (handler != null || this.EnableSummaryData)
             {
                 var psi = new PhysiologicalStrainIndexEventArgs(message);
-        this.tk.EstimatedPhysiologicalStrainIndex = psi.PSI;
+        this.summaryData.EstimatedPhysiologicalStrainIndex = psi.PSI;
 
         this.UpdateDateTimeInfo();
                 if (handler != null)
@@ -519,7 +519,7 @@ namespace GalraRix
       // The public handler runs before the response is queued for the waiting request thread.
       ConfigurationResponseEventArgs args = new ConfigurationResponseEventArgs(message);
 
-      DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, this.TraceParentInstanceData(this.SensorId, this.ur) + "[Data Response] : " + message.Data);
+      DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, this.GetLogPrefix(this.SensorId, this.m_lastTickCount) + "[Data Response] : " + message.Data);
 
             // Execute the handler for anyone interested.
             EventHandler<ConfigurationResponseEventArgs> handler = this.wb;
@@ -529,23 +529,23 @@ namespace GalraRix
             }
 
             // Then notify the update thread that a response arrived if we are not in async processing mode.
-            lock (this.su)
+            lock (this.converse_lock)
             {
                 // Every response is queued. In synchronous mode the waiter is woken only once the
                 // queue holds at least sy items.
-                this.su.Enqueue(args.Response);
+                this.converse_lock.Enqueue(args.Response);
 
                 // If we are not processing requests asynchronously, notify thread that something arrived.
           if (!this.AreIndicationResponseTypesPopulated)
                 {
                     // Pulse the wait pattern thread.
-                    lock (this.sx)
+                    lock (this.memory_locker)
                     {
                         // The su lock is taken before sx here. Any other code that holds both
                         // locks must take them in the same order, or the two threads can deadlock.
-                        if (this.su.Count >= this.sy)
+                        if (this.converse_lock.Count >= this.m_value4)
                         {
-                            Monitor.Pulse(this.sx);
+                            Monitor.Pulse(this.memory_locker);
                         }
                     }
                 }
@@ -560,7 +560,7 @@ namespace GalraRix
       get
       {
         // The property is false for both a null array and an empty array.
-        return this.xs != null && this.xs.Length > 0;
+        return this.m_indications != null && this.m_indications.Length > 0;
       }
     }
 
@@ -571,17 +571,17 @@ namespace GalraRix
     {
       // sz is set before the lock is taken, so a waiter that wakes up sees the mode change as
       // finished.
-      this.sz = true;
+      this.m_flag5 = true;
 
       if (!this.AreIndicationResponseTypesPopulated)
         {
-            lock (this.su)
+            lock (this.converse_lock)
             {
-                this.sw = message.Data;
-        DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, this.TraceParentInstanceData(this.SensorId, this.ur) + "[Operation Mode Complete] : set: " + (SemOperatingModeType)message.Data + ".  Queued response size: " + this.su.Count);
+                this.m_value3 = message.Data;
+        DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, this.GetLogPrefix(this.SensorId, this.m_lastTickCount) + "[Operation Mode Complete] : set: " + (SemOperatingModeType)message.Data + ".  Queued response size: " + this.converse_lock.Count);
 
                 // give control back to the requesting thread.
-                Monitor.Pulse(this.su);
+                Monitor.Pulse(this.converse_lock);
             }
         }
 
@@ -600,13 +600,13 @@ namespace GalraRix
     /// </summary>
     private void ProcessSpO2Message(SemMessage message)
     {
-            EventHandler<SpO2EventArgs> handler = this.wf;
+            EventHandler<SpO2EventArgs> handler = this.SpO2DataReceived;
 
             // If the device is being queried for configuration, chances are someone needs to know the data, summary or otherwise.
             if (handler != null || this.EnableSummaryData)
             {
                 var spo2 = new SpO2EventArgs(message);
-        this.tk.OxygenSaturation = spo2.SpO2;
+        this.summaryData.OxygenSaturation = spo2.SpO2;
 
         this.UpdateDateTimeInfo();
                 if (handler != null)
@@ -621,13 +621,13 @@ namespace GalraRix
     /// </summary>
     private void ProcessNoninHeartRateMessage(SemMessage message)
     {
-            EventHandler<NoninHREventArgs> handler = this.wg;
+            EventHandler<NoninHREventArgs> handler = this.NoninHRDataReceived;
 
             // If the device is being queried for configuration, chances are someone needs to know the data, summary or otherwise.
             if (handler != null || this.EnableSummaryData)
             {
                 var nonin = new NoninHREventArgs(message);
-        this.tk.HeartRate.NoninRate = nonin.NoninRate;
+        this.summaryData.HeartRate.NoninRate = nonin.NoninRate;
 
         this.UpdateDateTimeInfo();
                 if (handler != null)
@@ -644,7 +644,7 @@ namespace GalraRix
     {
       var eso = new SerialOverflowEventArgs(isof, idof);
 
-            EventHandler<SerialOverflowEventArgs> handler = this.wh;
+            EventHandler<SerialOverflowEventArgs> handler = this.SerialOverflowDataReceived;
             if (handler != null)
             {
                 handler(this, eso);
@@ -658,8 +658,8 @@ namespace GalraRix
     {
       // Both counters are cast to short before the delta is computed, so only their low 16 bits
       // are compared.
-      int syncDelta = SemUtility.CalculateSyncDelta((short)this.uq, (short)isync.Data);
-      this.uq = isync.Data;
+      int syncDelta = SemUtility.CalculateSyncDelta((short)this.m_lastSequenceNumber, (short)isync.Data);
+      this.m_lastSequenceNumber = isync.Data;
       // Each synchronisation message adds 1000 to TimerSYNC, even when some ticks were lost.
       this.SessionInformation.TimerSYNC += 1000;
 
@@ -671,15 +671,15 @@ namespace GalraRix
         this.SessionInformation.IsRealTimeClockVerified = false;
         this.LogAndroidAdvancedDebugOutputData(SemDataIntegrityEventArgs.IntegrityReason.DropCoarse, syncDelta * 1000);
       }
-      else if (this.sc && !this.xn)
+      else if (this.m_flag1 && !this.m_flag16)
       {
         this.LogAndroidAdvancedDebugOutputData(SemDataIntegrityEventArgs.IntegrityReason.Restored, null);
                 }
 
-      this.xn = false;
-      this.xo = -1;
+      this.m_flag16 = false;
+      this.m_lastIndicationIndex = -1;
 
-      EventHandler<SyncrhonisationTimerEventArgs> handler = this.wi;
+      EventHandler<SyncrhonisationTimerEventArgs> handler = this.SynchronisationTimerDataReceived;
 
       // If the device is being queried for configuration, chances are someone needs to know the data, summary or otherwise.
       if (handler != null || this.EnableSummaryData)
@@ -689,7 +689,7 @@ namespace GalraRix
         this.UpdateDateTimeInfo();
         // The sync timestamp is truncated to short to match the type of LastSyncMarker.
         // Indications logged after this point carry this marker.
-        this.tk.LastSyncMarker = (short)sync.TimeStamp;
+        this.summaryData.LastSyncMarker = (short)sync.TimeStamp;
 
         if (handler != null)
                 {
@@ -703,7 +703,7 @@ namespace GalraRix
     /// </summary>
     private void ProcessPredictedCoreTemperatureMessage(SemMessage ipt, SemMessage ist)
     {
-            EventHandler<PredictedCoreTemperatureEventArgs> handler = this.wl;
+            EventHandler<PredictedCoreTemperatureEventArgs> handler = this.PredictedCoreTemperatureDataReceived;
             if (handler != null)
             {
                 PredictedCoreTemperatureEventArgs pct = new PredictedCoreTemperatureEventArgs(ipt, ist);
@@ -716,7 +716,7 @@ namespace GalraRix
     /// </summary>
     private void ProcessHeatFluxSensor(SemMessage message)
     {
-            EventHandler<HeatFluxSensorEventArgs> handler = this.wj;
+            EventHandler<HeatFluxSensorEventArgs> handler = this.HeatFluxSensorDataReceived;
 
             // If the device is being queried for configuration, chances are someone needs to know the data, summary or otherwise.
             if (handler != null || this.EnableSummaryData)
@@ -725,11 +725,11 @@ namespace GalraRix
                 // Any sensor number other than 1 is stored as Sensor2.
                 if (hfs.SensorNumber == 1)
                 {
-          tk.Temperature.HeatFluxSensor.Sensor1 = hfs.Reading_Wm2;
+          summaryData.Temperature.HeatFluxSensor.Sensor1 = hfs.Reading_Wm2;
                 }
                 else
                 {
-          tk.Temperature.HeatFluxSensor.Sensor2 = hfs.Reading_Wm2;
+          summaryData.Temperature.HeatFluxSensor.Sensor2 = hfs.Reading_Wm2;
                 }
 
         this.UpdateDateTimeInfo();
@@ -745,13 +745,13 @@ namespace GalraRix
     /// </summary>
     private void ProcessThermistorValue(SemMessage message)
     {
-            EventHandler<ThermistorEventArgs> handler = this.wm;
+            EventHandler<ThermistorEventArgs> handler = this.ThermistorDataRecevied;
 
             // If the device is being queried for configuration, chances are someone needs to know the data, summary or otherwise.
             if (handler != null || this.EnableSummaryData)
             {
                 var therm = new ThermistorEventArgs(message);
-        tk.Temperature.HeatFluxSensor.ThermistorTemp = therm.Temperature;
+        summaryData.Temperature.HeatFluxSensor.ThermistorTemp = therm.Temperature;
 
         this.UpdateDateTimeInfo();
                 if (handler != null)
@@ -766,13 +766,13 @@ namespace GalraRix
     /// </summary>
     private void ProcessGalvanicSkinResistance(SemMessage message)
     {
-            EventHandler<GalvanicSkinResistanceEventArgs> handler = this.wk;
+            EventHandler<GalvanicSkinResistanceEventArgs> handler = this.GalvanicSkinResistanceDataReceived;
 
             // If the device is being queried for configuration, chances are someone needs to know the data, summary or otherwise.
             if (handler != null || this.EnableSummaryData)
             {
                 var gsht = new GalvanicSkinResistanceEventArgs(message);
-        this.tk.GalvanicSkinResistance = gsht.Reading100MicroSiemens;
+        this.summaryData.GalvanicSkinResistance = gsht.Reading100MicroSiemens;
 
         this.UpdateDateTimeInfo();
                 if (handler != null)
@@ -787,13 +787,13 @@ namespace GalraRix
     /// </summary>
     private void ProcessAltimeterPressure(SemMessage ialtr, SemMessage ialtl)
     {
-            EventHandler<AltimeterPressureEventArgs> handler = this.wp;
+            EventHandler<AltimeterPressureEventArgs> handler = this.AltimeterPressureDataRecevied;
 
             // If the device is being queried for configuration, chances are someone needs to know the data, summary or otherwise.
             if (handler != null || this.EnableSummaryData)
             {
                 var alti = new AltimeterPressureEventArgs(ialtr, ialtl);
-        this.tk.Pressure = alti.Pressure;
+        this.summaryData.Pressure = alti.Pressure;
 
         this.UpdateDateTimeInfo();
                 if (handler != null)
@@ -808,7 +808,7 @@ namespace GalraRix
     /// </summary>
     private void ProcessDiagnosticTemps(SemMessage msb, SemMessage lsb)
     {
-            EventHandler<UnknownTemperatureEventArgs> handler = this.wq;
+            EventHandler<UnknownTemperatureEventArgs> handler = this.UnknownTemperatureDataReceived;
             if (handler != null)
             {
                 UnknownTemperatureEventArgs ote = new UnknownTemperatureEventArgs(msb, lsb);
@@ -821,7 +821,7 @@ namespace GalraRix
     /// </summary>
     private void ProcessAmbientTemperatureValue(SemMessage message)
     {
-            EventHandler<AmbientTemperatureEventArgs> handler = this.wo;
+            EventHandler<AmbientTemperatureEventArgs> handler = this.AmbientTemperatureDataReceived;
 
             // If the device is being queried for configuration, chances are someone needs to know the data, summary or otherwise.
             if (handler != null || this.EnableSummaryData)
@@ -832,15 +832,15 @@ namespace GalraRix
                 switch (ambient.SourceType)
                 {
                     case AmbientTemperatureEventArgs.TempType.IRThermometer:
-              tk.Temperature.Ambient.IR = ambient.TemperatureDeg;
+              summaryData.Temperature.Ambient.IR = ambient.TemperatureDeg;
                         break;
 
                     case AmbientTemperatureEventArgs.TempType.Thermistor1:
-              tk.Temperature.Ambient.Thermistor1 = ambient.TemperatureDeg;
+              summaryData.Temperature.Ambient.Thermistor1 = ambient.TemperatureDeg;
                         break;
 
                     case AmbientTemperatureEventArgs.TempType.Thermistor2:
-              tk.Temperature.Ambient.Thermistor2 = ambient.TemperatureDeg;
+              summaryData.Temperature.Ambient.Thermistor2 = ambient.TemperatureDeg;
                         break;
                 }
 

@@ -105,7 +105,7 @@ namespace GalraRix
         private                 int m_value5;
         private                 uint? m_optionalValue1;
         private                 uint? m_optionalValue2;
-        private                 SemSummaryInfo m_summaryInfo;
+        private                 SemSummaryInfo summaryData;
         private                 bool m_flag9;
         private                 bool m_flag10;
         private                 bool m_flag11;
@@ -135,7 +135,7 @@ namespace GalraRix
         private                 byte? m_optionalByte2;
         private                 bool? m_summaryFlag = new bool?(true);
         private                 int m_value6;
-        private                 double m_timeScale = 25.6;
+        private                 double accelerometerMultiplier = 25.6;
         private                 int m_value7;
         private                 int m_lastSequenceNumber = -1;
         private                 int m_lastTickCount = Environment.TickCount;
@@ -150,7 +150,7 @@ namespace GalraRix
         private readonly        Pool<SemMessage> m_messagePool = new Pool<SemMessage>(() => new SemMessage());
         private                 bool m_flag15;
         public                  StringBuilder _sbBLValidator = new StringBuilder();
-        private                 SemWaveformInfo m_waveformInfo = new SemWaveformInfo();
+        private                 SemWaveformInfo dataCollector = new SemWaveformInfo();
         private                 bool m_flag16;
         private                 int m_lastIndicationIndex = -1;
         private                 bool m_flag17;
@@ -217,7 +217,7 @@ namespace GalraRix
             // Random.Next() is never negative. The licence check below proves itself by storing
             // exactly twice this key, so the key has to be fixed before ValidateLicense runs.
             m_iDevKey = new Random().Next();
-            m_summaryInfo = new SemSummaryInfo();
+            summaryData = new SemSummaryInfo();
             SetConnectionState(SemDeviceConnectionState.Disconnected);
             EnableSummaryData = false;
 
@@ -371,7 +371,7 @@ namespace GalraRix
 
             ClearLoggingSensorID(null);
 
-            SemSummaryInfo summaryInfo = this.m_summaryInfo;
+            SemSummaryInfo summaryInfo = this.summaryData;
             if (EnableSummaryData && summaryInfo != null)
             {
                 summaryInfo.SensorId = response.SensorId;
@@ -382,7 +382,7 @@ namespace GalraRix
             if (existingSerialNumber == null)
             {
                 // new connection
-                this.UpdateConnectionState(SemDeviceConnectionState.Connected);
+                this.onDeviceConnectionStateChanged(SemDeviceConnectionState.Connected);
             }
             else if (existingSerialNumber != this.SensorIdCache)
             {
@@ -391,7 +391,7 @@ namespace GalraRix
                 {
                     this.ClearLoggingSensorID(existingSerialNumber);
                     ClearResponseCache();
-                    this.UpdateConnectionState(SemDeviceConnectionState.DeviceChanged);
+                    this.onDeviceConnectionStateChanged(SemDeviceConnectionState.DeviceChanged);
                 }
                 else
                 {
@@ -399,13 +399,13 @@ namespace GalraRix
                     // get old and new IDs, and the state stays Connected with caches kept.
                     this.rseqInProgress = false;
                     this.SerialNumberUpdated?.Invoke(this, new SemDeviceSerialNumberUpdatedEventArgs() { SensorId = this.SensorIdCache, PreviousSensorId = existingSerialNumber });
-                    this.UpdateConnectionState(SemDeviceConnectionState.Connected);
+                    this.onDeviceConnectionStateChanged(SemDeviceConnectionState.Connected);
                 }
             }
             else
             {
                 // Same sensor as before: the state is refreshed to Connected.
-                this.UpdateConnectionState(SemDeviceConnectionState.Connected);
+                this.onDeviceConnectionStateChanged(SemDeviceConnectionState.Connected);
             }
         }
 
@@ -434,12 +434,12 @@ namespace GalraRix
 
             if (this.cte?.OnStateChanged != null)
             {
-                this.cte.OnStateChanged -= this.cte_OnStateChanged;
+                this.cte.OnStateChanged -= this.OnHSIStateReset;
             }
 
             if (this.cte?.OnCTEResetTemperature != null)
             {
-                this.cte.OnCTEResetTemperature -= this.cte_OnResetTemperature;
+                this.cte.OnCTEResetTemperature -= this.OnCTEResetTemperatureThresholdChanged;
             }
 
             if (m_streamTransferTimer != null)
@@ -472,8 +472,8 @@ namespace GalraRix
 
             // Detach handlers so late data or close notifications from this connection no longer
             // reach this device.
-            m_connection.DataReceived -= new EventHandler<SemDataReceivedEventArgs>(m_buffer_RadioDataReceived);
-            m_connection.ConnectionClosed -= m_connection_ConnectionClosed;
+            m_connection.DataReceived -= new EventHandler<SemDataReceivedEventArgs>(Port_DataReceived);
+            m_connection.ConnectionClosed -= Port_Disconnected;
 
             if (m_firmwareTransferAck != null)
             {
@@ -485,7 +485,7 @@ namespace GalraRix
 
             // Raised last, after queues, handlers and waiters are cleared, so listeners see a
             // fully stopped device.
-            UpdateConnectionState(SemDeviceConnectionState.Disconnected);
+            onDeviceConnectionStateChanged(SemDeviceConnectionState.Disconnected);
 
             // Errors while disposing the log writer are ignored so Stop always completes.
             try { if (LogFileWriter != null) { LogFileWriter.Dispose(); LogFileWriter = null; } }
