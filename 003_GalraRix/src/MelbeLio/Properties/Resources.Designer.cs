@@ -52,5 +52,29 @@ namespace MelbeLio.Properties {
                 return ResourceManager.GetString("ResourceString", resourceCulture);
             }
         }
+        
+        internal static string developer_name {
+            get {
+                return ResourceManager.GetString("developer_name", resourceCulture);
+            }
+        }
+        
+        internal static string hsiextension {
+            get {
+                return ResourceManager.GetString("hsiextension", resourceCulture);
+            }
+        }
+        
+        internal static string license_version {
+            get {
+                return ResourceManager.GetString("license_version", resourceCulture);
+            }
+        }
+        
+        internal static string pk {
+            get {
+                return ResourceManager.GetString("pk", resourceCulture);
+            }
+        }
     }
 }
