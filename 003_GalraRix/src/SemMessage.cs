@@ -4,6 +4,10 @@ namespace GalraRix
 {
     public class SemMessage : ICloneable
     {
+        internal SemMessage()
+        {
+        }
+
         internal SemMessage(byte[] dataToCopy, int offset, DateTime sessionTime)
         {
             this.InitMessage(dataToCopy, offset, sessionTime);
