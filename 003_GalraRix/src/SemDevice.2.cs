@@ -135,7 +135,7 @@ namespace GalraRix
                         if ((this.DeviceState != SemDeviceOperationState.FirmwareTransferMode) && (periodicRuntimeDuration >= TimerTimeoutDataReceiveDuration))
                         {
                             // Signal a stall in receiving data from the sensor
-                            this.zf(SemDataIntegrityEventArgs.IntegrityReason.Stalled, null);
+                            this.LogAndroidAdvancedDebugOutputData(SemDataIntegrityEventArgs.IntegrityReason.Stalled, null);
                         }
 
                         // Timeout in which data hasn't been seen
@@ -409,7 +409,7 @@ namespace GalraRix
 
             this.CorePillFilterId = null;
 
-            this.m_surrogateId = string.Format("unknown (wire: P{0:N02})", this.ThreadID());
+            this.m_surrogateId = string.Format("unknown (wire: P{0:N02})", ThreadID());
 
             // Setup and start
             this.m_firmwareTransferAck = null;
@@ -713,7 +713,7 @@ namespace GalraRix
                     // Decoding holds this lock and records the thread ID for the duration, so
                     // AsyncInvokeRequired is true only on the thread that is decoding. The ID goes
                     // back to 0 afterwards.
-                    lock (this.sf)
+                    lock (this.radio_receive_queue_lock)
                     {
                         this.m_socketNumber = Thread.CurrentThread.ManagedThreadId;
 

@@ -10,6 +10,16 @@ namespace GalraRix
 {
   public sealed partial class SemDevice
   {
+    // Backing fields of the events below.
+    private EventHandler<SemSummaryDataEventArgs> SummaryDataRecorded;
+    private EventHandler<ECGSemMessageEventArgs> uy;
+    private EventHandler<AccelerometerSemMessageEventArgs> AccelerometerSampleRecorded;
+    private EventHandler<SemMessageEventArgs> va;
+    private EventHandler<UnparsedSemDataEventArgs> vb;
+    private EventHandler<ImpedanceRespirationEventArgs> ImpedanceRespirationWaveformSampleRecorded;
+    private EventHandler<BeltSensorEventArgs> BeltSensorSampleRecorded;
+    private EventHandler<SkinTemperatureEventArgs> SkinTemperatureRecorded;
+
     /// <summary>
     /// Request the specified operating mode.
     /// </summary>
@@ -474,7 +484,7 @@ namespace GalraRix
         // This runs on every read. The clock is set once the summary's session time is unverified
         // and the real-time clock has become verified.
         if (summaryData != null && !summaryData.IsSessionTimeVerified && SessionInformation.IsRealTimeClockVerified)
-          SetClockToLocalTime();
+          UpdateDateTimeInfo();
 
         return summaryData;
       }

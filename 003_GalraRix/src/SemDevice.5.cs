@@ -6,6 +6,32 @@ namespace GalraRix
 {
     public sealed partial class SemDevice
     {
+        // Backing fields of the events below.
+        private EventHandler<RRIntervalEventArgs> RRIntervalRecorded;
+        private EventHandler<HeartRateEventArgs> HeartRateRecorded;
+        private EventHandler<HSIStateArgs> vh;
+        private EventHandler<CTEResetTemperatureEventArgs> CTEResetTemperatureThresholdChanged;
+        private EventHandler<HSIEventArgs> HSIUpdated;
+        private EventHandler<RespirationRateEventArgs> EDRRespirationRateRecorded;
+        private EventHandler<RespirationRateEventArgs> BeltSensorRespirationRateRecorded;
+        private EventHandler<RespirationRateEventArgs> ImpedanceRespirationRateRecorded;
+        private EventHandler<QualityConfidenceEventArgs> PwiConfidenceRecorded;
+        private EventHandler<QualityConfidenceEventArgs> ImpedanceSignalQualityRecorded;
+        private EventHandler<QualityConfidenceEventArgs> ECGSignalQualityRecorded;
+        private EventHandler<QualityConfidenceEventArgs> ECGConfidenceRecorded;
+        private EventHandler<QualityConfidenceEventArgs> BeltSensorSignalQualityRecorded;
+        private EventHandler<QualityConfidenceEventArgs> EDRSignalQualityRecorded;
+        private EventHandler<QualityConfidenceEventArgs> RespirationConfidenceRecorded;
+        private EventHandler<BatteryVoltageEventArgs> InternalBatteryVoltageRecorded;
+        private EventHandler<BatteryVoltageEventArgs> ExternalBatteryVoltageRecorded;
+        private EventHandler<ExternalBatteryDetectStatusEventArgs> ExternalBatteryDetectStatusRecorded;
+        private EventHandler<ThresholdDisclousreEventArgs> ThreshContentsDisclosureRecorded;
+        private EventHandler<IndicationEventArgs> vy;
+        private EventHandler<CorePatchTemperatureEventArgs> PillCorePatchTemperatureRecorded;
+        private EventHandler<BodyCapCorePillDataEventArgs> BodyCapCorePillDataRecorded;
+        private EventHandler<ConfigurationResponseEventArgs> wb;
+        private EventHandler<OperationModeCompleteEventArgs> wc;
+
         /// <summary>
         /// Every event below uses its own backing field with the same lock-free add and remove, so
         /// subscribing from several threads at once is allowed.

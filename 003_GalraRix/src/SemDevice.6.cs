@@ -4,6 +4,14 @@ namespace GalraRix
 {
     public sealed partial class SemDevice
     {
+        // Backing fields of the events below.
+        private EventHandler<SemEventMarkerEventArgs> xa;
+        private EventHandler<HdpDataEventArgs> xb;
+        private EventHandler<SemMessageEventArgs> xc;
+        private EventHandler<SemFileDateTimeMarkerEventArgs> xd;
+        private EventHandler<SemDataIntegrityEventArgs> xe;
+        private EventHandler<SemRadioProtocolEventArgs> xf;
+
         /// <summary>
         /// Event called when new event marker data has been read from the device
         /// </summary>

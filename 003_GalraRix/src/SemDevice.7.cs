@@ -207,7 +207,7 @@ namespace GalraRix
                             // current session state and resets the filters.
                             if (IsConnectionStatic)
                             {
-                                ya();
+                                clearParserState();
                                 cte?.ResetAll(qu, HSIStateFlags.NewSession, HSICorePillFilterId);
                             }
 
@@ -1205,7 +1205,7 @@ namespace GalraRix
             }
         }
 
-        private void zf(SemDataIntegrityEventArgs.IntegrityReason reason, int? value)
+        private void LogAndroidAdvancedDebugOutputData(SemDataIntegrityEventArgs.IntegrityReason reason, int? value)
         {
             // sc records whether a fault is active. zh uses it so that a dropped frame is reported
             // only while no other reason is signalled.
@@ -1254,7 +1254,7 @@ namespace GalraRix
             // xo = -1 means no frame has been seen yet, so the first frame never counts as a gap.
             // The new sequence number is always stored, so one gap is reported once and counting
             // then continues from it.
-            bool sequenceBroken = m_lastIndicationIndex != -1 && (newSequence == 0 && m_lastIndicationIndex != 15 || newSequence != m_lastIndicationIndex + 1);
+            bool sequenceBroken = m_lastIndicationIndex != -1 && newSequence != (m_lastIndicationIndex + 1) % 16;
             m_lastIndicationIndex = newSequence;
 
             if (sequenceBroken)
@@ -1263,7 +1263,7 @@ namespace GalraRix
                 m_flag16 = true;
                 if (m_flag1 == false)
                 {
-                    zf(SemDataIntegrityEventArgs.IntegrityReason.DropFine, null);
+                    LogAndroidAdvancedDebugOutputData(SemDataIntegrityEventArgs.IntegrityReason.DropFine, null);
                 }
             }
         }

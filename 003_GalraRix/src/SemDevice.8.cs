@@ -97,7 +97,7 @@ namespace GalraRix
 				var message = new ImpedanceRespirationEventArgs(current);
 				// The sample rates are updated only when a waveform listener exists, because
 				// otherwise the message is not decoded.
-				this.UpdateSampleRates();
+				this.UpdateDateTimeInfo();
 				raiseRaw(this, message);
 			}
 		}
@@ -132,7 +132,7 @@ namespace GalraRix
 				// The skin temperature is stored whenever the message is decoded, including when
 				// only a listener asked for it.
 				this.summaryData.Temperature.Skin = message.TemperatureDeg;
-				this.UpdateSampleRates();
+				this.UpdateDateTimeInfo();
 
 				if(raiseSample != null)
 				{
@@ -167,9 +167,9 @@ namespace GalraRix
 			if(raiseSample != null || this.EnableSummaryData)
 			{
 				var message = new FaultEventArgs(current);
-				this.SetFaultSummaryData(message);
+				this.HandleFaultEvent(message);
 
-				this.UpdateSampleRates();
+				this.UpdateDateTimeInfo();
 				if(raiseSample != null)
 				{
 					raiseSample(this, message);
@@ -189,7 +189,7 @@ namespace GalraRix
 			// Listeners hear about state changes only when HSI is enabled and present, even though
 			// the reset above runs regardless.
 			if(this.EnableHSI && this.cte != null)
-				this.HSIStateChanged?.Invoke(this, e);
+				this.vh?.Invoke(this, e);
 		}
 
 		private void OnCTEResetTemperatureThresholdChanged(object sender, CTEResetTemperatureEventArgs e)
@@ -219,7 +219,7 @@ namespace GalraRix
 				// The value is written before the HSI update and before the events, so every
 				// consumer in this call sees the same rate.
 				this.summaryData.HeartRate.ECGRate = unmanagedUncleanMode ? -1D : message.BeatsPerMinute;
-				this.UpdateSampleRates();
+				this.UpdateDateTimeInfo();
 
 				if(this.EnableHSI && this.cte != null)
 					hsiUpdated = this.cte?.Update(this.summaryData, 60f, 180f) ?? false;
@@ -240,7 +240,7 @@ namespace GalraRix
 			// setting the HSI pending flag instead.
 			switch(this.SummaryReportingMode)
 			{
-				case SemSummaryReportingMode.OnSummaryBlock:
+				case SemSummaryReportingMode.OnECGHeartRate:
 					this.RaiseSummaryData();
 					break;
 
@@ -326,7 +326,7 @@ namespace GalraRix
 																					  Temperature = message.TemperatureDegC,
 																					  LastUpdatedTime = time
 																				  };
-			this.UpdateSampleRates();
+			this.UpdateDateTimeInfo();
 
 			if(raiseCorePillData != null)
 			{
@@ -353,7 +353,7 @@ namespace GalraRix
 						Temperature = args.TemperatureDeg,
 						LastUpdatedTime = args.SessionTime
 					};
-					this.UpdateSampleRates();
+					this.UpdateDateTimeInfo();
 				}
 
 				if(raiseSample != null)
@@ -380,7 +380,7 @@ namespace GalraRix
 						LastUpdatedTime = args.SessionTime
 					};
 				}
-				this.UpdateSampleRates();
+				this.UpdateDateTimeInfo();
 
 				if(raiseSample != null)
 				{
@@ -423,7 +423,7 @@ namespace GalraRix
 				{
 					this.summaryData.BreathingRate.ImpedanceRate = message.BreathsPerMinute;
 				}
-				this.UpdateSampleRates();
+				this.UpdateDateTimeInfo();
 
 				if(raiseRespirationRate != null)
 				{
@@ -498,7 +498,7 @@ namespace GalraRix
 					this.summaryData.QualityConfidence.BreathingRateConfidence = message.Percentage;
 				}
 
-				this.UpdateSampleRates();
+				this.UpdateDateTimeInfo();
 				if(raiseSignalQuality != null)
 				{
 					raiseSignalQuality(this, message);
@@ -519,7 +519,7 @@ namespace GalraRix
 			{
 				var message = new BatteryVoltageEventArgs(current, false);
 				this.summaryData.Battery.Voltage = message.Charge_mV;
-				this.UpdateSampleRates();
+				this.UpdateDateTimeInfo();
 
 				if(raiseBatterVoltage != null)
 				{
@@ -539,7 +539,7 @@ namespace GalraRix
 				// that value is set to zero.
 				this.summaryData.Battery.ExternalType = ExternalBatteryType.V1;
 				this.summaryData.Battery.ExternalRegulatedVoltage = 0;
-				this.UpdateSampleRates();
+				this.UpdateDateTimeInfo();
 
 				if(raiseBatterVoltage != null)
 				{
@@ -559,7 +559,7 @@ namespace GalraRix
 				// The two-message form is V2. Regulated_mV is read with .Value, so this path
 				// relies on it being set for lsb/msb messages.
 				this.summaryData.Battery.ExternalRegulatedVoltage = message.Regulated_mV.Value;
-				this.UpdateSampleRates();
+				this.UpdateDateTimeInfo();
 
 				if(raiseBatterVoltage != null)
 				{
@@ -575,7 +575,7 @@ namespace GalraRix
 			{
 				var message = new ExternalBatteryDetectStatusEventArgs(current);
 				this.summaryData.Battery.ExternalStatus = message.Status;
-				this.UpdateSampleRates();
+				this.UpdateDateTimeInfo();
 
 				if(raiseBatterVoltage != null)
 				{
@@ -593,7 +593,7 @@ namespace GalraRix
 				// Thresholds are keyed by disclosed type, so a repeat disclosure replaces the
 				// earlier value.
 				this.summaryData.Thresholds[message.Type] = message.Value;
-				this.UpdateSampleRates();
+				this.UpdateDateTimeInfo();
 
 				if (raiseExternalBatteryDetectStatus != null)
 				{

@@ -280,10 +280,10 @@ namespace GalraRix
             if (handler != null || this.EnableSummaryData)
             {
         // Process and store summary information such as alarms and operational mode state.
-        this.ProcessGenericIndications(args.Code, args.State == IndicationEventArgs.IndicationState.Clear);
+        this.UpdateAlarmProperty(args.Code, args.State == IndicationEventArgs.IndicationState.Clear);
               // The handlers below run in sequence. Each one only acts on its own indication codes
               // and ignores all the others.
-              this.ProcessStateIndication(args.Code);
+              this.UpdateActivityProperty(args.Code);
               this.HandleOnOffIndication(args.Code);
               this.HandlePhysiologicalWelfareIndexIndication(args.Code);
               this.HandleDesignationIndication(args.Code);

@@ -32,9 +32,12 @@ namespace GalraRix
         private           bool m_transparentMode;
         private           int m_waitingForAck;
         private           int m_sockAckRetry;
+        private           byte qu;
         private           int m_measurementSetSize;
         private           byte[] m_bufferRetryPayload;
+        private readonly  byte[] qx = new byte[1024];
         private           int m_socketNumber;
+        private           uint qz;
         private           bool m_inMeasurement;
         private           int m_inventoryIndex;
         private           bool m_transferingStreamData;
@@ -157,6 +160,9 @@ namespace GalraRix
         private                 bool m_flag18;
         private                 IndicationType? m_lastIndication;
         private                 IndicationType[] m_indications;
+        private                 bool summaryDataGenerated;
+        private                 bool pWIReportingPending;
+        private                 bool hsiReportingPending;
 
         private FirmwareInfo m_firmware;
         public FirmwareInfo Firmware { get { return m_firmware; } set { m_firmware = value; } }
@@ -509,6 +515,206 @@ namespace GalraRix
             // Non-numeric text, or values beyond int range, fail. Both bounds are exclusive:
             // 109000 fails, 109001 passes, and 5299999 is the largest accepted value.
             return int.TryParse(SN, out num) && (num > 109000 && num < 5300000);
+        }
+
+        /// <summary>
+        /// Gets or sets the core pill serial number whose readings are stored; null or 0 takes every pill.
+        /// </summary>
+        public uint? CorePillFilterId { get; set; }
+
+        /// <summary>
+        /// Gets or sets the core pill serial number the HSI algorithm is reset to.
+        /// </summary>
+        public uint? HSICorePillFilterId { get; set; }
+
+        /// <summary>
+        /// Gets or sets whether the heart rate is ignored while the sensor reports unclean mode.
+        /// </summary>
+        public bool IgnoreHeartRateInUncleanMode { get; set; }
+
+        /// <summary>
+        /// Gets or sets whether EDR alerts are left out of the summary alarms.
+        /// </summary>
+        public bool IgnoreEDRAlerts { get; set; }
+
+        /// <summary>
+        /// Gets or sets whether the user panic alarm stays set after a summary report.
+        /// </summary>
+        public bool LatchUserPanicAlarm { get; set; }
+
+        /// <summary>
+        /// Gets or sets the time in milliseconds a connection lock is waited for.
+        /// </summary>
+        public int DefaultConnectionLockTimeout { get; set; }
+
+        /// <summary>
+        /// Gets or sets whether operating mode responses are cached.
+        /// </summary>
+        public bool ResponseCacheEnabled
+        {
+            get { return m_operatingModeValues != null; }
+            set { m_operatingModeValues = value ? (m_operatingModeValues ?? new Dictionary<SemOperatingModeType, int[]>()) : null; }
+        }
+
+        /// <summary>
+        /// Empties the operating mode response cache.
+        /// </summary>
+        public void ClearResponseCache()
+        {
+            lock (response_lock)
+            {
+                m_operatingModeValues?.Clear();
+            }
+        }
+
+        /// <summary>
+        /// Clears the user panic alarm of the summary.
+        /// </summary>
+        public void ClearUserPanicAlarm()
+        {
+            summaryData?.Alarms.ClearPanicAlarm();
+        }
+
+        /// <summary>
+        /// Forgets the log location kept for a sensor; null forgets none.
+        /// </summary>
+        private void ClearLoggingSensorID(string sensorId)
+        {
+            if (sensorId == null)
+            {
+                return;
+            }
+
+            lock (locationDictionary)
+            {
+                locationDictionary.Remove(sensorId);
+            }
+        }
+
+        /// <summary>
+        /// Locks the connection for a command exchange.
+        /// </summary>
+        private bool Lock()
+        {
+            return m_connection != null && m_connection.Lock();
+        }
+
+        /// <summary>
+        /// Releases the connection lock.
+        /// </summary>
+        private void Unlock()
+        {
+            m_connection?.Unlock();
+        }
+
+        /// <summary>
+        /// Writes bytes to the connection.
+        /// </summary>
+        public bool Write(byte[] data)
+        {
+            return m_connection != null && m_connection.Write(data);
+        }
+
+        /// <summary>
+        /// Writes text to the connection.
+        /// </summary>
+        public bool Write(string data)
+        {
+            return m_connection != null && m_connection.Write(data);
+        }
+
+        /// <summary>
+        /// Writes one message of the given type and value to the connection.
+        /// </summary>
+        public bool Write(char messageType, uint data)
+        {
+            return Write(SemUtility.EncodeMessageData(messageType, data));
+        }
+
+        /// <summary>
+        /// Writes a line of text to the connection.
+        /// </summary>
+        public bool WriteLine(string data)
+        {
+            return Write(data + "\r");
+        }
+
+        /// <summary>
+        /// Reads the sensor's real time clock, from the session clock when it is verified.
+        /// </summary>
+        public DateTime? GetRealTimeClock()
+        {
+            return GetRealTimeClock(false);
+        }
+
+        /// <summary>
+        /// The prefix of request and response log lines.
+        /// </summary>
+        private string GetLogPrefix(string sensorId, int instance)
+        {
+            return "[" + (sensorId ?? "unknown@") + "#" + instance + "]";
+        }
+
+        /// <summary>
+        /// Saves a state message into the debug output, with the time when asked.
+        /// </summary>
+        internal void LogStateDataOut(string messageToLog, bool addTimeStamp)
+        {
+            DebugOutputFilter.Log(DebugOutputFilter.SemDeviceGeneral, (addTimeStamp ? DateTime.Now.ToString("yy-MM-dd HH:mm:ss ") : string.Empty) + messageToLog);
+        }
+
+        /// <summary>
+        /// Saves raw data into the debug output.
+        /// </summary>
+        internal void LogStateDataOut(byte[] data)
+        {
+            DebugOutputFilter.Log(DebugOutputFilter.SemDeviceGeneral, data, 0, data.Length);
+        }
+
+        /// <summary>
+        /// Opens the radio message log file when it is not open yet.
+        /// </summary>
+        private void yl()
+        {
+            if (LogFileWriter == null)
+            {
+                LogFileWriter = new StreamWriter(Path.Combine(Path.GetTempPath(), "GalraRix_" + Process.GetCurrentProcess().Id + ".log"), true);
+            }
+        }
+
+        /// <summary>
+        /// Writes the new connection state to the radio message log file.
+        /// </summary>
+        private void yn()
+        {
+            try
+            {
+                yl();
+                LogFileWriter.WriteLine("[" + DateTime.Now.ToString("yy-MM-dd HH:mm:ss") + " State {" + (SensorId ?? "unknown@") + "} " + connectionStateAsString());
+                LogFileWriter.Flush();
+            }
+            catch
+            {
+                // Logging never stops a state change.
+            }
+        }
+
+        private sealed partial class v
+        {
+            /// <summary>
+            /// Reads the sensor's clock so the session clock is verified, after locking the session
+            /// to the computer's time when a clock setting is asked for, then raises the completion handler.
+            /// </summary>
+            internal void abj(object state)
+            {
+                if ((SetRealTimeClock)state != SetRealTimeClock.None)
+                {
+                    abg.SetOverrideTimeToCurrent(true);
+                }
+
+                abg.GetRealTimeClock(true);
+                abh?.Invoke(abg, new EventArgs());
+            }
         }
 
         #region rseq [reset session] related state
