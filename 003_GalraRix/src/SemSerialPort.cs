@@ -17,6 +17,11 @@ namespace GalraRix
 	{
 		private Stream streamContainer;
 
+		public SemSerialPort(string portName)
+			: base(portName)
+		{
+		}
+
 		public static bool WMISupported
 		{
 			get
