@@ -1,4 +1,5 @@
 using System;
+using Sem = System.String;
 
 // ReSharper disable once CheckNamespace
 namespace GalraRix

@@ -34,6 +34,14 @@ namespace GalraRix
             return "[THERMISTOR]VALUE("+this.Raw.ToString()+")"+"TEMP("+this.Temperature.ToString();
         }
 
+        /// <summary>
+        /// Raw is in tenths of a degree, as the other temperature messages: 365 gives 36.5.
+        /// </summary>
+        private double GetTempDeg()
+        {
+            return this.Raw / 10.0;
+        }
+
     }
 
     public sealed class ThresholdDisclousreEventArgs : SemMessageEventArgs

@@ -35,7 +35,11 @@ namespace GalraRix
             AccelerometerBufferOverflow = 2,
             ImpedanceRespirationBufferOverflow = 3,
             BeltRespirationBufferOverflow = 4,
-            MultipleECGSensorBufferOverflows = 5
+            MultipleECGSensorBufferOverflows = 5,
+            // The low three bits, read as single flags by the summary's BufferOverflow alarm.
+            BufferUnderflow = 1,
+            BufferOverflow = 2,
+            OxygenFirmwareCorrupt = 4
         }
 
         #endregion

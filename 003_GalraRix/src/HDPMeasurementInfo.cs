@@ -59,6 +59,14 @@ namespace GalraRix
             set { _data = value; }
         }
 
+        /// <summary>
+        /// False when DataType is None, i.e. the transport layer could not send this message.
+        /// </summary>
+        public bool IsValid
+        {
+            get { return DataType != HDPMeasurementType.None; }
+        }
+
         #endregion
 
         #region ISerializable Implementation

@@ -181,6 +181,13 @@ namespace GalraRix
 		Connected = 2,
 		Failed = 3,
 		Closed = 4,
+		Unknown = 5,
+		Success = 6,
+		Dropout = 7,
+		NameAlreadyPresent = 8,
+		ReceivedData = 9,
+		ConnectionServiceFauled = 10,
+		DeviceConnectionFailed = 11,
 	}
 	public enum SemDataDisclosureMode : int
 	{
@@ -208,6 +215,12 @@ namespace GalraRix
 		Disconnected = 2,
 		DeviceChanged = 3,
 		Bootloader = 4,
+		/// <summary>
+		/// The same state as Establishing: connected, but the sensor is not yet identified.
+		/// </summary>
+		Established = 0,
+		Connecting = 5,
+		Inquiry = 6,
 	}
 	/// <summary>
 	/// Offline is zero, so a default or uninitialised field of this type reads as Offline.
@@ -281,6 +294,8 @@ namespace GalraRix
 		BTOverflowTimeLSB = 67,
 		BTOverflowTimeMSB = 68,
 		SynchronisationTimeCounter = 69,
+		SynchronisationTimeCounterAlternate = 70,
+		BatteryAndDeviceStatus = 72,
 		PredictedCoreTemperature = 71,
 		HeatFluxSensor1 = 73,
 		HeatFluxSensor2 = 74,
@@ -318,6 +333,10 @@ namespace GalraRix
 		BeltRespirationSignalQuality = 107,
 		BeltSensorRespiration = 102,
 		BreathingRateConfidence = 112,
+		/// <summary>
+		/// The 't' letter of a calibration message, the same letter as SkinTemperature.
+		/// </summary>
+		CalMessage = 116,
 		CorePillSerialNumber = 115,
 		CoreTemperature = 121,
 		ECGSignalQuality = 97,
@@ -339,6 +358,11 @@ namespace GalraRix
 		PrimaryECG = 101,
 		ReportConfiguration = 122,
 		RRInterval = 114,
+		/// <summary>
+		/// The '{' letter, the same as SensorIdLSB: a real-time replay with a sensor id writes that
+		/// id over these messages.
+		/// </summary>
+		RRIntervalTimeDifference = 123,
 		SecondaryECG = 99,
 		SensorIdLSB = 123,
 		SensorIdMSB = 125,
@@ -548,6 +572,10 @@ namespace GalraRix
 		Report13PointTopThermistor = 262,
 		Report13PointBottomThermistor = 263,
 		SoftRestart = 264,
+		/// <summary>
+		/// Full restart, the counterpart of SoftRestart: the same command as Reset.
+		/// </summary>
+		Restart = 257,
 		ReportWakeUpV2Interval = 265,
 		ReportWakeUpV2Duration = 266,
 		ReportCompilationDateTime = 267,
@@ -640,6 +668,10 @@ namespace GalraRix
 		/// NoOperation is zero, so a default command value does nothing.
 		/// </summary>
 		NoOperation = 0,
+		/// <summary>
+		/// Not a command: marks a request with no operating mode.
+		/// </summary>
+		Undefined = -1,
 	}
 	/// <summary>
 	/// These codes label the fields of one radio packet. MAX is one past the last field, so 16 can
@@ -673,6 +705,7 @@ namespace GalraRix
 	}
 	public enum SemThresholdType : int
 	{
+		UNKNOWN = 0,
 		HeartRateHigh = 1,
 		HeartRateLow = 2,
 		RespirationRateHigh = 3,

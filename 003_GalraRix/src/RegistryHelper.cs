@@ -8,6 +8,11 @@ namespace GalraRix
     /// </summary>
     public sealed class RegistryHelper
     {
+        /// <summary>
+        /// Root subkey of the SDK's own settings, below HKCU\Software (or HKLM\Software).
+        /// </summary>
+        public const string RegistryPath = "GalraRix";
+
         private RegistryKey regkey;
         private string roottree;
 

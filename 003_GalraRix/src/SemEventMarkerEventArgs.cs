@@ -22,7 +22,9 @@ namespace GalraRix
         {
             SyncMarker,
             EventMarker,
-            UserButton
+            UserButton,
+            Slot1,
+            DateTime
         }
 
         public override string ToString()

@@ -72,7 +72,43 @@ namespace GalraRix
 		/// <summary>
 		/// Independent activity hub error
 		/// </summary>
-		IndependentActivityHubError	= 907
+		IndependentActivityHubError	= 907,
+		/// <summary>
+		/// Blood pressure reading, keyed by its first measurement (Systolic)
+		/// </summary>
+		HDP_NIBP					= Systolic,
+		/// <summary>
+		/// SpO2 reading, keyed by its first measurement (SPO2Saturation)
+		/// </summary>
+		HDP_SPO2					= SPO2Saturation,
+		/// <summary>
+		/// Same as Systolic
+		/// </summary>
+		MSG_HDP_USR_DATA_TYPE_BLOOD_PRESSURE_SYSTOLIC		= Systolic,
+		/// <summary>
+		/// Same as Diastolic
+		/// </summary>
+		MSG_HDP_USR_DATA_TYPE_BLOOD_PRESSURE_DIASTOLIC		= Diastolic,
+		/// <summary>
+		/// Same as MAP
+		/// </summary>
+		MSG_HDP_USR_DATA_TYPE_BLOOD_PRESSURE_MEAN_ARTERIAL	= MAP,
+		/// <summary>
+		/// Same as BPPulse
+		/// </summary>
+		MSG_HDP_USR_DATA_TYPE_PULSE							= BPPulse,
+		/// <summary>
+		/// Same as SPO2Saturation
+		/// </summary>
+		MSG_HDP_USR_DATA_TYPE_OXIMETRY_SATURATION			= SPO2Saturation,
+		/// <summary>
+		/// Same as SPO2Pulse
+		/// </summary>
+		MSG_HDP_USR_DATA_TYPE_OXIMETRY_PULSE				= SPO2Pulse,
+		/// <summary>
+		/// Same as Weight
+		/// </summary>
+		MSG_HDP_USR_DATA_TYPE_WEIGHT						= Weight
 	};
 
 	/// <summary>

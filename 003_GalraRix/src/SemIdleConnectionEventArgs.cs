@@ -43,7 +43,10 @@ namespace GalraRix
         {
             FailedToReceiveData,
             FailedToConnect,
-            FailedToParseData
+            FailedToParseData,
+            NoData20s,
+            ConnectTimeout15s,
+            ScanInactive20s
         }
 
         SemIdleReason IdleReason;

@@ -28,7 +28,7 @@ namespace GalraRix
         /// </summary>
         private static List<SemOperatingModeType> _semOperatingModeTypeDirtyCacheExclusionTable;
         /// <summary>
-        /// This field is never filled or read by the code in this class.
+        /// Backs DirtyCacheTable; left null until first read.
         /// </summary>
         private static Dictionary<string, SemOperatingModeType[]> _semOperatingModeTypeUARTTripletDecodingTable;
         /// <summary>
@@ -402,6 +402,28 @@ namespace GalraRix
                     // The same list instance is returned each time; a change made by one caller
                     // would affect all of them.
                     return _semOperatingModeTypeDirtyCacheExclusionTable;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Maps the command text of each set command in SetOperatingModeValue to the reports whose
+        /// cached values it makes stale.
+        /// </summary>
+        public static Dictionary<string, SemOperatingModeType[]> DirtyCacheTable
+        {
+            get
+            {
+                lock (_locker)
+                {
+                    if (_semOperatingModeTypeUARTTripletDecodingTable == null)
+                    {
+                        _semOperatingModeTypeUARTTripletDecodingTable = SetOperatingModeValue.ToDictionary(
+                            item => ConvertSemOperatingModeTypeToReportString(item.Key),
+                            item => new SemOperatingModeType[] { item.Value.ReportMode });
+                    }
+
+                    return _semOperatingModeTypeUARTTripletDecodingTable;
                 }
             }
         }
