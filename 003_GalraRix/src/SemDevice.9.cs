@@ -901,7 +901,22 @@ namespace GalraRix
       /// <summary>
       /// The twelve bit twos complement.
       /// </summary>
-      TwelveBitTwosComplement
+      TwelveBitTwosComplement,
+
+      /// <summary>
+      /// The eight bit twos complement.
+      /// </summary>
+      EightBitTwosComplement,
+
+      /// <summary>
+      /// The six bit twos complement.
+      /// </summary>
+      SixBitTwosComplement,
+
+      /// <summary>
+      /// The ten bit zero centered.
+      /// </summary>
+      TenBitZeroCentered
     }
 
     /// <summary>
@@ -948,7 +963,12 @@ namespace GalraRix
       /// <summary>
       /// The notify async.
       /// </summary>
-      NotifyAsync
+      NotifyAsync,
+
+      /// <summary>
+      /// The timed session.
+      /// </summary>
+      TimedSession
     }
 
     /// <summary>

@@ -18,6 +18,7 @@ namespace GalraRix
             /// loss.
             /// </summary>
             Restored = 0,
+            None = Restored,
             DropFine = 1,
             DropCoarse = 2,
             Stalled = 3,
