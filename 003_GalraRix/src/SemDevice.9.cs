@@ -904,14 +904,14 @@ namespace GalraRix
       TwelveBitTwosComplement,
 
       /// <summary>
-      /// The eight bit twos complement.
+      /// The eight bit twos complement, converted as twos complement like the twelve bit samples.
       /// </summary>
-      EightBitTwosComplement,
+      EightBitTwosComplement = TwelveBitTwosComplement,
 
       /// <summary>
-      /// The six bit twos complement.
+      /// The six bit twos complement, converted as twos complement like the twelve bit samples.
       /// </summary>
-      SixBitTwosComplement,
+      SixBitTwosComplement = TwelveBitTwosComplement,
 
       /// <summary>
       /// The ten bit zero centered.
