@@ -17,7 +17,7 @@ namespace App.Interop
 		/// </summary>
 		UsbStatus GetHandle(uint index, ref nint handle);
 
-		UsbStatus Initialize();
+		UsbStatus Close();
 
 		UsbStatus Shutdown();
 
@@ -43,7 +43,7 @@ namespace App.Interop
 
 		UsbStatus SetFlags(ushort flags);
 
-		UsbStatus ConfigureLines(FlowControlLine first, FlowControlLine second, FlowControlLine third, FlowControlLine fourth, FlowControlLine fifth, bool enabled);
+		UsbStatus SetFlowControl(FlowControlLine first, FlowControlLine second, FlowControlLine third, FlowControlLine fourth, FlowControlLine fifth, bool enabled);
 
 		UsbStatus ReadByte(ref byte value);
 

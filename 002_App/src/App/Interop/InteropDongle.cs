@@ -367,7 +367,7 @@ namespace App.Interop
 			UsbStatus status = SetLineControl(device, control);
 			return status;
 		}
-		public UsbStatus ConfigureFlowControl(FlowControlLine ctsMaskCode, FlowControlLine rtsMaskCode, FlowControlLine dtrMaskCode, FlowControlLine dsrMaskCode, FlowControlLine dcdMaskCode, bool flowXonXoff)
+		public UsbStatus SetFlowControl(FlowControlLine ctsMaskCode, FlowControlLine rtsMaskCode, FlowControlLine dtrMaskCode, FlowControlLine dsrMaskCode, FlowControlLine dcdMaskCode, bool flowXonXoff)
 		{
 			IntPtr device = this.handle;
 			FlowControlLine cts = ctsMaskCode;

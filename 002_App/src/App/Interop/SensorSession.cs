@@ -413,7 +413,7 @@ namespace App.Interop
 				if (idleTime >= 20000)
 				{
 					// 从上一次接到数据算起，超过了20秒以上没有收到数据，
-					if (this.RaiseIdle(SemIdleConnectionEventArgs.SemIdleReason.NoData20s, (long)idleTime))
+					if (this.RaiseIdle(SemIdleConnectionEventArgs.SemIdleReason.FailedToReceiveData, (long)idleTime))
 					{
 						this.Disconnect(true);
 					}
@@ -432,7 +432,7 @@ namespace App.Interop
 					// 大约15秒为超时。
 					if (sinceStateChange > 15000)
 					{
-						if (this.RaiseIdle(SemIdleConnectionEventArgs.SemIdleReason.ConnectTimeout15s, (long)sinceStateChange))
+						if (this.RaiseIdle(SemIdleConnectionEventArgs.SemIdleReason.FailedToConnect, (long)sinceStateChange))
 						{
 							Disconnect(true);
 						}
@@ -446,7 +446,7 @@ namespace App.Interop
 				}
 				else if (semDeviceConnectionState == SemDeviceConnectionState.Inquiry && sinceStateChange > 15000)
 				{
-					if (this.RaiseIdle(SemIdleConnectionEventArgs.SemIdleReason.ConnectTimeout15s, (long)sinceStateChange))
+					if (this.RaiseIdle(SemIdleConnectionEventArgs.SemIdleReason.FailedToConnect, (long)sinceStateChange))
 					{
 						this.Disconnect(true);
 					}
@@ -456,7 +456,7 @@ namespace App.Interop
 				// sends only noise is still treated as inactive after 20 seconds.
 				int sinceLastFrame = tickCount - lastFrameTick;
 				if (sinceLastFrame >= 20000 && GetDeviceState() == SemDeviceConnectionState.Connected &&
-					RaiseIdle(SemIdleConnectionEventArgs.SemIdleReason.ScanInactive20s, sinceLastFrame))
+					RaiseIdle(SemIdleConnectionEventArgs.SemIdleReason.FailedToParseData, sinceLastFrame))
 				{
 					GetDongleManager().ReportDiagnostic("Server-" + GetDeviceName() + "-Server", SemConnectionDiagnosticsStatus.Dropout, "Server Scan is inactive over 20 secs");
 					Disconnect(true);
@@ -1031,9 +1031,9 @@ namespace App.Interop
 									if (text.StartsWith("#DETAIL"))
 									{
 										this.pairingBusy = true;
-										// Substring(5) drops only "#DETA", so the address handed
-										// to FindSensorByAddress still starts with "IL".
-										string address = text.Substring(5).TrimEnd(new char[]
+										// Substring(7) drops the whole "#DETAIL" prefix, so the
+										// address handed to FindSensorByAddress is bare.
+										string address = text.Substring(7).TrimEnd(new char[]
 										{
 											'?'
 										});

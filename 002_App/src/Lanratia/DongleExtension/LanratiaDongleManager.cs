@@ -223,8 +223,6 @@ namespace Lanratia.DongleExtension {
                                     // so the loop below and the close sweep both see an empty
                                     // list.
                                     IList<string> ports = acceptAll ? noPorts : (SiUsbSerialPort.ListDeviceNames() ?? noPorts);
-                                    uint portIndex = 0;
-
                                     foreach (string port in ports) {
                                         if (port == null) continue;
 
@@ -239,11 +237,10 @@ namespace Lanratia.DongleExtension {
                                             if (this.retryTimes.ContainsKey(port)) continue;
                                         }
 
-                                        this.OpenPort(portIndex, port);
-                                        // portIndex counts only the ports actually handed to
-                                        // OpenPort, so skipped, filtered or retried ports do not
-                                        // use up an index.
-                                        portIndex++;
+                                        // The device number is the port's index in the list
+                                        // from ListDeviceNames, which is what SI_Open takes, so
+                                        // skipped, filtered or retried ports keep their index.
+                                        this.OpenPort((uint)ports.IndexOf(port), port);
                                     }
 
                                     // Keys are copied under the sessions lock so that ClosePort
