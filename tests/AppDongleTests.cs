@@ -1,0 +1,95 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using App.Interop;
+using GalraRix;
+using Xunit;
+
+namespace Tests
+{
+    public class AppDongleTests
+    {
+        [Fact]
+        public async Task DonglesAreListedBySerialAndAnOpenPortMovesBytesUntilReleased()
+        {
+            Assert.NotNull(AppStandIn.Recording); // sets up the stand-in dongles before the first driver call
+            Assert.Equal(new[] { "DNG-A", "DNG-B" }, SiUsbSerialPort.ListDeviceNames());
+
+            // Opened off the test's synchronization context, as the manager's poll thread does.
+            SiUsbSerialPort port = await Task.Run(() => SiUsbSerialPort.Open(1, "DNG-B"));
+            var received = new List<byte>();
+            var stopped = new ManualResetEventSlim();
+            port.AddDataReceived((s, e) =>
+            {
+                var buffer = new byte[64];
+                lock (received) received.AddRange(buffer.Take(port.Read(buffer, 0, buffer.Length)));
+            });
+            port.AddStopped((s, e) => stopped.Set());
+            port.Write("\r\n#BT?\r\n");
+
+            var reply = new byte[] { 0xBF, 255, 0, 5, (byte)'B', (byte)'T', (byte)'?', 13, 10, 0 };
+            Assert.True(AppStandIn.WaitFor(() => { lock (received) return received.SequenceEqual(reply); }));
+            port.Release(false);
+            Assert.True(stopped.Wait(5000));
+        }
+
+        [Fact]
+        public void ManagerOpensOnlyTheAcceptedDonglePairsTheSensorAndStreamsItsLinkUntilTerminated()
+        {
+            var manager = AppStandIn.NewManager();
+            manager.RejectedPorts.Add("DNG-A");
+            manager.AddBluetoothConnectableDevice(new LanratiaBluetoothSensorInfo("00:07:80:00:00:02"));
+            var data = new List<byte>();
+            ISemConnection connection = null;
+            var steps = new List<string>();
+            manager.StatusUpdated += (s, e) =>
+            {
+                if (e.Status == SemConnectionDiagnosticsStatus.Success) lock (steps) steps.Add(e.ConnectionId + " " + e.Message);
+            };
+            manager.ConnectionAdded += (s, e) =>
+            {
+                connection = e.Connection;
+                connection.DataReceived += (c, d) => { lock (data) data.AddRange(d.Data.Skip(d.Offset).Take(d.Count)); };
+            };
+            manager.Start();
+            try
+            {
+                Assert.True(AppStandIn.WaitFor(() => { lock (data) return data.Count >= AppStandIn.Recording.Length; }));
+                lock (data) Assert.Equal(AppStandIn.Recording, data);
+                Assert.Equal("DNG-B", connection.Address);
+                Assert.Equal(1, manager.ConnectedIWrapDeviceCount);
+                string sensor = "(00:07:80:00:00:02) ";
+                lock (steps) Assert.Equal(new[] { sensor + "Requesting pairing key", sensor + "Connecting", sensor + "Connected!" }, steps);
+            }
+            finally
+            {
+                manager.Terminate();
+            }
+            Assert.True(AppStandIn.WaitFor(() => !connection.IsConnected));
+        }
+
+        [Fact]
+        public void DiscoveryReportsEachLanratiaSensorInReachThenCompletes()
+        {
+            var manager = AppStandIn.NewManager();
+            manager.RejectedPorts.Add("DNG-A");
+            var found = new List<string>();
+            var complete = new ManualResetEventSlim();
+            manager.LanratiaSensorFound += (s, e) => found.Add(e.Info.AddressNoBrackets + " " + e.Info.Name);
+            manager.SensorDiscoveryComplete += (s, e) => complete.Set();
+            manager.Start();
+            try
+            {
+                Assert.True(AppStandIn.WaitFor(() => manager.ConnectedIWrapDeviceCount == 1));
+                manager.DiscoverDevicesAsync();
+                Assert.True(complete.Wait(5000));
+                Assert.Equal(new[] { "00:07:80:00:00:02 LANRATIA 2" }, found);
+            }
+            finally
+            {
+                manager.Terminate();
+            }
+        }
+    }
+}
