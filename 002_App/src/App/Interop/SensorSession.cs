@@ -413,7 +413,7 @@ namespace App.Interop
 				if (idleTime >= 20000)
 				{
 					// 从上一次接到数据算起，超过了20秒以上没有收到数据，
-					if (this.RaiseIdle(SemIdleConnectionEventArgs.SemIdleReason.FailedToReceiveData, (long)idleTime))
+					if (this.RaiseIdle(SemIdleConnectionEventArgs.SemIdleReason.NoData20s, (long)idleTime))
 					{
 						this.Disconnect(true);
 					}
@@ -432,7 +432,7 @@ namespace App.Interop
 					// 大约15秒为超时。
 					if (sinceStateChange > 15000)
 					{
-						if (this.RaiseIdle(SemIdleConnectionEventArgs.SemIdleReason.FailedToConnect, (long)sinceStateChange))
+						if (this.RaiseIdle(SemIdleConnectionEventArgs.SemIdleReason.ConnectTimeout15s, (long)sinceStateChange))
 						{
 							Disconnect(true);
 						}
@@ -446,7 +446,7 @@ namespace App.Interop
 				}
 				else if (semDeviceConnectionState == SemDeviceConnectionState.Inquiry && sinceStateChange > 15000)
 				{
-					if (this.RaiseIdle(SemIdleConnectionEventArgs.SemIdleReason.FailedToConnect, (long)sinceStateChange))
+					if (this.RaiseIdle(SemIdleConnectionEventArgs.SemIdleReason.ConnectTimeout15s, (long)sinceStateChange))
 					{
 						this.Disconnect(true);
 					}
@@ -456,7 +456,7 @@ namespace App.Interop
 				// sends only noise is still treated as inactive after 20 seconds.
 				int sinceLastFrame = tickCount - lastFrameTick;
 				if (sinceLastFrame >= 20000 && GetDeviceState() == SemDeviceConnectionState.Connected &&
-					RaiseIdle(SemIdleConnectionEventArgs.SemIdleReason.FailedToParseData, sinceLastFrame))
+					RaiseIdle(SemIdleConnectionEventArgs.SemIdleReason.ScanInactive20s, sinceLastFrame))
 				{
 					GetDongleManager().ReportDiagnostic("Server-" + GetDeviceName() + "-Server", SemConnectionDiagnosticsStatus.Dropout, "Server Scan is inactive over 20 secs");
 					Disconnect(true);
