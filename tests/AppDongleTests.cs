@@ -47,16 +47,21 @@ namespace Tests
             {
                 if (e.Status == SemConnectionDiagnosticsStatus.Success) lock (steps) steps.Add(e.ConnectionId + " " + e.Message);
             };
+            var device = Licensed.Device();
+            int ecg = 0;
+            device.ECGDataReceived += (s, e) => Interlocked.Increment(ref ecg);
             manager.ConnectionAdded += (s, e) =>
             {
                 connection = e.Connection;
                 connection.DataReceived += (c, d) => { lock (data) data.AddRange(d.Data.Skip(d.Offset).Take(d.Count)); };
+                device.Start(connection);
             };
             manager.Start();
             try
             {
                 Assert.True(AppStandIn.WaitFor(() => { lock (data) return data.Count >= AppStandIn.Recording.Length; }));
                 lock (data) Assert.Equal(AppStandIn.Recording, data);
+                Assert.True(AppStandIn.WaitFor(() => ecg == 500), "ecg " + ecg);
                 Assert.Equal("DNG-B", connection.Address);
                 Assert.Equal(1, manager.ConnectedIWrapDeviceCount);
                 string sensor = "(00:07:80:00:00:02) ";

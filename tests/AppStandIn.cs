@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
 using System.Threading;
@@ -11,18 +12,18 @@ namespace Tests
 {
     /// <summary>
     /// Test helper for the App tests: sets up the stand-in USB dongles (stubs/siusbxp) through their
-    /// environment setting, with a recording of made-up bytes, and builds dongle managers behind
+    /// environment setting, with a SEM recording of 500 ECG pairs, and builds dongle managers behind
     /// the licence check.
     /// </summary>
     static class AppStandIn
     {
-        public static readonly byte[] Recording = new byte[3000];
+        public static readonly byte[] Recording;
 
         static AppStandIn()
         {
-            new Random(8).NextBytes(Recording);
-            string path = Path.Combine(Path.GetTempPath(), "app-standin-recording.sem");
-            File.WriteAllBytes(path, Recording);
+            string path = SemDeviceDecodeTests.WriteRecording(Enumerable.Range(0, 500)
+                .SelectMany(i => new[] { ('e', (uint)((i & 3) << 10 | 512 + i % 100)), ('c', (uint)((i & 12) << 8 | 512)) }).ToArray());
+            Recording = File.ReadAllBytes(path);
             Environment.SetEnvironmentVariable("SIUSBXP_RECORDING", path);
             Environment.SetEnvironmentVariable("SIUSBXP_DONGLES", "DNG-A,DNG-B");
             Environment.SetEnvironmentVariable("SIUSBXP_SENSORS",

@@ -30,6 +30,25 @@ namespace Tests
             }
         }
 
+        [Fact]
+        public void WithoutAValidLicenceEveryConstructionAndExtensionCheckIsRefused()
+        {
+            string code = SemDevice.License.LicenseCode;
+            try
+            {
+                foreach (string licence in new[] { string.Empty, "not a licence" })
+                {
+                    SemDevice.License.LicenseCode = licence;
+                    Assert.Throws<BadLicenseException>(() => new SemDevice());
+                    Assert.Throws<BadLicenseException>(() => SemDevice.License.ValidateExtension("HSI"));
+                }
+            }
+            finally
+            {
+                SemDevice.License.LicenseCode = code;
+            }
+        }
+
         private static BigInteger Number(byte[] bigEndian)
         {
             return new BigInteger(bigEndian.Reverse().Concat(new byte[] { 0 }).ToArray());
