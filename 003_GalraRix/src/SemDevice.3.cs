@@ -35,7 +35,7 @@ namespace GalraRix
                     bool cx = false;
                     try
                     {
-                        // Lock() guards the device session and the monitor on sp serialises the
+                        // Lock() guards the device session and the monitor on state_lock serialises the
                         // register reads; cx records whether Enter succeeded so the finally
                         // releases only a monitor actually taken.
                         System.Threading.Monitor.Enter(rtcLock, ref cx);
@@ -551,7 +551,7 @@ namespace GalraRix
         }
         #endregion
         /// <summary>
-        /// Only valid for request types with at most one expected reply according to sq;
+        /// Only valid for request types with at most one expected reply according to reportTable;
         /// multi-reply types must use GetOperatingModeArray or this method throws.
         /// </summary>
         public int? GetOperatingMode(SemOperatingModeType requestType)
@@ -576,7 +576,7 @@ namespace GalraRix
                         Firmware.MajorRelease = response[0];
                         if (Firmware.MajorRelease.HasValue)
                         {
-                            // Major releases below 7 are sent a synchronisation message, and uq is
+                            // Major releases below 7 are sent a synchronisation message, and m_lastSequenceNumber is
                             // set to -1.
                             if (Firmware.MajorRelease.Value < 7)
                             {

@@ -66,7 +66,7 @@ namespace GalraRix
 
       if( req == RequestOperatingModeModel.Automatic )
       {
-        // Automatic resolves to EchoTermination when sz is set, otherwise to ResponseCounter. It
+        // Automatic resolves to EchoTermination when m_flag5 is set, otherwise to ResponseCounter. It
         // never stays Automatic, so the branches below never see that value.
         req = (m_flag5 ? RequestOperatingModeModel.EchoTermination : RequestOperatingModeModel.ResponseCounter );
       }
@@ -82,7 +82,7 @@ namespace GalraRix
       if (!Connection.ResponseExpected)
         return null;
 
-      // An explicit count overrides the per-mode table in sq. Modes missing from sq expect 0
+      // An explicit count overrides the per-mode table in reportTable. Modes missing from reportTable expect 0
       // replies, which makes the request fire and forget.
       int respCount = expectedResponseCount ?? ( reportTable.ContainsKey(op) ? reportTable[op] : 0 );
       int opMode = (int)op;
@@ -138,7 +138,7 @@ namespace GalraRix
                   if (m_operatingModeValues != null && m_operatingModeValues.ContainsKey(op))
                   {
                     // A cached array is returned as is, with no request sent and no retry. Callers
-                    // share the same array instance that is stored in ta.
+                    // share the same array instance that is stored in m_operatingModeValues.
                     int[] cached = m_operatingModeValues[op];
                     DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_lastTickCount) + ": Cached response(s): " + cached.Length);
                     return cached;
@@ -186,8 +186,8 @@ namespace GalraRix
 
                   if (res)
                   {
-                    // Success needs both the mode that was answered (sw) to match the mode that
-                    // was requested (sv) and at least respCount replies. Extra replies are trimmed
+                    // Success needs both the mode that was answered (m_value3) to match the mode that
+                    // was requested (m_value2) and at least respCount replies. Extra replies are trimmed
                     // later, keeping the last ones.
                     if (m_value2 == m_value3 && converse_lock.Count >= respCount)
                     {
@@ -230,7 +230,7 @@ namespace GalraRix
                     }
                   }
 
-                  // The wait is on sx, not su. su is released before waiting so that the receive
+                  // The wait is on memory_locker, not converse_lock. converse_lock is released before waiting so that the receive
                   // side can fill the queue while this thread blocks.
                   bool res = Monitor.Wait(memory_locker, OperationModeResponseTimeout);
                   if (req == RequestOperatingModeModel.NotifyAsync)
@@ -284,7 +284,7 @@ namespace GalraRix
                 int[] res = result.ToArray();
 
                 // Only EchoTermination replies on a non-shared connection are cached, and modes
-                // listed in ss are never cached. Later EchoTermination or ResponseCounter requests
+                // listed in dirtyCacheExclusionTable are never cached. Later EchoTermination or ResponseCounter requests
                 // for the same op return the cached array without writing to the device.
                 if (req == RequestOperatingModeModel.EchoTermination && !IsConnectionShared)
                 {
@@ -297,7 +297,7 @@ namespace GalraRix
                 return res;
               }
             }
-          } // lock (sp)
+          } // lock (state_lock)
         } // try
         finally
         {
@@ -471,7 +471,7 @@ namespace GalraRix
           if (!onDemandConn.IsDataStreamAcquired)
           {
             // GetSummaryInfo is called at most once every 5000 ms. In between, and whenever the
-            // data stream is acquired, the previously fetched tk is returned, which may be stale
+            // data stream is acquired, the previously fetched summaryData is returned, which may be stale
             // or null.
             if (summaryData == null || Environment.TickCount - m_value6 > 5000)
             {
@@ -531,7 +531,7 @@ namespace GalraRix
               onDemandConn.DataStreamUnsubscribe();
             }
         
-            // rh is only updated on on-demand connections. Other connections report rh, and
+            // m_optionalFlag1 is only updated on on-demand connections. Other connections report m_optionalFlag1, and
             // default to true until it is set.
             m_optionalFlag1 = value;
           }  
@@ -572,7 +572,7 @@ namespace GalraRix
         if (value != m_flag10)
         {
           // HSI is initialised with the current algorithm version only when summary data turns on
-          // with HSI enabled and ri present. Every other change passes -1. tk is dereferenced here
+          // with HSI enabled and cte present. Every other change passes -1. summaryData is dereferenced here
           // without a null check.
           if ( value && EnableHSI && cte != null ) // initilaize algoritm
           {
@@ -584,7 +584,7 @@ namespace GalraRix
           }
 
           m_flag10 = value;
-          // tl is cleared on every change of this setting.
+          // m_flag9 is cleared on every change of this setting.
           m_flag9 = false;
         }
       }

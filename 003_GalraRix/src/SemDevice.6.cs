@@ -94,7 +94,7 @@ namespace GalraRix
 
             if (!force)
             {
-                // Unless forced, enabling is refused when xg is false, the link is wired or
+                // Unless forced, enabling is refused when m_flag13 is false, the link is wired or
                 // static, the device is disconnected, or it is not in command mode. Nothing
                 // changes in that case.
                 if (!m_flag13 || IsConnectionWired || IsConnectionStatic || !IsConnected || DeviceState != SemDeviceOperationState.CommandMode) { return false; }

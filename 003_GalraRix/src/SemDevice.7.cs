@@ -19,7 +19,7 @@ namespace GalraRix
         /// <param name="count">The length of the data to parse.</param>
         private void yv(byte[] data, int offset, int count)
         {
-            // Radio data goes straight to xi. The receive tick is updated so that the time since
+            // Radio data goes straight to radioProtocolParser. The receive tick is updated so that the time since
             // data last arrived is measured from this call.
             if (IsRadioProtocolEnabled)
             {
@@ -34,7 +34,7 @@ namespace GalraRix
                 int invalidStart;
                 int index;
 
-                // The compression setting is read once under the sk lock and used for the whole
+                // The compression setting is read once under the file_lock lock and used for the whole
                 // buffer. A change made during parsing takes effect on the next call.
                 lock (file_lock)
                 {
@@ -44,9 +44,9 @@ namespace GalraRix
                 dst_buffer = data;
 
                 // A partial message held back by the previous call comes first. The saved bytes
-                // from qx go at the front of qw and the new data follows, so parsing restarts at
-                // offset 0. For example, 2 saved bytes plus 10 new ones give count = 12. qw must
-                // have room for qv + count bytes.
+                // from qx go at the front of m_bufferRetryPayload and the new data follows, so parsing restarts at
+                // offset 0. For example, 2 saved bytes plus 10 new ones give count = 12. m_bufferRetryPayload must
+                // have room for m_measurementSetSize + count bytes.
                 if (m_measurementSetSize > 0)
                 {
                     int carryOver = (count + m_measurementSetSize);
@@ -72,7 +72,7 @@ namespace GalraRix
                 bool flushSavedData = true;
                 int end = offset + count;
 
-                // When sm is set, the input is copied before parsing so that the comparison after
+                // When MeasurementInProgress is set, the input is copied before parsing so that the comparison after
                 // the loop can tell whether dst_buffer changed while this call was running.
                 if (MeasurementInProgress)
                 {
@@ -80,7 +80,7 @@ namespace GalraRix
                     m_parseBuffer.AddRange(dst_buffer, offset, count);
                 }
 
-                // Bootloader detection only runs on a wired connection, and only until xl is set.
+                // Bootloader detection only runs on a wired connection, and only until m_flag15 is set.
                 // Only short chunks (40 bytes or fewer) are read as ASCII text. Text is collected
                 // until at least 25 characters are present, then checked once and discarded. A
                 // signature split across that 25-character boundary is not matched.
@@ -299,9 +299,9 @@ namespace GalraRix
                             invalidStart = -1;
                         }
 
-                        // Before the first valid message is forwarded, all data waiting in si is
+                        // Before the first valid message is forwarded, all data waiting in radio_receive_queue is
                         // written to LogOutput so that it comes out in order ahead of this buffer.
-                        // Each buffer is returned to sh after it is written. A queued buffer that
+                        // Each buffer is returned to memoryPool after it is written. A queued buffer that
                         // starts with "DT:" sets ra. Unless high-resolution session timing is
                         // used, this stops later flushes in this call.
                         if (flushSavedData)
@@ -344,7 +344,7 @@ namespace GalraRix
                         }
 
 
-                        // Messages come from the xk pool. Any message kept in a field sets
+                        // Messages come from the m_messagePool pool. Any message kept in a field sets
                         // releaseMessage to false. Whoever later takes it out of that field must
                         // return it with FlagFreeItem, or the pool is never refilled.
                         SemMessage message = m_messagePool.GetFreeItem();
@@ -628,9 +628,9 @@ namespace GalraRix
 
                                         this.m_message14 = message;
                                         // The SensorTypeInformation word is split into three
-                                        // fields. Bits 6 to 11 go to uk, bits 1 to 5 go to ul, and
-                                        // um is true when bit 0 is clear. For example, Data =
-                                        // 0x0083 gives uk = 2, ul = 1 and um = false.
+                                        // fields. Bits 6 to 11 go to m_optionalByte1, bits 1 to 5 go to m_optionalByte2, and
+                                        // m_summaryFlag is true when bit 0 is clear. For example, Data =
+                                        // 0x0083 gives m_optionalByte1 = 2, m_optionalByte2 = 1 and m_summaryFlag = false.
                                         this.m_optionalByte1 = (byte) ((message.Data >> 6) & 0x3F);
                                         this.m_optionalByte2 = (byte) ((message.Data & 0x003E) >> 1);
                                         this.m_summaryFlag = (message.Data & 0x0001) == 0;
@@ -821,7 +821,7 @@ namespace GalraRix
                                         if (message.Data >= 2048)
                                         {
                                             // Unlike the other pairs, any older held first half is
-                                            // overwritten here without being returned to xk.
+                                            // overwritten here without being returned to m_messagePool.
                                             this.m_message10 = message;
                                             releaseMessage = false;
                                             break;
@@ -1026,7 +1026,7 @@ namespace GalraRix
         /// </summary>
         private void UpdateDateTimeInfo()
         {
-            // xl being set here also stops the wired bootloader text check in yv.
+            // m_flag15 being set here also stops the wired bootloader text check in yv.
             m_flag15 = true;
             if (summaryData != null)
             {
@@ -1126,7 +1126,7 @@ namespace GalraRix
                 SemPlethEventArgs semPlethEventArgs = new SemPlethEventArgs(first, second);
 
                 h?.Invoke(this, semPlethEventArgs);
-                // Frames are only collected in xm when the frame event has a subscriber and the
+                // Frames are only collected in dataCollector when the frame event has a subscriber and the
                 // collection exists.
                 if (h2 != null && dataCollector != null)
                 {
@@ -1207,7 +1207,7 @@ namespace GalraRix
 
         private void LogAndroidAdvancedDebugOutputData(SemDataIntegrityEventArgs.IntegrityReason reason, int? value)
         {
-            // sc records whether a fault is active. zh uses it so that a dropped frame is reported
+            // m_flag1 records whether a fault is active. zh uses it so that a dropped frame is reported
             // only while no other reason is signalled.
             m_flag1 = reason != SemDataIntegrityEventArgs.IntegrityReason.None;
             EventHandler<SemDataIntegrityEventArgs> handler = xe;
@@ -1226,7 +1226,7 @@ namespace GalraRix
             ECGSemMessageEventArgs hecgEvent = new ECGSemMessageEventArgs(primary, secondary, this.IsEQ01);
 
             // Sequence checking only runs when the integrity event has a subscriber. Without one,
-            // xo is not updated.
+            // m_lastIndicationIndex is not updated.
             if (xe != null)
             {
                 zh(hecgEvent);
@@ -1251,7 +1251,7 @@ namespace GalraRix
         {
             int newSequence;
             newSequence = ecgArgs.SequenceNumber;
-            // xo = -1 means no frame has been seen yet, so the first frame never counts as a gap.
+            // m_lastIndicationIndex = -1 means no frame has been seen yet, so the first frame never counts as a gap.
             // The new sequence number is always stored, so one gap is reported once and counting
             // then continues from it.
             bool sequenceBroken = m_lastIndicationIndex != -1 && newSequence != (m_lastIndicationIndex + 1) % 16;
@@ -1259,7 +1259,7 @@ namespace GalraRix
 
             if (sequenceBroken)
             {
-                // xn stays set after a gap, even when the event is not raised.
+                // m_flag16 stays set after a gap, even when the event is not raised.
                 m_flag16 = true;
                 if (m_flag1 == false)
                 {

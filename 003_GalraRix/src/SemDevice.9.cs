@@ -201,8 +201,8 @@ namespace GalraRix
           // Setting this to -1 is also done after every synchronisation timer message.
           this.m_lastIndicationIndex = -1;
           this.LogStateDataOut("[PDM] - Entering Partial Disclosure Mode", true);
-          // tk is checked for null here, but the summary block further down dereferences tk
-          // without a check. So tk must be non-null whenever a handler is attached or
+          // summaryData is checked for null here, but the summary block further down dereferences summaryData
+          // without a check. So summaryData must be non-null whenever a handler is attached or
           // EnableSummaryData is set.
           if (this.summaryData != null)
           {
@@ -259,8 +259,8 @@ namespace GalraRix
         this.m_lastSequenceNumber = 3599;
       }
 
-      // When expected indication codes are registered, a matching indication is stored in xr and
-      // the waiting thread is woken. The lock on sx must be held for Monitor.Pulse.
+      // When expected indication codes are registered, a matching indication is stored in m_lastIndication and
+      // the waiting thread is woken. The lock on memory_locker must be held for Monitor.Pulse.
       if (this.AreIndicationResponseTypesPopulated                         &&
           this.m_indications.Contains(args.Code))
       {
@@ -532,7 +532,7 @@ namespace GalraRix
             lock (this.converse_lock)
             {
                 // Every response is queued. In synchronous mode the waiter is woken only once the
-                // queue holds at least sy items.
+                // queue holds at least m_value4 items.
                 this.converse_lock.Enqueue(args.Response);
 
                 // If we are not processing requests asynchronously, notify thread that something arrived.
@@ -541,7 +541,7 @@ namespace GalraRix
                     // Pulse the wait pattern thread.
                     lock (this.memory_locker)
                     {
-                        // The su lock is taken before sx here. Any other code that holds both
+                        // The converse_lock lock is taken before memory_locker here. Any other code that holds both
                         // locks must take them in the same order, or the two threads can deadlock.
                         if (this.converse_lock.Count >= this.m_value4)
                         {
@@ -569,7 +569,7 @@ namespace GalraRix
     /// </summary>
     private void ProcessOperationModeResponse(SemMessage message)
     {
-      // sz is set before the lock is taken, so a waiter that wakes up sees the mode change as
+      // m_flag5 is set before the lock is taken, so a waiter that wakes up sees the mode change as
       // finished.
       this.m_flag5 = true;
 
