@@ -407,8 +407,7 @@ namespace GalraRix
         }
 
         /// <summary>
-        /// Maps the command text of each set command in SetOperatingModeValue to the reports whose
-        /// cached values it makes stale.
+        /// The reports made stale by each set command's text; SemDevice keeps it per device.
         /// </summary>
         public static Dictionary<string, SemOperatingModeType[]> DirtyCacheTable
         {
@@ -416,14 +415,7 @@ namespace GalraRix
             {
                 lock (_locker)
                 {
-                    if (_semOperatingModeTypeUARTTripletDecodingTable == null)
-                    {
-                        _semOperatingModeTypeUARTTripletDecodingTable = SetOperatingModeValue.ToDictionary(
-                            item => ConvertSemOperatingModeTypeToReportString(item.Key),
-                            item => new SemOperatingModeType[] { item.Value.ReportMode });
-                    }
-
-                    return _semOperatingModeTypeUARTTripletDecodingTable;
+                    return _semOperatingModeTypeUARTTripletDecodingTable ?? (_semOperatingModeTypeUARTTripletDecodingTable = new Dictionary<string, SemOperatingModeType[]>());
                 }
             }
         }
