@@ -186,6 +186,12 @@ internal partial class SEMFileDecoder : IDisposable
 			SEMDataStorage.Delete(mSEMChannelData);
 			mSEMChannelData = null;
 		}
+		if (mSEMLowAccData != null)
+		{
+			SEMDataStorage.Clear(mSEMLowAccData);
+			SEMDataStorage.Delete(mSEMLowAccData);
+			mSEMLowAccData = null;
+		}
 	}
 
 	public void StartSEMStream()
