@@ -481,8 +481,8 @@ namespace GalraRix
                 while ((index = buf.IndexOf((char)SemMessageSubType.BatteryAndDeviceStatus, offset)) > 0)
                 {
                     byte[] extCounter = SemUtility.EncodeExtendedMessageData('E', m_eventIndex);
-                    buffer[index + 2] = extCounter[2];
-                    buffer[index + 3] = extCounter[3];
+                    buffer[index + 1] = extCounter[2];
+                    buffer[index + 2] = extCounter[3];
                     // Reset the message counter index if necessary.
                     offset = index + 1;
                     m_eventIndex += 1;
@@ -694,10 +694,10 @@ namespace GalraRix
             if (this.m_fileName == null)
             {
                 // The embedded buffer is replayed from its start on every pass until Close is
-                // called.
+                // called. Each pass gets a copy, since ProcessStream rewrites the markers it paces on.
                 while (this.m_shouldExit == false)
                 {
-                    ProcessStream(buffer, length, globalStopwatch, ref prevTick, ref prevRemainder);
+                    ProcessStream((byte[])buffer.Clone(), length, globalStopwatch, ref prevTick, ref prevRemainder);
                 }
             }
             else

@@ -1,0 +1,39 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using GalraRix;
+using Xunit;
+
+namespace Tests
+{
+    public class ConnectionTests
+    {
+        [Fact]
+        public void G2_EmbeddedRecordingPlaysPacedWithHeartRateOverride()
+        {
+            // The shipped recording: two seconds, each 256 ECG pairs, battery, heart rate 72, counter marker.
+            var conn = (SemRealTimeFileConnection)SemRealTimeFileConnection.CreateConnection();
+            conn.HeartRateOverride = 80;
+            var device = Licensed.Device();
+            int ecg = 0;
+            var rates = new List<double>();
+            device.ECGDataReceived += (s, e) => Interlocked.Increment(ref ecg);
+            device.HeartRateDataReceived += (s, e) => { lock (rates) rates.Add(e.BeatsPerMinute); };
+
+            device.Start(conn);
+            Thread.Sleep(2500); // into the second pass of the loop
+            device.Stop();
+
+            Assert.InRange(ecg, 256 * 3 / 2, 256 * 3); // paced at 256 pairs per second, about 640 by now
+            lock (rates)
+            {
+                Assert.NotEmpty(rates); // one a second, behind the battery status the counter rewrites
+                Assert.All(rates, r => Assert.Equal(80.0, r));
+            }
+        }
+    }
+}
