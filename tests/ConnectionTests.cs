@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using GalraRix;
 using Xunit;
 
@@ -34,6 +35,27 @@ namespace Tests
                 Assert.NotEmpty(rates); // one a second, behind the battery status the counter rewrites
                 Assert.All(rates, r => Assert.Equal(80.0, r));
             }
+        }
+
+        [Fact]
+        public void G3_RelayFeedsTheDeviceAndCarriesItsWritesOut()
+        {
+            var relay = SemRelayConnection.CreateConnection(false);
+            var written = new StringBuilder();
+            relay.RelayOut += (s, e) => { lock (written) written.Append(Encoding.ASCII.GetString(e.Data, e.Offset, e.Count)); };
+            var device = Licensed.Device();
+            var rate = new TaskCompletionSource<double>();
+            device.HeartRateDataReceived += (s, e) => rate.TrySetResult(e.BeatsPerMinute);
+
+            device.Start((ISemConnection)relay); // a live link: the start-up commands go out
+            Assert.True(relay.RelayIn(File.ReadAllBytes(SemDeviceDecodeTests.WriteRecording(('h', 725)))));
+            Assert.True(rate.Task.Wait(5000));
+            device.Stop();
+
+            Assert.Equal(72.5, rate.Task.Result);
+            lock (written)
+                Assert.Contains("$PSEM,DISABLE_RADIOPROTOCOLMODE\r", written.ToString());
+            Assert.False(relay.RelayIn(new byte[1])); // closed
         }
     }
 }
