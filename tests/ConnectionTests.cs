@@ -57,5 +57,13 @@ namespace Tests
                 Assert.Contains("$PSEM,DISABLE_RADIOPROTOCOLMODE\r", written.ToString());
             Assert.False(relay.RelayIn(new byte[1])); // closed
         }
+
+        [Fact]
+        public void G5_SerialPortThatCannotBeOpenedGivesNoConnection()
+        {
+            // The port is prepared through kernel32 before it opens: a port that isn't there (and here,
+            // without kernel32, every port) is answered with null, not an exception or a closed link.
+            Assert.Null(SemSerialConnection.CreateConnection("COM99"));
+        }
     }
 }
