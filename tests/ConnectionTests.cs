@@ -1,8 +1,5 @@
-using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
-using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -62,7 +59,7 @@ namespace Tests
         public void G5_SerialPortThatCannotBeOpenedGivesNoConnection()
         {
             // The port is prepared through kernel32 before it opens: a port that isn't there (and here,
-            // without kernel32, every port) is answered with null, not an exception or a closed link.
+            // without kernel32, every port) is answered with null, not an exception.
             Assert.Null(SemSerialConnection.CreateConnection("COM99"));
         }
     }
