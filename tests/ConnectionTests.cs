@@ -1,0 +1,66 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using GalraRix;
+using Xunit;
+
+namespace Tests
+{
+    public class ConnectionTests
+    {
+        [Fact]
+        public void G2_EmbeddedRecordingPlaysPacedWithHeartRateOverride()
+        {
+            // The shipped recording: two seconds, each 256 ECG pairs, battery, heart rate 72, counter marker.
+            var conn = (SemRealTimeFileConnection)SemRealTimeFileConnection.CreateConnection();
+            conn.HeartRateOverride = 80;
+            var device = Licensed.Device();
+            int ecg = 0;
+            var rates = new List<double>();
+            device.ECGDataReceived += (s, e) => Interlocked.Increment(ref ecg);
+            device.HeartRateDataReceived += (s, e) => { lock (rates) rates.Add(e.BeatsPerMinute); };
+
+            device.Start(conn);
+            Thread.Sleep(2500); // into the second pass of the loop
+            device.Stop();
+
+            Assert.InRange(ecg, 256 * 3 / 2, 256 * 3); // paced at 256 pairs per second, about 640 by now
+            lock (rates)
+            {
+                Assert.NotEmpty(rates); // one a second, behind the battery status the counter rewrites
+                Assert.All(rates, r => Assert.Equal(80.0, r));
+            }
+        }
+
+        [Fact]
+        public void G3_RelayFeedsTheDeviceAndCarriesItsWritesOut()
+        {
+            var relay = SemRelayConnection.CreateConnection(false);
+            var written = new StringBuilder();
+            relay.RelayOut += (s, e) => { lock (written) written.Append(Encoding.ASCII.GetString(e.Data, e.Offset, e.Count)); };
+            var device = Licensed.Device();
+            var rate = new TaskCompletionSource<double>();
+            device.HeartRateDataReceived += (s, e) => rate.TrySetResult(e.BeatsPerMinute);
+
+            device.Start((ISemConnection)relay); // a live link: the start-up commands go out
+            Assert.True(relay.RelayIn(File.ReadAllBytes(SemDeviceDecodeTests.WriteRecording(('h', 725)))));
+            Assert.True(rate.Task.Wait(5000));
+            device.Stop();
+
+            Assert.Equal(72.5, rate.Task.Result);
+            lock (written)
+                Assert.Contains("$PSEM,DISABLE_RADIOPROTOCOLMODE\r", written.ToString());
+            Assert.False(relay.RelayIn(new byte[1])); // closed
+        }
+
+        [Fact]
+        public void G5_SerialPortThatCannotBeOpenedGivesNoConnection()
+        {
+            // The port is prepared through kernel32 before it opens: a port that isn't there (and here,
+            // without kernel32, every port) is answered with null, not an exception.
+            Assert.Null(SemSerialConnection.CreateConnection("COM99"));
+        }
+    }
+}
