@@ -608,10 +608,19 @@ namespace GalraRix
         }
 
         /// <summary>
-        /// Writes bytes to the connection.
+        /// Writes bytes to the connection; a set command first drops the cached reports it makes stale.
         /// </summary>
         public bool Write(byte[] data)
         {
+            SemOperatingModeType[] staleReports;
+            if (dirtyCacheTable.TryGetValue(Encoding.ASCII.GetString(data), out staleReports))
+            {
+                lock (response_lock)
+                {
+                    foreach (SemOperatingModeType report in staleReports)
+                        m_operatingModeValues?.Remove(report);
+                }
+            }
             return m_connection != null && m_connection.Write(data);
         }
 
