@@ -7,7 +7,8 @@ using Xunit;
 
 namespace Tests
 {
-    [Collection("LiveSensor")]
+    // One collection with the other SemDevice tests here: they share the licence's extension code.
+    [Collection("SemDevice")]
     public class HsiTests
     {
         [Fact]

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests
 {
-    [Collection("LiveSensor")]
+    [Collection("SemDevice")]
     public class LiveSensorTests
     {
         [Fact]

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests
 {
-    [Collection("LiveSensor")]
+    [Collection("SemDevice")]
     public class RadioProtocolTests
     {
         private static byte[] Encode(string sensorId, float heartRate, SubjectAlarm alarms)
