@@ -759,7 +759,7 @@ internal unsafe partial class LanratiaLifeMonitor : IDisposable
 
                 // bytesLeft is reduced by the bytes just written, since currentPtr moved forward
                 // from readBuffer.
-                bytesLeft = (int)(readBuffer - currentPtr + bytesLeft);
+                bytesLeft = (int)(previousPtr - currentPtr + bytesLeft);
                 // Stop when the channel is drained or nothing was copied, and move on to the next
                 // channel for the next call.
                 if (this.mReadRemaining == 0 || previousPtr == currentPtr)
