@@ -104,7 +104,7 @@ namespace Tests
             }
         }
 
-        /// <summary>The monitor's reads in one cycle: the samples of each call, or null for the call that ends it.</summary>
+        /// <summary>One read cycle: the ints each ReadLine call wrote, until a call returns false.</summary>
         static List<int[]> ReadCycle(LanratiaLifeMonitor monitor, params int[] maxBytes)
         {
             var lines = new List<int[]>();
