@@ -407,7 +407,8 @@ namespace GalraRix
         }
 
         /// <summary>
-        /// The reports made stale by each set command's text; SemDevice keeps it per device.
+        /// Maps the command text of each set command in SetOperatingModeValue to the reports whose
+        /// cached values it makes stale.
         /// </summary>
         public static Dictionary<string, SemOperatingModeType[]> DirtyCacheTable
         {
@@ -415,7 +416,14 @@ namespace GalraRix
             {
                 lock (_locker)
                 {
-                    return _semOperatingModeTypeUARTTripletDecodingTable ?? (_semOperatingModeTypeUARTTripletDecodingTable = new Dictionary<string, SemOperatingModeType[]>());
+                    if (_semOperatingModeTypeUARTTripletDecodingTable == null)
+                    {
+                        _semOperatingModeTypeUARTTripletDecodingTable = SetOperatingModeValue.ToDictionary(
+                            item => ConvertSemOperatingModeTypeToReportString(item.Key),
+                            item => new SemOperatingModeType[] { item.Value.ReportMode });
+                    }
+
+                    return _semOperatingModeTypeUARTTripletDecodingTable;
                 }
             }
         }
