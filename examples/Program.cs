@@ -8,8 +8,9 @@ using LanratiaLifeMonitorUI;
 
 /// <summary>
 /// Does the host's part for the plug-in: licence, scan (with the dialog), channel set-up,
-/// sampling, status, close. Usage: LanratiaLifeMonitorExample [licence code [sensor address]],
-/// or LANRATIA_LICENCE_CODE and LANRATIA_SENSOR in the environment.
+/// sampling, status, close, and decodes a recorded SEM file. Usage: LanratiaLifeMonitorExample
+/// [licence code [sensor address [SEM file]]], or LANRATIA_LICENCE_CODE, LANRATIA_SENSOR and
+/// LANRATIA_SEM_FILE in the environment.
 /// </summary>
 static unsafe class Program
 {
@@ -18,6 +19,16 @@ static unsafe class Program
         SemDevice.License.LicenseCode = args.Length > 0 ? args[0] : Environment.GetEnvironmentVariable("LANRATIA_LICENCE_CODE") ?? "";
         try
         {
+            string semFile = args.Length > 2 ? args[2] : Environment.GetEnvironmentVariable("LANRATIA_SEM_FILE");
+            if (semFile != null)
+            {
+                using (var decoder = new SEMFileDecoder(new[] { semFile }, null))
+                {
+                    decoder.PadSEMStreamData();
+                    Console.WriteLine("{0}: {1} ECG samples", semFile, decoder.GetSEMData()->ECGOne.Count);
+                }
+            }
+
             // The receiver's dialog belongs to this thread, which runs its messages while waiting.
             var receiver = LanratiaLifeMonitorBackgroundReceiver.Instance;
             string sensor = args.Length > 1 ? args[1] : Environment.GetEnvironmentVariable("LANRATIA_SENSOR");

@@ -3,6 +3,9 @@ using System.Reflection;
 using System.Runtime.Serialization;
 using GalraRix;
 
+// The licence state (SemDevice.License) is static and the stand-in devices are shared: tests run one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Tests
 {
     /// <summary>
