@@ -17,17 +17,22 @@ namespace Tests
             return path;
         }
 
+        /// <summary>An ECG pair: lead one carries sequence bits 0-1, lead two bits 2-3.</summary>
+        static (char, uint)[] Ecg(int sequence, uint leadOne, uint leadTwo) =>
+            new[] { ('e', (uint)(sequence & 3) << 10 | leadOne), ('c', (uint)(sequence >> 2) << 10 | leadTwo) };
+
         [Fact]
         public void RecordedFileRaisesItsEventsAndSummaries()
         {
-            string path = WriteRecording(
-                ('{', 2345), ('}', 1),                        // sensor id 1 << 12 | 2345
-                ('e', 612), ('c', 400),             // ECG pair, sequence 0
-                ('e', (1 << 10) | 620), ('c', 410), // sequence 1
-                ('v', 100), ('l', 4096 - 50), ('w', 256),      // accelerometer
-                ('f', 1234),                                   // belt
-                ('t', 365),                                    // skin 36.5
-                ('h', 700), ('h', 725));                       // heart rate: the first summary is held back
+            string path = WriteRecording(new[] {
+                new[] { ('{', 2345u), ('}', 1u) },              // sensor id 1 << 12 | 2345
+                Ecg(14, 612, 400), Ecg(15, 620, 410),          // ECG pairs: the sequence wraps 15 -> 0,
+                Ecg(0, 630, 420), Ecg(2, 640, 430),            // then sequence 1 is missing
+                new[] { ('v', 100u), ('l', 4096u - 50), ('w', 256u) }, // accelerometer
+                new[] { ('f', 1234u) },                         // belt
+                new[] { ('t', 365u) },                          // skin 36.5
+                new[] { ('h', 700u), ('h', 725u) },             // heart rate: the first summary is held back
+            }.SelectMany(m => m).ToArray());
 
             var device = Licensed.Device();
             device.EnableSummaryData = true;
@@ -36,21 +41,24 @@ namespace Tests
             var belt = new List<ushort>();
             var rates = new List<double>();
             var summaries = new List<SemSummaryInfo>();
+            var integrity = new List<SemDataIntegrityEventArgs.IntegrityReason>();
             string sensorId = null;
             device.ECGDataReceived += (s, e) => ecg.Add(e);
             device.AccelerometerDataReceived += (s, e) => accel.Add(e);
             device.BeltSensorDataReceived += (s, e) => belt.Add(e.BeltSensor);
             device.HeartRateDataReceived += (s, e) => rates.Add(e.BeatsPerMinute);
             device.SensorIdDataReceived += (s, e) => sensorId = e.SensorId;
+            device.DataIntegrityChanged += (s, e) => integrity.Add(e.Reason);
             device.SummaryDataUpdated += (s, e) => summaries.Add(e.Summary);
 
             device.StartAndWait(SemFileConnection.CreateConnection(path));
             device.Stop();
 
             Assert.Equal("6441", sensorId);
-            Assert.Equal(new[] { 612, 620 }, ecg.Select(e => (int)e.LeadOneRaw));
-            Assert.Equal(new[] { 400, 410 }, ecg.Select(e => (int)e.LeadTwoRaw));
-            Assert.Equal(new[] { 0, 1 }, ecg.Select(e => (int)e.SequenceNumber));
+            Assert.Equal(new[] { 612, 620, 630, 640 }, ecg.Select(e => (int)e.LeadOneRaw));
+            Assert.Equal(new[] { 400, 410, 420, 430 }, ecg.Select(e => (int)e.LeadTwoRaw));
+            Assert.Equal(new[] { 14, 15, 0, 2 }, ecg.Select(e => (int)e.SequenceNumber));
+            Assert.Equal(SemDataIntegrityEventArgs.IntegrityReason.DropFine, Assert.Single(integrity));
             Assert.Equal(100 * 3.9, accel.Single().Vertical_mG, 3);
             Assert.Equal(-50 * 3.9, accel.Single().Lateral_mG, 3);
             Assert.Equal(new ushort[] { 1234 }, belt);
