@@ -41,14 +41,14 @@ namespace Tests
             var belt = new List<ushort>();
             var rates = new List<double>();
             var summaries = new List<SemSummaryInfo>();
-            var integrity = new List<SemDataIntegrityEventArgs.IntegrityReason>();
+            var integrity = new List<(SemDataIntegrityEventArgs.IntegrityReason, int)>();
             string sensorId = null;
             device.ECGDataReceived += (s, e) => ecg.Add(e);
             device.AccelerometerDataReceived += (s, e) => accel.Add(e);
             device.BeltSensorDataReceived += (s, e) => belt.Add(e.BeltSensor);
             device.HeartRateDataReceived += (s, e) => rates.Add(e.BeatsPerMinute);
             device.SensorIdDataReceived += (s, e) => sensorId = e.SensorId;
-            device.DataIntegrityChanged += (s, e) => integrity.Add(e.Reason);
+            device.DataIntegrityChanged += (s, e) => integrity.Add((e.Reason, ecg.Count));
             device.SummaryDataUpdated += (s, e) => summaries.Add(e.Summary);
 
             device.StartAndWait(SemFileConnection.CreateConnection(path));
@@ -58,7 +58,8 @@ namespace Tests
             Assert.Equal(new[] { 612, 620, 630, 640 }, ecg.Select(e => (int)e.LeadOneRaw));
             Assert.Equal(new[] { 400, 410, 420, 430 }, ecg.Select(e => (int)e.LeadTwoRaw));
             Assert.Equal(new[] { 14, 15, 0, 2 }, ecg.Select(e => (int)e.SequenceNumber));
-            Assert.Equal(SemDataIntegrityEventArgs.IntegrityReason.DropFine, Assert.Single(integrity));
+            // The drop is reported with the fourth frame (sequence 2), not at the wrap.
+            Assert.Equal((SemDataIntegrityEventArgs.IntegrityReason.DropFine, 3), Assert.Single(integrity));
             Assert.Equal(100 * 3.9, accel.Single().Vertical_mG, 3);
             Assert.Equal(-50 * 3.9, accel.Single().Lateral_mG, 3);
             Assert.Equal(new ushort[] { 1234 }, belt);

@@ -521,9 +521,10 @@ namespace GalraRix
             if (autoBlocking)
             {
                 // Wait for a stopped event
-                if (this.m_firmwareTransferAck != null)
+                ManualResetEvent ack = this.m_firmwareTransferAck;
+                if (ack != null)
                 {
-                    this.m_firmwareTransferAck.WaitOne();
+                    ack.WaitOne();
                     this.Stop();
 
                     // Wait for connection to be no more...

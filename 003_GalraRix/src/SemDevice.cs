@@ -481,21 +481,23 @@ namespace GalraRix
             m_connection.DataReceived -= new EventHandler<SemDataReceivedEventArgs>(Port_DataReceived);
             m_connection.ConnectionClosed -= Port_Disconnected;
 
-            if (m_firmwareTransferAck != null)
-            {
-                // Release anyone waiting on a firmware-transfer acknowledgement before the field
-                // is dropped, otherwise they would block indefinitely.
-                m_firmwareTransferAck.Set();
-                m_firmwareTransferAck = null;
-            }
-
-            // Raised last, after queues, handlers and waiters are cleared, so listeners see a
+            // Raised after queues and handlers are cleared, so listeners see a
             // fully stopped device.
             onDeviceConnectionStateChanged(SemDeviceConnectionState.Disconnected);
 
             // Errors while disposing the log writer are ignored so Stop always completes.
             try { if (LogFileWriter != null) { LogFileWriter.Dispose(); LogFileWriter = null; } }
             catch { }
+
+            ManualResetEvent ack = m_firmwareTransferAck;
+            if (ack != null)
+            {
+                // Release anyone waiting on a firmware-transfer acknowledgement only once the stop
+                // is complete, and drop the field first, so a waiter that starts again at once
+                // gets a device this stop no longer touches.
+                m_firmwareTransferAck = null;
+                ack.Set();
+            }
         }
 
         /// <summary>
