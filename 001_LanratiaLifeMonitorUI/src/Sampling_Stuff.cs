@@ -758,7 +758,7 @@ internal unsafe partial class LanratiaLifeMonitor : IDisposable
                 }
 
                 // bytesLeft is reduced by the bytes just written, since currentPtr moved forward
-                // from readBuffer.
+                // from previousPtr.
                 bytesLeft = (int)(previousPtr - currentPtr + bytesLeft);
                 // Stop when the channel is drained or nothing was copied, and move on to the next
                 // channel for the next call.
