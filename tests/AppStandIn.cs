@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.Serialization;
 using System.Threading;
 using GalraRix;
 using Lanratia.DongleExtension;
@@ -36,15 +35,7 @@ namespace Tests
         /// </summary>
         public static LanratiaDongleManager NewManager()
         {
-            var manager = (LanratiaDongleManager)FormatterServices.GetUninitializedObject(typeof(LanratiaDongleManager));
-            try
-            {
-                typeof(LanratiaDongleManager).GetConstructors(BindingFlags.NonPublic | BindingFlags.Instance)[0]
-                    .Invoke(manager, new object[] { 5000, SemConnectionAcceptancePolicy.Reject });
-            }
-            catch (TargetInvocationException e) when (e.InnerException is BadLicenseException)
-            {
-            }
+            var manager = Licensed.Construct<LanratiaDongleManager>(5000, SemConnectionAcceptancePolicy.Reject);
             manager.DefaultAcceptancePolicy = SemConnectionAcceptancePolicy.Reject;
             manager.PollFrequency = 250;
             manager.PollRetryFrequency = 5000;

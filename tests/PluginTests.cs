@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.Serialization;
 using System.Text;
 using System.Windows.Forms;
 using App.Interop;
@@ -20,26 +19,9 @@ namespace Tests
     [Collection("Test collection for Tests.AppDongleTests")]
     public unsafe class PluginTests
     {
-        /// <summary>
-        /// An object as a licensed run has it: its constructor runs up to the licence check (a
-        /// SemDevice it makes), then the test completes the constructor's remaining lines.
-        /// </summary>
-        static T BehindLicence<T>(params object[] args)
-        {
-            var obj = (T)FormatterServices.GetUninitializedObject(typeof(T));
-            try
-            {
-                typeof(T).GetConstructors(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance)[0].Invoke(obj, args);
-            }
-            catch (TargetInvocationException e) when (e.InnerException is BadLicenseException)
-            {
-            }
-            return obj;
-        }
-
         static LanratiaLifeMonitor Monitor()
         {
-            var monitor = BehindLicence<LanratiaLifeMonitor>();
+            var monitor = Licensed.Construct<LanratiaLifeMonitor>();
             SemDevice decoder = Licensed.Device();
             typeof(LanratiaLifeMonitor).GetField("mDecoder", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(monitor, decoder);
             foreach (string handler in new[] { "ECGDataReceived:ECGDataReceivedHandler", "AccelerometerDataReceived:AccelerometerDataReceivedHandler",
@@ -56,7 +38,7 @@ namespace Tests
 
         static UnidentifiedConnection Unidentified(ISemConnection connection)
         {
-            var wrapper = BehindLicence<UnidentifiedConnection>(connection);
+            var wrapper = Licensed.Construct<UnidentifiedConnection>(connection);
             wrapper.decoder = Licensed.Device();
             wrapper.id = UnidentifiedConnection.s_next_id++;
             wrapper.decoder.SensorIdDataReceived += wrapper.OnSensorIdDataReceived;

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.Serialization;
 using GalraRix;
 using Xunit;
 
@@ -17,14 +16,7 @@ namespace Tests
         /// </summary>
         static SEMFileDecoder Decoder(params string[] files)
         {
-            var decoder = (SEMFileDecoder)FormatterServices.GetUninitializedObject(typeof(SEMFileDecoder));
-            try
-            {
-                typeof(SEMFileDecoder).GetConstructors()[0].Invoke(decoder, new object[] { files, null });
-            }
-            catch (TargetInvocationException e) when (e.InnerException is BadLicenseException)
-            {
-            }
+            var decoder = Licensed.Construct<SEMFileDecoder>(files, null);
             SemDevice device = Licensed.Device();
             Set(decoder, "mSEMDecoder", device);
             device.ECGDataReceived += Handler<ECGSemMessageEventArgs>(decoder, "OnECGDataReceived");
