@@ -32,6 +32,33 @@ namespace Tests
                 Assert.NotEmpty(rates); // one a second, behind the battery status the counter rewrites
                 Assert.All(rates, r => Assert.Equal(80.0, r));
             }
+
+            // A recording of two parcels paced at their counters every 250 ms. Its ECG values hold the
+            // six-bit halves 37, 38 and 40, which the replay's marker letters E, F and H must not touch.
+            var recorded = new List<int>();
+            var bytes = new List<byte>();
+            for (uint parcel = 0; parcel < 2; parcel++)
+            {
+                for (uint i = 0; i < 16; i++)
+                {
+                    uint leadOne = i == 5 ? 37u : i == 7 ? 40u : 400 + i; // sequence 2 and 6 give a half of 38
+                    recorded.Add((int)leadOne);
+                    bytes.AddRange(SemUtility.EncodeMessageData('e', (i & 3) << 10 | leadOne));
+                    bytes.AddRange(SemUtility.EncodeMessageData('c', (i >> 2) << 10 | 512));
+                }
+                bytes.AddRange(SemUtility.EncodeExtendedMessageData((char)SemMessageSubType.SynchronisationTimeCounter, parcel));
+            }
+            string path = Path.GetTempFileName();
+            File.WriteAllBytes(path, bytes.ToArray());
+            var replayed = new List<int>();
+            device.ECGDataReceived += (s, e) => { lock (replayed) replayed.Add(e.LeadOneRaw); };
+
+            device.Start(SemRealTimeFileConnection.CreateConnection(path, false, SemMessageSubType.SynchronisationTimeCounter, 250));
+            Thread.Sleep(1000);
+            device.Stop();
+
+            lock (replayed)
+                Assert.Equal(recorded, replayed);
         }
 
         [Fact]

@@ -5,9 +5,10 @@ namespace GalraRix
 {
     /// <summary>
     /// Encodes and reads SEM messages. A message is a type letter ('a' to '~') followed by a 12-bit
-    /// value in two data bytes, high six bits first, each byte holding 0x20 plus six bits, so data
-    /// bytes never look like a type letter. An extended message ('b') puts a sub-type byte before
-    /// the two data bytes. Meta messages are text: a two-letter prefix and ':'.
+    /// value in two data bytes, high six bits first, each byte holding six bits (0x00 to 0x3F), so
+    /// data bytes never look like a type, sub-type or meta letter. An extended message ('b') puts a
+    /// sub-type byte (0x20 to 0x5F) before the two data bytes. Meta messages are text: a two-letter
+    /// prefix and ':'.
     /// </summary>
     public static class SemUtility
     {
@@ -16,7 +17,7 @@ namespace GalraRix
         /// </summary>
         public static byte[] EncodeMessageData(char messageType, uint data)
         {
-            return new byte[] { (byte)messageType, (byte)(0x20 + ((data >> 6) & 0x3F)), (byte)(0x20 + (data & 0x3F)) };
+            return new byte[] { (byte)messageType, (byte)((data >> 6) & 0x3F), (byte)(data & 0x3F) };
         }
 
         /// <summary>
@@ -47,7 +48,7 @@ namespace GalraRix
         /// </summary>
         public static int ReadMessageData(byte[] data, int offset)
         {
-            return ((data[offset + 1] - 0x20) << 6) | (data[offset + 2] - 0x20);
+            return (data[offset + 1] << 6) | data[offset + 2];
         }
 
         /// <summary>
@@ -59,15 +60,17 @@ namespace GalraRix
             if (data[index] < 'a' || data[index] > '~')
                 return false;
 
-            int length = data[index] == (byte)SemMessageType.ExtendedMessage ? 4 : 3;
+            int dataIndex = index + 1;
 
-            for (int i = index + 1; i < index + length; i++)
+            if (data[index] == (byte)SemMessageType.ExtendedMessage)
             {
-                if (data[i] < 0x20 || data[i] >= 0x60)
+                if (data[dataIndex] < 0x20 || data[dataIndex] >= 0x60)
                     return false;
+
+                dataIndex++;
             }
 
-            return true;
+            return data[dataIndex] < 0x40 && data[dataIndex + 1] < 0x40;
         }
 
         /// <summary>
