@@ -16,7 +16,12 @@ namespace Tests
             Assert.NotNull(AppStandIn.Recording); // sets up the stand-in dongles before the first driver call
             Assert.Equal(new[] { "DNG-A", "DNG-B" }, SiUsbSerialPort.ListDeviceNames());
 
-            // Opened off the test's synchronization context, as the manager's poll thread does.
+            // Opened off the test's synchronization context, as the manager's poll thread does. A port
+            // named other than its device is closed before it moves a byte.
+            SiUsbSerialPort wrong = await Task.Run(() => SiUsbSerialPort.Open(1, "DNG-NOPE"));
+            bool strayData = false;
+            wrong.AddDataReceived((s, e) => strayData = true);
+            wrong.Write("\r\n#BT?\r\n");
             SiUsbSerialPort port = await Task.Run(() => SiUsbSerialPort.Open(1, "DNG-B"));
             var received = new List<byte>();
             var stopped = new ManualResetEventSlim();
@@ -30,7 +35,10 @@ namespace Tests
 
             var reply = new byte[] { 0xBF, 255, 0, 5, (byte)'B', (byte)'T', (byte)'?', 13, 10, 0 };
             Assert.True(AppStandIn.WaitFor(() => { lock (received) return received.SequenceEqual(reply); }));
+            Thread.Sleep(200);
+            Assert.False(strayData);
             port.Release(false);
+            wrong.Release(false);
             Assert.True(stopped.Wait(5000));
         }
 
@@ -80,21 +88,27 @@ namespace Tests
             var manager = AppStandIn.NewManager();
             manager.RejectedPorts.Add("DNG-A");
             var found = new List<string>();
-            var complete = new ManualResetEventSlim();
+            int completions = 0;
             manager.LanratiaSensorFound += (s, e) => found.Add(e.Info.AddressNoBrackets + " " + e.Info.Name);
-            manager.SensorDiscoveryComplete += (s, e) => complete.Set();
+            manager.SensorDiscoveryComplete += (s, e) => Interlocked.Increment(ref completions);
             manager.Start();
             try
             {
                 Assert.True(AppStandIn.WaitFor(() => manager.ConnectedIWrapDeviceCount == 1));
                 manager.DiscoverDevicesAsync();
-                Assert.True(complete.Wait(5000));
+                Assert.True(AppStandIn.WaitFor(() => completions == 1));
                 Assert.Equal(new[] { "00:07:80:00:00:02 LANRATIA 2" }, found);
+                // A second discovery on the same dongle reports and completes once more.
+                manager.DiscoverDevicesAsync();
+                Assert.True(AppStandIn.WaitFor(() => completions == 2));
+                Assert.Equal(new[] { "00:07:80:00:00:02 LANRATIA 2", "00:07:80:00:00:02 LANRATIA 2" }, found);
             }
             finally
             {
                 manager.Terminate();
             }
+            Assert.True(AppStandIn.WaitFor(() => manager.ConnectedIWrapDeviceCount == 0));
+            Assert.Equal(2, completions); // closing the session raises no completion
         }
     }
 }

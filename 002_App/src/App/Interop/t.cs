@@ -475,7 +475,7 @@ namespace App.Interop
 
             if (bridge.WriteByte(rx, ref productLength, true) == UsbStatus.FI_SI_SUCCESS)
             {
-                System.Text.Encoding.ASCII.GetString(rx, 0, productLength);
+                name = System.Text.Encoding.ASCII.GetString(rx, 0, productLength);
             }
             if (GetPortName() != null && name != GetPortName())
             {

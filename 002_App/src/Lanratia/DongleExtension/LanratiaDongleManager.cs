@@ -630,6 +630,12 @@ namespace Lanratia.DongleExtension {
         }
 
         private void OnDiscoveryComplete(object sender, EventArgs e) {
+            // A finished discovery lets go of its session, so the next one reports and completes once.
+            SensorSession session = sender as SensorSession;
+            if (session != null) {
+                session.RemoveDisconnectHandler(this.OnDiscoveryComplete);
+                session.RemoveSensorInfoHandler(this.OnSensorFound);
+            }
             var handler = this.SensorDiscoveryComplete;
             if (handler != null) {
                 handler(sender, e);
