@@ -61,6 +61,22 @@ namespace Tests
         }
 
         [Fact]
+        public unsafe void BloodPressurePadsFromItsMeasurementTimeOnTheSemClock()
+        {
+            // The reading arrives one second after the first ECG sample and was measured as it arrived.
+            SEMFileDecoder decoder = Decoder(SemDeviceDecodeTests.WriteRecording(Ecg(0, 600)));
+            var firstEcg = (DateTime)typeof(SEMFileDecoder).GetField("mFirstECGSampleTime", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(decoder);
+            var reading = new HdpDataEventArgs("HD:2026-12-13 10:00:00.000:2026-12-13 10:00:00.000:BP1:3:120:4:80:5:93:", firstEcg.AddSeconds(1));
+            Handler<HdpDataEventArgs>(decoder, "OnHdpAncillaryTimeDataReceived")(null, reading);
+            Handler<HdpDataEventArgs>(decoder, "OnHdpAncillaryDataReceived")(null, reading);
+
+            decoder.PadSEMStreamData();
+
+            Assert.Equal(Enumerable.Repeat(double.NaN, 256).Concat(Enumerable.Repeat(120.0, 344)), Samples(decoder.GetSEMData()->SysBP));
+            decoder.Dispose();
+        }
+
+        [Fact]
         public void MissingFileIsRejectedByTheDecoder()
         {
             string missing = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".sem");

@@ -291,11 +291,10 @@ internal partial class SEMFileDecoder : IDisposable
 			if (mFirstAncillaryBPSampleTime.Equals(DateTime.MinValue))
 			{
 				DateTime measurementTimeInSemTime = e.HdpData.MeasurementTimeInSemTime;
-				DateTime deviceTime = e.HdpData.DeviceTime;
 				DateTime first_ancil_sample_time;
-				// The measurement time in SEM time is added as a tick offset onto the device time
-				// to place the first blood pressure sample.
-				first_ancil_sample_time = deviceTime.AddTicks(measurementTimeInSemTime.Ticks);
+				// The measurement time in SEM time places the first blood pressure sample, as the
+				// stored readings are placed.
+				first_ancil_sample_time = measurementTimeInSemTime;
 				mFirstAncillaryBPSampleTime = first_ancil_sample_time;
 			}
 			break;
