@@ -30,6 +30,8 @@ namespace GalraRix
 
         private static DeviceManager __instance;
 
+        private IntPtr notificationHandle;
+
 
         /// <summary>
         /// Returns the friendly names of present devices of every class. Devices that have no
@@ -44,7 +46,7 @@ namespace GalraRix
                 // DIGCF_PRESENT | DIGCF_ALLCLASSES
                 IntPtr lpDevInfo = Native.SetupDiGetClassDevs(ref classGuid, 0, IntPtr.Zero, 6);
                 // -1 is INVALID_HANDLE_VALUE, which SetupDiGetClassDevs returns on failure.
-                if (lpDevInfo.ToInt32() == -1)
+                if (lpDevInfo.ToInt64() == -1)
                 {
                     return null;
                 }
@@ -91,7 +93,7 @@ namespace GalraRix
                 Guid guidClass = Guid.Empty;
                 // DIGCF_PRESENT | DIGCF_ALLCLASSES
                 IntPtr hWnd = Native.SetupDiGetClassDevs(ref guidClass, 0, IntPtr.Zero, 6);
-                if (hWnd.ToInt32() == -1)
+                if (hWnd.ToInt64() == -1)
                 {
                     return false;
                 }
@@ -153,14 +155,14 @@ namespace GalraRix
                 if (UseWindowHandle)
                 {
                     // DEVICE_NOTIFY_WINDOW_HANDLE | DEVICE_NOTIFY_ALL_INTERFACE_CLASSES
-                    Native.RegisterDeviceNotification(callback, DevBroadcastDeviceInterface_Managed, 4);
+                    notificationHandle = Native.RegisterDeviceNotification(callback, DevBroadcastDeviceInterface_Managed, 4);
                 }
                 else
                 {
                     // DEVICE_NOTIFY_SERVICE_HANDLE | DEVICE_NOTIFY_ALL_INTERFACE_CLASSES
-                    Native.RegisterDeviceNotification(callback, DevBroadcastDeviceInterface_Managed, 5);
+                    notificationHandle = Native.RegisterDeviceNotification(callback, DevBroadcastDeviceInterface_Managed, 5);
                 }
-                return true;
+                return notificationHandle != IntPtr.Zero;
             }
             catch
             {
@@ -173,7 +175,7 @@ namespace GalraRix
         {
             try
             {
-                UInt32 stat = Native.UnregisterDeviceNotification(callback);
+                UInt32 stat = Native.UnregisterDeviceNotification(notificationHandle);
             }
             catch
             {
@@ -199,7 +201,6 @@ namespace GalraRix
                     structPropertyChangeParameters.Scope = 1;
                     structPropertyChangeParameters.HwProfile = 0;
 
-                    // These HGlobal blocks are never freed in this method.
                     IntPtr prt1 = Marshal.AllocHGlobal(Marshal.SizeOf(structPropertyChangeParameters));
                     // The third argument tells StructureToPtr to free the old contents first, but
                     // these blocks are freshly allocated and uninitialised.
@@ -211,6 +212,8 @@ namespace GalraRix
                     {
                         Native.SetupDiCallClassInstaller(18, hDevInfo, prt2);
                     }
+                    Marshal.FreeHGlobal(prt1);
+                    Marshal.FreeHGlobal(prt2);
 
                     // Enable for the current configuration (DICS_ENABLE, DICS_FLAG_CONFIGSPECIFIC)
                     structPropertyChangeParameters.ClassInstallHeader.cbSize = Marshal.SizeOf(typeof(Native.SP_CLASSINSTALL_HEADER));
@@ -240,6 +243,8 @@ namespace GalraRix
                 // Called even when setting the install parameters failed, but the method reports
                 // success only if both calls succeed.
                 bool worked2 = Native.SetupDiCallClassInstaller(18, hDevInfo, ptrDeviceInfoData);
+                Marshal.FreeHGlobal(ptrPropertyChangeParameters);
+                Marshal.FreeHGlobal(ptrDeviceInfoData);
 
                 if (worked && worked2)
                 {
