@@ -32,10 +32,13 @@ namespace GalraRix
 					list = new List<string>();
 					// Only the query matters here: if WMI cannot run it, a ManagementException is
 					// raised and the property reports false. The collected names are not used.
-					ManagementObjectSearcher managementObjectSearcher = new ManagementObjectSearcher("root\\CIMV2", "Select * From Win32_SerialPort Where PNPDeviceID Like '%&0&'");
-					foreach (ManagementObject item in managementObjectSearcher.Get())
+					using (ManagementObjectSearcher managementObjectSearcher = new ManagementObjectSearcher("root\\CIMV2", "Select * From Win32_SerialPort Where PNPDeviceID Like '%&0&'"))
+					using (ManagementObjectCollection managementObjectCollection = managementObjectSearcher.Get())
 					{
-						list.Add(item["DeviceID"].ToString());
+						foreach (ManagementObject item in managementObjectCollection)
+						{
+							list.Add(item["DeviceID"].ToString());
+						}
 					}
 					return true;
 				}
@@ -64,18 +67,21 @@ namespace GalraRix
 				list = new List<string>();
 				List<string> list2;
 				list2 = new List<string>();
-				ManagementObjectSearcher managementObjectSearcher = new ManagementObjectSearcher("root\\CIMV2", "Select * From Win32_SerialPort Where PNPDeviceID Like '%&0&'");
-				foreach (ManagementObject managementObject in managementObjectSearcher.Get())
+				using (ManagementObjectSearcher managementObjectSearcher = new ManagementObjectSearcher("root\\CIMV2", "Select * From Win32_SerialPort Where PNPDeviceID Like '%&0&'"))
+				using (ManagementObjectCollection managementObjectCollection = managementObjectSearcher.Get())
 				{
-					// Ports whose device id holds this vendor and product pair are kept apart in
-					// the second list; all other matching ports go into the first.
-					if (managementObject["PNPDeviceID"].ToString().ToUpper().Contains("VID_BC8&PID_3731"))
+					foreach (ManagementObject managementObject in managementObjectCollection)
 					{
-						list2.Add(managementObject["DeviceID"].ToString());
-					}
-					else
-					{
-						list.Add(managementObject["DeviceID"].ToString());
+						// Ports whose device id holds this vendor and product pair are kept apart in
+						// the second list; all other matching ports go into the first.
+						if (managementObject["PNPDeviceID"].ToString().ToUpper().Contains("VID_BC8&PID_3731"))
+						{
+							list2.Add(managementObject["DeviceID"].ToString());
+						}
+						else
+						{
+							list.Add(managementObject["DeviceID"].ToString());
+						}
 					}
 				}
 				if ((serialConnectionType & SerialConnectionType.Bluetooth) == SerialConnectionType.Bluetooth)
@@ -157,23 +163,24 @@ namespace GalraRix
 							}
 							string text;
 							text = array[num];
-							RegistryKey registryKey2;
-							registryKey2 = registryKey.OpenSubKey(text + "\\0000\\Device Parameters");
-							if (registryKey2 != null)
+							using (RegistryKey registryKey2 = registryKey.OpenSubKey(text + "\\0000\\Device Parameters"))
 							{
-								string[] valueNames;
-								valueNames = registryKey2.GetValueNames();
-								foreach (string text2 in valueNames)
+								if (registryKey2 != null)
 								{
-									// Only values named like "Port...Name" whose data starts with
-									// "COM" count, for example "COM7".
-									if (text2.StartsWith("Port") && text2.EndsWith("Name"))
+									string[] valueNames;
+									valueNames = registryKey2.GetValueNames();
+									foreach (string text2 in valueNames)
 									{
-										string text3;
-										text3 = (registryKey2.GetValue(text2) as string);
-										if (text3 != null && text3.StartsWith("COM"))
+										// Only values named like "Port...Name" whose data starts with
+										// "COM" count, for example "COM7".
+										if (text2.StartsWith("Port") && text2.EndsWith("Name"))
 										{
-											list.Add(text3);
+											string text3;
+											text3 = (registryKey2.GetValue(text2) as string);
+											if (text3 != null && text3.StartsWith("COM"))
+											{
+												list.Add(text3);
+											}
 										}
 									}
 								}
@@ -239,19 +246,18 @@ namespace GalraRix
 									deviceManagerSerialPortInfo2 = deviceManagerSerialPortInfo;
 									string text2;
 									text2 = item.ToUpper();
-									// Note that this pair maps to Bluetooth here and to the second
-									// WMI list there, while the 0403/6001 pair maps to the dongle
-									// flag.
+									// As in the WMI listing, this pair is the dongle's and every
+									// other port, the 0403/6001 pair too, is wired.
 									if (text2.Contains("VID_BC8&PID_3731"))
 									{
-										if (flag2)
+										if (flag3)
 										{
 											list.Add(deviceManagerSerialPortInfo2);
 										}
 									}
 									else if (text2.Contains("VID_0403&PID_6001"))
 									{
-										if (flag3)
+										if (flag)
 										{
 											list.Add(deviceManagerSerialPortInfo2);
 										}
@@ -317,7 +323,7 @@ namespace GalraRix
 			{
 				if (disposing && base.Container != null)
 				{
-					base.Container.Dispose();
+					base.Container.Remove(this);
 				}
 				try
 				{
