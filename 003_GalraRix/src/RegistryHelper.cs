@@ -305,8 +305,14 @@ namespace GalraRix
                     name = name.Substring(iIndex + 1);
                 }
 
-                regkey.DeleteValue(name);
-                regkey.Close();
+                try
+                {
+                    regkey.DeleteValue(name);
+                }
+                finally
+                {
+                    regkey.Close();
+                }
                 return true;
             }
             catch { }
