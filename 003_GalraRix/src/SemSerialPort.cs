@@ -32,13 +32,11 @@ namespace GalraRix
 					list = new List<string>();
 					// Only the query matters here: if WMI cannot run it, a ManagementException is
 					// raised and the property reports false. The collected names are not used.
-					using (ManagementObjectSearcher managementObjectSearcher = new ManagementObjectSearcher("root\\CIMV2", "Select * From Win32_SerialPort Where PNPDeviceID Like '%&0&'"))
-					using (ManagementObjectCollection managementObjectCollection = managementObjectSearcher.Get())
+					using ManagementObjectSearcher managementObjectSearcher = new ManagementObjectSearcher("root\\CIMV2", "Select * From Win32_SerialPort Where PNPDeviceID Like '%&0&'");
+					using ManagementObjectCollection managementObjects = managementObjectSearcher.Get();
+					foreach (ManagementObject item in managementObjects)
 					{
-						foreach (ManagementObject item in managementObjectCollection)
-						{
-							list.Add(item["DeviceID"].ToString());
-						}
+						list.Add(item["DeviceID"].ToString());
 					}
 					return true;
 				}
@@ -67,21 +65,19 @@ namespace GalraRix
 				list = new List<string>();
 				List<string> list2;
 				list2 = new List<string>();
-				using (ManagementObjectSearcher managementObjectSearcher = new ManagementObjectSearcher("root\\CIMV2", "Select * From Win32_SerialPort Where PNPDeviceID Like '%&0&'"))
-				using (ManagementObjectCollection managementObjectCollection = managementObjectSearcher.Get())
+				using ManagementObjectSearcher managementObjectSearcher = new ManagementObjectSearcher("root\\CIMV2", "Select * From Win32_SerialPort Where PNPDeviceID Like '%&0&'");
+				using ManagementObjectCollection managementObjects = managementObjectSearcher.Get();
+				foreach (ManagementObject managementObject in managementObjects)
 				{
-					foreach (ManagementObject managementObject in managementObjectCollection)
+					// Ports whose device id holds this vendor and product pair are kept apart in
+					// the second list; all other matching ports go into the first.
+					if (managementObject["PNPDeviceID"].ToString().ToUpper().Contains("VID_BC8&PID_3731"))
 					{
-						// Ports whose device id holds this vendor and product pair are kept apart in
-						// the second list; all other matching ports go into the first.
-						if (managementObject["PNPDeviceID"].ToString().ToUpper().Contains("VID_BC8&PID_3731"))
-						{
-							list2.Add(managementObject["DeviceID"].ToString());
-						}
-						else
-						{
-							list.Add(managementObject["DeviceID"].ToString());
-						}
+						list2.Add(managementObject["DeviceID"].ToString());
+					}
+					else
+					{
+						list.Add(managementObject["DeviceID"].ToString());
 					}
 				}
 				if ((serialConnectionType & SerialConnectionType.Bluetooth) == SerialConnectionType.Bluetooth)
@@ -163,24 +159,22 @@ namespace GalraRix
 							}
 							string text;
 							text = array[num];
-							using (RegistryKey registryKey2 = registryKey.OpenSubKey(text + "\\0000\\Device Parameters"))
+							using RegistryKey registryKey2 = registryKey.OpenSubKey(text + "\\0000\\Device Parameters");
+							if (registryKey2 != null)
 							{
-								if (registryKey2 != null)
+								string[] valueNames;
+								valueNames = registryKey2.GetValueNames();
+								foreach (string text2 in valueNames)
 								{
-									string[] valueNames;
-									valueNames = registryKey2.GetValueNames();
-									foreach (string text2 in valueNames)
+									// Only values named like "Port...Name" whose data starts with
+									// "COM" count, for example "COM7".
+									if (text2.StartsWith("Port") && text2.EndsWith("Name"))
 									{
-										// Only values named like "Port...Name" whose data starts with
-										// "COM" count, for example "COM7".
-										if (text2.StartsWith("Port") && text2.EndsWith("Name"))
+										string text3;
+										text3 = (registryKey2.GetValue(text2) as string);
+										if (text3 != null && text3.StartsWith("COM"))
 										{
-											string text3;
-											text3 = (registryKey2.GetValue(text2) as string);
-											if (text3 != null && text3.StartsWith("COM"))
-											{
-												list.Add(text3);
-											}
+											list.Add(text3);
 										}
 									}
 								}
@@ -246,18 +240,19 @@ namespace GalraRix
 									deviceManagerSerialPortInfo2 = deviceManagerSerialPortInfo;
 									string text2;
 									text2 = item.ToUpper();
-									// As in the WMI listing, this pair is the dongle's and every
-									// other port, the 0403/6001 pair too, is wired.
+									// Note that this pair maps to Bluetooth here and to the second
+									// WMI list there, while the 0403/6001 pair maps to the dongle
+									// flag.
 									if (text2.Contains("VID_BC8&PID_3731"))
 									{
-										if (flag3)
+										if (flag2)
 										{
 											list.Add(deviceManagerSerialPortInfo2);
 										}
 									}
 									else if (text2.Contains("VID_0403&PID_6001"))
 									{
-										if (flag)
+										if (flag3)
 										{
 											list.Add(deviceManagerSerialPortInfo2);
 										}
