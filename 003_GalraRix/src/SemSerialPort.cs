@@ -32,8 +32,9 @@ namespace GalraRix
 					list = new List<string>();
 					// Only the query matters here: if WMI cannot run it, a ManagementException is
 					// raised and the property reports false. The collected names are not used.
-					ManagementObjectSearcher managementObjectSearcher = new ManagementObjectSearcher("root\\CIMV2", "Select * From Win32_SerialPort Where PNPDeviceID Like '%&0&'");
-					foreach (ManagementObject item in managementObjectSearcher.Get())
+					using ManagementObjectSearcher managementObjectSearcher = new ManagementObjectSearcher("root\\CIMV2", "Select * From Win32_SerialPort Where PNPDeviceID Like '%&0&'");
+					using ManagementObjectCollection managementObjects = managementObjectSearcher.Get();
+					foreach (ManagementObject item in managementObjects)
 					{
 						list.Add(item["DeviceID"].ToString());
 					}
@@ -64,8 +65,9 @@ namespace GalraRix
 				list = new List<string>();
 				List<string> list2;
 				list2 = new List<string>();
-				ManagementObjectSearcher managementObjectSearcher = new ManagementObjectSearcher("root\\CIMV2", "Select * From Win32_SerialPort Where PNPDeviceID Like '%&0&'");
-				foreach (ManagementObject managementObject in managementObjectSearcher.Get())
+				using ManagementObjectSearcher managementObjectSearcher = new ManagementObjectSearcher("root\\CIMV2", "Select * From Win32_SerialPort Where PNPDeviceID Like '%&0&'");
+				using ManagementObjectCollection managementObjects = managementObjectSearcher.Get();
+				foreach (ManagementObject managementObject in managementObjects)
 				{
 					// Ports whose device id holds this vendor and product pair are kept apart in
 					// the second list; all other matching ports go into the first.
@@ -157,8 +159,7 @@ namespace GalraRix
 							}
 							string text;
 							text = array[num];
-							RegistryKey registryKey2;
-							registryKey2 = registryKey.OpenSubKey(text + "\\0000\\Device Parameters");
+							using RegistryKey registryKey2 = registryKey.OpenSubKey(text + "\\0000\\Device Parameters");
 							if (registryKey2 != null)
 							{
 								string[] valueNames;
@@ -317,7 +318,7 @@ namespace GalraRix
 			{
 				if (disposing && base.Container != null)
 				{
-					base.Container.Dispose();
+					base.Container.Remove(this);
 				}
 				try
 				{
