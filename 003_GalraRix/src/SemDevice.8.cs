@@ -14,6 +14,7 @@ namespace GalraRix
 			// cannot make the null check and the invoke disagree.
 			EventHandler<AccelerometerSemMessageEventArgs> raiseAccelerometerSample = this.AccelerometerSampleRecorded;
 			bool raiseRaw = this.DataFramePacketReceived != null;
+			this.accelerometerMultiplier = 25.6D;
 
 			if (this.EnableSummaryData || raiseAccelerometerSample != null || raiseRaw)
 			{
@@ -58,17 +59,12 @@ namespace GalraRix
 					this.dataCollector.Add(message, this.accelerometerMultiplier);
 				}
 			}
-
-			// The multiplier is reset only after this sample has been passed to the collector. So
-			// a sample that directly follows a 12-bit sample is still added with 256, and later
-			// 5-bit samples use 25.6.
-			this.accelerometerMultiplier = 25.6D;
 		}
 
 		private void HandleImpedanceRespirationSensorSample12Message(SemMessage previous, SemMessage current, SemMessage subsequent)
 		{
 			// This is set before the collector call below, so this 12-bit sample is always added
-			// with 256. The next 5-bit sample also inherits 256 until that handler resets it.
+			// with 256. The 5-bit handler sets 25.6 back before its own collector call.
 			this.accelerometerMultiplier = 256D;
 
 			EventHandler<AccelerometerSemMessageEventArgs> raiseAccelerometerSample = this.HighResolutionAccelerometerDataReceived;
