@@ -62,7 +62,7 @@ namespace GalraRix
                         // Only bit 0 of the high nibble counts toward the month's tens digit, so
                         // the other high bits cannot push the month past 19.
                         month += (((res.Value / 16) & 1) * 10);
-                        int? century = ((month / 16) & 0x08);
+                        int? century = ((res.Value / 16) & 0x08);
                         if ((century.GetValueOrDefault() > 0) && century.HasValue)
                         {
                             year += 100;
@@ -171,7 +171,7 @@ namespace GalraRix
                         }
                         int? month = res.Value & 0x0F;
                         month += (((res.Value / 16) & 1) * 10);
-                        int? century = ((month / 16) & 0x08);
+                        int? century = ((res.Value / 16) & 0x08);
                         if ((century.GetValueOrDefault() > 0) && century.HasValue)
                         {
                             year += 100;
