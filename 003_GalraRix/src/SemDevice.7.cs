@@ -387,6 +387,11 @@ namespace GalraRix
                                 // The primary ECG message is held and only released when a
                                 // secondary message pairs with it in zg. A secondary message with
                                 // no held primary is passed on alone without pairing.
+                                if (this.m_message1 != null)
+                                {
+                                    m_messagePool.FlagFreeItem(this.m_message1);
+                                }
+
                                 this.m_message1 = message;
                                 releaseMessage = false;
                                 break;
@@ -428,6 +433,11 @@ namespace GalraRix
                                     passThroughStart += 3;
                                 }
 
+                                if (this.m_message2 != null)
+                                {
+                                    m_messagePool.FlagFreeItem(this.m_message2);
+                                }
+
                                 this.m_message2 = message;
                                 releaseMessage = false;
 
@@ -455,6 +465,11 @@ namespace GalraRix
                                     }
 
                                     passThroughStart += 3;
+                                }
+
+                                if (this.m_message3 != null)
+                                {
+                                    m_messagePool.FlagFreeItem(this.m_message3);
                                 }
 
                                 this.m_message3 = message;
@@ -820,8 +835,11 @@ namespace GalraRix
                                     case SemMessageSubType.AltimeterPressureValue:
                                         if (message.Data >= 2048)
                                         {
-                                            // Unlike the other pairs, any older held first half is
-                                            // overwritten here without being returned to m_messagePool.
+                                            if (this.m_message10 != null)
+                                            {
+                                                m_messagePool.FlagFreeItem(this.m_message10);
+                                            }
+
                                             this.m_message10 = message;
                                             releaseMessage = false;
                                             break;
@@ -863,6 +881,11 @@ namespace GalraRix
                                     case SemMessageSubType.UnknownSourceTemperature:
                                         if (message.Data >= 2048)
                                         {
+                                            if (this.m_message13 != null)
+                                            {
+                                                m_messagePool.FlagFreeItem(this.m_message13);
+                                            }
+
                                             this.m_message13 = message;
                                             releaseMessage = false;
                                             break;
@@ -890,6 +913,11 @@ namespace GalraRix
                                         if (this.m_message17 != null)
                                         {
                                             m_messagePool.FlagFreeItem(this.m_message17);
+                                        }
+
+                                        if (this.m_message18 != null)
+                                        {
+                                            m_messagePool.FlagFreeItem(this.m_message18);
                                         }
 
                                         this.m_message17 = message;
