@@ -1018,11 +1018,11 @@ namespace GalraRix
                     passThroughStart = index;
                 }
 
-                // An invalid run that reaches the end of the buffer is reported up to and
-                // including the last byte.
+                // An invalid run still open is reported up to and including the last byte before
+                // any held-back message (the last byte of the buffer when none is held back).
                 if (invalidStart >= 0)
                 {
-                    yx(dst_buffer, invalidStart, end - 1);
+                    yx(dst_buffer, invalidStart, index - 1);
                 }
 
                 // A mismatch means dst_buffer was changed while this call ran. The first differing
@@ -1034,13 +1034,13 @@ namespace GalraRix
                     bool matches = true;
                     while (compareIndex < end && matches)
                     {
-                        matches = buffer[compareIndex] == dst_buffer[compareIndex];
+                        matches = buffer[compareIndex - offset] == dst_buffer[compareIndex];
                         ++compareIndex;
                     }
 
                     if (!matches)
                     {
-                        LogStateDataOut(ad.amv(-1462840349) + compareIndex + ad.amv(-1462840403) + end + ad.amv(-1462840416) +
+                        LogStateDataOut(ad.amv(-1462840349) + (compareIndex - 1) + ad.amv(-1462840403) + end + ad.amv(-1462840416) +
                                         offset + ad.amv(-1462840399) + Thread.CurrentThread.ManagedThreadId, true);
                         LogStateDataOut(buffer);
                         LogStateDataOut(dst_buffer);
