@@ -91,12 +91,12 @@ namespace GalraRix
             info.AddValue("MinLongitudinal_Data", this.MinLongitudinal);
         }
         /// <summary>
-        /// The hash is reference-based while Equals compares values, so two equal instances can
-        /// hash differently and misbehave as dictionary keys.
+        /// The hash is taken from the six extents Equals compares.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return MaxVertical.GetHashCode() ^ MinVertical.GetHashCode() ^ MaxLateral.GetHashCode() ^
+                MinLateral.GetHashCode() ^ MaxLongitudinal.GetHashCode() ^ MinLongitudinal.GetHashCode();
         }
 
         /// <summary>

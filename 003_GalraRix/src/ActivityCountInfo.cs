@@ -77,7 +77,7 @@ namespace GalraRix
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return (Integration ^ ZeroCrossing ^ TimeAbove);
         }
 
         public override bool Equals(object obj)

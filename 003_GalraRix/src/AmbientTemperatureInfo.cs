@@ -77,7 +77,7 @@ namespace GalraRix
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return (IR.GetHashCode() ^ Thermistor1.GetHashCode() ^ Thermistor2.GetHashCode());
         }
 
         public override bool Equals(object obj)

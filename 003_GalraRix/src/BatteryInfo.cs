@@ -400,12 +400,13 @@ namespace GalraRix
 		}
 
 		/// <summary>
-		/// The base hash is kept while Equals compares values, so two equal instances can hash
-		/// differently; keep this in mind before using it as a dictionary key.
+		/// The hash is taken from the fields Equals compares.
 		/// </summary>
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			return Voltage ^ Type.GetHashCode() ^ LowIndication.GetHashCode() ^ ExternalVoltage ^
+				ExternalLowIndication.GetHashCode() ^ ExternalStatus.GetHashCode() ^ FullIndication.GetHashCode() ^
+				SmartChargeDockDetected.GetHashCode() ^ ExternalRegulatedVoltage ^ ExternalType.GetHashCode();
 		}
 
 		public override bool Equals(object obj)

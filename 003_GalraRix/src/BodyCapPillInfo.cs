@@ -76,12 +76,11 @@ namespace GalraRix
 
 
         /// <summary>
-        /// Uses the reference-based hash, so two instances that Equals reports equal can still hash
-        /// differently in dictionaries and sets.
+        /// Hashes the serial and update time only, as Equals lets temperatures differ within 1e-6.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return SerialId.GetHashCode() ^ LastUpdatedTime.GetHashCode();
         }
 
         public override bool Equals(object obj)

@@ -70,12 +70,11 @@ namespace GalraRix
         }
 
         /// <summary>
-        /// Reference-based hash while Equals compares values, so equal instances may not collide in
-        /// hashed collections.
+        /// The hash is taken from the three rates Equals compares.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return BeltSensorRate.GetHashCode() ^ ECGDerivedRate.GetHashCode() ^ ImpedanceRate.GetHashCode();
         }
 
         public override bool Equals(object obj)

@@ -116,12 +116,12 @@ namespace GalraRix
         }
 
         /// <summary>
-        /// Returns the reference hash while Equals compares values, so two equal instances can hash
-        /// differently in dictionaries and sets.
+        /// Hashes the fields Equals matches exactly; the temperature is left out as Equals lets it
+        /// differ within 0.000001.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return SerialId ^ _timeStamp ^ LastUpdatedTime.GetHashCode();
         }
         /// <remarks>
         /// This method is overloaded due to the GetHashCode method always gets overloaded

@@ -87,10 +87,11 @@ namespace GalraRix {
         }
 
         /// <summary>
-        /// Reference-based hash while Equals compares values; see the same note on HSIInfo.
+        /// The hash is taken from the properties Equals compares besides the measurements.
         /// </summary>
         public override int GetHashCode() {
-            return base.GetHashCode();
+            return DeviceTime.GetHashCode() ^ MeasurementTime.GetHashCode() ^ OffsetToSemTime.GetHashCode()
+                ^ (SystemId == null ? 0 : SystemId.GetHashCode());
         }
 
         public override bool Equals(object obj) {

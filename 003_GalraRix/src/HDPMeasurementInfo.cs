@@ -89,9 +89,8 @@ namespace GalraRix
         #region System.Object Overrides
         public override int GetHashCode()
         {
-            // The hash is by reference while Equals compares values, so equal instances can hash
-            // differently in hashed collections.
-            return base.GetHashCode();
+            // The hash is taken from the type and data Equals compares.
+            return (this.DataType.GetHashCode() ^ (this.Data == null ? 0 : this.Data.GetHashCode()));
         }
 
         public override bool Equals(Object obj)

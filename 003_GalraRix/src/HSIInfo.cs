@@ -142,11 +142,11 @@ namespace GalraRix {
         }
 
         /// <summary>
-        /// Hash stays reference-based while Equals compares values, so equal instances can hash
-        /// differently; avoid using them as dictionary or set keys.
+        /// Hashes the fields Equals matches exactly; the doubles are left out as Equals lets them
+        /// differ within 1e-6.
         /// </summary>
         public override int GetHashCode() {
-            return base.GetHashCode();
+            return AlgVersion ^ PredictionTimeInMinutes ^ DataAgeInSeconds ^ CorePillSerialId.GetHashCode() ^ CTEFlags.GetHashCode();
         }
 
         public override bool Equals(object obj) {

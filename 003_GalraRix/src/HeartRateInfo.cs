@@ -97,9 +97,7 @@ namespace GalraRix
         /// <returns>Returns the hashecode for this object.</returns>
         public override int GetHashCode()
         {
-            // Uses reference identity, so two instances that Equals reports equal can still have
-            // different hash codes; avoid using this type as a hash key.
-            return base.GetHashCode();
+            return this.ECGRate.GetHashCode() ^ this.NoninRate.GetHashCode();
         }
 
         /// <summary> 

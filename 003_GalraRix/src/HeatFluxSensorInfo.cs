@@ -113,9 +113,7 @@ namespace GalraRix
         /// <returns>returns the hashecode for this object.</returns>
         public override int GetHashCode()
         {
-            // Reference-based hash that does not follow the value-based Equals, so instances equal
-            // by value may hash differently.
-            return base.GetHashCode();
+            return this.Sensor1.GetHashCode() ^ this.Sensor2.GetHashCode() ^ this.ThermistorTemp.GetHashCode();
         }
 
         /// <summary> 

@@ -110,11 +110,13 @@ namespace GalraRix
         #endregion
 
         /// <summary>
-        /// Minimal implementation. Required when Equals() is overridden
+        /// The hash is taken from the seven values Equals compares.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return ECGQuality.GetHashCode() ^ BeltQuality.GetHashCode() ^ EDRQuality.GetHashCode() ^
+                   PWIConfidence.GetHashCode() ^ ImpedanceQuality.GetHashCode() ^
+                   BreathingRateConfidence.GetHashCode() ^ HeartRateConfidence.GetHashCode();
         }
 
         /// <summary>

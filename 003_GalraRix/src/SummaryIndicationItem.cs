@@ -61,9 +61,9 @@ namespace GalraRix
         #region BASE OVERRIDES -------------------------------
         public override int GetHashCode()
         {
-            // Hashing is by reference while Equals compares values, so two equal items can give
-            // different hashes in dictionaries and sets.
-            return base.GetHashCode();
+            // The hash is taken from the four fields Equals compares.
+            return ( this.TimeStamp.GetHashCode() ^ this.IndicationSet.GetHashCode()
+                    ^ this.IndicationCode.GetHashCode() ^ this.SyncMarker.GetHashCode() );
         }
 
         public override bool Equals( object obj )
