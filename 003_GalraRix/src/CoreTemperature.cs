@@ -212,8 +212,8 @@ namespace GalraRix
         protected TemperatureInfo(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context)
         {
             // Fields added after the first save format are read only when the stored "ver" is new
-            // enough. An old stream still loads: its missing fields keep their defaults, so
-            // BodyCapCorePill stays null below version 1.2. Any new field needs a new version
+            // enough. An old stream still loads: its missing fields get the values the public
+            // constructor gives them. Any new field needs a new version
             // number and its own guard here.
             float ver = info.GetSingle("ver");
             this.Skin = info.GetDouble("_skinTemperature");
@@ -226,14 +226,20 @@ namespace GalraRix
             {
                 this._estimatedCore = info.GetDouble("_estimatedCore");
             }
+            else
+            {
+                this._estimatedCore = -1;
+            }
 
-            // BodyCapCorePill is left null for streams older than 1.2, and GetPillById,
-            // LatestCorePill, ApplyCorePillFilter and ToString read its Count without a null
-            // check. EstimatedCore is 0 for streams older than 1.1, not the -1 the public
-            // constructor sets.
+            // Streams older than 1.2 start with an empty BodyCapCorePill and streams older than
+            // 1.1 with EstimatedCore -1, as the public constructor sets them.
             if (ver >= _serializationVersion)
             {
                 this.BodyCapCorePill = (Dictionary<uint, BodyCapPillInfo>)info.GetValue("_BodyCapCorePill", typeof(Dictionary<uint, BodyCapPillInfo>));
+            }
+            else
+            {
+                this.BodyCapCorePill = new Dictionary<uint, BodyCapPillInfo>();
             }
         }
 
@@ -294,11 +300,14 @@ namespace GalraRix
         }
 
         /// <summary>
-        /// GetHashCode is based on reference identity, while Equals compares by value.
+        /// Hashes the table sizes and the readings Equals matches exactly; the temperatures are left
+        /// out as Equals lets them differ within 1e-6.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return (this.CorePill == null ? 0 : this.CorePill.Count) ^ (this.DermalPatch == null ? 0 : this.DermalPatch.Count << 8) ^
+                (this.BodyCapCorePill == null ? 0 : this.BodyCapCorePill.Count << 16) ^
+                (this.HeatFluxSensor == null ? 0 : this.HeatFluxSensor.GetHashCode()) ^ (this.Ambient == null ? 0 : this.Ambient.GetHashCode());
         }
 
         // compare multiple core pill data
@@ -316,6 +325,11 @@ namespace GalraRix
             }
 
             if (!SafeEquals(this.DermalPatch, other.DermalPatch, false))
+            {
+                return false;
+            }
+
+            if (!SafeEquals(this.BodyCapCorePill, other.BodyCapCorePill, false))
             {
                 return false;
             }
@@ -364,8 +378,6 @@ namespace GalraRix
             // compare body cap core pill
             if (this.BodyCapCorePill != null)
             {
-                // Unlike CorePill and DermalPatch, BodyCapCorePill is not pre-checked for matching
-                // nullness. A null BodyCapCorePill on other then throws when this one is non-null.
                 if (this.BodyCapCorePill.Count != other.BodyCapCorePill.Count)
                     return false;
 
