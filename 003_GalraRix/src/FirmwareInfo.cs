@@ -47,9 +47,9 @@ namespace GalraRix
                 {
                     if (MinorBuild.HasValue)
                     {
-                        // The minor build is scaled by 1/10000, so major 1 with minor 1 gives
-                        // 1.0001, not 1.01.
-                        Double myVersion = ((double)MinorBuild.Value) / 10000;
+                        // The two-digit minor build is scaled by 1/100, so major 1 with minor 1
+                        // gives 1.01.
+                        Double myVersion = ((double)MinorBuild.Value) / 100;
                         return ((float)MajorRelease.Value) + (float)myVersion;
                     }
                     else
@@ -71,9 +71,9 @@ namespace GalraRix
             {
                 if (MinorBuild.HasValue)
                 {
-                    // The minor part is printed without zero padding, so minor 1 shows as "1.1" in
-                    // an en-US culture, which is ambiguous against minor 10.
-                    return MajorRelease.Value.ToString() + System.Threading.Thread.CurrentThread.CurrentCulture.NumberFormat.NumberDecimalSeparator + MinorBuild.Value.ToString();
+                    // The minor part is zero padded to two digits, so minor 1 shows as "1.01" in
+                    // an en-US culture, distinct from minor 10.
+                    return MajorRelease.Value.ToString() + System.Threading.Thread.CurrentThread.CurrentCulture.NumberFormat.NumberDecimalSeparator + MinorBuild.Value.ToString("00");
                 }
                 else
                 {
