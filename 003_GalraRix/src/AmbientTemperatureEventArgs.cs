@@ -39,7 +39,7 @@ namespace GalraRix
             }
 
             // Data is read as a 12-bit signed value in tenths of a degree: 0xFF6 is -10, so -1.0.
-            TemperatureDeg = SemUtility.DecodeTwosComplement(ambientTemp.Data, 12) / 10.0f;
+            TemperatureDeg = SemUtility.DecodeTwosComplement(ambientTemp.Data, 12) / 10.0;
 
             MessageInfo = new SemMessage[] { ambientTemp };
         }

@@ -20,8 +20,8 @@ namespace GalraRix
             {
                 case 0: Perfusion = PerfusionState.NoPerfusionReported; break;
                 case 1: Perfusion = PerfusionState.GreenPerfusion; break;
-                case 2: Perfusion = PerfusionState.RedPerfusion; break;
-                case 3: Perfusion = PerfusionState.YellowPerfusion; break;
+                case 2: Perfusion = PerfusionState.YellowPerfusion; break;
+                case 3: Perfusion = PerfusionState.RedPerfusion; break;
             }
             // Bits 8, 9 and 10 of the high message are single flags, each reduced to 0 or 1 by the
             // modulo.
