@@ -59,12 +59,11 @@ namespace GalraRix
         }
 
         /// <summary>
-        /// Keeps reference-based hashing although Equals compares values, so two equal instances
-        /// can hash differently; the type does not behave as a value key in hashed collections.
+        /// The hash is taken from the four raw sets Equals compares.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return (int)OxygenSaturation ^ (int)Sensor ^ (int)Subject ^ (int)SensorBuffer;
         }
 
         public override bool Equals(object obj)
@@ -364,9 +363,9 @@ namespace GalraRix
                     if (bit != EquipmentAlarm.None && (val & (EquipmentAlarm)bit) == (EquipmentAlarm)bit)
                     {
                         var enumVal = (EquipmentAlarm)bit;
-                        // Splits the switch by numeric value. A member that lands on the wrong
-                        // side of BufferOverflow is matched by no case and gets no label.
-                        if (enumVal < EquipmentAlarm.BufferOverflow)
+                        // Splits the switch by numeric value: members below CannedDataMode are
+                        // named in the first switch, the rest in the second.
+                        if (enumVal < EquipmentAlarm.CannedDataMode)
                         {
                             switch (enumVal)
                             {
@@ -445,9 +444,8 @@ namespace GalraRix
                     if (bit != SubjectAlarm.None && (val & (SubjectAlarm)bit) == (SubjectAlarm)bit)
                     {
                         var eVal = (SubjectAlarm)bit;
-                        // Splits into three ranges by numeric value around the apnea and SpO2Low
-                        // members. A label shows only when its member falls in the range whose
-                        // switch names it.
+                        // Splits into three ranges by numeric value around the apnea members;
+                        // each member is named in the switch of the range it falls in.
                         if (eVal < SubjectAlarm.BreathingRateApnea_Impedance)
                         {
                             switch (eVal)
@@ -456,13 +454,13 @@ namespace GalraRix
                                 case SubjectAlarm.BreathingRateLow_Impedance: b.Append((first ? string.Empty : ", ") + "RR Low Impedance"); break;
                                 // Each label here is fixed text; this property builds its words
                                 // only from these strings, never from the enum member name.
-                                case SubjectAlarm.HeartRateHigh_BroadComplex: b.Append((first ? string.Empty : ", ") + "HR Bradycardia"); break;
+                                case SubjectAlarm.HeartRateHigh_BroadComplex: b.Append((first ? string.Empty : ", ") + "HR High Broad Complex"); break;
                                 case SubjectAlarm.HeartRateHigh_ECG: b.Append((first ? string.Empty : ", ") + "HR Tachycardia"); break;
                                 case SubjectAlarm.HeartRateLow_ECG: b.Append((first ? string.Empty : ", ") + "HR Pause"); break;
                                 default: break;
                             }
                         }
-                        else if (eVal <= SubjectAlarm.SpO2Low)
+                        else if (eVal <= SubjectAlarm.BreathingRateApnea_BeltSensor)
                         {
                             switch (eVal)
                             {
