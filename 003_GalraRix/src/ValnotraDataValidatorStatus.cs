@@ -51,11 +51,11 @@ namespace GalraRix
 				{
 					if ((status & ValnotraDataValidatorStatus.BRDataWarning) > 0)
 					{
-						return "Invalid: High Respiration Confidence Warning and Low Heart Rate Confidence Warning";
+						return "Invalid: Low Respiration Confidence Warning and Low Heart Rate Confidence Warning";
 					}
 					else
 					{
-						return "Invalid: High Respiration Confidence Warning";
+						return "Invalid: Low Heart Rate Confidence Warning";
 					}
 				}
 				else
@@ -67,7 +67,7 @@ namespace GalraRix
 					else
 					{
 						// Reached when status is Invalid alone, with neither warning bit set.
-						return "Invalid: Low Respiration and Heart Rate Confidence Warnings";
+						return "Invalid";
 					}
 				}
 			}
@@ -77,7 +77,7 @@ namespace GalraRix
 				{
 					if ((status & ValnotraDataValidatorStatus.BRDataWarning) > 0)
 					{
-						return "Warning: High Respiration Confidence Warning and Low Heart Rate Confidence Warning";
+						return "Warning: Low Respiration Confidence Warning and Low Heart Rate Confidence Warning";
 					}
 					else
 					{
@@ -88,7 +88,7 @@ namespace GalraRix
 				{
 					if ((status & ValnotraDataValidatorStatus.BRDataWarning) > 0)
 					{
-						return "Warning: High Respiration Confidence Warning";
+						return "Warning: Low Respiration Confidence Warning";
 					}
 					else
 					{
