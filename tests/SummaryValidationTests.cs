@@ -22,5 +22,13 @@ namespace Tests
             Assert.Equal(ValnotraDataValidatorStatus.HRDataWarning, validator.Validate(handedOut));
             Assert.Equal(ValnotraDataValidatorStatus.Invalid, validator.Validate(running));
         }
+
+        [Fact]
+        public void StatusTextNamesOnlyTheWarningsSet()
+        {
+            Assert.Equal("Invalid: Low Heart Rate Confidence Warning",
+                (ValnotraDataValidatorStatus.Invalid | ValnotraDataValidatorStatus.HRDataWarning).ToFriendlyString());
+            Assert.Equal("Invalid", ValnotraDataValidatorStatus.Invalid.ToFriendlyString());
+        }
     }
 }
