@@ -1,4 +1,6 @@
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using GalraRix;
 using Xunit;
 
@@ -19,6 +21,21 @@ namespace Tests
             Assert.Equal(5, buffer.Read(outBuffer, 0, 8));
             Assert.Equal(new byte[] { 7, 8, 9, 10, 11 }, outBuffer.Take(5));
             Assert.Equal(0, buffer.Read(outBuffer, 0, 8));
+        }
+
+        [Fact]
+        public void ReleaseWaitingReadsReleasesEveryWaitingReader()
+        {
+            var buffer = new CyclicBuffer(8);
+            var readers = Enumerable.Range(0, 2)
+                .Select(_ => Task.Factory.StartNew(() => buffer.WaitRead(new byte[8], 0, 8, 10000), TaskCreationOptions.LongRunning))
+                .ToArray();
+            Thread.Sleep(300); // both are waiting on the empty buffer
+
+            buffer.ReleaseWaitingReads();
+
+            Assert.True(Task.WaitAll(readers, 2000));
+            Assert.All(readers, r => Assert.Equal(0, r.Result));
         }
     }
 }

@@ -59,7 +59,10 @@ namespace GalraRix
         private byte[] m_buffer;
 
         private object m_syncRoot = new object();
-        private bool m_releaseWaitingReads;
+        /// <summary>
+        /// Counts the calls to ReleaseWaitingReads; a waiting reader returns once it has changed.
+        /// </summary>
+        private long m_releaseWaitingReads;
 
         #endregion
 
@@ -178,9 +181,9 @@ namespace GalraRix
         {
             lock (this.m_syncRoot)
             {
-                // The flag is consumed by only one waiting reader, which clears it. Any other
-                // reader woken by this pulse finds the flag already false and waits again.
-                this.m_releaseWaitingReads = true;
+                // Every reader waiting now sees the count change and returns; a reader that comes
+                // to wait later is not released by it.
+                this.m_releaseWaitingReads++;
                 Monitor.PulseAll(this.m_syncRoot);
             }
         }
@@ -284,6 +287,7 @@ namespace GalraRix
 
             lock (this.m_syncRoot)
             {
+                long releases = this.m_releaseWaitingReads;
                 // A reader woken by a write from another thread leaves the loop and reads whatever
                 // is there, which may be less than maxDataLength.
                 while (this.BytesAvailable < 1)
@@ -299,12 +303,8 @@ namespace GalraRix
                         break;
                     }
 
-                    // Only checked after a wakeup, so a release issued while no reader is waiting
-                    // stays set. The next reader that has to wait is released by its first wakeup
-                    // of any kind.
-                    if (this.m_releaseWaitingReads)
+                    if (this.m_releaseWaitingReads != releases)
                     {
-                        this.m_releaseWaitingReads = false;
                         break;
                     }
                 }
