@@ -83,6 +83,27 @@ namespace Tests
         }
 
         [Fact]
+        public void G3_RelayStartedAgainWhileItsWorkerClosesRunsOneWorker()
+        {
+            var relay = (SemRelayConnection)SemRelayConnection.CreateConnection(false);
+            var closing = new ManualResetEventSlim();
+            int closes = 0;
+            relay.ConnectionClosed += (s, e) => { Interlocked.Increment(ref closes); closing.Set(); Thread.Sleep(300); };
+            var received = new TaskCompletionSource<int>();
+            relay.DataReceived += (s, e) => received.TrySetResult(e.Count);
+
+            relay.Close();
+            Assert.True(closing.Wait(5000));
+            relay.Start(); // while the first worker is still in its close handler
+            Thread.Sleep(500);
+
+            Assert.True(relay.IsConnected);
+            Assert.True(relay.RelayIn(new byte[3]));
+            Assert.True(received.Task.Wait(5000));
+            Assert.Equal(1, closes);
+        }
+
+        [Fact]
         public void G5_SerialPortThatCannotBeOpenedGivesNoConnection()
         {
             // The port is prepared through kernel32 before it opens: a port that isn't there (and here,

@@ -179,9 +179,13 @@ namespace GalraRix
       try
       {
         Monitor.Enter(syncRoot, ref lockTaken);
+        // A worker still draining after Close is waited for, so two workers never run at once.
+        while (this.isConnected && !this.isRunning)
+          Monitor.Wait(syncRoot);
         if (!this.isRunning)
         {
           this.isRunning = true;
+          this.isConnected = true;
           ThreadPool.QueueUserWorkItem(new WaitCallback(this.RunReadLoop), (object) null);
         }
       }
@@ -224,17 +228,20 @@ namespace GalraRix
     /// </summary>
     private void RunReadLoop(object state)
     {
-      // IsConnected is true only while this worker is running. It turns false after
-      // ConnectionClosed has been raised.
-      this.isConnected = true;
+      // IsConnected is true from Start until this worker ends. It turns false before
+      // ConnectionClosed is raised, so a handler may call Start again.
       while (this.isRunning)
         this.ReadOnce();
       while (this.buffer.BytesAvailable > 0)
         this.ReadOnce();
+      lock (this.syncRoot)
+      {
+        this.isConnected = false;
+        Monitor.PulseAll(this.syncRoot);
+      }
       EventHandler handler = this.connectionClosed;
       if (handler != null)
         handler((object) this, new EventArgs());
-      this.isConnected = false;
     }
 
     private void ReadOnce()
