@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
@@ -35,10 +36,12 @@ namespace Tests
 
             // A recording of two parcels paced at their counters every 250 ms. Its ECG values hold the
             // six-bit halves 37, 38 and 40, which the replay's marker letters E, F and H must not touch.
+            // Each parcel begins with heart rate 72, the first at the file's first byte.
             var recorded = new List<int>();
             var bytes = new List<byte>();
             for (uint parcel = 0; parcel < 2; parcel++)
             {
+                bytes.AddRange(SemUtility.EncodeMessageData('h', 720));
                 for (uint i = 0; i < 16; i++)
                 {
                     uint leadOne = i == 5 ? 37u : i == 7 ? 40u : 400 + i; // sequence 2 and 6 give a half of 38
@@ -53,12 +56,76 @@ namespace Tests
             var replayed = new List<int>();
             device.ECGDataReceived += (s, e) => { lock (replayed) replayed.Add(e.LeadOneRaw); };
 
-            device.Start(SemRealTimeFileConnection.CreateConnection(path, false, SemMessageSubType.SynchronisationTimeCounter, 250));
+            var file = (SemRealTimeFileConnection)SemRealTimeFileConnection.CreateConnection(path, false, SemMessageSubType.SynchronisationTimeCounter, 250);
+            file.HeartRateOverride = 80;
+            lock (rates) rates.Clear();
+            device.Start(file);
             Thread.Sleep(1000);
             device.Stop();
 
             lock (replayed)
                 Assert.Equal(recorded, replayed);
+            lock (rates)
+                Assert.Equal(new[] { 80.0, 80.0 }, rates);
+
+            // The played-out file, closed by the stop, plays again when started again.
+            lock (replayed) replayed.Clear();
+            device.Start(file);
+            Thread.Sleep(1000);
+            device.Stop();
+            lock (replayed)
+                Assert.Equal(recorded, replayed);
+        }
+
+        [Fact]
+        public void G2_FileReplayGoesOnPastAFullBufferEndingInAStatusLetter()
+        {
+            // ECG messages fill the replay's 128000-byte buffer up to a battery status whose letter is
+            // its last byte. There is no counter to pace at, so each buffer goes out as it is read.
+            var bytes = new List<byte>();
+            for (int i = 0; i < 127998 / 3; i++)
+                bytes.AddRange(SemUtility.EncodeMessageData('c', 512));
+            bytes.AddRange(SemUtility.EncodeExtendedMessageData((char)SemMessageSubType.BatteryAndDeviceStatus, 100));
+            bytes.AddRange(SemUtility.EncodeMessageData('c', 512));
+            string path = Path.GetTempFileName();
+            File.WriteAllBytes(path, bytes.ToArray());
+            long received = 0;
+            var closed = new ManualResetEventSlim();
+
+            var conn = (SemRealTimeFileConnection)SemRealTimeFileConnection.CreateConnection(path, true); // status messages made counters
+            conn.DataReceived += (s, e) => Interlocked.Add(ref received, e.Count);
+            conn.ConnectionClosed += (s, e) => closed.Set();
+            conn.Start();
+
+            Assert.True(closed.Wait(5000));
+            Assert.Equal(bytes.Count, Interlocked.Read(ref received));
+        }
+
+        [Fact]
+        public void G2_SubscribersErrorEndsThePacedReplayWithoutPassingTheRestAtOnce()
+        {
+            // Four parcels paced at their counters every 250 ms; the second subscriber throws once.
+            var bytes = new List<byte>();
+            for (uint parcel = 0; parcel < 4; parcel++)
+            {
+                for (uint i = 0; i < 16; i++)
+                    bytes.AddRange(SemUtility.EncodeMessageData('c', 512));
+                bytes.AddRange(SemUtility.EncodeExtendedMessageData((char)SemMessageSubType.SynchronisationTimeCounter, parcel));
+            }
+            string path = Path.GetTempFileName();
+            File.WriteAllBytes(path, bytes.ToArray());
+            long received = 0;
+            int calls = 0;
+            var closed = new ManualResetEventSlim();
+
+            var conn = (SemRealTimeFileConnection)SemRealTimeFileConnection.CreateConnection(path, false, SemMessageSubType.SynchronisationTimeCounter, 250);
+            conn.DataReceived += (s, e) => Interlocked.Add(ref received, e.Count);
+            conn.DataReceived += (s, e) => { if (Interlocked.Increment(ref calls) == 1) throw new InvalidOperationException(); };
+            conn.ConnectionClosed += (s, e) => closed.Set();
+            conn.Start();
+
+            Assert.True(closed.Wait(5000));
+            Assert.InRange(Interlocked.Read(ref received), 1, bytes.Count / 4);
         }
 
         [Fact]

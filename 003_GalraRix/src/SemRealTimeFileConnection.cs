@@ -328,6 +328,8 @@ namespace GalraRix
                 if (this.m_started == false)
                 {
                     this.m_started = true;
+                    // A Close before this Start must not end the new playback.
+                    this.m_shouldExit = false;
                     // Playback runs on a thread-pool thread. Start returns at once.
                     ThreadPool.QueueUserWorkItem(new WaitCallback(this.StartInternal), null);
                 }
@@ -438,16 +440,16 @@ namespace GalraRix
             // here, and again further down in every case.
             if (staticSensorIdData != null)
             {
-                // The conditions use "> 0", so a match at position 0 of the buffer is never
-                // rewritten. This applies to every rewrite loop in this class.
-                while ((index = buf.IndexOf((char)SemMessageType.RRIntervalTimeDifference, offset)) > 0)
+                // A match at position 0 is rewritten too. A message cut off at the end of the
+                // buffer is not; this applies to every rewrite loop in this class.
+                while ((index = buf.IndexOf((char)SemMessageType.RRIntervalTimeDifference, offset)) >= 0 && index + staticSensorIdData.Length <= length)
                 {
                     System.Buffer.BlockCopy(staticSensorIdData, 0, buffer, index, staticSensorIdData.Length);
                     offset = index + 1;
                 }
 
                 offset = 0;
-                while ((index = buf.IndexOf((char)SemMessageSubType.SynchronisationTimeCounterAlternate, offset)) > 0)
+                while ((index = buf.IndexOf((char)SemMessageSubType.SynchronisationTimeCounterAlternate, offset)) >= 0)
                 {
                     buffer[index] = (byte)'B';
                     offset = index + 1;
@@ -457,14 +459,14 @@ namespace GalraRix
             offset = 0;
             // Counter subtypes are rewritten to 'Z' and alternate counters to 'B', so receivers
             // see a single marker letter for each counter kind.
-            while ((index = buf.IndexOf((char)SemMessageSubType.SynchronisationTimeCounter, offset)) > 0)
+            while ((index = buf.IndexOf((char)SemMessageSubType.SynchronisationTimeCounter, offset)) >= 0)
             {
                 buffer[index] = (byte)'Z';
                 offset = index + 1;
             }
 
             offset = 0;
-            while ((index = buf.IndexOf((char)SemMessageSubType.SynchronisationTimeCounterAlternate, offset)) > 0)
+            while ((index = buf.IndexOf((char)SemMessageSubType.SynchronisationTimeCounterAlternate, offset)) >= 0)
             {
                 buffer[index] = (byte)'B';
                 offset = index + 1;
@@ -478,7 +480,7 @@ namespace GalraRix
                 offset = 0;
                 // The markders aren't actually sent at the resolution supported by the event counters, so we need to do some
                 // fudging where we overwrite with the correct counter.
-                while ((index = buf.IndexOf((char)SemMessageSubType.BatteryAndDeviceStatus, offset)) > 0)
+                while ((index = buf.IndexOf((char)SemMessageSubType.BatteryAndDeviceStatus, offset)) >= 0 && index + 2 < length)
                 {
                     byte[] extCounter = SemUtility.EncodeExtendedMessageData('E', m_eventIndex);
                     buffer[index + 1] = extCounter[2];
@@ -499,12 +501,12 @@ namespace GalraRix
             if (hr != HeartRateOverride)
             {
                 hr = HeartRateOverride;
-                PerformHeartRateOverride(buffer, buf, 'h', (uint)(hr.Value * 10));
+                PerformHeartRateOverride(buffer, buf, 'h', (uint?)(hr * 10));
             }
             if (confidence != HeartRateConfidenceOverride)
             {
                 confidence = HeartRateConfidenceOverride;
-                PerformHeartRateOverride(buffer, buf, 'g', (uint)confidence.Value);
+                PerformHeartRateOverride(buffer, buf, 'g', (uint?)confidence);
             }
 
             // completed is the offset just past the last parcel that was fully sent. It is what
@@ -522,20 +524,27 @@ namespace GalraRix
                         return 0;
                     }
                     // Overrides are checked again before each parcel. A value changed during
-                    // playback then reaches bytes that have not been sent yet.
+                    // playback then reaches bytes that have not been sent yet; a cleared one puts
+                    // the recorded values back there.
                     if (hr != HeartRateOverride)
                     {
                         hr = HeartRateOverride;
-                        PerformHeartRateOverride(buffer, buf, 'h', (uint)(hr.Value * 10));
+                        PerformHeartRateOverride(buffer, buf, 'h', (uint?)(hr * 10));
                     }
                     if (confidence != HeartRateConfidenceOverride)
                     {
                         confidence = HeartRateConfidenceOverride;
-                        PerformHeartRateOverride(buffer, buf, 'g', (uint)confidence.Value);
+                        PerformHeartRateOverride(buffer, buf, 'g', (uint?)confidence);
                     }
                     // A parcel reaches from completed to the end of the next pace marker, plus two
                     // data bytes. It is spread out over PaceFrequency milliseconds.
                     nextIndex = buf.IndexOf(this.m_paceMarker, completed);
+                    // A marker whose data bytes are cut off at the end of the buffer is left for
+                    // the next read.
+                    if (nextIndex + (this.m_paceMarker.Length + 2) > length)
+                    {
+                        nextIndex = -1;
+                    }
                     if (nextIndex >= 0)
                     {
                         // We have to emulate the hardware with a loop, calculating how much time has expired in between
@@ -608,9 +617,9 @@ namespace GalraRix
                 }
                 catch (Exception)
                 {
-                    // Any exception ends this buffer's parcel loop. completed stays where the last
-                    // full parcel ended.
-                    nextIndex = -1;
+                    // An exception, e.g. from a subscriber, ends the playback as Close does, so the
+                    // rest of the buffer is not passed on unpaced below.
+                    this.m_shouldExit = true;
                 }
             } while (this.m_shouldExit == false && nextIndex >= 0);
             // If no pace marker was found, pass the whole buffer on at once.
@@ -632,15 +641,16 @@ namespace GalraRix
         }
 
         /// <summary>
-        /// Each occurrence of the message letter has bytes 1 and 2 replaced with the encoded value.
+        /// Each occurrence of the message letter has bytes 1 and 2 replaced with the encoded value,
+        /// or with the recorded bytes again when there is no value (a cleared override).
         /// Only the positions found in the original snapshot buf are changed.
         /// </summary>
-        private void PerformHeartRateOverride(byte[] buffer, string buf, char messageType, uint heartRate)
+        private void PerformHeartRateOverride(byte[] buffer, string buf, char messageType, uint? heartRate)
         {
             int nextIndex = 0;
-            while ((nextIndex = buf.IndexOf(messageType, nextIndex)) > 0)
+            while ((nextIndex = buf.IndexOf(messageType, nextIndex)) >= 0 && nextIndex + 2 < buf.Length)
             {
-                byte[] encodedHeartRate = SemUtility.EncodeMessageData(messageType, heartRate);
+                byte[] encodedHeartRate = heartRate.HasValue ? SemUtility.EncodeMessageData(messageType, heartRate.Value) : Encoding.ASCII.GetBytes(buf.Substring(nextIndex, 3));
                 buffer[nextIndex + 1] = encodedHeartRate[1];
                 buffer[nextIndex + 2] = encodedHeartRate[2];
                 nextIndex = nextIndex + 1;
