@@ -189,6 +189,8 @@ namespace GalraRix
                 if (this.isConnected == false)
                 {
                     this.isConnected = true;
+                    // A Close before this Start must not end the new replay.
+                    this.closeRequested = false;
                     ThreadPool.QueueUserWorkItem(this.SendData);
                 }
             }

@@ -353,7 +353,8 @@ namespace GalraRix
           if (this.port != null)
           {
             DebugOutputFilter.Log(DebugOutputFilter.SerialConnection, ad.amv(-1462843032) + this.PortName);
-            // Discard errors are ignored so the port still gets closed and nulled.
+            // Discard and close errors (e.g. a removed device) are ignored so the port still gets
+            // closed, nulled and ConnectionClosed raised.
             try
             {
               this.port.DataReceived -= new SerialDataReceivedEventHandler(this.OnPortDataReceived);
@@ -363,7 +364,13 @@ namespace GalraRix
             catch
             {
             }
-            this.port.Close();
+            try
+            {
+              this.port.Close();
+            }
+            catch
+            {
+            }
             this.port = (SemSerialPort) null;
             flag = true;
           }
@@ -409,9 +416,10 @@ namespace GalraRix
       }
       catch
       {
-        // After a read failure the port is closed, and execution still falls through to raise
-        // DataReceived with the last count.
+        // After a read failure the port is closed and nothing is delivered: the shared buffer
+        // was not filled.
         this.ClosePort();
+        return;
       }
       EventHandler<SemDataReceivedEventArgs> handler = this.dataReceived;
       if (handler == null)
