@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using App.Interop;
@@ -40,6 +42,21 @@ namespace Tests
             port.Release(false);
             wrong.Release(false);
             Assert.True(stopped.Wait(5000));
+        }
+
+        [Fact]
+        public async Task AWriteLongerThanAChunkEndsWhenTheDriverWritesNothing()
+        {
+            Assert.NotNull(AppStandIn.Recording);
+            // No dongle has this number, so the port's worker ends at once and leaves its queue here.
+            SiUsbSerialPort port = await Task.Run(() => SiUsbSerialPort.Open(9, "DNG-NONE"));
+            port.WriteBytes(new byte[5000], 5000);
+            var queue = (Queue<Action<INativeBridge>>)typeof(SiUsbSerialPort)
+                .GetField("actionQueue", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(port);
+            Action<INativeBridge> write = queue.Last();
+            // A driver without an open device fails each write and reports nothing written.
+            Task writing = Task.Run(() => write(new SiUsbNative()));
+            Assert.Same(writing, await Task.WhenAny(writing, Task.Delay(5000)));
         }
 
         [Fact]

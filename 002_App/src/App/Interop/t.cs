@@ -304,7 +304,7 @@ namespace App.Interop
         }
         public void SetBaudRate(uint rate)
         {
-            actionQueue.Enqueue(delegate(INativeBridge bridge)
+            lock (actionQueue) actionQueue.Enqueue(delegate(INativeBridge bridge)
             {
                 if (bridge.SeekPosition(rate) == UsbStatus.FI_SI_SUCCESS)
                 {
@@ -321,7 +321,7 @@ namespace App.Interop
 
         public void SetParityMode(ParityMode parity)
         {
-            actionQueue.Enqueue(delegate (INativeBridge bridge)
+            lock (actionQueue) actionQueue.Enqueue(delegate (INativeBridge bridge)
             {
                 // lineControl layout: bits 0-3 hold parity, bits 4-7 hold stop bits, and bits 8-15
                 // hold data bits. The mask 65520 (0xFFF0) clears only the parity nibble. Each
@@ -343,7 +343,7 @@ namespace App.Interop
 
         public void SetStopBitMode(StopBitMode stopBits)
         {
-            actionQueue.Enqueue(delegate (INativeBridge bridge)
+            lock (actionQueue) actionQueue.Enqueue(delegate (INativeBridge bridge)
             {
                 // 65295 (0xFF0F) clears only bits 4-7.
                 ushort value = (ushort)(lineControl & 65295 | (byte)stopBits << 4);
@@ -359,7 +359,7 @@ namespace App.Interop
         }
         public void SetDataBits(byte dataBits)
         {
-            actionQueue.Enqueue(delegate (INativeBridge bridge)
+            lock (actionQueue) actionQueue.Enqueue(delegate (INativeBridge bridge)
             {
                 // 255 keeps parity and stop bits and replaces the high byte with dataBits.
                 ushort value = (ushort)(lineControl & 255 | dataBits << 8);
@@ -377,7 +377,7 @@ namespace App.Interop
 
         public void SetFlowControlMode(FlowControlMode mode)
         {
-            actionQueue.Enqueue(delegate(INativeBridge bridge)
+            lock (actionQueue) actionQueue.Enqueue(delegate(INativeBridge bridge)
             {
                 // The mode argument is not used. The same fixed line configuration is always
                 // applied, which matches GetFlowControlMode always returning None.
@@ -415,7 +415,7 @@ namespace App.Interop
                 return;
             // The array is captured by reference, not copied. Its contents are sent as they are
             // when the worker runs this action.
-            actionQueue.Enqueue(delegate(INativeBridge bridge)
+            lock (actionQueue) actionQueue.Enqueue(delegate(INativeBridge bridge)
             {
                 uint offset = 0u;
                 // Writes longer than 4096 bytes go out in chunks of at most 4096. The offset
@@ -430,6 +430,10 @@ namespace App.Interop
                     {
                         Buffer.BlockCopy(data, (int)offset, chunk, 0, (int)Math.Min(remaining, 4096u));
                         bridge.DecryptBlock(chunk, Math.Min(remaining, 4096u), ref written, IntPtr.Zero);
+                        // A driver that times out or fails reports nothing written; the rest is
+                        // dropped, as a failed single write is, instead of retried forever.
+                        if (written == 0u)
+                            return;
 
                         remaining -= written;
                         offset += written;
@@ -538,10 +542,19 @@ namespace App.Interop
                 try
                 {
                     // Queued actions run on this thread between reads, in the order they were
-                    // enqueued. Setting stopRequested leaves any remaining actions unrun.
-                    while (!stopRequested && actionQueue.Any())
+                    // enqueued. Setting stopRequested leaves any remaining actions unrun. Callers
+                    // enqueue from their own threads, so each action is taken under the queue's
+                    // lock and run outside it.
+                    while (!stopRequested)
                     {
-                        actionQueue.Dequeue()(bridge);
+                        Action<INativeBridge> action;
+                        lock (actionQueue)
+                        {
+                            if (actionQueue.Count == 0)
+                                break;
+                            action = actionQueue.Dequeue();
+                        }
+                        action(bridge);
                     }
                 }
                 catch
@@ -666,7 +679,7 @@ namespace App.Interop
         /// </summary>
         internal void Shutdown()
         {
-            actionQueue.Enqueue(delegate (INativeBridge bridge)
+            lock (actionQueue) actionQueue.Enqueue(delegate (INativeBridge bridge)
             {
                 bridge.Shutdown();
             });
