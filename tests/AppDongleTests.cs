@@ -60,6 +60,22 @@ namespace Tests
         }
 
         [Fact]
+        public async Task ASessionDisconnectedTwiceStillDisconnectsOnceReconnected()
+        {
+            var session = new SensorSession(1, "DNG-B", AppStandIn.NewManager());
+            Assert.True(await Task.Run(() => session.Connect()));
+            Assert.True(AppStandIn.WaitFor(() => session.GetDeviceState() == SemDeviceConnectionState.Connected));
+            session.Disconnect(true);
+            session.Disconnect(true);
+            Assert.Equal(SemDeviceConnectionState.Disconnected, session.GetDeviceState());
+            // The session keeps its device number for the first open only, so this port finds no dongle.
+            Assert.True(await Task.Run(() => session.Connect()));
+            Assert.Equal(SemDeviceConnectionState.Connecting, session.GetDeviceState());
+            session.Disconnect(true);
+            Assert.Equal(SemDeviceConnectionState.Disconnected, session.GetDeviceState());
+        }
+
+        [Fact]
         public void ManagerOpensOnlyTheAcceptedDonglePairsTheSensorAndStreamsItsLinkUntilTerminated()
         {
             var manager = AppStandIn.NewManager();

@@ -106,7 +106,10 @@ namespace App.Interop
 			// keys exactly as received. Lookups only match when the dongle's spelling agrees.
 			foreach (KeyValuePair<string, string> keyValuePair in names)
 			{
-				SensorSession.knownNames[keyValuePair.Key.ToLowerInvariant()] = keyValuePair.Value;
+				lock (SensorSession.knownNames)
+				{
+					SensorSession.knownNames[keyValuePair.Key.ToLowerInvariant()] = keyValuePair.Value;
+				}
 			}
 		}
 		public void AddClosedHandler(EventHandler handler)
@@ -339,9 +342,13 @@ namespace App.Interop
 			DongleConnection connection = sender as DongleConnection;
 			// Unsubscribes first, so a connection that closes twice is not dropped twice.
 			connection.ConnectionClosed -= OnConnectionClosed;
-			var pair = (from conn in connections
-				   where conn.Value == connection
-				   select conn).FirstOrDefault();
+			KeyValuePair<byte, DongleConnection> pair;
+			lock (this.connectionsLock)
+			{
+				pair = (from conn in connections
+					   where conn.Value == connection
+					   select conn).FirstOrDefault();
+			}
 			if (pair.Value != null)
 			{
 				this.DropConnection(pair.Value);
@@ -475,7 +482,13 @@ namespace App.Interop
 					// Addresses that were named by #CONNECT or #SUMMARY but never produced a
 					// frame. An address is dropped only if it appears in two checks in a row,
 					// about 25 seconds apart. One missed check is tolerated.
-					IEnumerable<byte> addrs = this.sensorNames.Keys.Except(this.connections.Keys);
+					// Taken under connectionsLock, which every change to either map holds, as the
+					// receive thread may change them meanwhile.
+					List<byte> addrs;
+					lock (this.connectionsLock)
+					{
+						addrs = this.sensorNames.Keys.Except(this.connections.Keys).ToList<byte>();
+					}
 					if (addrs.Count() == 0)
 					{
 						vagueDevices = null;
@@ -582,8 +595,9 @@ namespace App.Interop
 		{
 			// Exchange makes the first caller win and turns later or re-entrant calls into no-ops.
 			// This matters because ChangeState(Disconnected), called below, calls Disconnect
-			// again.
-			if (Interlocked.Exchange(ref this.disconnecting, 1) > 0 || this.GetDeviceState() == SemDeviceConnectionState.Disconnected)
+			// again. A session already Disconnected returns before taking the guard, so the guard
+			// is always given back in the finally below.
+			if (this.GetDeviceState() == SemDeviceConnectionState.Disconnected || Interlocked.Exchange(ref this.disconnecting, 1) > 0)
 			{
 				return;
 			}
@@ -593,8 +607,14 @@ namespace App.Interop
 				try
 				{
 					// A copy of the keys is taken because DropAddress removes entries from the
-					// dictionary while this loop runs.
-					foreach (byte address in this.connections.Keys.ToList<byte>())
+					// dictionary while this loop runs; it is taken under connectionsLock, as the
+					// receive thread may add one meanwhile.
+					List<byte> addresses;
+					lock (this.connectionsLock)
+					{
+						addresses = this.connections.Keys.ToList<byte>();
+					}
+					foreach (byte address in addresses)
 					{
 						this.DropAddress(address, true);
 					}
@@ -667,9 +687,13 @@ namespace App.Interop
 		{
 			// A connection that is no longer registered gets nothing sent, and the method returns
 			// false.
-			KeyValuePair<byte, DongleConnection> keyValuePair = (from conn in connections
-											where conn.Value == connection
-											select conn).FirstOrDefault();
+			KeyValuePair<byte, DongleConnection> keyValuePair;
+			lock (this.connectionsLock)
+			{
+				keyValuePair = (from conn in connections
+								where conn.Value == connection
+								select conn).FirstOrDefault();
+			}
 			return keyValuePair.Value != null && this.SendFrame(command, keyValuePair.Key);
 		}
 		protected bool SendCommand(string command)
@@ -736,9 +760,13 @@ namespace App.Interop
 		}
 		internal void DropConnection(DongleConnection connection)
 		{
-			KeyValuePair<byte, DongleConnection> keyValuePair = (from conn in connections
-			where conn.Value == connection
-			select conn).FirstOrDefault();
+			KeyValuePair<byte, DongleConnection> keyValuePair;
+			lock (this.connectionsLock)
+			{
+				keyValuePair = (from conn in connections
+				where conn.Value == connection
+				select conn).FirstOrDefault();
+			}
 			if (keyValuePair.Value != null)
 			{
 				string sensorName;
@@ -757,8 +785,8 @@ namespace App.Interop
 				lock (this.connectionsLock)
 				{
 					this.connections.Remove(keyValuePair.Key);
+					this.sensorNames.Remove(keyValuePair.Key);
 				}
-				this.sensorNames.Remove(keyValuePair.Key);
 			}
 		}
 		internal void DropSensor(LanratiaBluetoothSensorInfo sensor)
@@ -769,21 +797,27 @@ namespace App.Interop
 		{
 			// Matches on the stored name value, which may be either a name or an address string.
 			// When nothing matches, only the dropout diagnostic is sent.
-			KeyValuePair<byte, string> keyValuePair = (from entry in this.sensorNames
-				where entry.Value == address
-				select entry).FirstOrDefault<KeyValuePair<byte, string>>();
+			KeyValuePair<byte, string> keyValuePair;
+			lock (this.connectionsLock)
+			{
+				keyValuePair = (from entry in this.sensorNames
+					where entry.Value == address
+					select entry).FirstOrDefault<KeyValuePair<byte, string>>();
+			}
 			if (keyValuePair.Value != null)
 			{
 				this.pairingBusy = true;
 				this.SendCommand("\r\n#DD " + keyValuePair.Key);
-				this.requestDelays.Add(keyValuePair.Key, DateTime.Now.AddSeconds(2.0));
+				// The stale-address check may have left a delay entry for this address; it is
+				// renewed, as DropAddress does.
+				this.requestDelays[keyValuePair.Key] = DateTime.Now.AddSeconds(2.0);
 				DongleConnection connection;
 				this.connections.TryGetValue(keyValuePair.Key, out connection);
 				lock (this.connectionsLock)
 				{
 					this.connections.Remove(keyValuePair.Key);
+					this.sensorNames.Remove(keyValuePair.Key);
 				}
-				this.sensorNames.Remove(keyValuePair.Key);
 				try
 				{
 					if (connection != null)
@@ -805,7 +839,10 @@ namespace App.Interop
 			{
 				this.GetDongleManager().ReportDiagnostic(this.ResolveSensorName(sensorName), SemConnectionDiagnosticsStatus.Dropout, "Connection with sensor has been closed.", this.GetDeviceName());
 			}
-			this.sensorNames.Remove(address);
+			lock (this.connectionsLock)
+			{
+				this.sensorNames.Remove(address);
+			}
 			this.pairingBusy = true;
 			if (sendDisconnect)
 			{
@@ -889,7 +926,10 @@ namespace App.Interop
 						if (parts.Length == 3)
 						{
 							string name = parts[2].Replace("NAME ", string.Empty);
-							SensorSession.knownNames[parts[1]] = name;
+							lock (SensorSession.knownNames)
+							{
+								SensorSession.knownNames[parts[1]] = name;
+							}
 							if (name.ToUpperInvariant().StartsWith("LANRATIA"))
 							{
 								this.RaiseSensorInfo(new LanratiaBluetoothSensorInfo(parts[1])
@@ -934,7 +974,10 @@ namespace App.Interop
 							if (parts.Length > 4 && parts[3] != "XXXX")
 							{
 								string key = parts[1];
-								SensorSession.knownNames[key] = parts[3].Replace("NAME ", string.Empty);
+								lock (SensorSession.knownNames)
+								{
+									SensorSession.knownNames[key] = parts[3].Replace("NAME ", string.Empty);
+								}
 							}
 						}
 						else
@@ -952,7 +995,12 @@ namespace App.Interop
 									{
 										string address = parts[1];
 										string name;
-										if (SensorSession.knownNames.TryGetValue(address, out name) && !string.IsNullOrEmpty(name))
+										bool known;
+										lock (SensorSession.knownNames)
+										{
+											known = SensorSession.knownNames.TryGetValue(address, out name);
+										}
+										if (known && !string.IsNullOrEmpty(name))
 										{
 											if (name.ToUpperInvariant().StartsWith("LANRATIA"))
 											{
@@ -1008,7 +1056,10 @@ namespace App.Interop
 										if (byte.TryParse(parts[1], out address))
 										{
 											string sensorName = parts[4].ToUpper();
-											this.sensorNames[address] = sensorName;
+											lock (this.connectionsLock)
+											{
+												this.sensorNames[address] = sensorName;
+											}
 											this.GetDongleManager().ReportDiagnostic(this.ResolveSensorName(sensorName), SemConnectionDiagnosticsStatus.Success, "Connected!", this.GetDeviceName());
 										}
 									}
@@ -1212,7 +1263,10 @@ namespace App.Interop
 												if (parts.Length > 11 && byte.TryParse(parts[11], out address) && !this.sensorNames.ContainsKey(address))
 												{
 													string sensorName = parts[10].ToUpperInvariant();
-													this.sensorNames[address] = sensorName;
+													lock (this.connectionsLock)
+													{
+														this.sensorNames[address] = sensorName;
+													}
 													this.GetDongleManager().ReportDiagnostic(this.ResolveSensorName(sensorName), SemConnectionDiagnosticsStatus.NameAlreadyPresent, "Found sensor in range.", this.GetDeviceName());
 												}
 											}
@@ -1281,7 +1335,7 @@ namespace App.Interop
 			}
 			this.busyRounds = 0;
 			// At most seven named sensors per dongle.
-			if (this.sensorNames.Count == 7)
+			if (this.sensorNames.Count >= 7)
 			{
 				return false;
 			}
@@ -1310,7 +1364,10 @@ namespace App.Interop
 		}
 		internal List<string> GetSensorNames()
 		{
-			return this.sensorNames.Values.ToList<string>();
+			lock (this.connectionsLock)
+			{
+				return this.sensorNames.Values.ToList<string>();
+			}
 		}
 		internal void SetRetryDelay(byte seconds)
 		{
