@@ -103,9 +103,8 @@ namespace App.Interop
                 // not block on another thread that also raises data here.
                 lock (syncRoot)
                 {
-                    // The logged length is the whole array length, not count, while the text shown
-                    // covers only the offset..offset+count slice.
-                    DebugOutputFilter.Log(DebugOutputFilter.IWrapDeviceConnectionRawData, "iWrap Received Raw Data (" + data.Length + "): " + Encoding.ASCII.GetString(data, offset, count) + ")");
+                    // The logged length and text cover only the offset..offset+count slice.
+                    DebugOutputFilter.Log(DebugOutputFilter.IWrapDeviceConnectionRawData, "iWrap Received Raw Data (" + count + "): " + Encoding.ASCII.GetString(data, offset, count) + ")");
                     SemDataReceivedEventArgs args = new SemDataReceivedEventArgs()
                     {
                         Data = data,
