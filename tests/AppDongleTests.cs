@@ -6,6 +6,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using App.Interop;
 using GalraRix;
+using Lanratia.DongleExtension;
 using Xunit;
 
 namespace Tests
@@ -73,6 +74,36 @@ namespace Tests
             Assert.Equal(SemDeviceConnectionState.Connecting, session.GetDeviceState());
             session.Disconnect(true);
             Assert.Equal(SemDeviceConnectionState.Disconnected, session.GetDeviceState());
+        }
+
+        [Fact]
+        public async Task WithNoListsThePolicyDecidesAndARestartLeavesOnePollThread()
+        {
+            var manager = AppStandIn.NewManager(); // policy Reject, no lists
+            manager.Start();
+            Thread.Sleep(1000);
+            Assert.Equal(0, manager.ConnectedIWrapDeviceCount);
+            // The running poll thread is held at the end of its pass while the manager restarts.
+            var stopped = (Thread)AppStandIn.Field("pollThread").GetValue(manager);
+            Task restart;
+            lock (AppStandIn.Field("sensorLock").GetValue(manager))
+            {
+                manager.Terminate();
+                manager.DefaultAcceptancePolicy = SemConnectionAcceptancePolicy.Accept;
+                restart = Task.Run(() => manager.Start());
+                Thread.Sleep(500);
+            }
+            await restart;
+            try
+            {
+                Assert.False(stopped.IsAlive); // it does not poll on beside the new thread
+                Assert.True(AppStandIn.WaitFor(() => manager.ConnectedIWrapDeviceCount == 2));
+            }
+            finally
+            {
+                manager.Terminate();
+            }
+            Assert.True(AppStandIn.WaitFor(() => manager.ConnectedIWrapDeviceCount == 0));
         }
 
         [Fact]

@@ -55,7 +55,7 @@ namespace Tests
             return false;
         }
 
-        static FieldInfo Field(string name) =>
+        public static FieldInfo Field(string name) =>
             typeof(LanratiaDongleManager).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static);
 
         static void Set(object target, string name, object value) => Field(name).SetValue(target, value);

@@ -15,7 +15,6 @@ namespace Lanratia.DongleExtension {
             // Sessions are disconnected by the poll thread itself, not here.
             lock (pollLock) {
                 terminating = true;
-                pollThread = null;
 
                 Monitor.PulseAll(pollLock);
             }
@@ -37,9 +36,11 @@ namespace Lanratia.DongleExtension {
 
         public int ConnectedIWrapDeviceCount {
             get {
-                return (from entry in this.sessions
-                        where entry.Value.GetDeviceState() == SemDeviceConnectionState.Connected
-                        select entry).Count();
+                lock (this.sessions) {
+                    return (from entry in this.sessions
+                            where entry.Value.GetDeviceState() == SemDeviceConnectionState.Connected
+                            select entry).Count();
+                }
             }
         }
 
@@ -147,12 +148,16 @@ namespace Lanratia.DongleExtension {
         }
 
         /// <summary>
-        /// Returns early if a poll thread already exists. Terminate sets pollThread to null, so
-        /// Start can run again after it. IsBackground is false, so the process waits for the loop
-        /// to end.
+        /// Returns early while a poll thread runs that Terminate has not stopped. After Terminate,
+        /// Start waits for the stopped thread to finish its close-down, so it cannot see
+        /// terminating cleared and poll on beside the new one. IsBackground is false, so the
+        /// process waits for the loop to end.
         /// </summary>
         public override void Start() {
-            if (this.pollThread != null) return;
+            if (this.pollThread != null) {
+                if (!this.terminating) return;
+                this.pollThread.Join();
+            }
 
             this.terminating = false;
 
@@ -210,10 +215,11 @@ namespace Lanratia.DongleExtension {
                                 Monitor.Wait(this.pollLock, PollFrequency);
                             }
 
-                            // When there are no accept or reject lists and the policy is Accept,
-                            // the device list is not queried. The empty list then also causes
-                            // every open session to be closed below.
-                            bool acceptAll = this.AcceptedPorts.Count == 0 && this.RejectedPorts.Count == 0 && this.DefaultAcceptancePolicy == SemConnectionAcceptancePolicy.Accept;
+                            // When there are no accept or reject lists the policy alone decides:
+                            // Accept takes every port, Reject none, so the device list is not
+                            // queried and the empty list then also causes every open session
+                            // to be closed below.
+                            bool rejectAll = this.AcceptedPorts.Count == 0 && this.RejectedPorts.Count == 0 && this.DefaultAcceptancePolicy == SemConnectionAcceptancePolicy.Reject;
 
                             firstPass = false;
 
@@ -222,7 +228,7 @@ namespace Lanratia.DongleExtension {
                                     // A null result from the device query is treated as no ports,
                                     // so the loop below and the close sweep both see an empty
                                     // list.
-                                    IList<string> ports = acceptAll ? noPorts : (SiUsbSerialPort.ListDeviceNames() ?? noPorts);
+                                    IList<string> ports = rejectAll ? noPorts : (SiUsbSerialPort.ListDeviceNames() ?? noPorts);
                                     foreach (string port in ports) {
                                         if (port == null) continue;
 
@@ -280,8 +286,14 @@ namespace Lanratia.DongleExtension {
                             // Connected sessions are visited in order of fewest connections, so
                             // the least loaded dongle gets the first chance to acquire a sensor.
                             // Every connected session is still visited, because |= does not
-                            // short-circuit.
-                            foreach (SensorSession session in this.sessions.Where(pair => pair.Value.GetDeviceState() == SemDeviceConnectionState.Connected).OrderBy(pair => pair.Value.GetConnectionCount()).Select(pair => pair.Value)) {
+                            // short-circuit. They are copied under the sessions lock, as a session
+                            // that closes removes itself from its own thread.
+                            SensorSession[] connectedSessions;
+                            lock (this.sessions) {
+                                connectedSessions = this.sessions.Where(pair => pair.Value.GetDeviceState() == SemDeviceConnectionState.Connected).OrderBy(pair => pair.Value.GetConnectionCount()).Select(pair => pair.Value).ToArray();
+                            }
+
+                            foreach (SensorSession session in connectedSessions) {
                                 sensorAcquiredNow |= session.TryAcquireSensor();
                                 anySessionConnected = true;
                             }
@@ -302,7 +314,12 @@ namespace Lanratia.DongleExtension {
                             foreach (LanratiaBluetoothSensorInfo sensor in this.sensors) {
                                 if (sensor == null || sensor.Name == null) continue;
                                 DiagnosticsEntry diagnostic;
-                                if (this.diagnostics.TryGetValue(sensor.Name, out diagnostic)) {
+                                bool known;
+                                lock (this.diagnostics) {
+                                    known = this.diagnostics.TryGetValue(sensor.Name, out diagnostic);
+                                }
+
+                                if (known) {
                                     var status = diagnostic.Status;
                                     // Precedence among the messages: a known status is left alone
                                     // unless it is a failure older than a minute. Otherwise the
@@ -452,9 +469,8 @@ namespace Lanratia.DongleExtension {
         private void ClosePort(string port, bool remove) {
             SensorSession session = null;
             lock (this.sessions) {
-                // The indexer throws KeyNotFoundException for an absent port. Callers pass only
-                // keys read from sessions.
-                session = this.sessions[port];
+                // A session that closed itself since its key was read is gone already.
+                this.sessions.TryGetValue(port, out session);
             }
 
             if (session != null) {
@@ -525,10 +541,12 @@ namespace Lanratia.DongleExtension {
                     do {
                         attempts++;
                         candidate = this.sensors[index];
-                        foreach (KeyValuePair<string, SensorSession> entry in this.sessions) {
-                            if (entry.Value.GetCandidateSensor() == candidate || entry.Value.GetSensorNames().Contains(candidate.AddressNoBrackets)) {
-                                candidate = null;
-                                break;
+                        lock (this.sessions) {
+                            foreach (KeyValuePair<string, SensorSession> entry in this.sessions) {
+                                if (entry.Value.GetCandidateSensor() == candidate || entry.Value.GetSensorNames().Contains(candidate.AddressNoBrackets)) {
+                                    candidate = null;
+                                    break;
+                                }
                             }
                         }
 
@@ -565,7 +583,12 @@ namespace Lanratia.DongleExtension {
                 sensors = replacementDevices;
             }
 
-            foreach (SensorSession session in this.sessions.Values) {
+            SensorSession[] openSessions;
+            lock (this.sessions) {
+                openSessions = this.sessions.Values.ToArray();
+            }
+
+            foreach (SensorSession session in openSessions) {
                 foreach (string address in session.GetSensorNames()) {
                     if (!sensors.Any(sensor => sensor.AddressNoBrackets == address)) {
                         var previous = previousSensors.FirstOrDefault(sensor => sensor.AddressNoBrackets == address);
@@ -601,11 +624,13 @@ namespace Lanratia.DongleExtension {
             SensorSession best = null;
             int fewestConnections = int.MaxValue;
 
-            foreach (KeyValuePair<string, SensorSession> entry in this.sessions) {
-                SensorSession session = entry.Value;
-                if (session.GetDeviceState() == SemDeviceConnectionState.Connected && session.GetConnectionCount() < fewestConnections) {
-                    best = session;
-                    fewestConnections = session.GetConnectionCount();
+            lock (this.sessions) {
+                foreach (KeyValuePair<string, SensorSession> entry in this.sessions) {
+                    SensorSession session = entry.Value;
+                    if (session.GetDeviceState() == SemDeviceConnectionState.Connected && session.GetConnectionCount() < fewestConnections) {
+                        best = session;
+                        fewestConnections = session.GetConnectionCount();
+                    }
                 }
             }
 
@@ -650,7 +675,13 @@ namespace Lanratia.DongleExtension {
 
 
         public override void UpdateDiagnosticStatus() {
-            foreach (KeyValuePair<string, DiagnosticsEntry> entry in this.diagnostics) {
+            // Copied under its lock, as session threads report diagnostics meanwhile.
+            KeyValuePair<string, DiagnosticsEntry>[] entries;
+            lock (this.diagnostics) {
+                entries = this.diagnostics.ToArray();
+            }
+
+            foreach (KeyValuePair<string, DiagnosticsEntry> entry in entries) {
                 if (entry.Value.Status != SemConnectionDiagnosticsStatus.Connected) {
                     DateTime changedAt = entry.Value.LastChangedAt;
                     DateTime now = DateTime.Now;
@@ -672,7 +703,9 @@ namespace Lanratia.DongleExtension {
             Log(String.Format(StringTable.GetString(-1843112830), sensorName, message, detail));
             // Each report makes a new entry, which resets LastChangedAt even when the status has
             // not changed.
-            this.diagnostics[sensorName] = new DiagnosticsEntry(status);
+            lock (this.diagnostics) {
+                this.diagnostics[sensorName] = new DiagnosticsEntry(status);
+            }
         }
 
         internal void ReportDiagnostic(string sensorName, SemConnectionDiagnosticsStatus status, string message) {
@@ -682,7 +715,9 @@ namespace Lanratia.DongleExtension {
 
             FireStatusEvent(StringTable.GetString(-1843112814), sensorName, status, message);
             Log(String.Format(StringTable.GetString(-1843112743), sensorName, message));
-            this.diagnostics[sensorName] = new DiagnosticsEntry(status);
+            lock (this.diagnostics) {
+                this.diagnostics[sensorName] = new DiagnosticsEntry(status);
+            }
         }
 
         private void SetDiagnostic(string sensorName, SemConnectionDiagnosticsStatus status, string message) {
@@ -691,7 +726,9 @@ namespace Lanratia.DongleExtension {
             }
 
             FireStatusEvent(StringTable.GetString(-1843112814), sensorName, status, message);
-            this.diagnostics[sensorName] = new DiagnosticsEntry(status);
+            lock (this.diagnostics) {
+                this.diagnostics[sensorName] = new DiagnosticsEntry(status);
+            }
         }
 
         private struct DiagnosticsEntry {
