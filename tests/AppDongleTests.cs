@@ -1,9 +1,12 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using App.Interop;
 using GalraRix;
+using Lanratia.DongleExtension;
 using Xunit;
 
 namespace Tests
@@ -40,6 +43,67 @@ namespace Tests
             port.Release(false);
             wrong.Release(false);
             Assert.True(stopped.Wait(5000));
+        }
+
+        [Fact]
+        public async Task AWriteLongerThanAChunkEndsWhenTheDriverWritesNothing()
+        {
+            Assert.NotNull(AppStandIn.Recording);
+            // No dongle has this number, so the port's worker ends at once and leaves its queue here.
+            SiUsbSerialPort port = await Task.Run(() => SiUsbSerialPort.Open(9, "DNG-NONE"));
+            port.WriteBytes(new byte[5000], 5000);
+            var queue = (Queue<Action<INativeBridge>>)typeof(SiUsbSerialPort)
+                .GetField("actionQueue", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(port);
+            Action<INativeBridge> write = queue.Last();
+            // A driver without an open device fails each write and reports nothing written.
+            Task writing = Task.Run(() => write(new SiUsbNative()));
+            Assert.Same(writing, await Task.WhenAny(writing, Task.Delay(5000)));
+        }
+
+        [Fact]
+        public async Task ASessionDisconnectedTwiceStillDisconnectsOnceReconnected()
+        {
+            var session = new SensorSession(1, "DNG-B", AppStandIn.NewManager());
+            Assert.True(await Task.Run(() => session.Connect()));
+            Assert.True(AppStandIn.WaitFor(() => session.GetDeviceState() == SemDeviceConnectionState.Connected));
+            session.Disconnect(true);
+            session.Disconnect(true);
+            Assert.Equal(SemDeviceConnectionState.Disconnected, session.GetDeviceState());
+            // The session keeps its device number for the first open only, so this port finds no dongle.
+            Assert.True(await Task.Run(() => session.Connect()));
+            Assert.Equal(SemDeviceConnectionState.Connecting, session.GetDeviceState());
+            session.Disconnect(true);
+            Assert.Equal(SemDeviceConnectionState.Disconnected, session.GetDeviceState());
+        }
+
+        [Fact]
+        public async Task WithNoListsThePolicyDecidesAndARestartLeavesOnePollThread()
+        {
+            var manager = AppStandIn.NewManager(); // policy Reject, no lists
+            manager.Start();
+            Thread.Sleep(1000);
+            Assert.Equal(0, manager.ConnectedIWrapDeviceCount);
+            // The running poll thread is held at the end of its pass while the manager restarts.
+            var stopped = (Thread)AppStandIn.Field("pollThread").GetValue(manager);
+            Task restart;
+            lock (AppStandIn.Field("sensorLock").GetValue(manager))
+            {
+                manager.Terminate();
+                manager.DefaultAcceptancePolicy = SemConnectionAcceptancePolicy.Accept;
+                restart = Task.Run(() => manager.Start());
+                Thread.Sleep(500);
+            }
+            await restart;
+            try
+            {
+                Assert.False(stopped.IsAlive); // it does not poll on beside the new thread
+                Assert.True(AppStandIn.WaitFor(() => manager.ConnectedIWrapDeviceCount == 2));
+            }
+            finally
+            {
+                manager.Terminate();
+            }
+            Assert.True(AppStandIn.WaitFor(() => manager.ConnectedIWrapDeviceCount == 0));
         }
 
         [Fact]
