@@ -52,7 +52,6 @@ namespace Tests
         public void ReceiverShowsTheDialogWhileScanningAndHandsTheSensorsConnectionToItsMonitor()
         {
             var manager = AppStandIn.NewManager();
-            manager.RejectedPorts.Add("DNG-A");
             manager.AddBluetoothConnectableDevice(new LanratiaBluetoothSensorInfo("00:07:80:00:00:02"));
             var receiver = LanratiaLifeMonitorBackgroundReceiver.Instance; // its dialog runs on this thread
             var monitor = receiver.Monitors["6441"] = Monitor();

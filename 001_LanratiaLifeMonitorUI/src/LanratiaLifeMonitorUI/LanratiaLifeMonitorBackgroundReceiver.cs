@@ -45,10 +45,14 @@ namespace LanratiaLifeMonitorUI
 			LanratiaDongleManager.Instance.ConnectionAdded += this.OnConnectionAdded;
 		}
 
-		/// <summary>Shows the dialog and starts the dongle manager; the dialog hides when a monitor is found.</summary>
+		/// <summary>
+		/// Shows the dialog and starts the dongle manager on every dongle it finds (its default policy
+		/// opens none without lists); the dialog hides when a monitor is found.
+		/// </summary>
 		public void Scan()
 		{
 			this.mDialog.BeginInvoke(this.mDialog.showDelegate);
+			LanratiaDongleManager.Instance.DefaultAcceptancePolicy = SemConnectionAcceptancePolicy.Accept;
 			LanratiaDongleManager.Instance.Start();
 		}
 
