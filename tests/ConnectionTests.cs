@@ -58,23 +58,20 @@ namespace Tests
 
             var file = (SemRealTimeFileConnection)SemRealTimeFileConnection.CreateConnection(path, false, SemMessageSubType.SynchronisationTimeCounter, 250);
             file.HeartRateOverride = 80;
-            lock (rates) rates.Clear();
-            device.Start(file);
-            Thread.Sleep(1000);
-            device.Stop();
-
-            lock (replayed)
-                Assert.Equal(recorded, replayed);
-            lock (rates)
-                Assert.Equal(new[] { 80.0, 80.0 }, rates);
-
             // The played-out file, closed by the stop, plays again when started again.
-            lock (replayed) replayed.Clear();
-            device.Start(file);
-            Thread.Sleep(1000);
-            device.Stop();
-            lock (replayed)
-                Assert.Equal(recorded, replayed);
+            for (int run = 0; run < 2; run++)
+            {
+                lock (replayed) replayed.Clear();
+                lock (rates) rates.Clear();
+                device.Start(file);
+                Thread.Sleep(1000);
+                device.Stop();
+
+                lock (replayed)
+                    Assert.Equal(recorded, replayed);
+                lock (rates)
+                    Assert.Equal(new[] { 80.0, 80.0 }, rates);
+            }
         }
 
         [Fact]
