@@ -26,6 +26,7 @@ namespace Tests
             device.Start(conn);
             Thread.Sleep(2500); // into the second pass of the loop
             device.Stop();
+            Assert.True(SpinWait.SpinUntil(() => !conn.IsConnected, 5000)); // Close stops the replay at its next step
 
             Assert.InRange(ecg, 256 * 3 / 2, 256 * 3); // paced at 256 pairs per second, about 640 by now
             lock (rates)
@@ -66,6 +67,7 @@ namespace Tests
                 device.Start(file);
                 Thread.Sleep(1000);
                 device.Stop();
+                Assert.True(SpinWait.SpinUntil(() => !file.IsConnected, 5000));
 
                 lock (replayed)
                     Assert.Equal(recorded, replayed);
