@@ -158,8 +158,8 @@ namespace Tests
             var received = new TaskCompletionSource<int>();
             relay.DataReceived += (s, e) => received.TrySetResult(e.Count);
 
-            relay.Close();
-            Assert.True(closing.Wait(5000));
+            relay.Close(); // a worker not yet waiting when Close releases the reads sees it at its 5000 ms read timeout
+            Assert.True(closing.Wait(10000));
             relay.Start(); // while the first worker is still in its close handler
             Thread.Sleep(500);
 
