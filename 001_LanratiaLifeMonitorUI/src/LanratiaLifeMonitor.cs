@@ -66,24 +66,24 @@ internal unsafe partial class LanratiaLifeMonitor : IDisposable
                     int nanTicks = this.mNanTicksToAdd;
                     if (nanTicks > 0)
                     {
-                        int TicksInSample = this.mTicksPerSample;
+                        int ticksInSample = this.mTicksPerSample;
                         // A gap of at least half a sample interval is written out as one zero
                         // sample; e.g. with 10 ticks per sample a gap of 5 emits a zero, a gap of
                         // 4 does not.
-                        if (nanTicks >= TicksInSample / 2)
+                        if (nanTicks >= ticksInSample / 2)
                         {
                             this.mOutBuffer.Enqueue(0);
                             this.mTicksTilSample += this.mTicksPerSample;
-                            TicksInSample = this.mTicksPerSample;
+                            ticksInSample = this.mTicksPerSample;
                         }
 
                         // The gap shrinks by one interval per due sample; an overshoot, e.g. a gap
                         // of 4 against 10 ticks, leaves -6, and the next sample is pushed 6 ticks
                         // later to keep the timing.
-                        int i = (this.mNanTicksToAdd -= TicksInSample);
-                        if (i < 0)
+                        int nanTicksLeft = (this.mNanTicksToAdd -= ticksInSample);
+                        if (nanTicksLeft < 0)
                         {
-                            this.mTicksTilSample = this.mTicksTilSample - i;
+                            this.mTicksTilSample = this.mTicksTilSample - nanTicksLeft;
                             this.mNanTicksToAdd = 0;
                         }
                     }
@@ -300,39 +300,37 @@ internal unsafe partial class LanratiaLifeMonitor : IDisposable
             int diastolic;
             int systolic;
             int map;
-            double num2;
-            double num3;
-            double num4;
-            double num5;
+            double patchTemperature;
+            double clampedPatchTemperature;
+            double pillTemperature;
+            double clampedPillTemperature;
             int saturation;
             DateTime timeOfDay = summary.SessionTime.Value;
             double skinTemperatureDegC = summary.Temperature.Skin;
             // Negative temperatures are clamped to 0; values are stored in hundredths of a degree,
             // e.g. 36.57 °C becomes 3657.
-            double num = skinTemperatureDegC < 0.0 ? 0.0 : skinTemperatureDegC;
-            EnqueueSample(6, (int)(num * 100.0), timeOfDay);
+            double clampedSkinTemperature = skinTemperatureDegC < 0.0 ? 0.0 : skinTemperatureDegC;
+            EnqueueSample(6, (int)(clampedSkinTemperature * 100.0), timeOfDay);
             var latestCorePill = summary.Temperature.LatestCorePill;
             // 0 is written when no core pill reading exists, so the channel still gets one sample
             // per summary.
-            int num7 = 0;
+            int pillSample = 0;
             if (latestCorePill != null)
             {
-                num4 = latestCorePill.TemperatureDegC;
-                num5 = num4 < 0.0 ? 0.0 : num4;
-                num7 = (int)(num5 * 100.0);
+                pillTemperature = latestCorePill.TemperatureDegC;
+                clampedPillTemperature = pillTemperature < 0.0 ? 0.0 : pillTemperature;
+                pillSample = (int)(clampedPillTemperature * 100.0);
             }
-            timeOfDay = summary.SessionTime.Value;
-            EnqueueSample(7, num7, timeOfDay);
+            EnqueueSample(7, pillSample, timeOfDay);
             var latestDermalPatch = summary.Temperature.LatestDermalPatch;
-            int num8 = 0;
+            int patchSample = 0;
             if (latestDermalPatch != null)
             {
-                num2 = latestDermalPatch.Temperature;
-                num3 = num2 < 0.0 ? 0.0 : num2;
-                num8 = (int)(num3 * 100.0);
+                patchTemperature = latestDermalPatch.Temperature;
+                clampedPatchTemperature = patchTemperature < 0.0 ? 0.0 : patchTemperature;
+                patchSample = (int)(clampedPatchTemperature * 100.0);
             }
-            timeOfDay = summary.SessionTime.Value;
-            EnqueueSample(8, num8, timeOfDay);
+            EnqueueSample(8, patchSample, timeOfDay);
             diastolic = 0;
             systolic = 0;
             map = 0;
@@ -359,11 +357,8 @@ internal unsafe partial class LanratiaLifeMonitor : IDisposable
             catch (Exception)
             {
             }
-            timeOfDay = summary.SessionTime.Value;
             EnqueueSample(9, diastolic, timeOfDay);
-            timeOfDay = summary.SessionTime.Value;
             EnqueueSample(10, systolic, timeOfDay);
-            timeOfDay = summary.SessionTime.Value;
             EnqueueSample(11, map, timeOfDay);
             saturation = 0;
 
@@ -380,7 +375,6 @@ internal unsafe partial class LanratiaLifeMonitor : IDisposable
             catch (Exception)
             {
             }
-            timeOfDay = summary.SessionTime.Value;
             EnqueueSample(12, saturation, timeOfDay);
         }
     }
@@ -402,14 +396,9 @@ internal unsafe partial class LanratiaLifeMonitor : IDisposable
         if (mIsSampling)
         {
             DateTime timeOfDay = e.SessionTime;
-            int num = (int)e.Lateral_mG;
-            EnqueueSample(2, num, timeOfDay);
-            timeOfDay = e.SessionTime;
-            num = (int)e.Longitudinal_mG;
-            EnqueueSample(3, num, timeOfDay);
-            timeOfDay = e.SessionTime;
-            num = (int)e.Vertical_mG;
-            EnqueueSample(4, num, timeOfDay);
+            EnqueueSample(2, (int)e.Lateral_mG, timeOfDay);
+            EnqueueSample(3, (int)e.Longitudinal_mG, timeOfDay);
+            EnqueueSample(4, (int)e.Vertical_mG, timeOfDay);
         }
     }
 
@@ -422,15 +411,13 @@ internal unsafe partial class LanratiaLifeMonitor : IDisposable
             spO2 = mLastWiredSpO2Reading;
         }
         mLastWiredSpO2Reading = spO2;
-        DateTime t = e.SessionTime;
-        mLastWiredSpO2SessionTime = t;
+        mLastWiredSpO2SessionTime = e.SessionTime;
     }
 
     private void OnPlethysDataReceived(object sender, GalraRix.SemPlethEventArgs e)
     {
         mLastPlethysReading = e.PPG;
-        DateTime t = e.SessionTime;
-        mLastPlethysSessionTime = t;
+        mLastPlethysSessionTime = e.SessionTime;
     }
 
     private void ConnectionIdleEventHandler(object sender, GalraRix.SemIdleConnectionEventArgs e)
@@ -447,7 +434,7 @@ internal unsafe partial class LanratiaLifeMonitor : IDisposable
         {
             mLastGSRReading100MicroSiemens = e.Reading100MicroSiemens;
             mLastGSRReadingSessionTime = e.SessionTime;
-            System.Diagnostics.Debug.WriteLine("GSRVal: {0}, Summary: {1}, Sessionms = {2}", e.Reading100MicroSiemens, ((DateTime)e.SessionTime).ToString("HH:mm:ss.fff"), sessionms);
+            System.Diagnostics.Debug.WriteLine("GSRVal: {0}, Summary: {1}, Sessionms = {2}", e.Reading100MicroSiemens, e.SessionTime.ToString("HH:mm:ss.fff"), sessionms);
         }
     }
 
@@ -540,18 +527,18 @@ internal unsafe partial class LanratiaLifeMonitor : IDisposable
     /// </summary>
     public bool SetChannelSamplingInterval(int channel, double interval)
     {
-        double num = 0.0;
+        double fixedInterval = 0.0;
         switch (channel)
         {
         case 0:
         case 1:
-            num = 3906.25;
+            fixedInterval = 3906.25;
             break;
         case 2:
         case 3:
         case 4:
         case 5:
-            num = 39062.5;
+            fixedInterval = 39062.5;
             break;
         case 6:
         case 7:
@@ -561,29 +548,29 @@ internal unsafe partial class LanratiaLifeMonitor : IDisposable
         case 11:
         case 12:
         case 14:
-            num = 1000000.0;
+            fixedInterval = 1000000.0;
             break;
         case 13:
-            num = 62500.0;
+            fixedInterval = 62500.0;
             break;
         case 15:
-            num = 13333.333333333334;
+            fixedInterval = 13333.333333333334;
             break;
         default:
             break;
         }
         // e.g. channel 13 accepts any interval strictly between 62499 and 62501.
-        return num > interval - 1.0 && num < interval + 1.0;
+        return fixedInterval > interval - 1.0 && fixedInterval < interval + 1.0;
     }
 
     public bool GetBatteryPercentage(int* percent)
     {
-        int num = this.mLastBatteryPercentage;
-        if (num == -1)
+        int percentage = this.mLastBatteryPercentage;
+        if (percentage == -1)
         {
             return false;
         }
-        *percent = num;
+        *percent = percentage;
         return true;
     }
 
