@@ -255,18 +255,17 @@ internal partial class SEMFileDecoder : IDisposable
 		// Offset of this channel's first sample from the first ECG sample, counted in 256 Hz
 		// ticks: 10,000,000 ticks make one second. A start 0.5 s after ECG gives floor(0.5 * 256)
 		// = 128.
-		int num = (int)Math.Floor((double)(firstSampleTime.Ticks - mFirstECGSampleTime.Ticks) / 10000000.0 * 256.0);
+		int samplesBefore = (int)Math.Floor((firstSampleTime.Ticks - mFirstECGSampleTime.Ticks) / 10000000.0 * 256.0);
 		int result;
 		// A channel that started before the first ECG sample gets no leading padding instead of a
 		// negative count.
-		if (num < 0)
+		if (samplesBefore < 0)
 		{
 			result = 0;
 		}
 		else
 		{
-			int num2 = num;
-			result = num2;
+			result = samplesBefore;
 		}
 		return result;
 	}
@@ -276,8 +275,7 @@ internal partial class SEMFileDecoder : IDisposable
 		// Only the first belt sample time is kept; later events leave it unchanged.
 		if (mFirstBeltSensorSampleTime.Equals(DateTime.MinValue))
 		{
-			DateTime sessionTime = e.SessionTime;
-			mFirstBeltSensorSampleTime = sessionTime;
+			mFirstBeltSensorSampleTime = e.SessionTime;
 		}
 	}
 
@@ -290,12 +288,9 @@ internal partial class SEMFileDecoder : IDisposable
 		{
 			if (mFirstAncillaryBPSampleTime.Equals(DateTime.MinValue))
 			{
-				DateTime measurementTimeInSemTime = e.HdpData.MeasurementTimeInSemTime;
-				DateTime first_ancil_sample_time;
 				// The measurement time in SEM time places the first blood pressure sample, as the
 				// stored readings are placed.
-				first_ancil_sample_time = measurementTimeInSemTime;
-				mFirstAncillaryBPSampleTime = first_ancil_sample_time;
+				mFirstAncillaryBPSampleTime = e.HdpData.MeasurementTimeInSemTime;
 			}
 			break;
 		}
@@ -303,11 +298,9 @@ internal partial class SEMFileDecoder : IDisposable
 		{
 			if (mFirstAncillaryNoninSampleTime.Equals(DateTime.MinValue))
 			{
-				DateTime firstNoninSampleTime;
 				// Oxygen readings take the SEM-time measurement directly, with no device time
 				// added.
-				firstNoninSampleTime = e.HdpData.MeasurementTimeInSemTime;
-				mFirstAncillaryNoninSampleTime = firstNoninSampleTime;
+				mFirstAncillaryNoninSampleTime = e.HdpData.MeasurementTimeInSemTime;
 			}
 			break;
 		}
