@@ -64,8 +64,7 @@ namespace LanratiaLifeMonitorUI
 
 		private void DisposeComponents()
 		{
-			Container container = components;
-			if (container != null) ((IDisposable)container).Dispose();
+			if (components != null) components.Dispose();
 		}
 
 		private void InitializeComponent()
