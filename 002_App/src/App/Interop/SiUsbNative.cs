@@ -12,60 +12,60 @@ namespace App.Interop
 	{
 		private IntPtr handle = IntPtr.Zero;
 		[DllImport("SiUSBXp.dll", EntryPoint = "SI_GetNumDevices")]
-		public static extern UsbStatus GetNumDevices(ref uint p0);
+		public static extern UsbStatus SiGetNumDevices(ref uint lpuiNumDevices);
 		[DllImport("SiUSBXp.dll", EntryPoint = "SI_GetProductString")]
-		public static extern UsbStatus GetProductString(uint p0, StringBuilder p1, ProductStringFlag p2);
+		public static extern UsbStatus SiGetProductString(uint uiDeviceNum, StringBuilder lpProduct, ProductStringFlag fiEncoding);
 		[DllImport("SiUSBXp.dll", EntryPoint = "SI_Open")]
-		private static extern UsbStatus Open(uint p0, ref IntPtr p1);
+		private static extern UsbStatus SiOpen(uint uiDeviceNum, ref IntPtr lpuiDeviceHandle);
 		[DllImport("SiUSBXp.dll", EntryPoint = "SI_Close")]
-		private static extern UsbStatus CloseDevice(IntPtr p0);
+		private static extern UsbStatus SiClose(IntPtr uiDeviceHandle);
 		[DllImport("SiUSBXp.dll", EntryPoint = "SI_ResetDevice")]
-		private static extern UsbStatus ResetDevice(IntPtr p0);
+		private static extern UsbStatus SiResetDevice(IntPtr uiDeviceHandle);
 		[DllImport("SiUSBXp.dll", EntryPoint = "SI_Read")]
-		private static extern UsbStatus Read(IntPtr p0, byte[] p1, uint p2, ref uint p3, IntPtr p4);
+		private static extern UsbStatus SiRead(IntPtr uiDeviceHandle, byte[] pucBuffer, uint uiNumBytesToRead, ref uint lpiNumBytesRead, IntPtr lpOverlapped);
 		[DllImport("SiUSBXp.dll", EntryPoint = "SI_Write")]
-		private static extern UsbStatus Write(IntPtr p0, byte[] p1, uint p2, ref uint p3, IntPtr p4);
+		private static extern UsbStatus SiWrite(IntPtr uiDeviceHandle, byte[] pucBuffer, uint uiNumBytesToWrite, ref uint lpuiNumBytesWritten, IntPtr lpOverlapped);
 		[DllImport("SiUSBXp.dll", EntryPoint = "SI_DeviceIOControl")]
-		private static extern UsbStatus DeviceIoControl(IntPtr p0, uint p1, byte[] p2, uint p3, byte[] p4, uint p5, ref uint p6);
+		private static extern UsbStatus SiDeviceIoControl(IntPtr uiDeviceHandle, uint uiPartOverride, byte[] pInBuffer, uint uiBytesToTransfer, byte[] pInBuffer1, uint uiBytesToTransfer1, ref uint pdwBytesTransferred);
 		[DllImport("SiUSBXp.dll", EntryPoint = "SI_FlushBuffers")]
-		private static extern UsbStatus FlushBuffers(IntPtr p0, byte p1, byte p2);
+		private static extern UsbStatus SiFlushBuffers(IntPtr uiDeviceHandle, byte siTransmitFlushMask, byte siReceiveFlushMask);
 		[DllImport("SiUSBXp.dll", EntryPoint = "SI_SetTimeouts")]
-		public static extern UsbStatus SetTimeouts(uint p0, uint p1);
+		public static extern UsbStatus SiSetTimeouts(uint uiReadTimeout, uint uiWriteTimeout);
 		[DllImport("SiUSBXp.dll", EntryPoint = "SI_GetTimeouts")]
-		public static extern UsbStatus GetTimeouts(ref uint p0, ref uint p1);
+		public static extern UsbStatus SiGetTimeouts(ref uint lpuiReadTimeout, ref uint lpuiWriteTimeout);
 		[DllImport("SiUSBXp.dll", EntryPoint = "SI_CheckRXQueue")]
-		private static extern UsbStatus CheckRxQueue(IntPtr p0, ref uint p1, ref RxQueueStatus p2);
+		private static extern UsbStatus SiCheckRxQueue(IntPtr uiDeviceHandle, ref uint uiBytesInQueue, ref RxQueueStatus bCharacterPresent);
 		[DllImport("SiUSBXp.dll", EntryPoint = "SI_SetBaudRate")]
-		private static extern UsbStatus SetBaudRate(IntPtr p0, uint p1);
+		private static extern UsbStatus SiSetBaudRate(IntPtr uiDeviceHandle, uint uiBaudRate);
 		[DllImport("SiUSBXp.dll", EntryPoint = "SI_SetBaudDivisor")]
-		private static extern UsbStatus SetBaudDivisor(IntPtr p0, ushort p1);
+		private static extern UsbStatus SiSetBaudDivisor(IntPtr uiDeviceHandle, ushort uiDivisor);
 		[DllImport("SiUSBXp.dll", EntryPoint = "SI_SetLineControl")]
-		private static extern UsbStatus SetLineControl(IntPtr p0, ushort p1);
+		private static extern UsbStatus SiSetLineControl(IntPtr uiDeviceHandle, ushort uiLineControl);
 		[DllImport("SiUSBXp.dll", EntryPoint = "SI_SetFlowControl")]
-		private static extern UsbStatus SetFlowControl(IntPtr p0, FlowControlLine p1, FlowControlLine p2, FlowControlLine p3, FlowControlLine p4, FlowControlLine p5, bool p6);
+		private static extern UsbStatus SiSetFlowControl(IntPtr uiDeviceHandle, FlowControlLine siCtsFlowEnable, FlowControlLine siRtsFlowEnable, FlowControlLine siDtrFlowEnable, FlowControlLine siDsrFlowEnable, FlowControlLine siDcdFlowEnable, bool firstCTSTimeout);
 		[DllImport("SiUSBXp.dll", EntryPoint = "SI_GetModemStatus")]
-		private static extern UsbStatus GetModemStatus(IntPtr p0, ref byte p1);
+		private static extern UsbStatus SiGetModemStatus(IntPtr uiDeviceHandle, ref byte uiStatusValue);
 		[DllImport("SiUSBXp.dll", EntryPoint = "SI_SetBreak")]
-		private static extern UsbStatus SetBreak(IntPtr p0, ushort p1);
+		private static extern UsbStatus SiSetBreak(IntPtr uiDeviceHandle, ushort uiState);
 		[DllImport("SiUSBXp.dll", EntryPoint = "SI_ReadLatch")]
-		private static extern UsbStatus ReadLatch(IntPtr p0, ref LatchState p1);
+		private static extern UsbStatus SiReadLatch(IntPtr uiDeviceHandle, ref LatchState lpusLatch);
 		[DllImport("SiUSBXp.dll", EntryPoint = "SI_WriteLatch")]
-		private static extern UsbStatus WriteLatch(IntPtr p0, LatchState p1, LatchState p2);
+		private static extern UsbStatus SiWriteLatch(IntPtr uiDeviceHandle, LatchState usLatchValue, LatchState usLatchMask);
 		[DllImport("SiUSBXp.dll", EntryPoint = "SI_GetPartNumber")]
-		private static extern UsbStatus GetPartNumber(IntPtr p0, ref PartNumberInfo p1);
+		private static extern UsbStatus SiGetPartNumber(IntPtr uiDeviceHandle, ref PartNumberInfo pusPartNumber);
 		[DllImport("SiUSBXp.dll", EntryPoint = "SI_GetDeviceProductString")]
-		private static extern UsbStatus GetDeviceProductString(IntPtr p0, byte[] p1, ref byte p2, bool p3);
+		private static extern UsbStatus SiGetDeviceProductString(IntPtr uiDeviceHandle, byte[] cBufPtr, ref byte lengthPtr, bool flags);
 		[DllImport("SiUSBXp.dll", EntryPoint = "SI_GetDLLVersion")]
-		private static extern UsbStatus GetDllVersion(ref uint p0, ref uint p1);
+		private static extern UsbStatus SiGetDllVersion(ref uint lpuiVersion, ref uint lpuiVersionCom);
 		[DllImport("SiUSBXp.dll", EntryPoint = "SI_GetDriverVersion")]
-		private static extern UsbStatus GetDriverVersion(ref uint p0, ref uint p1);
+		private static extern UsbStatus SiGetDriverVersion(ref uint uiHighVer, ref uint uiLowVer);
 		/// <summary>
 		/// Returns how many devices are attached. Index values passed to ReadText and GetHandle
 		/// range from 0 to this count minus one.
 		/// </summary>
 		public UsbStatus ReadSize(ref uint numDevices)
 		{
-			UsbStatus status = GetNumDevices(ref numDevices);
+			UsbStatus status = SiGetNumDevices(ref numDevices);
 			return status;
 		}
 		public UsbStatus ReadText(uint deviceIndex, StringBuilder productString, ProductStringFlag flag)
@@ -73,12 +73,12 @@ namespace App.Interop
 			uint index = deviceIndex;
 			StringBuilder buffer = productString;
 			ProductStringFlag options = flag;
-			UsbStatus status = GetProductString(index, buffer, options);
+			UsbStatus status = SiGetProductString(index, buffer, options);
 			return status;
 		}
 		public UsbStatus GetHandle(uint deviceIndex, ref IntPtr deviceHandle)
 		{
-			UsbStatus status = Open(deviceIndex, ref deviceHandle);
+			UsbStatus status = SiOpen(deviceIndex, ref deviceHandle);
 			// The handle is stored even when the open fails, so later calls go to whatever the
 			// driver wrote back.
 			this.handle = deviceHandle;
@@ -86,7 +86,7 @@ namespace App.Interop
 		}
 		public UsbStatus Close()
 		{
-			UsbStatus status = CloseDevice(this.handle);
+			UsbStatus status = SiClose(this.handle);
 			// The handle is kept after a failed close so the caller can retry with it.
 			if (status == UsbStatus.Success)
 			{
@@ -99,7 +99,7 @@ namespace App.Interop
 		/// </summary>
 		public UsbStatus Shutdown()
 		{
-			UsbStatus status = ResetDevice(this.handle);
+			UsbStatus status = SiResetDevice(this.handle);
 			return status;
 		}
 		/// <summary>
@@ -111,7 +111,7 @@ namespace App.Interop
 			IntPtr device = this.handle;
 			byte[] data = buffer;
 			uint length = bytesToRead;
-			UsbStatus status = Read(device, data, length, ref bytesRead, overlapped);
+			UsbStatus status = SiRead(device, data, length, ref bytesRead, overlapped);
 			return status;
 		}
 		/// <summary>
@@ -123,7 +123,7 @@ namespace App.Interop
 			IntPtr device = this.handle;
 			byte[] data = buffer;
 			uint length = bytesToWrite;
-			UsbStatus status = Write(device, data, length, ref bytesWritten, overlapped);
+			UsbStatus status = SiWrite(device, data, length, ref bytesWritten, overlapped);
 			return status;
 		}
 		/// <summary>
@@ -135,7 +135,7 @@ namespace App.Interop
 			IntPtr device = this.handle;
 			byte transmit = flushTransmit;
 			byte receive = flushReceive;
-			UsbStatus status = FlushBuffers(device, transmit, receive);
+			UsbStatus status = SiFlushBuffers(device, transmit, receive);
 			return status;
 		}
 		/// <summary>
@@ -146,7 +146,7 @@ namespace App.Interop
 		{
 			uint read = readTimeout;
 			uint write = writeTimeout;
-			UsbStatus status = SetTimeouts(read, write);
+			UsbStatus status = SiSetTimeouts(read, write);
 			return status;
 		}
 		/// <summary>
@@ -154,7 +154,7 @@ namespace App.Interop
 		/// </summary>
 		public UsbStatus SwapValues(ref uint readTimeout, ref uint writeTimeout)
 		{
-			UsbStatus status = GetTimeouts(ref readTimeout, ref writeTimeout);
+			UsbStatus status = SiGetTimeouts(ref readTimeout, ref writeTimeout);
 			return status;
 		}
 		/// <summary>
@@ -164,7 +164,7 @@ namespace App.Interop
 		public UsbStatus FetchRecord(ref uint bytesInQueue, ref RxQueueStatus queueStatus)
 		{
 			IntPtr device = this.handle;
-			UsbStatus status = CheckRxQueue(device, ref bytesInQueue, ref queueStatus);
+			UsbStatus status = SiCheckRxQueue(device, ref bytesInQueue, ref queueStatus);
 			return status;
 		}
 		/// <summary>
@@ -174,7 +174,7 @@ namespace App.Interop
 		{
 			IntPtr device = this.handle;
 			uint rate = baudRate;
-			UsbStatus status = SetBaudRate(device, rate);
+			UsbStatus status = SiSetBaudRate(device, rate);
 			return status;
 		}
 		/// <summary>
@@ -184,7 +184,7 @@ namespace App.Interop
 		{
 			IntPtr device = this.handle;
 			ushort control = lineControl;
-			UsbStatus status = SetLineControl(device, control);
+			UsbStatus status = SiSetLineControl(device, control);
 			return status;
 		}
 		public UsbStatus SetFlowControl(FlowControlLine ctsMaskCode, FlowControlLine rtsMaskCode, FlowControlLine dtrMaskCode, FlowControlLine dsrMaskCode, FlowControlLine dcdMaskCode, bool flowXonXoff)
@@ -192,13 +192,13 @@ namespace App.Interop
 			IntPtr device = this.handle;
 			FlowControlLine cts = ctsMaskCode;
 			FlowControlLine rts = rtsMaskCode;
-			UsbStatus status = SetFlowControl(device, cts, rts, dtrMaskCode, dsrMaskCode, dcdMaskCode, flowXonXoff);
+			UsbStatus status = SiSetFlowControl(device, cts, rts, dtrMaskCode, dsrMaskCode, dcdMaskCode, flowXonXoff);
 			return status;
 		}
 		public UsbStatus ReadByte(ref byte modemStatus)
 		{
 			IntPtr device = this.handle;
-			UsbStatus status = GetModemStatus(device, ref modemStatus);
+			UsbStatus status = SiGetModemStatus(device, ref modemStatus);
 			return status;
 		}
 		/// <summary>
@@ -209,7 +209,7 @@ namespace App.Interop
 		{
 			IntPtr device = this.handle;
 			byte[] buffer = productString;
-			UsbStatus status = GetDeviceProductString(device, buffer, ref length, convertToAscii);
+			UsbStatus status = SiGetDeviceProductString(device, buffer, ref length, convertToAscii);
 			return status;
 		}
 	}

@@ -81,13 +81,13 @@ namespace App.Interop
             uint count = 0u;
             try
             {
-                if (SiUsbNative.GetNumDevices(ref count) == UsbStatus.FI_SI_SUCCESS)
+                if (SiUsbNative.SiGetNumDevices(ref count) == UsbStatus.FI_SI_SUCCESS)
                 {
                     product = new StringBuilder(256);
                     names = new List<string>((int)count);
                     for (uint index = 0u; index < count; index++)
                     {
-                        if (SiUsbNative.GetProductString(index, product, ProductStringFlag.SerialNumber) == UsbStatus.FI_SI_SUCCESS)
+                        if (SiUsbNative.SiGetProductString(index, product, ProductStringFlag.SerialNumber) == UsbStatus.FI_SI_SUCCESS)
                         {
                             names.Add(product.ToString());
                             // The builder is reused, so it is cleared after each successful read.
@@ -230,7 +230,7 @@ namespace App.Interop
             uint writeTimeout = 1000u;
             // If the driver call fails, a zeroed PortTimeouts is returned rather than the 1000 ms
             // starting values.
-            if (SiUsbNative.GetTimeouts(ref readTimeout, ref writeTimeout) == UsbStatus.FI_SI_SUCCESS)
+            if (SiUsbNative.SiGetTimeouts(ref readTimeout, ref writeTimeout) == UsbStatus.FI_SI_SUCCESS)
             {
                 PortTimeouts timeouts = new PortTimeouts()
                 {
@@ -246,7 +246,7 @@ namespace App.Interop
 
         public void SetTimeouts(SiUsbSerialPort.PortTimeouts timeouts)
         {
-            SiUsbNative.SetTimeouts(timeouts.ReadTimeout, timeouts.WriteTimeout);
+            SiUsbNative.SiSetTimeouts(timeouts.ReadTimeout, timeouts.WriteTimeout);
         }
 
         public void WriteBytes(byte[] data, uint length)
