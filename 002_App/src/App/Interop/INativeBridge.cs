@@ -6,47 +6,47 @@ namespace App.Interop
 	internal interface INativeBridge
 	{
 		/// <summary>
-		/// Writes the value into size; inspect the returned status before using it.
+		/// Writes the count into numDevices; inspect the returned status before using it.
 		/// </summary>
-		UsbStatus ReadSize(ref uint size);
+		UsbStatus GetNumDevices(ref uint numDevices);
 
-		UsbStatus ReadText(uint index, StringBuilder buffer, ProductStringFlag flag);
+		UsbStatus GetProductString(uint index, StringBuilder buffer, ProductStringFlag flag);
 
 		/// <summary>
-		/// The handle from here is what EncryptBlock and DecryptBlock take.
+		/// The handle from here is what Read and Write use.
 		/// </summary>
-		UsbStatus GetHandle(uint index, ref nint handle);
+		UsbStatus Open(uint index, ref nint handle);
 
 		UsbStatus Close();
 
-		UsbStatus Shutdown();
+		UsbStatus ResetDevice();
 
 		/// <summary>
 		/// Processed receives how many bytes were handled, which may differ from length.
 		/// </summary>
-		UsbStatus EncryptBlock(byte[] data, uint length, ref uint processed, nint handle);
+		UsbStatus Read(byte[] data, uint length, ref uint processed, nint overlapped);
 
-		UsbStatus DecryptBlock(byte[] data, uint length, ref uint processed, nint handle);
+		UsbStatus Write(byte[] data, uint length, ref uint processed, nint overlapped);
 
-		UsbStatus CompareBytes(byte first, byte second);
+		UsbStatus FlushBuffers(byte transmitFlushMask, byte receiveFlushMask);
 
-		UsbStatus CompareValues(uint first, uint second);
+		UsbStatus SetTimeouts(uint readTimeout, uint writeTimeout);
 
-		UsbStatus SwapValues(ref uint first, ref uint second);
+		UsbStatus GetTimeouts(ref uint readTimeout, ref uint writeTimeout);
 
 		/// <summary>
 		/// Fills both value and status on one call.
 		/// </summary>
-		UsbStatus FetchRecord(ref uint value, ref RxQueueStatus status);
+		UsbStatus CheckRxQueue(ref uint value, ref RxQueueStatus status);
 
-		UsbStatus SeekPosition(uint position);
+		UsbStatus SetBaudRate(uint baudRate);
 
-		UsbStatus SetFlags(ushort flags);
+		UsbStatus SetLineControl(ushort lineControl);
 
-		UsbStatus SetFlowControl(FlowControlLine first, FlowControlLine second, FlowControlLine third, FlowControlLine fourth, FlowControlLine fifth, bool enabled);
+		UsbStatus SetFlowControl(FlowControlLine cts, FlowControlLine rts, FlowControlLine dtr, FlowControlLine dsr, FlowControlLine dcd, bool firstCtsTimeout);
 
-		UsbStatus ReadByte(ref byte value);
+		UsbStatus GetModemStatus(ref byte modemStatus);
 
-		UsbStatus WriteByte(byte[] buffer, ref byte value, bool enabled);
+		UsbStatus GetDeviceProductString(byte[] buffer, ref byte length, bool convertToAscii);
 	}
 }

@@ -60,15 +60,15 @@ namespace App.Interop
 		[DllImport("SiUSBXp.dll", EntryPoint = "SI_GetDriverVersion")]
 		private static extern UsbStatus SiGetDriverVersion(ref uint uiHighVer, ref uint uiLowVer);
 		/// <summary>
-		/// Returns how many devices are attached. Index values passed to ReadText and GetHandle
+		/// Returns how many devices are attached. Index values passed to GetProductString and Open
 		/// range from 0 to this count minus one.
 		/// </summary>
-		public UsbStatus ReadSize(ref uint numDevices)
+		public UsbStatus GetNumDevices(ref uint numDevices)
 		{
 			UsbStatus status = SiGetNumDevices(ref numDevices);
 			return status;
 		}
-		public UsbStatus ReadText(uint deviceIndex, StringBuilder productString, ProductStringFlag flag)
+		public UsbStatus GetProductString(uint deviceIndex, StringBuilder productString, ProductStringFlag flag)
 		{
 			uint index = deviceIndex;
 			StringBuilder buffer = productString;
@@ -76,7 +76,7 @@ namespace App.Interop
 			UsbStatus status = SiGetProductString(index, buffer, options);
 			return status;
 		}
-		public UsbStatus GetHandle(uint deviceIndex, ref IntPtr deviceHandle)
+		public UsbStatus Open(uint deviceIndex, ref IntPtr deviceHandle)
 		{
 			UsbStatus status = SiOpen(deviceIndex, ref deviceHandle);
 			// The handle is stored even when the open fails, so later calls go to whatever the
@@ -97,16 +97,16 @@ namespace App.Interop
 		/// <summary>
 		/// Resets the device through the driver without clearing the stored handle.
 		/// </summary>
-		public UsbStatus Shutdown()
+		public UsbStatus ResetDevice()
 		{
 			UsbStatus status = SiResetDevice(this.handle);
 			return status;
 		}
 		/// <summary>
-		/// Despite its name this performs a plain driver read into buffer. bytesRead receives the
+		/// Performs a plain driver read into buffer. bytesRead receives the
 		/// count actually transferred, which can be less than bytesToRead.
 		/// </summary>
-		public UsbStatus EncryptBlock(byte[] buffer, uint bytesToRead, ref uint bytesRead, IntPtr overlapped)
+		public UsbStatus Read(byte[] buffer, uint bytesToRead, ref uint bytesRead, IntPtr overlapped)
 		{
 			IntPtr device = this.handle;
 			byte[] data = buffer;
@@ -115,10 +115,10 @@ namespace App.Interop
 			return status;
 		}
 		/// <summary>
-		/// Despite its name this performs a plain driver write. bytesWritten receives the count the
+		/// Performs a plain driver write. bytesWritten receives the count the
 		/// driver accepted.
 		/// </summary>
-		public UsbStatus DecryptBlock(byte[] buffer, uint bytesToWrite, ref uint bytesWritten, IntPtr overlapped)
+		public UsbStatus Write(byte[] buffer, uint bytesToWrite, ref uint bytesWritten, IntPtr overlapped)
 		{
 			IntPtr device = this.handle;
 			byte[] data = buffer;
@@ -130,7 +130,7 @@ namespace App.Interop
 		/// Flushes the device buffers. Each byte argument chooses whether the transmit or receive
 		/// side is flushed.
 		/// </summary>
-		public UsbStatus CompareBytes(byte flushTransmit, byte flushReceive)
+		public UsbStatus FlushBuffers(byte flushTransmit, byte flushReceive)
 		{
 			IntPtr device = this.handle;
 			byte transmit = flushTransmit;
@@ -142,7 +142,7 @@ namespace App.Interop
 		/// Sets the driver's read and write timeouts. These are not tied to the stored handle, so
 		/// they affect the driver as a whole.
 		/// </summary>
-		public UsbStatus CompareValues(uint readTimeout, uint writeTimeout)
+		public UsbStatus SetTimeouts(uint readTimeout, uint writeTimeout)
 		{
 			uint read = readTimeout;
 			uint write = writeTimeout;
@@ -152,7 +152,7 @@ namespace App.Interop
 		/// <summary>
 		/// Reads the current timeouts back into the two ref arguments.
 		/// </summary>
-		public UsbStatus SwapValues(ref uint readTimeout, ref uint writeTimeout)
+		public UsbStatus GetTimeouts(ref uint readTimeout, ref uint writeTimeout)
 		{
 			UsbStatus status = SiGetTimeouts(ref readTimeout, ref writeTimeout);
 			return status;
@@ -161,7 +161,7 @@ namespace App.Interop
 		/// Reports how many bytes are waiting in the receive queue along with the queue state, so a
 		/// caller can size a read before making it.
 		/// </summary>
-		public UsbStatus FetchRecord(ref uint bytesInQueue, ref RxQueueStatus queueStatus)
+		public UsbStatus CheckRxQueue(ref uint bytesInQueue, ref RxQueueStatus queueStatus)
 		{
 			IntPtr device = this.handle;
 			UsbStatus status = SiCheckRxQueue(device, ref bytesInQueue, ref queueStatus);
@@ -170,7 +170,7 @@ namespace App.Interop
 		/// <summary>
 		/// Sets the bridge's baud rate on the open device.
 		/// </summary>
-		public UsbStatus SeekPosition(uint baudRate)
+		public UsbStatus SetBaudRate(uint baudRate)
 		{
 			IntPtr device = this.handle;
 			uint rate = baudRate;
@@ -180,7 +180,7 @@ namespace App.Interop
 		/// <summary>
 		/// Sends the raw line-control word to the driver unchanged.
 		/// </summary>
-		public UsbStatus SetFlags(ushort lineControl)
+		public UsbStatus SetLineControl(ushort lineControl)
 		{
 			IntPtr device = this.handle;
 			ushort control = lineControl;
@@ -195,7 +195,7 @@ namespace App.Interop
 			UsbStatus status = SiSetFlowControl(device, cts, rts, dtrMaskCode, dsrMaskCode, dcdMaskCode, flowXonXoff);
 			return status;
 		}
-		public UsbStatus ReadByte(ref byte modemStatus)
+		public UsbStatus GetModemStatus(ref byte modemStatus)
 		{
 			IntPtr device = this.handle;
 			UsbStatus status = SiGetModemStatus(device, ref modemStatus);
@@ -205,7 +205,7 @@ namespace App.Interop
 		/// Reads the product string of the open device into productString. length is updated to the
 		/// number of bytes returned.
 		/// </summary>
-		public UsbStatus WriteByte(byte[] productString, ref byte length, bool convertToAscii)
+		public UsbStatus GetDeviceProductString(byte[] productString, ref byte length, bool convertToAscii)
 		{
 			IntPtr device = this.handle;
 			byte[] buffer = productString;

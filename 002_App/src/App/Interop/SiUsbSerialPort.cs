@@ -146,7 +146,7 @@ namespace App.Interop
         {
             lock (actionQueue) actionQueue.Enqueue(delegate(INativeBridge bridge)
             {
-                if (bridge.SeekPosition(rate) == UsbStatus.FI_SI_SUCCESS)
+                if (bridge.SetBaudRate(rate) == UsbStatus.FI_SI_SUCCESS)
                 {
                     // baudRate keeps its initial 9600 until a queued rate is accepted by the
                     // driver.
@@ -168,7 +168,7 @@ namespace App.Interop
                 // queued setter reads lineControl when it runs, so setters queued back to back
                 // combine. Example: 8 data bits, stop value 1 and parity value 2 give 0x0812.
                 ushort value = (ushort)(lineControl & 65520 | (byte)parity);
-                if (bridge.SetFlags(value) == UsbStatus.FI_SI_SUCCESS)
+                if (bridge.SetLineControl(value) == UsbStatus.FI_SI_SUCCESS)
                 {
                     // lineControl changes only after the driver accepts the value. The getters
                     // therefore report the last applied setting, not the last requested one.
@@ -187,7 +187,7 @@ namespace App.Interop
             {
                 // 65295 (0xFF0F) clears only bits 4-7.
                 ushort value = (ushort)(lineControl & 65295 | (byte)stopBits << 4);
-                if (bridge.SetFlags(value) == UsbStatus.FI_SI_SUCCESS)
+                if (bridge.SetLineControl(value) == UsbStatus.FI_SI_SUCCESS)
                 {
                     lineControl = value;
                 }
@@ -203,7 +203,7 @@ namespace App.Interop
             {
                 // 255 keeps parity and stop bits and replaces the high byte with dataBits.
                 ushort value = (ushort)(lineControl & 255 | dataBits << 8);
-                if (bridge.SetFlags(value) == UsbStatus.FI_SI_SUCCESS)
+                if (bridge.SetLineControl(value) == UsbStatus.FI_SI_SUCCESS)
                 {
                     lineControl = value;
                 }
@@ -269,7 +269,7 @@ namespace App.Interop
                     while (remaining > 0u)
                     {
                         Buffer.BlockCopy(data, (int)offset, chunk, 0, (int)Math.Min(remaining, 4096u));
-                        bridge.DecryptBlock(chunk, Math.Min(remaining, 4096u), ref written, IntPtr.Zero);
+                        bridge.Write(chunk, Math.Min(remaining, 4096u), ref written, IntPtr.Zero);
                         // A driver that times out or fails reports nothing written; the rest is
                         // dropped, as a failed single write is, instead of retried forever.
                         if (written == 0u)
@@ -280,7 +280,7 @@ namespace App.Interop
                     }
                     return;
                 }
-                bridge.DecryptBlock(data, length, ref offset, IntPtr.Zero);
+                bridge.Write(data, length, ref offset, IntPtr.Zero);
             });
         }
         /// <summary>
@@ -296,14 +296,14 @@ namespace App.Interop
             
             // A failed open with a non-zero handle is closed before trying the next driver, so no
             // handle is left behind. Success requires both a success status and a non-zero handle.
-            UsbStatus status = bridge.GetHandle(deviceNumber, ref handle);
+            UsbStatus status = bridge.Open(deviceNumber, ref handle);
             if (status != UsbStatus.FI_SI_SUCCESS || handle == IntPtr.Zero)
             {
                 if (handle != IntPtr.Zero)
                     bridge.Close();
                 // Fall back to the SiUSBXp3 driver
                 bridge = new SiUsbXp3Driver();
-                status = bridge.GetHandle(deviceNumber, ref handle);
+                status = bridge.Open(deviceNumber, ref handle);
                 if (status != UsbStatus.FI_SI_SUCCESS || handle == IntPtr.Zero)
                 {
                     if (handle != IntPtr.Zero)
@@ -317,7 +317,7 @@ namespace App.Interop
             byte productLength = 0;
             string name = GetPortName();
 
-            if (bridge.WriteByte(rx, ref productLength, true) == UsbStatus.FI_SI_SUCCESS)
+            if (bridge.GetDeviceProductString(rx, ref productLength, true) == UsbStatus.FI_SI_SUCCESS)
             {
                 name = System.Text.Encoding.ASCII.GetString(rx, 0, productLength);
             }
@@ -329,24 +329,24 @@ namespace App.Interop
 
             // Both transmit and receive buffers are flushed before the loop starts, so stale bytes
             // are not reported as new data.
-            bridge.CompareBytes(1, 1);
+            bridge.FlushBuffers(1, 1);
             rx = new byte[8192];
             uint bytesRead = 0u;
             uint bytesInQueue = 0u;
             RxQueueStatus queueStatus = RxQueueStatus.Empty;
             // These timeouts are set on the driver rather than per handle. They replace the 500 ms
             // values the constructor applied before the thread started.
-            bridge.CompareValues(100u, 100u);
+            bridge.SetTimeouts(100u, 100u);
             while (!stopRequested)
             {
                 try
                 {
                     // The read is attempted only when the driver reports queued bytes. When
                     // nothing is queued, the loop sleeps 10 ms instead of blocking in a read.
-                    bridge.FetchRecord(ref bytesInQueue, ref queueStatus);
+                    bridge.CheckRxQueue(ref bytesInQueue, ref queueStatus);
                     if (bytesInQueue > 0u)
                     {
-                        status = bridge.EncryptBlock(rx, 8192u, ref bytesRead, IntPtr.Zero);
+                        status = bridge.Read(rx, 8192u, ref bytesRead, IntPtr.Zero);
                         // A read timeout still counts as a usable read, because bytesRead may hold
                         // a partial block. Any other status ends the loop.
                         if (status == UsbStatus.FI_SI_SUCCESS || status == UsbStatus.FI_SI_READ_TIMED_OUT)
@@ -521,7 +521,7 @@ namespace App.Interop
         {
             lock (actionQueue) actionQueue.Enqueue(delegate (INativeBridge bridge)
             {
-                bridge.Shutdown();
+                bridge.ResetDevice();
             });
         }
         public struct PortTimeouts

@@ -66,12 +66,12 @@ namespace App.Interop
         #endregion
         private IntPtr deviceHandle = IntPtr.Zero;
 
-        public UsbStatus ReadSize(ref uint numDevices)
+        public UsbStatus GetNumDevices(ref uint numDevices)
         {
             return SiGetNumDevices(ref numDevices);
         }
 
-        public UsbStatus ReadText(uint deviceNum, StringBuilder product, ProductStringFlag flag)
+        public UsbStatus GetProductString(uint deviceNum, StringBuilder product, ProductStringFlag flag)
         {
             return SiGetProductString(deviceNum, product, flag);
         }
@@ -80,7 +80,7 @@ namespace App.Interop
         /// The handle returned by the driver is kept for every later call on this instance, even
         /// when the open reports failure.
         /// </summary>
-        public UsbStatus GetHandle(uint deviceNum, ref IntPtr handle)
+        public UsbStatus Open(uint deviceNum, ref IntPtr handle)
         {
             UsbStatus status = SiOpen(deviceNum, ref handle);
             deviceHandle = handle;
@@ -101,48 +101,48 @@ namespace App.Interop
             return status;
         }
 
-        public UsbStatus Shutdown()
+        public UsbStatus ResetDevice()
         {
             return SiResetDevice(deviceHandle);
         }
 
-        public UsbStatus EncryptBlock(byte[] buffer, uint bytesToRead, ref uint bytesRead, IntPtr overlapped)
+        public UsbStatus Read(byte[] buffer, uint bytesToRead, ref uint bytesRead, IntPtr overlapped)
         {
             return SiRead(deviceHandle, buffer, bytesToRead, ref bytesRead, overlapped);
         }
 
-        public UsbStatus DecryptBlock(byte[] buffer, uint bytesToWrite, ref uint bytesWritten, IntPtr overlapped)
+        public UsbStatus Write(byte[] buffer, uint bytesToWrite, ref uint bytesWritten, IntPtr overlapped)
         {
             return SiWrite(deviceHandle, buffer, bytesToWrite, ref bytesWritten, overlapped);
         }
 
-        public UsbStatus CompareBytes(byte transmitFlushMask, byte receiveFlushMask)
+        public UsbStatus FlushBuffers(byte transmitFlushMask, byte receiveFlushMask)
         {
             return SiFlushBuffers(deviceHandle, transmitFlushMask, receiveFlushMask);
         }
 
-        public UsbStatus CompareValues(uint readTimeout, uint writeTimeout)
+        public UsbStatus SetTimeouts(uint readTimeout, uint writeTimeout)
         {
             // Timeouts are set on the driver rather than on deviceHandle.
             return SiSetTimeouts(readTimeout, writeTimeout);
         }
 
-        public UsbStatus SwapValues(ref uint readTimeout, ref uint writeTimeout)
+        public UsbStatus GetTimeouts(ref uint readTimeout, ref uint writeTimeout)
         {
             return SiGetTimeouts(ref readTimeout, ref writeTimeout);
         }
 
-        public UsbStatus FetchRecord(ref uint bytesInQueue, ref RxQueueStatus queueStatus)
+        public UsbStatus CheckRxQueue(ref uint bytesInQueue, ref RxQueueStatus queueStatus)
         {
             return SiCheckRxQueue(deviceHandle, ref bytesInQueue, ref queueStatus);
         }
 
-        public UsbStatus SeekPosition(uint baudRate)
+        public UsbStatus SetBaudRate(uint baudRate)
         {
             return SiSetBaudRate(deviceHandle, baudRate);
         }
 
-        public UsbStatus SetFlags(ushort lineControl)
+        public UsbStatus SetLineControl(ushort lineControl)
         {
             return SiSetLineControl(deviceHandle, lineControl);
         }
@@ -152,12 +152,12 @@ namespace App.Interop
             return SiSetFlowControl(deviceHandle, cts, rts, dtr, dsr, dcd, firstCtsTimeout);
         }
 
-        public UsbStatus ReadByte(ref byte modemStatus)
+        public UsbStatus GetModemStatus(ref byte modemStatus)
         {
             return SiGetModemStatus(deviceHandle, ref modemStatus);
         }
 
-        public UsbStatus WriteByte(byte[] buffer, ref byte length, bool flags)
+        public UsbStatus GetDeviceProductString(byte[] buffer, ref byte length, bool flags)
         {
             return SiGetDeviceProductString(deviceHandle, buffer, ref length, flags);
         }
