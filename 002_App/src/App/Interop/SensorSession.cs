@@ -360,8 +360,7 @@ namespace App.Interop
 			this.ChangeState(SemDeviceConnectionState.Connecting);
 			try
 			{
-				SiUsbSerialPort serialPort = SiUsbSerialPort.Open(this.serverNumber, this.GetDeviceName());
-				this.port = serialPort;
+				this.port = SiUsbSerialPort.Open(this.serverNumber, this.GetDeviceName());
 				if (this.port == null)
 				{
 					return false;

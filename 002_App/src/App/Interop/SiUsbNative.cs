@@ -65,16 +65,11 @@ namespace App.Interop
 		/// </summary>
 		public UsbStatus GetNumDevices(ref uint numDevices)
 		{
-			UsbStatus status = SiGetNumDevices(ref numDevices);
-			return status;
+			return SiGetNumDevices(ref numDevices);
 		}
 		public UsbStatus GetProductString(uint deviceIndex, StringBuilder productString, ProductStringFlag flag)
 		{
-			uint index = deviceIndex;
-			StringBuilder buffer = productString;
-			ProductStringFlag options = flag;
-			UsbStatus status = SiGetProductString(index, buffer, options);
-			return status;
+			return SiGetProductString(deviceIndex, productString, flag);
 		}
 		public UsbStatus Open(uint deviceIndex, ref IntPtr deviceHandle)
 		{
@@ -99,8 +94,7 @@ namespace App.Interop
 		/// </summary>
 		public UsbStatus ResetDevice()
 		{
-			UsbStatus status = SiResetDevice(this.handle);
-			return status;
+			return SiResetDevice(this.handle);
 		}
 		/// <summary>
 		/// Performs a plain driver read into buffer. bytesRead receives the
@@ -108,11 +102,7 @@ namespace App.Interop
 		/// </summary>
 		public UsbStatus Read(byte[] buffer, uint bytesToRead, ref uint bytesRead, IntPtr overlapped)
 		{
-			IntPtr device = this.handle;
-			byte[] data = buffer;
-			uint length = bytesToRead;
-			UsbStatus status = SiRead(device, data, length, ref bytesRead, overlapped);
-			return status;
+			return SiRead(this.handle, buffer, bytesToRead, ref bytesRead, overlapped);
 		}
 		/// <summary>
 		/// Performs a plain driver write. bytesWritten receives the count the
@@ -120,11 +110,7 @@ namespace App.Interop
 		/// </summary>
 		public UsbStatus Write(byte[] buffer, uint bytesToWrite, ref uint bytesWritten, IntPtr overlapped)
 		{
-			IntPtr device = this.handle;
-			byte[] data = buffer;
-			uint length = bytesToWrite;
-			UsbStatus status = SiWrite(device, data, length, ref bytesWritten, overlapped);
-			return status;
+			return SiWrite(this.handle, buffer, bytesToWrite, ref bytesWritten, overlapped);
 		}
 		/// <summary>
 		/// Flushes the device buffers. Each byte argument chooses whether the transmit or receive
@@ -132,11 +118,7 @@ namespace App.Interop
 		/// </summary>
 		public UsbStatus FlushBuffers(byte flushTransmit, byte flushReceive)
 		{
-			IntPtr device = this.handle;
-			byte transmit = flushTransmit;
-			byte receive = flushReceive;
-			UsbStatus status = SiFlushBuffers(device, transmit, receive);
-			return status;
+			return SiFlushBuffers(this.handle, flushTransmit, flushReceive);
 		}
 		/// <summary>
 		/// Sets the driver's read and write timeouts. These are not tied to the stored handle, so
@@ -144,18 +126,14 @@ namespace App.Interop
 		/// </summary>
 		public UsbStatus SetTimeouts(uint readTimeout, uint writeTimeout)
 		{
-			uint read = readTimeout;
-			uint write = writeTimeout;
-			UsbStatus status = SiSetTimeouts(read, write);
-			return status;
+			return SiSetTimeouts(readTimeout, writeTimeout);
 		}
 		/// <summary>
 		/// Reads the current timeouts back into the two ref arguments.
 		/// </summary>
 		public UsbStatus GetTimeouts(ref uint readTimeout, ref uint writeTimeout)
 		{
-			UsbStatus status = SiGetTimeouts(ref readTimeout, ref writeTimeout);
-			return status;
+			return SiGetTimeouts(ref readTimeout, ref writeTimeout);
 		}
 		/// <summary>
 		/// Reports how many bytes are waiting in the receive queue along with the queue state, so a
@@ -163,43 +141,29 @@ namespace App.Interop
 		/// </summary>
 		public UsbStatus CheckRxQueue(ref uint bytesInQueue, ref RxQueueStatus queueStatus)
 		{
-			IntPtr device = this.handle;
-			UsbStatus status = SiCheckRxQueue(device, ref bytesInQueue, ref queueStatus);
-			return status;
+			return SiCheckRxQueue(this.handle, ref bytesInQueue, ref queueStatus);
 		}
 		/// <summary>
 		/// Sets the bridge's baud rate on the open device.
 		/// </summary>
 		public UsbStatus SetBaudRate(uint baudRate)
 		{
-			IntPtr device = this.handle;
-			uint rate = baudRate;
-			UsbStatus status = SiSetBaudRate(device, rate);
-			return status;
+			return SiSetBaudRate(this.handle, baudRate);
 		}
 		/// <summary>
 		/// Sends the raw line-control word to the driver unchanged.
 		/// </summary>
 		public UsbStatus SetLineControl(ushort lineControl)
 		{
-			IntPtr device = this.handle;
-			ushort control = lineControl;
-			UsbStatus status = SiSetLineControl(device, control);
-			return status;
+			return SiSetLineControl(this.handle, lineControl);
 		}
 		public UsbStatus SetFlowControl(FlowControlLine ctsMaskCode, FlowControlLine rtsMaskCode, FlowControlLine dtrMaskCode, FlowControlLine dsrMaskCode, FlowControlLine dcdMaskCode, bool flowXonXoff)
 		{
-			IntPtr device = this.handle;
-			FlowControlLine cts = ctsMaskCode;
-			FlowControlLine rts = rtsMaskCode;
-			UsbStatus status = SiSetFlowControl(device, cts, rts, dtrMaskCode, dsrMaskCode, dcdMaskCode, flowXonXoff);
-			return status;
+			return SiSetFlowControl(this.handle, ctsMaskCode, rtsMaskCode, dtrMaskCode, dsrMaskCode, dcdMaskCode, flowXonXoff);
 		}
 		public UsbStatus GetModemStatus(ref byte modemStatus)
 		{
-			IntPtr device = this.handle;
-			UsbStatus status = SiGetModemStatus(device, ref modemStatus);
-			return status;
+			return SiGetModemStatus(this.handle, ref modemStatus);
 		}
 		/// <summary>
 		/// Reads the product string of the open device into productString. length is updated to the
@@ -207,10 +171,7 @@ namespace App.Interop
 		/// </summary>
 		public UsbStatus GetDeviceProductString(byte[] productString, ref byte length, bool convertToAscii)
 		{
-			IntPtr device = this.handle;
-			byte[] buffer = productString;
-			UsbStatus status = SiGetDeviceProductString(device, buffer, ref length, convertToAscii);
-			return status;
+			return SiGetDeviceProductString(this.handle, productString, ref length, convertToAscii);
 		}
 	}
 }

@@ -232,16 +232,13 @@ namespace App.Interop
             // starting values.
             if (SiUsbNative.SiGetTimeouts(ref readTimeout, ref writeTimeout) == UsbStatus.FI_SI_SUCCESS)
             {
-                PortTimeouts timeouts = new PortTimeouts()
+                return new PortTimeouts()
                 {
                     ReadTimeout = readTimeout,
                     WriteTimeout = writeTimeout
                 };
-                return timeouts;
             }
-            PortTimeouts empty;
-            empty = default(PortTimeouts);
-            return empty;
+            return default(PortTimeouts);
         }
 
         public void SetTimeouts(SiUsbSerialPort.PortTimeouts timeouts)

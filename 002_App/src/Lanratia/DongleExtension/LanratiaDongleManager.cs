@@ -53,8 +53,7 @@ namespace Lanratia.DongleExtension {
 
         public SemConnectionAcceptancePolicy DefaultAcceptancePolicy {
             get {
-                SemConnectionAcceptancePolicy policy = this.defaultAcceptancePolicy;
-                return policy;
+                return this.defaultAcceptancePolicy;
             }
             set { this.defaultAcceptancePolicy = value; }
         }
@@ -63,8 +62,7 @@ namespace Lanratia.DongleExtension {
 
         public List<string> AcceptedPorts {
             get {
-                List<string> ports = this.acceptedPorts;
-                return ports;
+                return this.acceptedPorts;
             }
         }
 
@@ -74,8 +72,7 @@ namespace Lanratia.DongleExtension {
 
         public List<string> RejectedPorts {
             get {
-                List<string> ports = this.rejectedPorts;
-                return ports;
+                return this.rejectedPorts;
             }
         }
 
@@ -119,16 +116,14 @@ namespace Lanratia.DongleExtension {
 
         public int PollFrequency {
             get {
-                int frequency = this.pollFrequency;
-                return frequency;
+                return this.pollFrequency;
             }
             set { this.pollFrequency = value; }
         }
 
         public int PollRetryFrequency {
             get {
-                int frequency = this.pollRetryFrequency;
-                return frequency;
+                return this.pollRetryFrequency;
             }
             set { this.pollRetryFrequency = value; }
         }
@@ -447,8 +442,7 @@ namespace Lanratia.DongleExtension {
         }
 
         private void OnSessionClosed(object sender, EventArgs e) {
-            SensorSession session = null;
-            session = sender as SensorSession;
+            SensorSession session = sender as SensorSession;
 
             if (session != null && this.sessions.ContainsKey(session.GetDeviceName())) {
                 session.RemoveClosedHandler(this.OnSessionClosed);
