@@ -77,9 +77,9 @@ namespace App.Interop
 			'\r',
 			'\n'
 		};
-		public SensorSession(uint serverNumber, string serverIP, Lanratia.DongleExtension.LanratiaDongleManager manager)
+		public SensorSession(uint serverNumber, string deviceName, Lanratia.DongleExtension.LanratiaDongleManager manager)
 		{
-			SetDeviceName(serverIP);
+			SetDeviceName(deviceName);
 			this.serverNumber = serverNumber;
 			SetDongleManager(manager);
 			ChangeState(SemDeviceConnectionState.Connecting);
@@ -367,7 +367,7 @@ namespace App.Interop
 				}
 				// The server number is used only for the first open. After that the field holds
 				// uint.MaxValue.
-				this.serverNumber = 4294967295u;
+				this.serverNumber = uint.MaxValue;
 				this.port.AddDataReceived(new EventHandler(this.OnSerialDataReceived));
 				lock (this.sendLock)
 				{
@@ -515,7 +515,7 @@ namespace App.Interop
 			}
 			try
 			{
-				// The inquiry deadline is in UTC, set by SetRetryDelay and extended by each #ADDR
+				// The inquiry deadline is in UTC, set by DiscoverDevices and extended by each #ADDR
 				// reply. When it passes, the inquiry is ended as if the device count had run out.
 				if (this.inquiryDeadline != null && this.inquiryDeadline.Value < DateTime.UtcNow)
 				{
@@ -526,31 +526,31 @@ namespace App.Interop
 			{
 			}
 		}
-		public void AddIdleHandler(EventHandler<SemIdleConnectionEventArgs> 关闭连接的事件)
+		public void AddIdleHandler(EventHandler<SemIdleConnectionEventArgs> handler)
 		{
 			EventHandler<SemIdleConnectionEventArgs> eventHandler = idleHandlers;
-			EventHandler<SemIdleConnectionEventArgs> semIdleConnectionEventArgs;
+			EventHandler<SemIdleConnectionEventArgs> previous;
 			do
 			{
-				semIdleConnectionEventArgs = eventHandler;
-				EventHandler<SemIdleConnectionEventArgs> semIdleConnectionEventArgs2 =
-					(EventHandler<SemIdleConnectionEventArgs>)Delegate.Combine(semIdleConnectionEventArgs, 关闭连接的事件);
-				eventHandler = Interlocked.CompareExchange(ref idleHandlers, semIdleConnectionEventArgs2, semIdleConnectionEventArgs);
+				previous = eventHandler;
+				EventHandler<SemIdleConnectionEventArgs> value =
+					(EventHandler<SemIdleConnectionEventArgs>)Delegate.Combine(previous, handler);
+				eventHandler = Interlocked.CompareExchange(ref idleHandlers, value, previous);
 			}
-			while (eventHandler != semIdleConnectionEventArgs);
+			while (eventHandler != previous);
 		}
-		public void RemoveIdleHandler(EventHandler<SemIdleConnectionEventArgs> 关闭连接的事件)
+		public void RemoveIdleHandler(EventHandler<SemIdleConnectionEventArgs> handler)
 		{
 			EventHandler<SemIdleConnectionEventArgs> eventHandler = idleHandlers;
-			EventHandler<SemIdleConnectionEventArgs> semIdleConnectionEventArgs;
+			EventHandler<SemIdleConnectionEventArgs> previous;
 			do
 			{
-				semIdleConnectionEventArgs = eventHandler;
-				EventHandler<SemIdleConnectionEventArgs> semIdleConnectionEventArgs2 =
-					(EventHandler<SemIdleConnectionEventArgs>)Delegate.Remove(semIdleConnectionEventArgs, 关闭连接的事件);
-				eventHandler = Interlocked.CompareExchange(ref idleHandlers, semIdleConnectionEventArgs2, semIdleConnectionEventArgs);
+				previous = eventHandler;
+				EventHandler<SemIdleConnectionEventArgs> value =
+					(EventHandler<SemIdleConnectionEventArgs>)Delegate.Remove(previous, handler);
+				eventHandler = Interlocked.CompareExchange(ref idleHandlers, value, previous);
 			}
-			while (eventHandler != semIdleConnectionEventArgs);
+			while (eventHandler != previous);
 		}
 		private bool RaiseIdle(SemIdleConnectionEventArgs.SemIdleReason reason, long idleTime)
 		{
@@ -617,7 +617,7 @@ namespace App.Interop
 					{
 						this.DropAddress(address, true);
 					}
-					this.StopStreaming(false);
+					this.StartInquiry(false);
 				}
 				catch
 				{
@@ -911,7 +911,7 @@ namespace App.Interop
 					this.SendCommand(StringTable.GetString(-1843113497));
 					this.SendCommand("\r\n#SESSION 0\r\n");
 					this.SendCommand("\r\n#BT?\r\n");
-					this.StopStreaming(false);
+					this.StartInquiry(false);
 					this.ChangeState(SemDeviceConnectionState.Connected);
 					this.GetDongleManager().ReportDiagnostic("Server-" + this.GetDeviceName() + "-Server", SemConnectionDiagnosticsStatus.NameAlreadyPresent, "Server Scanning");
 				}
@@ -1162,14 +1162,14 @@ namespace App.Interop
 																			{
 																				Interlocked.Exchange(ref this.linkKeyErrors, 0);
 																				this.GetDongleManager().ReportDiagnostic("Server-" + GetDeviceName() + "-Server", SemConnectionDiagnosticsStatus.Dropout, StringTable.GetString(-1843110307));
-																				if (!this.StopStreaming(true))
+																				if (!this.StartInquiry(true))
 																				{
 																					this.Disconnect(true);
 																				}
 																			}
 																			else
 																			{
-																				this.StopStreaming(false);
+																				this.StartInquiry(false);
 																			}
 																		}
 																	}
@@ -1289,10 +1289,10 @@ namespace App.Interop
 		/// <summary>
 		///     告诉Session激活蓝牙 DONGLE 的搜寻。
 		/// </summary>
-		internal bool StopStreaming(bool 操作达到上限后使其重连)
+		internal bool StartInquiry(bool resetDongle)
 		{
 			this.SendCommand("\r\n#INQUIRY=10\r\n");
-			if (操作达到上限后使其重连)
+			if (resetDongle)
 			{
 				SiUsbSerialPort serialPort = this.port;
 				serialPort?.Shutdown();
@@ -1342,14 +1342,14 @@ namespace App.Interop
 			if (this.candidateSensor != null)
 			{
 				// After more than four pairing attempts without a #LINKKEY or #CONNECT, the
-				// candidate is abandoned and the port is shut down. StopStreaming always returns
+				// candidate is abandoned and the port is shut down. StartInquiry always returns
 				// true, so Disconnect is not reached here.
 				if (Interlocked.Increment(ref this.pairingAttempts) > 4)
 				{
 					this.candidateSensor = null;
 					this.pairingAttempts = 0;
 					this.GetDongleManager().ReportDiagnostic("Server-" + this.GetDeviceName() + "-Server", SemConnectionDiagnosticsStatus.Dropout, StringTable.GetString(-1843111069));
-					if (!this.StopStreaming(true))
+					if (!this.StartInquiry(true))
 					{
 						this.Disconnect(true);
 					}
@@ -1368,7 +1368,7 @@ namespace App.Interop
 				return this.sensorNames.Values.ToList<string>();
 			}
 		}
-		internal void SetRetryDelay(byte seconds)
+		internal void DiscoverDevices(byte seconds)
 		{
 			// Capped at 48, so the deadline is at most 48 * 2 + 30 = 126 seconds away. Example: 10
 			// gives 50 seconds.
@@ -1379,12 +1379,12 @@ namespace App.Interop
 			this.inquiryDeadline = new DateTime?(DateTime.UtcNow.AddSeconds((double)(seconds * 2 + 30)));
 			this.SendCommand("#DEVICECOUNT" + seconds.ToString());
 		}
-		private void RaiseSensorInfo(LanratiaBluetoothSensorInfo  eq)
+		private void RaiseSensorInfo(LanratiaBluetoothSensorInfo sensor)
 		{
 			EventHandler<LanratiaBluetoothInfoEventArgs> eventHandler = this.sensorInfoHandlers;
 			if (eventHandler != null)
 			{
-				LanratiaBluetoothInfoEventArgs e = new LanratiaBluetoothInfoEventArgs(eq);
+				LanratiaBluetoothInfoEventArgs e = new LanratiaBluetoothInfoEventArgs(sensor);
 				eventHandler(this, e);
 			}
 		}

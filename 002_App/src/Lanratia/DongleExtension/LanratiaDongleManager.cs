@@ -633,7 +633,7 @@ namespace Lanratia.DongleExtension {
 
                 best.AddDisconnectHandler(this.OnDiscoveryComplete);
                 best.AddSensorInfoHandler(this.OnSensorFound);
-                best.SetRetryDelay(12);
+                best.DiscoverDevices(12);
             }
             else {
                 this.Log(StringTable.GetString(-1843112889));
