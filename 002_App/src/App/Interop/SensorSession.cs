@@ -168,7 +168,7 @@ namespace App.Interop
 					length = this.port.Read(buffer, this.pendingLength, length);
 					try
 					{
-						Interlocked.Add(ref this.receivedBytes, (long)length);
+						Interlocked.Add(ref this.receivedBytes, length);
 					}
 					catch (OverflowException)
 					{
@@ -211,7 +211,7 @@ namespace App.Interop
 						byte deviceAddress = buffer[position + 1];
 						// Example: length bytes 0x01 and 0x2C give (1 << 8) + 44 = 300 payload
 						// bytes. The trailer then sits at position + 304.
-						int payloadLength = ((int)(buffer[position + 2] & 3) << 8) + (int)buffer[position + 3];
+						int payloadLength = ((buffer[position + 2] & 3) << 8) + buffer[position + 3];
 						int frameEnd = position + 4 + payloadLength;
 						if (frameEnd < length)
 						{
@@ -419,7 +419,7 @@ namespace App.Interop
 				if (idleTime >= 20000)
 				{
 					// 从上一次接到数据算起，超过了20秒以上没有收到数据，
-					if (this.RaiseIdle(SemIdleConnectionEventArgs.SemIdleReason.NoData20s, (long)idleTime))
+					if (this.RaiseIdle(SemIdleConnectionEventArgs.SemIdleReason.NoData20s, idleTime))
 					{
 						this.Disconnect(true);
 					}
@@ -438,7 +438,7 @@ namespace App.Interop
 					// 大约15秒为超时。
 					if (sinceStateChange > 15000)
 					{
-						if (this.RaiseIdle(SemIdleConnectionEventArgs.SemIdleReason.ConnectTimeout15s, (long)sinceStateChange))
+						if (this.RaiseIdle(SemIdleConnectionEventArgs.SemIdleReason.ConnectTimeout15s, sinceStateChange))
 						{
 							Disconnect(true);
 						}
@@ -452,7 +452,7 @@ namespace App.Interop
 				}
 				else if (semDeviceConnectionState == SemDeviceConnectionState.Inquiry && sinceStateChange > 15000)
 				{
-					if (this.RaiseIdle(SemIdleConnectionEventArgs.SemIdleReason.ConnectTimeout15s, (long)sinceStateChange))
+					if (this.RaiseIdle(SemIdleConnectionEventArgs.SemIdleReason.ConnectTimeout15s, sinceStateChange))
 					{
 						this.Disconnect(true);
 					}
@@ -951,7 +951,7 @@ namespace App.Interop
 								if (this.inquiryDeadline != null)
 								{
 									DateTime value = this.inquiryDeadline.Value;
-									this.inquiryDeadline = new DateTime?(value.AddSeconds(6.0));
+									this.inquiryDeadline = value.AddSeconds(6.0);
 								}
 							}
 							catch
@@ -1376,7 +1376,7 @@ namespace App.Interop
 			{
 				seconds = 48;
 			}
-			this.inquiryDeadline = new DateTime?(DateTime.UtcNow.AddSeconds((double)(seconds * 2 + 30)));
+			this.inquiryDeadline = DateTime.UtcNow.AddSeconds(seconds * 2 + 30);
 			this.SendCommand("#DEVICECOUNT" + seconds.ToString());
 		}
 		private void RaiseSensorInfo(LanratiaBluetoothSensorInfo sensor)
