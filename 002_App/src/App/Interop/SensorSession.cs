@@ -27,7 +27,7 @@ namespace App.Interop
 		private EventHandler closedHandlers;
 		private long receivedBytes;
 		private SiUsbSerialPort port;
-		private List<byte> vagueDevices;
+		private List<byte> silentAddresses;
 		private EventHandler<SemIdleConnectionEventArgs> idleHandlers;
 		private int disconnecting;
 		private EventHandler<SemDataReceivedEventArgs> dataHandlers;
@@ -64,7 +64,7 @@ namespace App.Interop
 		/// Counts down once per timer tick, so the stale-address check in OnTimerTick runs on every
 		/// fifth tick, about every 25 seconds.
 		/// </summary>
-		private int inquiryCheckCountdown = 4;
+		private int staleCheckCountdown = 4;
 		private Dictionary<byte, DongleConnection> connections = new Dictionary<byte, DongleConnection>();
 		private StringBuilder lineBuffer = new StringBuilder();
 		private Dictionary<byte, string> sensorNames = new Dictionary<byte, string>();
@@ -475,9 +475,9 @@ namespace App.Interop
 			// Connected.
 			if (GetDeviceState() == SemDeviceConnectionState.Connected)
 			{
-				if (this.inquiryCheckCountdown <= 0)
+				if (this.staleCheckCountdown <= 0)
 				{
-					this.inquiryCheckCountdown = 4;
+					this.staleCheckCountdown = 4;
 					// Addresses that were named by #CONNECT or #SUMMARY but never produced a
 					// frame. An address is dropped only if it appears in two checks in a row,
 					// about 25 seconds apart. One missed check is tolerated.
@@ -490,27 +490,27 @@ namespace App.Interop
 					}
 					if (addrs.Count() == 0)
 					{
-						vagueDevices = null;
+						silentAddresses = null;
 					}
 					else
 					{
-						if (vagueDevices == null)
+						if (silentAddresses == null)
 						{
-							this.vagueDevices = addrs.ToList<byte>();
+							this.silentAddresses = addrs.ToList<byte>();
 						}
 						else
 						{
-							foreach (byte item in vagueDevices.Intersect(addrs))
+							foreach (byte item in silentAddresses.Intersect(addrs))
 							{
 								this.DropAddress(item, true);
 							}
-							this.vagueDevices = addrs.ToList<byte>();
+							this.silentAddresses = addrs.ToList<byte>();
 						}
 					}
 				}
 				else
 				{
-					this.inquiryCheckCountdown--;
+					this.staleCheckCountdown--;
 				}
 			}
 			try
