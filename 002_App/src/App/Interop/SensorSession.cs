@@ -27,7 +27,7 @@ namespace App.Interop
 		private EventHandler closedHandlers;
 		private long receivedBytes;
 		private SiUsbSerialPort port;
-		private List<byte> vagueDevices;
+		private List<byte> silentAddresses;
 		private EventHandler<SemIdleConnectionEventArgs> idleHandlers;
 		private int disconnecting;
 		private EventHandler<SemDataReceivedEventArgs> dataHandlers;
@@ -64,7 +64,7 @@ namespace App.Interop
 		/// Counts down once per timer tick, so the stale-address check in OnTimerTick runs on every
 		/// fifth tick, about every 25 seconds.
 		/// </summary>
-		private int inquiryCheckCountdown = 4;
+		private int staleCheckCountdown = 4;
 		private Dictionary<byte, DongleConnection> connections = new Dictionary<byte, DongleConnection>();
 		private StringBuilder lineBuffer = new StringBuilder();
 		private Dictionary<byte, string> sensorNames = new Dictionary<byte, string>();
@@ -77,9 +77,9 @@ namespace App.Interop
 			'\r',
 			'\n'
 		};
-		public SensorSession(uint serverNumber, string serverIP, Lanratia.DongleExtension.LanratiaDongleManager manager)
+		public SensorSession(uint serverNumber, string deviceName, Lanratia.DongleExtension.LanratiaDongleManager manager)
 		{
-			SetDeviceName(serverIP);
+			SetDeviceName(deviceName);
 			this.serverNumber = serverNumber;
 			SetDongleManager(manager);
 			ChangeState(SemDeviceConnectionState.Connecting);
@@ -168,7 +168,7 @@ namespace App.Interop
 					length = this.port.Read(buffer, this.pendingLength, length);
 					try
 					{
-						Interlocked.Add(ref this.receivedBytes, (long)length);
+						Interlocked.Add(ref this.receivedBytes, length);
 					}
 					catch (OverflowException)
 					{
@@ -211,7 +211,7 @@ namespace App.Interop
 						byte deviceAddress = buffer[position + 1];
 						// Example: length bytes 0x01 and 0x2C give (1 << 8) + 44 = 300 payload
 						// bytes. The trailer then sits at position + 304.
-						int payloadLength = ((int)(buffer[position + 2] & 3) << 8) + (int)buffer[position + 3];
+						int payloadLength = ((buffer[position + 2] & 3) << 8) + buffer[position + 3];
 						int frameEnd = position + 4 + payloadLength;
 						if (frameEnd < length)
 						{
@@ -360,15 +360,14 @@ namespace App.Interop
 			this.ChangeState(SemDeviceConnectionState.Connecting);
 			try
 			{
-				SiUsbSerialPort serialPort = SiUsbSerialPort.Open(this.serverNumber, this.GetDeviceName());
-				this.port = serialPort;
+				this.port = SiUsbSerialPort.Open(this.serverNumber, this.GetDeviceName());
 				if (this.port == null)
 				{
 					return false;
 				}
 				// The server number is used only for the first open. After that the field holds
 				// uint.MaxValue.
-				this.serverNumber = 4294967295u;
+				this.serverNumber = uint.MaxValue;
 				this.port.AddDataReceived(new EventHandler(this.OnSerialDataReceived));
 				lock (this.sendLock)
 				{
@@ -420,7 +419,7 @@ namespace App.Interop
 				if (idleTime >= 20000)
 				{
 					// 从上一次接到数据算起，超过了20秒以上没有收到数据，
-					if (this.RaiseIdle(SemIdleConnectionEventArgs.SemIdleReason.NoData20s, (long)idleTime))
+					if (this.RaiseIdle(SemIdleConnectionEventArgs.SemIdleReason.NoData20s, idleTime))
 					{
 						this.Disconnect(true);
 					}
@@ -439,7 +438,7 @@ namespace App.Interop
 					// 大约15秒为超时。
 					if (sinceStateChange > 15000)
 					{
-						if (this.RaiseIdle(SemIdleConnectionEventArgs.SemIdleReason.ConnectTimeout15s, (long)sinceStateChange))
+						if (this.RaiseIdle(SemIdleConnectionEventArgs.SemIdleReason.ConnectTimeout15s, sinceStateChange))
 						{
 							Disconnect(true);
 						}
@@ -453,7 +452,7 @@ namespace App.Interop
 				}
 				else if (semDeviceConnectionState == SemDeviceConnectionState.Inquiry && sinceStateChange > 15000)
 				{
-					if (this.RaiseIdle(SemIdleConnectionEventArgs.SemIdleReason.ConnectTimeout15s, (long)sinceStateChange))
+					if (this.RaiseIdle(SemIdleConnectionEventArgs.SemIdleReason.ConnectTimeout15s, sinceStateChange))
 					{
 						this.Disconnect(true);
 					}
@@ -476,9 +475,9 @@ namespace App.Interop
 			// Connected.
 			if (GetDeviceState() == SemDeviceConnectionState.Connected)
 			{
-				if (this.inquiryCheckCountdown <= 0)
+				if (this.staleCheckCountdown <= 0)
 				{
-					this.inquiryCheckCountdown = 4;
+					this.staleCheckCountdown = 4;
 					// Addresses that were named by #CONNECT or #SUMMARY but never produced a
 					// frame. An address is dropped only if it appears in two checks in a row,
 					// about 25 seconds apart. One missed check is tolerated.
@@ -491,32 +490,32 @@ namespace App.Interop
 					}
 					if (addrs.Count() == 0)
 					{
-						vagueDevices = null;
+						silentAddresses = null;
 					}
 					else
 					{
-						if (vagueDevices == null)
+						if (silentAddresses == null)
 						{
-							this.vagueDevices = addrs.ToList<byte>();
+							this.silentAddresses = addrs.ToList<byte>();
 						}
 						else
 						{
-							foreach (byte item in vagueDevices.Intersect(addrs))
+							foreach (byte item in silentAddresses.Intersect(addrs))
 							{
 								this.DropAddress(item, true);
 							}
-							this.vagueDevices = addrs.ToList<byte>();
+							this.silentAddresses = addrs.ToList<byte>();
 						}
 					}
 				}
 				else
 				{
-					this.inquiryCheckCountdown--;
+					this.staleCheckCountdown--;
 				}
 			}
 			try
 			{
-				// The inquiry deadline is in UTC, set by SetRetryDelay and extended by each #ADDR
+				// The inquiry deadline is in UTC, set by DiscoverDevices and extended by each #ADDR
 				// reply. When it passes, the inquiry is ended as if the device count had run out.
 				if (this.inquiryDeadline != null && this.inquiryDeadline.Value < DateTime.UtcNow)
 				{
@@ -527,31 +526,31 @@ namespace App.Interop
 			{
 			}
 		}
-		public void AddIdleHandler(EventHandler<SemIdleConnectionEventArgs> 关闭连接的事件)
+		public void AddIdleHandler(EventHandler<SemIdleConnectionEventArgs> handler)
 		{
 			EventHandler<SemIdleConnectionEventArgs> eventHandler = idleHandlers;
-			EventHandler<SemIdleConnectionEventArgs> semIdleConnectionEventArgs;
+			EventHandler<SemIdleConnectionEventArgs> previous;
 			do
 			{
-				semIdleConnectionEventArgs = eventHandler;
-				EventHandler<SemIdleConnectionEventArgs> semIdleConnectionEventArgs2 =
-					(EventHandler<SemIdleConnectionEventArgs>)Delegate.Combine(semIdleConnectionEventArgs, 关闭连接的事件);
-				eventHandler = Interlocked.CompareExchange(ref idleHandlers, semIdleConnectionEventArgs2, semIdleConnectionEventArgs);
+				previous = eventHandler;
+				EventHandler<SemIdleConnectionEventArgs> value =
+					(EventHandler<SemIdleConnectionEventArgs>)Delegate.Combine(previous, handler);
+				eventHandler = Interlocked.CompareExchange(ref idleHandlers, value, previous);
 			}
-			while (eventHandler != semIdleConnectionEventArgs);
+			while (eventHandler != previous);
 		}
-		public void RemoveIdleHandler(EventHandler<SemIdleConnectionEventArgs> 关闭连接的事件)
+		public void RemoveIdleHandler(EventHandler<SemIdleConnectionEventArgs> handler)
 		{
 			EventHandler<SemIdleConnectionEventArgs> eventHandler = idleHandlers;
-			EventHandler<SemIdleConnectionEventArgs> semIdleConnectionEventArgs;
+			EventHandler<SemIdleConnectionEventArgs> previous;
 			do
 			{
-				semIdleConnectionEventArgs = eventHandler;
-				EventHandler<SemIdleConnectionEventArgs> semIdleConnectionEventArgs2 =
-					(EventHandler<SemIdleConnectionEventArgs>)Delegate.Remove(semIdleConnectionEventArgs, 关闭连接的事件);
-				eventHandler = Interlocked.CompareExchange(ref idleHandlers, semIdleConnectionEventArgs2, semIdleConnectionEventArgs);
+				previous = eventHandler;
+				EventHandler<SemIdleConnectionEventArgs> value =
+					(EventHandler<SemIdleConnectionEventArgs>)Delegate.Remove(previous, handler);
+				eventHandler = Interlocked.CompareExchange(ref idleHandlers, value, previous);
 			}
-			while (eventHandler != semIdleConnectionEventArgs);
+			while (eventHandler != previous);
 		}
 		private bool RaiseIdle(SemIdleConnectionEventArgs.SemIdleReason reason, long idleTime)
 		{
@@ -618,7 +617,7 @@ namespace App.Interop
 					{
 						this.DropAddress(address, true);
 					}
-					this.StopStreaming(false);
+					this.StartInquiry(false);
 				}
 				catch
 				{
@@ -912,7 +911,7 @@ namespace App.Interop
 					this.SendCommand(StringTable.GetString(-1843113497));
 					this.SendCommand("\r\n#SESSION 0\r\n");
 					this.SendCommand("\r\n#BT?\r\n");
-					this.StopStreaming(false);
+					this.StartInquiry(false);
 					this.ChangeState(SemDeviceConnectionState.Connected);
 					this.GetDongleManager().ReportDiagnostic("Server-" + this.GetDeviceName() + "-Server", SemConnectionDiagnosticsStatus.NameAlreadyPresent, "Server Scanning");
 				}
@@ -952,7 +951,7 @@ namespace App.Interop
 								if (this.inquiryDeadline != null)
 								{
 									DateTime value = this.inquiryDeadline.Value;
-									this.inquiryDeadline = new DateTime?(value.AddSeconds(6.0));
+									this.inquiryDeadline = value.AddSeconds(6.0);
 								}
 							}
 							catch
@@ -1163,14 +1162,14 @@ namespace App.Interop
 																			{
 																				Interlocked.Exchange(ref this.linkKeyErrors, 0);
 																				this.GetDongleManager().ReportDiagnostic("Server-" + GetDeviceName() + "-Server", SemConnectionDiagnosticsStatus.Dropout, StringTable.GetString(-1843110307));
-																				if (!this.StopStreaming(true))
+																				if (!this.StartInquiry(true))
 																				{
 																					this.Disconnect(true);
 																				}
 																			}
 																			else
 																			{
-																				this.StopStreaming(false);
+																				this.StartInquiry(false);
 																			}
 																		}
 																	}
@@ -1290,10 +1289,10 @@ namespace App.Interop
 		/// <summary>
 		///     告诉Session激活蓝牙 DONGLE 的搜寻。
 		/// </summary>
-		internal bool StopStreaming(bool 操作达到上限后使其重连)
+		internal bool StartInquiry(bool resetDongle)
 		{
 			this.SendCommand("\r\n#INQUIRY=10\r\n");
-			if (操作达到上限后使其重连)
+			if (resetDongle)
 			{
 				SiUsbSerialPort serialPort = this.port;
 				serialPort?.Shutdown();
@@ -1343,14 +1342,14 @@ namespace App.Interop
 			if (this.candidateSensor != null)
 			{
 				// After more than four pairing attempts without a #LINKKEY or #CONNECT, the
-				// candidate is abandoned and the port is shut down. StopStreaming always returns
+				// candidate is abandoned and the port is shut down. StartInquiry always returns
 				// true, so Disconnect is not reached here.
 				if (Interlocked.Increment(ref this.pairingAttempts) > 4)
 				{
 					this.candidateSensor = null;
 					this.pairingAttempts = 0;
 					this.GetDongleManager().ReportDiagnostic("Server-" + this.GetDeviceName() + "-Server", SemConnectionDiagnosticsStatus.Dropout, StringTable.GetString(-1843111069));
-					if (!this.StopStreaming(true))
+					if (!this.StartInquiry(true))
 					{
 						this.Disconnect(true);
 					}
@@ -1369,7 +1368,7 @@ namespace App.Interop
 				return this.sensorNames.Values.ToList<string>();
 			}
 		}
-		internal void SetRetryDelay(byte seconds)
+		internal void DiscoverDevices(byte seconds)
 		{
 			// Capped at 48, so the deadline is at most 48 * 2 + 30 = 126 seconds away. Example: 10
 			// gives 50 seconds.
@@ -1377,15 +1376,15 @@ namespace App.Interop
 			{
 				seconds = 48;
 			}
-			this.inquiryDeadline = new DateTime?(DateTime.UtcNow.AddSeconds((double)(seconds * 2 + 30)));
+			this.inquiryDeadline = DateTime.UtcNow.AddSeconds(seconds * 2 + 30);
 			this.SendCommand("#DEVICECOUNT" + seconds.ToString());
 		}
-		private void RaiseSensorInfo(LanratiaBluetoothSensorInfo  eq)
+		private void RaiseSensorInfo(LanratiaBluetoothSensorInfo sensor)
 		{
 			EventHandler<LanratiaBluetoothInfoEventArgs> eventHandler = this.sensorInfoHandlers;
 			if (eventHandler != null)
 			{
-				LanratiaBluetoothInfoEventArgs e = new LanratiaBluetoothInfoEventArgs(eq);
+				LanratiaBluetoothInfoEventArgs e = new LanratiaBluetoothInfoEventArgs(sensor);
 				eventHandler(this, e);
 			}
 		}

@@ -9,166 +9,6 @@ using System.Runtime.InteropServices;
 using System.Collections;
 namespace App.Interop
 {
-    internal sealed class SiUsbXp3Driver : INativeBridge
-    {
-        ///***************************************************************************
-        /// *
-        /// * DESCRIPTION
-        /// *	This class encapsulates all Platform Invocation into the native DLL.
-        /// *
-        /// ***************************************************************************/
-
-        #region PInvoke functions
-
-        [DllImport("SiUSBXp3.dll", EntryPoint = "SI_GetNumDevices", CharSet = CharSet.Ansi)]
-        private static extern UsbStatus SiGetNumDevices(ref uint lpuiNumDevices);
-        [DllImport("SiUSBXp3.dll", EntryPoint = "SI_GetProductString", CharSet = CharSet.Ansi)]
-        private static extern UsbStatus SiGetProductString(uint uiDeviceNum, StringBuilder lpProduct, ProductStringFlag fiEncoding);
-        [DllImport("SiUSBXp3.dll", EntryPoint = "SI_Open")]
-        private static extern UsbStatus SiOpen(uint uiDeviceNum, ref IntPtr lpuiDeviceHandle);
-        [DllImport("SiUSBXp3.dll", EntryPoint = "SI_Close")]
-        private static extern UsbStatus SiClose(IntPtr uiDeviceHandle);
-        [DllImport("SiUSBXp3.dll", EntryPoint = "SI_ResetDevice")]
-        private static extern UsbStatus SiResetDevice(IntPtr uiDeviceHandle);
-        [DllImport("SiUSBXp3.dll", EntryPoint = "SI_Read")]
-        private static extern UsbStatus SiRead(IntPtr uiDeviceHandle, byte[] pucBuffer, uint uiNumBytesToRead, ref uint lpiNumBytesRead, IntPtr lpOverlapped);
-        [DllImport("SiUSBXp3.dll", EntryPoint = "SI_Write")]
-        private static extern UsbStatus SiWrite(IntPtr uiDeviceHandle, byte[] pucBuffer, uint uiNumBytesToWrite, ref uint lpuiNumBytesWritten, IntPtr lpOverlapped);
-        [DllImport("SiUSBXp3.dll", EntryPoint = "SI_DeviceIOControl")]
-        private static extern UsbStatus SiDeviceIoControl(IntPtr uiDeviceHandle, uint uiPartOverride, byte[] pInBuffer, uint uiBytesToTransfer, byte[] pInBuffer1, uint uiBytesToTransfer1, ref uint pdwBytesTransferred);
-        [DllImport("SiUSBXp3.dll", EntryPoint = "SI_FlushBuffers")]
-        private static extern UsbStatus SiFlushBuffers(IntPtr uiDeviceHandle, byte siTransmitFlushMask, byte siReceiveFlushMask);
-        [DllImport("SiUSBXp3.dll", EntryPoint = "SI_SetTimeouts")]
-        private static extern UsbStatus SiSetTimeouts(uint uiReadTimeout, uint uiWriteTimeout);
-        [DllImport("SiUSBXp3.dll", EntryPoint = "SI_GetTimeouts")]
-        private static extern UsbStatus SiGetTimeouts(ref uint lpuiReadTimeout, ref uint lpuiWriteTimeout);
-        [DllImport("SiUSBXp3.dll", EntryPoint = "SI_CheckRXQueue")]
-        private static extern UsbStatus SiCheckRxQueue(IntPtr uiDeviceHandle, ref uint uiBytesInQueue, ref RxQueueStatus bCharacterPresent);
-        [DllImport("SiUSBXp3.dll", EntryPoint = "SI_SetBaudRate")]
-        private static extern UsbStatus SiSetBaudRate(IntPtr uiDeviceHandle, uint uiBaudRate);
-        [DllImport("SiUSBXp3.dll", EntryPoint = "SI_SetBaudDivisor")]
-        private static extern UsbStatus SiSetBaudDivisor(IntPtr uiDeviceHandle, ushort uiDivisor);
-        [DllImport("SiUSBXp3.dll", EntryPoint = "SI_SetLineControl")]
-        private static extern UsbStatus SiSetLineControl(IntPtr uiDeviceHandle, ushort uiLineControl);
-        [DllImport("SiUSBXp3.dll", EntryPoint = "SI_SetFlowControl")]
-        private static extern UsbStatus SiSetFlowControl(IntPtr uiDeviceHandle, FlowControlLine siCtsFlowEnable, FlowControlLine siRtsFlowEnable, FlowControlLine siDtrFlowEnable, FlowControlLine siDsrFlowEnable, FlowControlLine siDcdFlowEnable, bool firstCTSTimeout);
-        [DllImport("SiUSBXp3.dll", EntryPoint = "SI_GetModemStatus")]
-        private static extern UsbStatus SiGetModemStatus(IntPtr uiDeviceHandle, ref byte uiStatusValue);
-        [DllImport("SiUSBXp3.dll", EntryPoint = "SI_SetBreak")]
-        private static extern UsbStatus SiSetBreak(IntPtr uiDeviceHandle, ushort uiState);
-        [DllImport("SiUSBXp3.dll", EntryPoint = "SI_ReadLatch")]
-        private static extern UsbStatus SiReadLatch(IntPtr uiDeviceHandle, ref LatchState lpusLatch);
-        [DllImport("SiUSBXp3.dll", EntryPoint = "SI_WriteLatch")]
-        private static extern UsbStatus SiWriteLatch(IntPtr uiDeviceHandle, LatchState usLatchValue, LatchState usLatchMask);
-        [DllImport("SiUSBXp3.dll", EntryPoint = "SI_GetPartNumber")]
-        private static extern UsbStatus SiGetPartNumber(IntPtr uiDeviceHandle, ref PartNumberInfo pusPartNumber);
-        [DllImport("SiUSBXp3.dll", EntryPoint = "SI_GetDeviceProductString")]
-        private static extern UsbStatus SiGetDeviceProductString(IntPtr uiDeviceHandle, byte[] cBufPtr, ref byte lengthPtr, bool flags);
-        [DllImport("SiUSBXp3.dll", EntryPoint = "SI_GetDLLVersion")]
-        private static extern UsbStatus SiGetDllVersion(ref uint lpuiVersion, ref uint lpuiVersionCom);
-        [DllImport("SiUSBXp3.dll", EntryPoint = "SI_GetDriverVersion")]
-        private static extern UsbStatus SiGetDriverVersion(ref uint uiHighVer, ref uint uiLowVer);
-
-        #endregion
-        private IntPtr deviceHandle = IntPtr.Zero;
-
-        public UsbStatus ReadSize(ref uint numDevices)
-        {
-            return SiGetNumDevices(ref numDevices);
-        }
-
-        public UsbStatus ReadText(uint deviceNum, StringBuilder product, ProductStringFlag flag)
-        {
-            return SiGetProductString(deviceNum, product, flag);
-        }
-
-        /// <summary>
-        /// The handle returned by the driver is kept for every later call on this instance, even
-        /// when the open reports failure.
-        /// </summary>
-        public UsbStatus GetHandle(uint deviceNum, ref IntPtr handle)
-        {
-            UsbStatus status = SiOpen(deviceNum, ref handle);
-            deviceHandle = handle;
-            return status;
-        }
-
-        /// <summary>
-        /// The stored handle is cleared only on a successful close, so a failed close can be
-        /// retried with the same handle.
-        /// </summary>
-        public UsbStatus Close()
-        {
-            UsbStatus status = SiClose(deviceHandle);
-            if (status == UsbStatus.FI_SI_SUCCESS)
-            {
-                deviceHandle = IntPtr.Zero;
-            }
-            return status;
-        }
-
-        public UsbStatus Shutdown()
-        {
-            return SiResetDevice(deviceHandle);
-        }
-
-        public UsbStatus EncryptBlock(byte[] buffer, uint bytesToRead, ref uint bytesRead, IntPtr overlapped)
-        {
-            return SiRead(deviceHandle, buffer, bytesToRead, ref bytesRead, overlapped);
-        }
-
-        public UsbStatus DecryptBlock(byte[] buffer, uint bytesToWrite, ref uint bytesWritten, IntPtr overlapped)
-        {
-            return SiWrite(deviceHandle, buffer, bytesToWrite, ref bytesWritten, overlapped);
-        }
-
-        public UsbStatus CompareBytes(byte transmitFlushMask, byte receiveFlushMask)
-        {
-            return SiFlushBuffers(deviceHandle, transmitFlushMask, receiveFlushMask);
-        }
-
-        public UsbStatus CompareValues(uint readTimeout, uint writeTimeout)
-        {
-            // Timeouts are set on the driver rather than on deviceHandle.
-            return SiSetTimeouts(readTimeout, writeTimeout);
-        }
-
-        public UsbStatus SwapValues(ref uint readTimeout, ref uint writeTimeout)
-        {
-            return SiGetTimeouts(ref readTimeout, ref writeTimeout);
-        }
-
-        public UsbStatus FetchRecord(ref uint bytesInQueue, ref RxQueueStatus queueStatus)
-        {
-            return SiCheckRxQueue(deviceHandle, ref bytesInQueue, ref queueStatus);
-        }
-
-        public UsbStatus SeekPosition(uint baudRate)
-        {
-            return SiSetBaudRate(deviceHandle, baudRate);
-        }
-
-        public UsbStatus SetFlags(ushort lineControl)
-        {
-            return SiSetLineControl(deviceHandle, lineControl);
-        }
-
-        public UsbStatus SetFlowControl(FlowControlLine cts, FlowControlLine rts, FlowControlLine dtr, FlowControlLine dsr, FlowControlLine dcd, bool firstCtsTimeout)
-        {
-            return SiSetFlowControl(deviceHandle, cts, rts, dtr, dsr, dcd, firstCtsTimeout);
-        }
-
-        public UsbStatus ReadByte(ref byte modemStatus)
-        {
-            return SiGetModemStatus(deviceHandle, ref modemStatus);
-        }
-
-        public UsbStatus WriteByte(byte[] buffer, ref byte length, bool flags)
-        {
-            return SiGetDeviceProductString(deviceHandle, buffer, ref length, flags);
-        }
-    }
-
     internal sealed class SiUsbSerialPort : IDisposable
     {
         private string portName;
@@ -241,13 +81,13 @@ namespace App.Interop
             uint count = 0u;
             try
             {
-                if (SiUsbNative.GetNumDevices(ref count) == UsbStatus.FI_SI_SUCCESS)
+                if (SiUsbNative.SiGetNumDevices(ref count) == UsbStatus.FI_SI_SUCCESS)
                 {
                     product = new StringBuilder(256);
                     names = new List<string>((int)count);
                     for (uint index = 0u; index < count; index++)
                     {
-                        if (SiUsbNative.GetProductString(index, product, ProductStringFlag.SerialNumber) == UsbStatus.FI_SI_SUCCESS)
+                        if (SiUsbNative.SiGetProductString(index, product, ProductStringFlag.SerialNumber) == UsbStatus.FI_SI_SUCCESS)
                         {
                             names.Add(product.ToString());
                             // The builder is reused, so it is cleared after each successful read.
@@ -306,7 +146,7 @@ namespace App.Interop
         {
             lock (actionQueue) actionQueue.Enqueue(delegate(INativeBridge bridge)
             {
-                if (bridge.SeekPosition(rate) == UsbStatus.FI_SI_SUCCESS)
+                if (bridge.SetBaudRate(rate) == UsbStatus.FI_SI_SUCCESS)
                 {
                     // baudRate keeps its initial 9600 until a queued rate is accepted by the
                     // driver.
@@ -328,7 +168,7 @@ namespace App.Interop
                 // queued setter reads lineControl when it runs, so setters queued back to back
                 // combine. Example: 8 data bits, stop value 1 and parity value 2 give 0x0812.
                 ushort value = (ushort)(lineControl & 65520 | (byte)parity);
-                if (bridge.SetFlags(value) == UsbStatus.FI_SI_SUCCESS)
+                if (bridge.SetLineControl(value) == UsbStatus.FI_SI_SUCCESS)
                 {
                     // lineControl changes only after the driver accepts the value. The getters
                     // therefore report the last applied setting, not the last requested one.
@@ -347,7 +187,7 @@ namespace App.Interop
             {
                 // 65295 (0xFF0F) clears only bits 4-7.
                 ushort value = (ushort)(lineControl & 65295 | (byte)stopBits << 4);
-                if (bridge.SetFlags(value) == UsbStatus.FI_SI_SUCCESS)
+                if (bridge.SetLineControl(value) == UsbStatus.FI_SI_SUCCESS)
                 {
                     lineControl = value;
                 }
@@ -363,7 +203,7 @@ namespace App.Interop
             {
                 // 255 keeps parity and stop bits and replaces the high byte with dataBits.
                 ushort value = (ushort)(lineControl & 255 | dataBits << 8);
-                if (bridge.SetFlags(value) == UsbStatus.FI_SI_SUCCESS)
+                if (bridge.SetLineControl(value) == UsbStatus.FI_SI_SUCCESS)
                 {
                     lineControl = value;
                 }
@@ -390,23 +230,20 @@ namespace App.Interop
             uint writeTimeout = 1000u;
             // If the driver call fails, a zeroed PortTimeouts is returned rather than the 1000 ms
             // starting values.
-            if (SiUsbNative.GetTimeouts(ref readTimeout, ref writeTimeout) == UsbStatus.FI_SI_SUCCESS)
+            if (SiUsbNative.SiGetTimeouts(ref readTimeout, ref writeTimeout) == UsbStatus.FI_SI_SUCCESS)
             {
-                PortTimeouts timeouts = new PortTimeouts()
+                return new PortTimeouts()
                 {
                     ReadTimeout = readTimeout,
                     WriteTimeout = writeTimeout
                 };
-                return timeouts;
             }
-            PortTimeouts empty;
-            empty = default(PortTimeouts);
-            return empty;
+            return default(PortTimeouts);
         }
 
         public void SetTimeouts(SiUsbSerialPort.PortTimeouts timeouts)
         {
-            SiUsbNative.SetTimeouts(timeouts.ReadTimeout, timeouts.WriteTimeout);
+            SiUsbNative.SiSetTimeouts(timeouts.ReadTimeout, timeouts.WriteTimeout);
         }
 
         public void WriteBytes(byte[] data, uint length)
@@ -429,7 +266,7 @@ namespace App.Interop
                     while (remaining > 0u)
                     {
                         Buffer.BlockCopy(data, (int)offset, chunk, 0, (int)Math.Min(remaining, 4096u));
-                        bridge.DecryptBlock(chunk, Math.Min(remaining, 4096u), ref written, IntPtr.Zero);
+                        bridge.Write(chunk, Math.Min(remaining, 4096u), ref written, IntPtr.Zero);
                         // A driver that times out or fails reports nothing written; the rest is
                         // dropped, as a failed single write is, instead of retried forever.
                         if (written == 0u)
@@ -440,7 +277,7 @@ namespace App.Interop
                     }
                     return;
                 }
-                bridge.DecryptBlock(data, length, ref offset, IntPtr.Zero);
+                bridge.Write(data, length, ref offset, IntPtr.Zero);
             });
         }
         /// <summary>
@@ -456,14 +293,14 @@ namespace App.Interop
             
             // A failed open with a non-zero handle is closed before trying the next driver, so no
             // handle is left behind. Success requires both a success status and a non-zero handle.
-            UsbStatus status = bridge.GetHandle(deviceNumber, ref handle);
+            UsbStatus status = bridge.Open(deviceNumber, ref handle);
             if (status != UsbStatus.FI_SI_SUCCESS || handle == IntPtr.Zero)
             {
                 if (handle != IntPtr.Zero)
                     bridge.Close();
                 // Fall back to the SiUSBXp3 driver
                 bridge = new SiUsbXp3Driver();
-                status = bridge.GetHandle(deviceNumber, ref handle);
+                status = bridge.Open(deviceNumber, ref handle);
                 if (status != UsbStatus.FI_SI_SUCCESS || handle == IntPtr.Zero)
                 {
                     if (handle != IntPtr.Zero)
@@ -477,7 +314,7 @@ namespace App.Interop
             byte productLength = 0;
             string name = GetPortName();
 
-            if (bridge.WriteByte(rx, ref productLength, true) == UsbStatus.FI_SI_SUCCESS)
+            if (bridge.GetDeviceProductString(rx, ref productLength, true) == UsbStatus.FI_SI_SUCCESS)
             {
                 name = System.Text.Encoding.ASCII.GetString(rx, 0, productLength);
             }
@@ -489,24 +326,24 @@ namespace App.Interop
 
             // Both transmit and receive buffers are flushed before the loop starts, so stale bytes
             // are not reported as new data.
-            bridge.CompareBytes(1, 1);
+            bridge.FlushBuffers(1, 1);
             rx = new byte[8192];
             uint bytesRead = 0u;
             uint bytesInQueue = 0u;
             RxQueueStatus queueStatus = RxQueueStatus.Empty;
             // These timeouts are set on the driver rather than per handle. They replace the 500 ms
             // values the constructor applied before the thread started.
-            bridge.CompareValues(100u, 100u);
+            bridge.SetTimeouts(100u, 100u);
             while (!stopRequested)
             {
                 try
                 {
                     // The read is attempted only when the driver reports queued bytes. When
                     // nothing is queued, the loop sleeps 10 ms instead of blocking in a read.
-                    bridge.FetchRecord(ref bytesInQueue, ref queueStatus);
+                    bridge.CheckRxQueue(ref bytesInQueue, ref queueStatus);
                     if (bytesInQueue > 0u)
                     {
-                        status = bridge.EncryptBlock(rx, 8192u, ref bytesRead, IntPtr.Zero);
+                        status = bridge.Read(rx, 8192u, ref bytesRead, IntPtr.Zero);
                         // A read timeout still counts as a usable read, because bytesRead may hold
                         // a partial block. Any other status ends the loop.
                         if (status == UsbStatus.FI_SI_SUCCESS || status == UsbStatus.FI_SI_READ_TIMED_OUT)
@@ -681,48 +518,13 @@ namespace App.Interop
         {
             lock (actionQueue) actionQueue.Enqueue(delegate (INativeBridge bridge)
             {
-                bridge.Shutdown();
+                bridge.ResetDevice();
             });
         }
         public struct PortTimeouts
         {
             public uint ReadTimeout;
             public uint WriteTimeout;
-        }
-    }
-
-    /// <summary>
-    /// A plain holder for a connection state change: the new state, the previous state and whether
-    /// the port is open.
-    /// </summary>
-    internal sealed class ConnectionStateEventArgs : EventArgs
-    {
-        private GalraRix.SemDeviceConnectionState state;
-        private SemDeviceConnectionState previousState;
-        private bool isOpen;
-        public GalraRix.SemDeviceConnectionState GetState()
-        {
-            return state;
-        }
-        public void SetState(GalraRix.SemDeviceConnectionState value)
-        {
-            state = value;
-        }
-        public GalraRix.SemDeviceConnectionState GetPreviousState()
-        {
-            return previousState;
-        }
-        public void SetPreviousState(GalraRix.SemDeviceConnectionState value)
-        {
-            previousState = value;
-        }
-        public bool GetIsOpen()
-        {
-            return isOpen;
-        }
-        public void SetIsOpen(bool value)
-        {
-            isOpen = value;
         }
     }
 }
