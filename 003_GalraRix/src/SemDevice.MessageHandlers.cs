@@ -185,7 +185,7 @@ namespace GalraRix
 			// Listeners hear about state changes only when HSI is enabled and present, even though
 			// the reset above runs regardless.
 			if(this.EnableHSI && this.cte != null)
-				this.vh?.Invoke(this, e);
+				this.HSIStateUpdated?.Invoke(this, e);
 		}
 
 		private void OnCTEResetTemperatureThresholdChanged(object sender, CTEResetTemperatureEventArgs e)

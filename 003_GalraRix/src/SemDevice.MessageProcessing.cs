@@ -274,7 +274,7 @@ namespace GalraRix
 
             // The handler is copied to a local first so that an unsubscribe on another thread
             // between the null check and the call cannot cause a null reference.
-            EventHandler<IndicationEventArgs> handler = this.vy;
+            EventHandler<IndicationEventArgs> handler = this.IndicationRecorded;
 
             // If the device is being queried for configuration, chances are someone needs to know the data, summary or otherwise.
             if (handler != null || this.EnableSummaryData)
@@ -522,7 +522,7 @@ namespace GalraRix
       DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, this.GetLogPrefix(this.SensorId, this.m_lastTickCount) + "[Data Response] : " + message.Data);
 
             // Execute the handler for anyone interested.
-            EventHandler<ConfigurationResponseEventArgs> handler = this.wb;
+            EventHandler<ConfigurationResponseEventArgs> handler = this.ConfigurationResponseRecorded;
             if (handler != null)
             {
                 handler(this, args);
@@ -587,7 +587,7 @@ namespace GalraRix
 
       // Queue event args.
             // This mimics other event driven semantics for handshake style asynchronous operation.
-            EventHandler<OperationModeCompleteEventArgs> handler = this.wc;
+            EventHandler<OperationModeCompleteEventArgs> handler = this.OperationModeCompleteRecorded;
             if (handler != null)
             {
                 OperationModeCompleteEventArgs completeArgs = new OperationModeCompleteEventArgs(message);
@@ -877,7 +877,7 @@ namespace GalraRix
     /// </summary>
     private void OnSemRadioProtocolEvent(SemRadioProtocolEventArgs args)
     {
-      EventHandler<SemRadioProtocolEventArgs> handler = this.xf;
+      EventHandler<SemRadioProtocolEventArgs> handler = this.RadioProtocolMessageRecorded;
       if (handler == null)
       {
         return;

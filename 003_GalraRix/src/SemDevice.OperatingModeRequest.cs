@@ -12,10 +12,10 @@ namespace GalraRix
   {
     // Backing fields of the events below.
     private EventHandler<SemSummaryDataEventArgs> SummaryDataRecorded;
-    private EventHandler<ECGSemMessageEventArgs> uy;
+    private EventHandler<ECGSemMessageEventArgs> ECGSampleRecorded;
     private EventHandler<AccelerometerSemMessageEventArgs> AccelerometerSampleRecorded;
-    private EventHandler<SemMessageEventArgs> va;
-    private EventHandler<UnparsedSemDataEventArgs> vb;
+    private EventHandler<SemMessageEventArgs> RawMessageRecorded;
+    private EventHandler<UnparsedSemDataEventArgs> UnparsedDataRecorded;
     private EventHandler<ImpedanceRespirationEventArgs> ImpedanceRespirationWaveformSampleRecorded;
     private EventHandler<BeltSensorEventArgs> BeltSensorSampleRecorded;
     private EventHandler<SkinTemperatureEventArgs> SkinTemperatureRecorded;
@@ -627,8 +627,8 @@ namespace GalraRix
     /// </summary>
     public event EventHandler<ECGSemMessageEventArgs> ECGDataReceived
     {
-      add { uy += value; }
-      remove { uy -= value; }
+      add { ECGSampleRecorded += value; }
+      remove { ECGSampleRecorded -= value; }
     }
 
     /// <summary>
@@ -645,8 +645,8 @@ namespace GalraRix
     /// </summary>
     public event EventHandler<SemMessageEventArgs> RawDataReceived
     {
-      add { va += value; }
-      remove { va -= value; }
+      add { RawMessageRecorded += value; }
+      remove { RawMessageRecorded -= value; }
     }
 
     /// <summary>
@@ -654,8 +654,8 @@ namespace GalraRix
     /// </summary>
     public event EventHandler<UnparsedSemDataEventArgs> UnparsedDataReceived
     {
-      add { vb += value; }
-      remove { vb -= value; }
+      add { UnparsedDataRecorded += value; }
+      remove { UnparsedDataRecorded -= value; }
     }
 
     /// <summary>

@@ -1087,7 +1087,7 @@ namespace GalraRix
 
         private void yx(byte[] data, int start, int end)
         {
-            EventHandler<UnparsedSemDataEventArgs> handler = vb;
+            EventHandler<UnparsedSemDataEventArgs> handler = UnparsedDataRecorded;
 
             if (handler != null)
             {
@@ -1098,7 +1098,7 @@ namespace GalraRix
 
         private void yy(DateTime timestamp)
         {
-            EventHandler<SemFileDateTimeMarkerEventArgs> handler = xd;
+            EventHandler<SemFileDateTimeMarkerEventArgs> handler = DateStampMetaMessageRecorded;
 
             if (handler != null)
             {
@@ -1109,7 +1109,7 @@ namespace GalraRix
 
         private void OnEventMarker(DateTime timestamp, SemEventMarkerEventArgs.Type markerType)
         {
-            EventHandler<SemEventMarkerEventArgs> h = this.xa;
+            EventHandler<SemEventMarkerEventArgs> h = this.EventMarkerRecorded;
 
             if (h != null)
             {
@@ -1121,7 +1121,7 @@ namespace GalraRix
 
         private void za(string hdpMessage)
         {
-            EventHandler<HdpDataEventArgs> h = this.xb;
+            EventHandler<HdpDataEventArgs> h = this.HdpAncillaryDataRecorded;
 
             // An event args object is built when summary data is enabled, even with no subscriber,
             // so that the summary can be updated.
@@ -1205,7 +1205,7 @@ namespace GalraRix
 
         private void zd(SemMessage message)
         {
-            EventHandler<SemMessageEventArgs> handler = va;
+            EventHandler<SemMessageEventArgs> handler = RawMessageRecorded;
 
             if (handler != null)
             {
@@ -1220,7 +1220,7 @@ namespace GalraRix
 
         private void HandleUserButtonMarker(SemMessage message)
         {
-            EventHandler<SemMessageEventArgs> handler = xc;
+            EventHandler<SemMessageEventArgs> handler = UserPanicAlarmRecorded;
 
             if (handler != null)
             {
@@ -1238,7 +1238,7 @@ namespace GalraRix
             // m_flag1 records whether a fault is active. zh uses it so that a dropped frame is reported
             // only while no other reason is signalled.
             m_flag1 = reason != SemDataIntegrityEventArgs.IntegrityReason.None;
-            EventHandler<SemDataIntegrityEventArgs> handler = xe;
+            EventHandler<SemDataIntegrityEventArgs> handler = DataIntegrityUpdated;
 
             if (handler != null)
             {
@@ -1250,12 +1250,12 @@ namespace GalraRix
         private void zg(SemMessage primary, SemMessage secondary)
         {
             EventHandler<SemDataFrameReceivedEventArgs> h2 = this.DataFramePacketReceived;
-            EventHandler<ECGSemMessageEventArgs> h = this.uy;
+            EventHandler<ECGSemMessageEventArgs> h = this.ECGSampleRecorded;
             ECGSemMessageEventArgs hecgEvent = new ECGSemMessageEventArgs(primary, secondary, this.IsEQ01);
 
             // Sequence checking only runs when the integrity event has a subscriber. Without one,
             // m_lastIndicationIndex is not updated.
-            if (xe != null)
+            if (DataIntegrityUpdated != null)
             {
                 zh(hecgEvent);
             }

@@ -5,20 +5,20 @@ namespace GalraRix
     public sealed partial class SemDevice
     {
         // Backing fields of the events below.
-        private EventHandler<SemEventMarkerEventArgs> xa;
-        private EventHandler<HdpDataEventArgs> xb;
-        private EventHandler<SemMessageEventArgs> xc;
-        private EventHandler<SemFileDateTimeMarkerEventArgs> xd;
-        private EventHandler<SemDataIntegrityEventArgs> xe;
-        private EventHandler<SemRadioProtocolEventArgs> xf;
+        private EventHandler<SemEventMarkerEventArgs> EventMarkerRecorded;
+        private EventHandler<HdpDataEventArgs> HdpAncillaryDataRecorded;
+        private EventHandler<SemMessageEventArgs> UserPanicAlarmRecorded;
+        private EventHandler<SemFileDateTimeMarkerEventArgs> DateStampMetaMessageRecorded;
+        private EventHandler<SemDataIntegrityEventArgs> DataIntegrityUpdated;
+        private EventHandler<SemRadioProtocolEventArgs> RadioProtocolMessageRecorded;
 
         /// <summary>
         /// Event called when new event marker data has been read from the device
         /// </summary>
         public event EventHandler<SemEventMarkerEventArgs> EventMarkerDataReceived
         {
-            add { xa += value; }
-            remove { xa -= value; }
+            add { EventMarkerRecorded += value; }
+            remove { EventMarkerRecorded -= value; }
         }
 
         /// <summary>
@@ -26,8 +26,8 @@ namespace GalraRix
         /// </summary>
         public event EventHandler<HdpDataEventArgs> HdpAncillaryDataReceived
         {
-            add { xb += value; }
-            remove { xb -= value; }
+            add { HdpAncillaryDataRecorded += value; }
+            remove { HdpAncillaryDataRecorded -= value; }
         }
 
         /// <summary>
@@ -35,8 +35,8 @@ namespace GalraRix
         /// </summary>
         public event EventHandler<SemMessageEventArgs> UserPanicAlarmDataReceived
         {
-            add { xc += value; }
-            remove { xc -= value; }
+            add { UserPanicAlarmRecorded += value; }
+            remove { UserPanicAlarmRecorded -= value; }
         }
 
         /// <summary>
@@ -44,8 +44,8 @@ namespace GalraRix
         /// </summary>
         public event EventHandler<SemFileDateTimeMarkerEventArgs> DateStampMetaMessageReceived
         {
-            add { xd += value; }
-            remove { xd -= value; }
+            add { DateStampMetaMessageRecorded += value; }
+            remove { DateStampMetaMessageRecorded -= value; }
         }
 
         /// <summary>
@@ -53,8 +53,8 @@ namespace GalraRix
         /// </summary>
         public event EventHandler<SemDataIntegrityEventArgs> DataIntegrityChanged
         {
-            add { xe += value; }
-            remove { xe -= value; }
+            add { DataIntegrityUpdated += value; }
+            remove { DataIntegrityUpdated -= value; }
         }
 
         /// <summary>
@@ -62,8 +62,8 @@ namespace GalraRix
         /// </summary>
         public event EventHandler<SemRadioProtocolEventArgs> RadioProtocolDataReceived
         {
-            add { xf += value; }
-            remove { xf -= value; }
+            add { RadioProtocolMessageRecorded += value; }
+            remove { RadioProtocolMessageRecorded -= value; }
         }
 
         #region Radio Protocol

@@ -9,7 +9,7 @@ namespace GalraRix
         // Backing fields of the events below.
         private EventHandler<RRIntervalEventArgs> RRIntervalRecorded;
         private EventHandler<HeartRateEventArgs> HeartRateRecorded;
-        private EventHandler<HSIStateArgs> vh;
+        private EventHandler<HSIStateArgs> HSIStateUpdated;
         private EventHandler<CTEResetTemperatureEventArgs> CTEResetTemperatureThresholdChanged;
         private EventHandler<HSIEventArgs> HSIUpdated;
         private EventHandler<RespirationRateEventArgs> EDRRespirationRateRecorded;
@@ -26,11 +26,11 @@ namespace GalraRix
         private EventHandler<BatteryVoltageEventArgs> ExternalBatteryVoltageRecorded;
         private EventHandler<ExternalBatteryDetectStatusEventArgs> ExternalBatteryDetectStatusRecorded;
         private EventHandler<ThresholdDisclousreEventArgs> ThreshContentsDisclosureRecorded;
-        private EventHandler<IndicationEventArgs> vy;
+        private EventHandler<IndicationEventArgs> IndicationRecorded;
         private EventHandler<CorePatchTemperatureEventArgs> PillCorePatchTemperatureRecorded;
         private EventHandler<BodyCapCorePillDataEventArgs> BodyCapCorePillDataRecorded;
-        private EventHandler<ConfigurationResponseEventArgs> wb;
-        private EventHandler<OperationModeCompleteEventArgs> wc;
+        private EventHandler<ConfigurationResponseEventArgs> ConfigurationResponseRecorded;
+        private EventHandler<OperationModeCompleteEventArgs> OperationModeCompleteRecorded;
 
         /// <summary>
         /// Every event below uses its own backing field with the same lock-free add and remove, so
@@ -50,8 +50,8 @@ namespace GalraRix
 
         public event EventHandler<HSIStateArgs> HSIStateChanged
         {
-            add { AddEventHandler(ref vh, value); }
-            remove { RemoveEventHandler(ref vh, value); }
+            add { AddEventHandler(ref HSIStateUpdated, value); }
+            remove { RemoveEventHandler(ref HSIStateUpdated, value); }
         }
 
         public event EventHandler<CTEResetTemperatureEventArgs> CTEResetTemperature
@@ -156,8 +156,8 @@ namespace GalraRix
 
         public event EventHandler<IndicationEventArgs> IndicationDataReceived
         {
-            add { AddEventHandler(ref vy, value); }
-            remove { RemoveEventHandler(ref vy, value); }
+            add { AddEventHandler(ref IndicationRecorded, value); }
+            remove { RemoveEventHandler(ref IndicationRecorded, value); }
         }
 
         public event EventHandler<CorePatchTemperatureEventArgs> CoreTemperatureDataReceived
@@ -174,14 +174,14 @@ namespace GalraRix
 
         public event EventHandler<ConfigurationResponseEventArgs> ConfigurationResponseDataReceived
         {
-            add { AddEventHandler(ref wb, value); }
-            remove { RemoveEventHandler(ref wb, value); }
+            add { AddEventHandler(ref ConfigurationResponseRecorded, value); }
+            remove { RemoveEventHandler(ref ConfigurationResponseRecorded, value); }
         }
 
         public event EventHandler<OperationModeCompleteEventArgs> OperationModeCompleteDataReceived
         {
-            add { AddEventHandler(ref wc, value); }
-            remove { RemoveEventHandler(ref wc, value); }
+            add { AddEventHandler(ref OperationModeCompleteRecorded, value); }
+            remove { RemoveEventHandler(ref OperationModeCompleteRecorded, value); }
         }
 
         /// <summary>
