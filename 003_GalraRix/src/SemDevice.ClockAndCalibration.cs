@@ -32,13 +32,13 @@ namespace GalraRix
                 try
                 {
                     object rtcLock = this.state_lock;
-                    bool cx = false;
+                    bool lockTaken = false;
                     try
                     {
                         // Lock() guards the device session and the monitor on state_lock serialises the
-                        // register reads; cx records whether Enter succeeded so the finally
+                        // register reads; lockTaken records whether Enter succeeded so the finally
                         // releases only a monitor actually taken.
-                        System.Threading.Monitor.Enter(rtcLock, ref cx);
+                        System.Threading.Monitor.Enter(rtcLock, ref lockTaken);
                         // The ReportRTCYear mode is set before the reads; the six fields then come
                         // back one request at a time, and any missing reply returns null rather
                         // than a partial date.
@@ -118,7 +118,7 @@ namespace GalraRix
                     }
                     finally
                     {
-                        if (cx) System.Threading.Monitor.Exit(rtcLock);
+                        if (lockTaken) System.Threading.Monitor.Exit(rtcLock);
                     }
                 }
                 catch (Exception exp)
@@ -151,10 +151,10 @@ namespace GalraRix
                 try
                 {
                     object rtcLock = state_lock;
-                    bool cx = false;
+                    bool lockTaken = false;
                     try
                     {
-                        System.Threading.Monitor.Enter(rtcLock, ref cx);
+                        System.Threading.Monitor.Enter(rtcLock, ref lockTaken);
                         int? res = GetOperatingMode(SemOperatingModeType.ReportEarliestTimeYear);
                         if (!res.HasValue)
                         {
@@ -212,7 +212,7 @@ namespace GalraRix
                     }
                     finally
                     {
-                        if (cx) System.Threading.Monitor.Exit(rtcLock);
+                        if (lockTaken) System.Threading.Monitor.Exit(rtcLock);
                     }
                 }
                 catch (Exception exp)

@@ -558,10 +558,10 @@ namespace GalraRix
         /// <param name="rtcConfig">Supplies the rtc configuration</param>
         internal void InitializeConnection(bool initFromUI, SetRealTimeClock rtcConfig)
         {
-            v callbackState = new v();
-            callbackState.abg = this;
-            callbackState.abi = initFromUI;
-            callbackState.abh = this.ConnectionInitialized;
+            ConnectionInitialization callbackState = new ConnectionInitialization();
+            callbackState.device = this;
+            callbackState.initFromUI = initFromUI;
+            callbackState.connectionInitialized = this.ConnectionInitialized;
 
             // A shared connection sends no RTC commands; only the completion handler is raised.
             if (this.IsConnectionShared == false)
@@ -569,7 +569,7 @@ namespace GalraRix
                 this.LogStateDataOut("RTC: " + ((initFromUI) ? "forcing initialization..." : "setting to system time only...") + " (device re-configured)", true);
 
                 // Sensors need to adapt to the time change and then expect commands
-                WaitCallback signalStart = new WaitCallback(callbackState.abj);
+                WaitCallback signalStart = new WaitCallback(callbackState.InitializeClock);
                 
                 // A UI call runs the initialization on the thread pool so the caller isn't blocked
                 // while the sensor adapts to the time change. Other callers run it on the current
@@ -585,9 +585,9 @@ namespace GalraRix
             }
             else
             {
-                if (callbackState.abh != null)
+                if (callbackState.connectionInitialized != null)
                 {
-                    callbackState.abh(this, new EventArgs());
+                    callbackState.connectionInitialized(this, new EventArgs());
                 }
             }
         }
@@ -725,7 +725,7 @@ namespace GalraRix
                         {
                             // We must remain below the buffer size of our decoder (including suffix)
                             int length = Math.Min(dataLength, (int) this.qz);
-                            this.yv(e.Data, absOffset, length);
+                            this.ParseReceivedData(e.Data, absOffset, length);
                             absOffset += length;
                             dataLength -= length;
                         }
@@ -826,7 +826,7 @@ namespace GalraRix
             {
                 if (this.RadioInitialized == true)
                 {
-                    this.yn();
+                    this.LogConnectionState();
                 }
 
                 this.m_messageLength = Environment.TickCount;
@@ -1106,7 +1106,7 @@ namespace GalraRix
 
             try
             {
-                this.yl();
+                this.OpenLogFile();
 
                 if (this.LogFileWriter == null)
                 {
@@ -1211,13 +1211,13 @@ namespace GalraRix
         /// <summary>
         /// Carries the state handed to the connection initialization callback
         /// </summary>
-        private sealed partial class v
+        private sealed partial class ConnectionInitialization
         {
-            internal SemDevice abg;
+            internal SemDevice device;
 
-            internal EventHandler abh;
+            internal EventHandler connectionInitialized;
 
-            internal bool abi;
+            internal bool initFromUI;
         }
     }
 }

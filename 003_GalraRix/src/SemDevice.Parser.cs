@@ -17,7 +17,7 @@ namespace GalraRix
         /// <param name="data">The data buffer to parse, as an encoding radio data or encapsulated SEM data.</param>
         /// <param name="offset">The offset to the first byte of data that can be parsed.</param>
         /// <param name="count">The length of the data to parse.</param>
-        private void yv(byte[] data, int offset, int count)
+        private void ParseReceivedData(byte[] data, int offset, int count)
         {
             // Radio data goes straight to radioProtocolParser. The receive tick is updated so that the time since
             // data last arrived is measured from this call.
@@ -223,7 +223,7 @@ namespace GalraRix
                                 LogStateDataOut(ad.amv(-1462840715) + utc.ToString(ad.amv(-1462838745)), true);
                                 DebugOutputFilter.Log(DebugOutputFilter.SemDeviceGeneral,
                                     (ad.amv(-1462840812)) + utc.ToString(ad.amv(-1462838745)));
-                                yy(utc);
+                                OnDateStampMetaMessage(utc);
                             }
                             catch
                             {
@@ -262,7 +262,7 @@ namespace GalraRix
 
                             try
                             {
-                                za(metamessage);
+                                OnHdpAncillaryData(metamessage);
                             }
                             catch
                             {
@@ -295,7 +295,7 @@ namespace GalraRix
                         // The invalid run ends at the byte before this valid message.
                         if (invalidStart >= 0)
                         {
-                            yx(dst_buffer, invalidStart, index - 1);
+                            OnUnparsedData(dst_buffer, invalidStart, index - 1);
                             invalidStart = -1;
                         }
 
@@ -353,7 +353,7 @@ namespace GalraRix
                         bool releaseMessage = true;
                         // Every valid message is announced before the type-specific handling. The
                         // handling may release the message back to the pool.
-                        zd(message);
+                        OnRawMessage(message);
                         m_sockAckRetry = Environment.TickCount;
                         switch (message.Message)
                         {
@@ -385,7 +385,7 @@ namespace GalraRix
                                 SessionInformation.TimerECG += 3.90625;
 
                                 // The primary ECG message is held and only released when a
-                                // secondary message pairs with it in zg. A secondary message with
+                                // secondary message pairs with it in HandleECGMessage. A secondary message with
                                 // no held primary is passed on alone without pairing.
                                 if (this.m_message1 != null)
                                 {
@@ -417,7 +417,7 @@ namespace GalraRix
 
                                 if (this.m_message1 != null)
                                 {
-                                    zg(this.m_message1, message);
+                                    HandleECGMessage(this.m_message1, message);
                                     m_messagePool.FlagFreeItem(this.m_message1);
                                     this.m_message1 = null;
                                 }
@@ -789,7 +789,7 @@ namespace GalraRix
                                             break;
                                         }
 
-                                        zb(this.m_message19, message);
+                                        HandlePlethMessage(this.m_message19, message);
                                         m_messagePool.FlagFreeItem(this.m_message19);
                                         this.m_message19 = null;
                                         break;
@@ -944,7 +944,7 @@ namespace GalraRix
                                             break;
                                         }
 
-                                        zc(this.m_message17, this.m_message18, message);
+                                        HandleDateTimeMessage(this.m_message17, this.m_message18, message);
                                         m_messagePool.FlagFreeItem(this.m_message17);
                                         m_messagePool.FlagFreeItem(this.m_message18);
                                         this.m_message17 = null;
@@ -1022,7 +1022,7 @@ namespace GalraRix
                 // any held-back message (the last byte of the buffer when none is held back).
                 if (invalidStart >= 0)
                 {
-                    yx(dst_buffer, invalidStart, index - 1);
+                    OnUnparsedData(dst_buffer, invalidStart, index - 1);
                 }
 
                 // A mismatch means dst_buffer was changed while this call ran. The first differing
@@ -1054,7 +1054,7 @@ namespace GalraRix
         /// </summary>
         private void UpdateDateTimeInfo()
         {
-            // m_flag15 being set here also stops the wired bootloader text check in yv.
+            // m_flag15 being set here also stops the wired bootloader text check in ParseReceivedData.
             m_flag15 = true;
             if (summaryData != null)
             {
@@ -1085,7 +1085,7 @@ namespace GalraRix
             }
         }
 
-        private void yx(byte[] data, int start, int end)
+        private void OnUnparsedData(byte[] data, int start, int end)
         {
             EventHandler<UnparsedSemDataEventArgs> handler = UnparsedDataRecorded;
 
@@ -1096,7 +1096,7 @@ namespace GalraRix
             }
         }
 
-        private void yy(DateTime timestamp)
+        private void OnDateStampMetaMessage(DateTime timestamp)
         {
             EventHandler<SemFileDateTimeMarkerEventArgs> handler = DateStampMetaMessageRecorded;
 
@@ -1119,7 +1119,7 @@ namespace GalraRix
             }
         }
 
-        private void za(string hdpMessage)
+        private void OnHdpAncillaryData(string hdpMessage)
         {
             EventHandler<HdpDataEventArgs> h = this.HdpAncillaryDataRecorded;
 
@@ -1144,7 +1144,7 @@ namespace GalraRix
             }
         }
 
-        private void zb(SemMessage first, SemMessage second)
+        private void HandlePlethMessage(SemMessage first, SemMessage second)
         {
             EventHandler<SemDataFrameReceivedEventArgs> h2 = DataFramePacketReceived;
             EventHandler<SemPlethEventArgs> h = this.PlethDataReceived;
@@ -1163,7 +1163,7 @@ namespace GalraRix
             }
         }
 
-        private void zc(SemMessage hourMinute, SemMessage secondDay, SemMessage monthYear)
+        private void HandleDateTimeMessage(SemMessage hourMinute, SemMessage secondDay, SemMessage monthYear)
         {
             SEMDateTimeDataEventArgs args = new SEMDateTimeDataEventArgs(hourMinute, secondDay, monthYear);
 
@@ -1203,7 +1203,7 @@ namespace GalraRix
             handler?.Invoke(this, args);
         }
 
-        private void zd(SemMessage message)
+        private void OnRawMessage(SemMessage message)
         {
             EventHandler<SemMessageEventArgs> handler = RawMessageRecorded;
 
@@ -1235,7 +1235,7 @@ namespace GalraRix
 
         private void LogAndroidAdvancedDebugOutputData(SemDataIntegrityEventArgs.IntegrityReason reason, int? value)
         {
-            // m_flag1 records whether a fault is active. zh uses it so that a dropped frame is reported
+            // m_flag1 records whether a fault is active. CheckECGSequence uses it so that a dropped frame is reported
             // only while no other reason is signalled.
             m_flag1 = reason != SemDataIntegrityEventArgs.IntegrityReason.None;
             EventHandler<SemDataIntegrityEventArgs> handler = DataIntegrityUpdated;
@@ -1247,7 +1247,7 @@ namespace GalraRix
             }
         }
 
-        private void zg(SemMessage primary, SemMessage secondary)
+        private void HandleECGMessage(SemMessage primary, SemMessage secondary)
         {
             EventHandler<SemDataFrameReceivedEventArgs> h2 = this.DataFramePacketReceived;
             EventHandler<ECGSemMessageEventArgs> h = this.ECGSampleRecorded;
@@ -1257,7 +1257,7 @@ namespace GalraRix
             // m_lastIndicationIndex is not updated.
             if (DataIntegrityUpdated != null)
             {
-                zh(hecgEvent);
+                CheckECGSequence(hecgEvent);
             }
 
             // If no-one is subscribed to the event we don't have to bother generating it.
@@ -1275,7 +1275,7 @@ namespace GalraRix
         /// Compares sequence numbers to detect dropped ECG frames and signals a data integrity fault
         /// when no fault is signalled yet.
         /// </summary>
-        private void zh(ECGSemMessageEventArgs ecgArgs)
+        private void CheckECGSequence(ECGSemMessageEventArgs ecgArgs)
         {
             int newSequence;
             newSequence = ecgArgs.SequenceNumber;

@@ -685,7 +685,7 @@ namespace GalraRix
         /// <summary>
         /// Opens the radio message log file when it is not open yet.
         /// </summary>
-        private void yl()
+        private void OpenLogFile()
         {
             if (LogFileWriter == null)
             {
@@ -696,11 +696,11 @@ namespace GalraRix
         /// <summary>
         /// Writes the new connection state to the radio message log file.
         /// </summary>
-        private void yn()
+        private void LogConnectionState()
         {
             try
             {
-                yl();
+                OpenLogFile();
                 LogFileWriter.WriteLine("[" + DateTime.Now.ToString("yy-MM-dd HH:mm:ss") + " State {" + (SensorId ?? "unknown@") + "} " + connectionStateAsString());
                 LogFileWriter.Flush();
             }
@@ -710,21 +710,21 @@ namespace GalraRix
             }
         }
 
-        private sealed partial class v
+        private sealed partial class ConnectionInitialization
         {
             /// <summary>
             /// Reads the sensor's clock so the session clock is verified, after locking the session
             /// to the computer's time when a clock setting is asked for, then raises the completion handler.
             /// </summary>
-            internal void abj(object state)
+            internal void InitializeClock(object state)
             {
                 if ((SetRealTimeClock)state != SetRealTimeClock.None)
                 {
-                    abg.SetOverrideTimeToCurrent(true);
+                    device.SetOverrideTimeToCurrent(true);
                 }
 
-                abg.GetRealTimeClock(true);
-                abh?.Invoke(abg, new EventArgs());
+                device.GetRealTimeClock(true);
+                connectionInitialized?.Invoke(device, new EventArgs());
             }
         }
 
