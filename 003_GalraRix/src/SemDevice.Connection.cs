@@ -135,7 +135,7 @@ namespace GalraRix
                         if ((this.DeviceState != SemDeviceOperationState.FirmwareTransferMode) && (periodicRuntimeDuration >= TimerTimeoutDataReceiveDuration))
                         {
                             // Signal a stall in receiving data from the sensor
-                            this.LogAndroidAdvancedDebugOutputData(SemDataIntegrityEventArgs.IntegrityReason.Stalled, null);
+                            this.OnDataIntegrityChanged(SemDataIntegrityEventArgs.IntegrityReason.Stalled, null);
                         }
 
                         // Timeout in which data hasn't been seen
@@ -641,11 +641,11 @@ namespace GalraRix
         {
             get
             {
-                ISemWiredConnection wireless = (this.m_connection as ISemWiredConnection);
+                ISemWiredConnection wired = (this.m_connection as ISemWiredConnection);
 
-                if (wireless != null)
+                if (wired != null)
                 {
-                    return wireless.IsWired;
+                    return wired.IsWired;
                 }
 
                 return false;
@@ -706,7 +706,7 @@ namespace GalraRix
             {
                 if (this.RadioInitialized == true)
                 {
-                    this.m_logRadioMessages(e);
+                    this.LogReceivedData(e);
                 }
 
                 if (this.DeviceState == SemDeviceOperationState.CommandMode)
@@ -716,7 +716,7 @@ namespace GalraRix
                     // back to 0 afterwards.
                     lock (this.radio_receive_queue_lock)
                     {
-                        this.m_socketNumber = Thread.CurrentThread.ManagedThreadId;
+                        this.m_decodingThreadId = Thread.CurrentThread.ManagedThreadId;
 
                         int dataLength = e.Count;
                         int absOffset = e.Offset;
@@ -730,7 +730,7 @@ namespace GalraRix
                             dataLength -= length;
                         }
 
-                        this.m_socketNumber = 0;
+                        this.m_decodingThreadId = 0;
                     }
 
                     // Block numbers count up from 0 after each parser reset, one for each
@@ -899,11 +899,11 @@ namespace GalraRix
         /// <summary>
         /// Retrieves the ID of the thread currently decoding received data
         /// </summary>
-        private int m_threadSyncBreakDoNotUse
+        private int DecodingThreadId
         {
             get
             {
-                return this.m_socketNumber;
+                return this.m_decodingThreadId;
             }
         }
 
@@ -915,7 +915,7 @@ namespace GalraRix
             get
             {
                 // Managed thread IDs are never 0, so this is false outside decoding.
-                return this.m_threadSyncBreakDoNotUse == Thread.CurrentThread.ManagedThreadId;
+                return this.DecodingThreadId == Thread.CurrentThread.ManagedThreadId;
             }
         }
 
@@ -1097,7 +1097,7 @@ namespace GalraRix
         /// Logs communication in relation to the radio packet stream
         /// </summary>
         /// <param name="e">Supplies the data read notification event arguments</param>
-        private void m_logRadioMessages(SemDataReceivedEventArgs e)
+        private void LogReceivedData(SemDataReceivedEventArgs e)
         {
             if (this.RadioInitialized == false)
             {

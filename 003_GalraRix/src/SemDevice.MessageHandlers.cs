@@ -8,7 +8,7 @@ namespace GalraRix
 	{
 		#region Message Handlers
 
-		private void HandleImpedanceRespirationSensorSample5Message(SemMessage previous, SemMessage current, SemMessage subsequent)
+		private void HandleAccelerometerMessage(SemMessage previous, SemMessage current, SemMessage subsequent)
 		{
 			// The handlers are copied to locals so that a listener unsubscribing during the call
 			// cannot make the null check and the invoke disagree.
@@ -61,7 +61,7 @@ namespace GalraRix
 			}
 		}
 
-		private void HandleImpedanceRespirationSensorSample12Message(SemMessage previous, SemMessage current, SemMessage subsequent)
+		private void HandleHighResolutionAccelerometerMessage(SemMessage previous, SemMessage current, SemMessage subsequent)
 		{
 			// This is set before the collector call below, so this 12-bit sample is always added
 			// with 256. The 5-bit handler sets 25.6 back before its own collector call.
@@ -85,7 +85,7 @@ namespace GalraRix
 			}
 		}
 
-		private void HandleImpedanceRespirationWaveformSample12Message(SemMessage current)
+		private void HandleImpedanceRespirationMessage(SemMessage current)
 		{
 			EventHandler<ImpedanceRespirationEventArgs> raiseRaw = this.ImpedanceRespirationWaveformSampleRecorded;
 			if (raiseRaw != null)
@@ -137,7 +137,7 @@ namespace GalraRix
 			}
 		}
 
-		private void HandleDataOutligerMessage(SemMessage current)
+		private void HandleRRIntervalMessage(SemMessage current)
 		{
 			EventHandler<SemDataFrameReceivedEventArgs> raiseRaw = this.DataFramePacketReceived;
 			EventHandler<RRIntervalEventArgs> raiseSample = this.RRIntervalRecorded;
@@ -524,7 +524,7 @@ namespace GalraRix
 			}
 		}
 
-		private void HandleExternalBatteryCurrentMessage(SemMessage current)
+		private void HandleExternalBatteryVoltageMessage(SemMessage current)
 		{
 			EventHandler<BatteryVoltageEventArgs> raiseBatterVoltage = this.ExternalBatteryVoltageRecorded;
 			if(raiseBatterVoltage != null || this.EnableSummaryData)
@@ -544,7 +544,7 @@ namespace GalraRix
 			}
 		}
 
-		private void HandleExternalBatteryCurrentMessage(SemMessage lsb, SemMessage msb)
+		private void HandleExternalBatteryVoltageMessage(SemMessage lsb, SemMessage msb)
 		{
 			EventHandler<BatteryVoltageEventArgs> raiseBatterVoltage = this.ExternalBatteryVoltageRecorded;
 			if(raiseBatterVoltage != null || this.EnableSummaryData)
@@ -566,24 +566,24 @@ namespace GalraRix
 
 		private void HandleExternalBatteryDetectedStatusMessage(SemMessage current)
 		{
-			EventHandler<ExternalBatteryDetectStatusEventArgs> raiseBatterVoltage = this.ExternalBatteryDetectStatusRecorded;
-			if(raiseBatterVoltage != null || this.EnableSummaryData)
+			EventHandler<ExternalBatteryDetectStatusEventArgs> raiseDetectStatus = this.ExternalBatteryDetectStatusRecorded;
+			if(raiseDetectStatus != null || this.EnableSummaryData)
 			{
 				var message = new ExternalBatteryDetectStatusEventArgs(current);
 				this.summaryData.Battery.ExternalStatus = message.Status;
 				this.UpdateDateTimeInfo();
 
-				if(raiseBatterVoltage != null)
+				if(raiseDetectStatus != null)
 				{
-					raiseBatterVoltage(this, message);
+					raiseDetectStatus(this, message);
 				}
 			}
 		}
 
 		private void HandleThresholdDisclosureMessage(SemMessage current, SemMessage previous)
 		{
-			EventHandler<ThresholdDisclousreEventArgs> raiseExternalBatteryDetectStatus = this.ThreshContentsDisclosureRecorded;
-			if(raiseExternalBatteryDetectStatus != null || this.EnableSummaryData)
+			EventHandler<ThresholdDisclousreEventArgs> raiseThresholdDisclosure = this.ThreshContentsDisclosureRecorded;
+			if(raiseThresholdDisclosure != null || this.EnableSummaryData)
 			{
 				var message = new ThresholdDisclousreEventArgs(current, previous);
 				// Thresholds are keyed by disclosed type, so a repeat disclosure replaces the
@@ -591,9 +591,9 @@ namespace GalraRix
 				this.summaryData.Thresholds[message.Type] = message.Value;
 				this.UpdateDateTimeInfo();
 
-				if (raiseExternalBatteryDetectStatus != null)
+				if (raiseThresholdDisclosure != null)
 				{
-					raiseExternalBatteryDetectStatus(this, message);
+					raiseThresholdDisclosure(this, message);
 				}
 			}
 		}

@@ -20,7 +20,7 @@ namespace GalraRix
     /// <summary>
     /// Sets the summary body orientation based on incoming indications.
     /// </summary>
-    private void HandleOnOffIndication(IndicationType indication)
+    private void HandleOrientationIndication(IndicationType indication)
     {
       switch (indication)
       {
@@ -284,7 +284,7 @@ namespace GalraRix
               // The handlers below run in sequence. Each one only acts on its own indication codes
               // and ignores all the others.
               this.UpdateActivityProperty(args.Code);
-              this.HandleOnOffIndication(args.Code);
+              this.HandleOrientationIndication(args.Code);
               this.HandlePhysiologicalWelfareIndexIndication(args.Code);
               this.HandleDesignationIndication(args.Code);
 
@@ -669,11 +669,11 @@ namespace GalraRix
       if (syncDelta > 0)
       {
         this.SessionInformation.IsRealTimeClockVerified = false;
-        this.LogAndroidAdvancedDebugOutputData(SemDataIntegrityEventArgs.IntegrityReason.DropCoarse, syncDelta * 1000);
+        this.OnDataIntegrityChanged(SemDataIntegrityEventArgs.IntegrityReason.DropCoarse, syncDelta * 1000);
       }
       else if (this.m_flag1 && !this.m_flag16)
       {
-        this.LogAndroidAdvancedDebugOutputData(SemDataIntegrityEventArgs.IntegrityReason.Restored, null);
+        this.OnDataIntegrityChanged(SemDataIntegrityEventArgs.IntegrityReason.Restored, null);
                 }
 
       this.m_flag16 = false;

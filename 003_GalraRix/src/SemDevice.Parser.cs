@@ -493,7 +493,7 @@ namespace GalraRix
                                 // ones stay until replaced.
                                 if (m_message2 != null && m_message3 != null)
                                 {
-                                    HandleImpedanceRespirationSensorSample5Message(m_message2, m_message3, message);
+                                    HandleAccelerometerMessage(m_message2, m_message3, message);
                                     m_messagePool.FlagFreeItem(this.m_message2);
                                     m_messagePool.FlagFreeItem(this.m_message3);
                                     this.m_message2 = (this.m_message3 = null);
@@ -515,13 +515,13 @@ namespace GalraRix
                                 HandleBeltSensorSampleMessage(message);
                                 break;
                             case SemMessageType.ImpedanceRespiration:
-                                HandleImpedanceRespirationWaveformSample12Message(message);
+                                HandleImpedanceRespirationMessage(message);
                                 break;
                             case SemMessageType.SkinTemperature:
                                 HandleSkinTemperatureMessage(message);
                                 break;
                             case SemMessageType.RRInterval:
-                                HandleDataOutligerMessage(message);
+                                HandleRRIntervalMessage(message);
                                 break;
                             case SemMessageType.HeartRate:
                                 HandleHeartRateMessage(message);
@@ -817,7 +817,7 @@ namespace GalraRix
                                             break;
                                         }
 
-                                        HandleImpedanceRespirationSensorSample12Message(this.m_message4, this.m_message5, message);
+                                        HandleHighResolutionAccelerometerMessage(this.m_message4, this.m_message5, message);
                                         m_messagePool.FlagFreeItem(this.m_message4);
                                         m_messagePool.FlagFreeItem(this.m_message5);
                                         this.m_message4 = (this.m_message5 = null);
@@ -964,13 +964,13 @@ namespace GalraRix
                                     case SemMessageSubType.ExternalBatteryVoltage:
                                         if (this.m_message21 != null)
                                         {
-                                            HandleExternalBatteryCurrentMessage(message, m_message21);
+                                            HandleExternalBatteryVoltageMessage(message, m_message21);
                                             m_messagePool.FlagFreeItem(this.m_message21);
                                             this.m_message21 = null;
                                             break;
                                         }
 
-                                        HandleExternalBatteryCurrentMessage(message);
+                                        HandleExternalBatteryVoltageMessage(message);
                                         break;
                                     case SemMessageSubType.ExternalBatteryDetectStatus:
                                         HandleExternalBatteryDetectedStatusMessage(message);
@@ -1233,7 +1233,7 @@ namespace GalraRix
             }
         }
 
-        private void LogAndroidAdvancedDebugOutputData(SemDataIntegrityEventArgs.IntegrityReason reason, int? value)
+        private void OnDataIntegrityChanged(SemDataIntegrityEventArgs.IntegrityReason reason, int? value)
         {
             // m_flag1 records whether a fault is active. CheckECGSequence uses it so that a dropped frame is reported
             // only while no other reason is signalled.
@@ -1291,7 +1291,7 @@ namespace GalraRix
                 m_flag16 = true;
                 if (m_flag1 == false)
                 {
-                    LogAndroidAdvancedDebugOutputData(SemDataIntegrityEventArgs.IntegrityReason.DropFine, null);
+                    OnDataIntegrityChanged(SemDataIntegrityEventArgs.IntegrityReason.DropFine, null);
                 }
             }
         }

@@ -36,7 +36,7 @@ namespace GalraRix
         private           int m_measurementSetSize;
         private           byte[] m_bufferRetryPayload;
         private readonly  byte[] qx = new byte[1024];
-        private           int m_socketNumber;
+        private           int m_decodingThreadId;
         private           uint qz;
         private           bool m_inMeasurement;
         private           int m_inventoryIndex;
