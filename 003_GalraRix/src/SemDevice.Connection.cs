@@ -365,7 +365,7 @@ namespace GalraRix
             // The filter ID also sets the decoder chunk size used in Port_DataReceived and the
             // size of the buffer allocated below. The public Start passes UInt16.MaxValue, which
             // is 65535.
-            this.qz = filterId;
+            this.m_decoderChunkSize = filterId;
 
             this.m_flag4 = setHSIResetFlag;
 
@@ -404,7 +404,7 @@ namespace GalraRix
 
             if (this.HSIAutoResetOnConnectionStartEnabled)
             {
-                (this.cte)?.ResetAll(this.qu, HSIStateFlags.NewSession, this.HSICorePillFilterId);
+                (this.cte)?.ResetAll(this.m_hsiPredictionMinutes, HSIStateFlags.NewSession, this.HSICorePillFilterId);
             }
 
             this.CorePillFilterId = null;
@@ -419,7 +419,7 @@ namespace GalraRix
 
             // The buffer holds one full decoder chunk plus the suffix, which matches the chunking
             // in Port_DataReceived.
-            this.m_bufferRetryPayload = new byte[this.qz + this.qx.Length];
+            this.m_joinedBuffer = new byte[this.m_decoderChunkSize + this.m_partialMessage.Length];
 
             this.SensorIdCache = null;
             this.m_optionalByte1 = null;
@@ -724,7 +724,7 @@ namespace GalraRix
                         while (dataLength > 0)
                         {
                             // We must remain below the buffer size of our decoder (including suffix)
-                            int length = Math.Min(dataLength, (int) this.qz);
+                            int length = Math.Min(dataLength, (int) this.m_decoderChunkSize);
                             this.ParseReceivedData(e.Data, absOffset, length);
                             absOffset += length;
                             dataLength -= length;

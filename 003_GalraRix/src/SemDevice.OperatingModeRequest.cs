@@ -354,7 +354,7 @@ namespace GalraRix
     public void ResetHSIAlgorithm()
     {
       if (cte != null)
-        cte.ResetAll(qu, HSIStateFlags.Explicit, HSICorePillFilterId);
+        cte.ResetAll(m_hsiPredictionMinutes, HSIStateFlags.Explicit, HSICorePillFilterId);
     }
 
     /// <summary>
@@ -518,8 +518,8 @@ namespace GalraRix
             if (value)
             {
               onDemandConn.DataStreamSubscribe();
-              // If the clock is not yet verified, ra marks that the time meta message is still
-              // owed. Unsubscribing clears ra so a pending message is not logged later.
+              // If the clock is not yet verified, m_inMeasurement marks that the time meta message is still
+              // owed. Unsubscribing clears m_inMeasurement so a pending message is not logged later.
               if (SessionInformation.IsRealTimeClockVerified)
                 LogData(SessionTimer.CreateDTMetaMessage(SessionInformation.CurrentTime));
               else  //queue to set DT after session time is initialized.
@@ -609,7 +609,7 @@ namespace GalraRix
         m_flag11 = value;
         // Any change resets the algorithm state as a new session.
         if (cte != null)
-          cte.ResetAll(qu, HSIStateFlags.NewSession, HSICorePillFilterId);
+          cte.ResetAll(m_hsiPredictionMinutes, HSIStateFlags.NewSession, HSICorePillFilterId);
       }
     }
 

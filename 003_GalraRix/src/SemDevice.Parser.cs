@@ -44,23 +44,23 @@ namespace GalraRix
                 dst_buffer = data;
 
                 // A partial message held back by the previous call comes first. The saved bytes
-                // from qx go at the front of m_bufferRetryPayload and the new data follows, so parsing restarts at
-                // offset 0. For example, 2 saved bytes plus 10 new ones give count = 12. m_bufferRetryPayload must
-                // have room for m_measurementSetSize + count bytes.
-                if (m_measurementSetSize > 0)
+                // from m_partialMessage go at the front of m_joinedBuffer and the new data follows, so parsing restarts at
+                // offset 0. For example, 2 saved bytes plus 10 new ones give count = 12. m_joinedBuffer must
+                // have room for m_partialMessageLength + count bytes.
+                if (m_partialMessageLength > 0)
                 {
-                    int carryOver = (count + m_measurementSetSize);
+                    int carryOver = (count + m_partialMessageLength);
 
-                    dst_buffer = m_bufferRetryPayload;
-                    Buffer.BlockCopy(qx, 0, dst_buffer, 0, m_measurementSetSize);
-                    Buffer.BlockCopy(data, offset, dst_buffer, m_measurementSetSize, count);
+                    dst_buffer = m_joinedBuffer;
+                    Buffer.BlockCopy(m_partialMessage, 0, dst_buffer, 0, m_partialMessageLength);
+                    Buffer.BlockCopy(data, offset, dst_buffer, m_partialMessageLength, count);
                     offset = 0;
                     count = carryOver;
                 }
 
                 // The held-back bytes are now part of dst_buffer, so the counter is cleared. Only
                 // the incomplete-message break below sets it again.
-                m_measurementSetSize = 0;
+                m_partialMessageLength = 0;
                 invalidStart = -1;
                 passThroughStart = offset;
 
@@ -154,8 +154,8 @@ namespace GalraRix
                             passThroughStart = index;
                         }
 
-                        m_measurementSetSize = end - index;
-                        Buffer.BlockCopy(dst_buffer, index, qx, 0, m_measurementSetSize);
+                        m_partialMessageLength = end - index;
+                        Buffer.BlockCopy(dst_buffer, index, m_partialMessage, 0, m_partialMessageLength);
                         break;
                     }
 
@@ -208,7 +208,7 @@ namespace GalraRix
                             if (IsConnectionStatic)
                             {
                                 clearParserState();
-                                cte?.ResetAll(qu, HSIStateFlags.NewSession, HSICorePillFilterId);
+                                cte?.ResetAll(m_hsiPredictionMinutes, HSIStateFlags.NewSession, HSICorePillFilterId);
                             }
 
                             // A malformed time in the meta message is ignored, and parsing goes on
@@ -219,7 +219,7 @@ namespace GalraRix
 
                                 utc = ParseDateStamp(metamessage, 3);
                                 SessionInformation.Reset(utc);
-                                cte?.ResetAll(qu, HSIStateFlags.NewSession, HSICorePillFilterId);
+                                cte?.ResetAll(m_hsiPredictionMinutes, HSIStateFlags.NewSession, HSICorePillFilterId);
                                 LogStateDataOut(ad.amv(-1462840715) + utc.ToString(ad.amv(-1462838745)), true);
                                 DebugOutputFilter.Log(DebugOutputFilter.SemDeviceGeneral,
                                     (ad.amv(-1462840812)) + utc.ToString(ad.amv(-1462838745)));
@@ -302,7 +302,7 @@ namespace GalraRix
                         // Before the first valid message is forwarded, all data waiting in radio_receive_queue is
                         // written to LogOutput so that it comes out in order ahead of this buffer.
                         // Each buffer is returned to memoryPool after it is written. A queued buffer that
-                        // starts with "DT:" sets ra. Unless high-resolution session timing is
+                        // starts with "DT:" sets m_inMeasurement. Unless high-resolution session timing is
                         // used, this stops later flushes in this call.
                         if (flushSavedData)
                         {

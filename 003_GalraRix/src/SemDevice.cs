@@ -32,12 +32,12 @@ namespace GalraRix
         private           bool m_transparentMode;
         private           int m_waitingForAck;
         private           int m_sockAckRetry;
-        private           byte qu;
-        private           int m_measurementSetSize;
-        private           byte[] m_bufferRetryPayload;
-        private readonly  byte[] qx = new byte[1024];
+        private           byte m_hsiPredictionMinutes;
+        private           int m_partialMessageLength;
+        private           byte[] m_joinedBuffer;
+        private readonly  byte[] m_partialMessage = new byte[1024];
         private           int m_decodingThreadId;
-        private           uint qz;
+        private           uint m_decoderChunkSize;
         private           bool m_inMeasurement;
         private           int m_inventoryIndex;
         private           bool m_transferingStreamData;
