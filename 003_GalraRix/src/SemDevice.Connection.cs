@@ -60,7 +60,7 @@ namespace GalraRix
             this.m_flag16 = false;
             this.m_flag1 = false;
             this.SetFullDisclosureTelemetry(null);
-            this.m_value7 = 0;
+            this.m_accelerometerMessageCount = 0;
 
             this.SessionInformation.Reset();
             this.LogStateDataOut("Session information reset.", true);
@@ -89,7 +89,7 @@ namespace GalraRix
 
             // Clean out cached responses
             this.ClearResponseCache();
-            this.m_optionalFlag1 = null;
+            this.m_dataSubscriptionEnabled = null;
 
             this.SetTotalBytesReceived(0L);
 
@@ -214,7 +214,7 @@ namespace GalraRix
         {
             // The session timer is locked first and then reset. A disabled override resets the
             // timer without a time, while an enabled one resets it to the current UTC time.
-            this.m_flag2 = overrideTime;
+            this.m_overrideTime = overrideTime;
             
             this.SessionInformation.LockToCurrent(overrideTime);
             
@@ -327,7 +327,7 @@ namespace GalraRix
                 throw new ArgumentException("Start command already invoked - invoke Stop first");
             }
 
-            this.m_transferingStreamData = false;
+            this.m_isConnectionStatic = false;
             this.SetEnabledRadioProtocol(false);
             this.m_flag13 = false;
 
@@ -367,7 +367,7 @@ namespace GalraRix
             // is 65535.
             this.m_decoderChunkSize = filterId;
 
-            this.m_flag4 = setHSIResetFlag;
+            this.m_hsiResetFlag = setHSIResetFlag;
 
             this.m_flag5 = false;
 
@@ -422,14 +422,14 @@ namespace GalraRix
             this.m_joinedBuffer = new byte[this.m_decoderChunkSize + this.m_partialMessage.Length];
 
             this.SensorIdCache = null;
-            this.m_optionalByte1 = null;
-            this.m_optionalByte2 = null;
+            this.m_sensorTypeId = null;
+            this.m_sensorTypeVariantId = null;
 
             this.m_flag18 = false;
 
             this.m_flag17 = false;
 
-            this.m_transferLabel = connectedDevice.IsSharedConnection;
+            this.m_isConnectionShared = connectedDevice.IsSharedConnection;
             this.m_connection = connectedDevice;
 
             // The handlers are attached before any command is written, so replies to the start-up
@@ -437,12 +437,12 @@ namespace GalraRix
             this.m_connection.ConnectionClosed += this.Port_Disconnected;
             this.m_connection.DataReceived += this.Port_DataReceived;
 
-            this.m_optionalFlag1 = this.EnableDataSubscription;
+            this.m_dataSubscriptionEnabled = this.EnableDataSubscription;
 
             if (staticConnection != null)
             {
                 // Playback of static data
-                this.m_transferingStreamData = true;
+                this.m_isConnectionStatic = true;
                 this.m_inMeasurement = true;
 
                 DebugOutputFilter.Log(DebugOutputFilter.SemDeviceGeneral, "Reading data from static file.  Session time: " + staticConnection.SessionTime.ToString("T"));
@@ -463,7 +463,7 @@ namespace GalraRix
             }
             else
             {
-                this.m_transferingStreamData = false;
+                this.m_isConnectionStatic = false;
 
                 // Serial port connection
                 this.onDeviceConnectionStateChanged(SemDeviceConnectionState.Establishing);
@@ -769,19 +769,19 @@ namespace GalraRix
         {
             get
             {
-                return this.m_flag3;
+                return this.m_preventConnectedStateChanges;
             }
 
             set
             {
-                if (value != this.m_flag3)
+                if (value != this.m_preventConnectedStateChanges)
                 {
                     // Reset the state so we keep the connection alive...
                     this.m_messageLength = Environment.TickCount;
 
                     // Releasing the hold reports Connected again, but only if connection data
                     // exists and the state is not Disconnected.
-                    if ((this.m_flag3 = value) == false)
+                    if ((this.m_preventConnectedStateChanges = value) == false)
                     {
                         // Verify we are still connected...
                         if ((this.SensorIdCache != null) && (this.ConnectionState != SemDeviceConnectionState.Disconnected))
@@ -864,7 +864,7 @@ namespace GalraRix
         {
             get
             {
-                return this.m_transferLabel;
+                return this.m_isConnectionShared;
             }
         }
 
@@ -892,7 +892,7 @@ namespace GalraRix
         {
             get
             {
-                return this.m_transferingStreamData;
+                return this.m_isConnectionStatic;
             }
         }
 
@@ -926,11 +926,11 @@ namespace GalraRix
         {
             get
             {
-                return this.ackChangingOperationMode;
+                return this.m_logThrowExceptions;
             }
             set
             {
-                this.ackChangingOperationMode = value;
+                this.m_logThrowExceptions = value;
             }
         }
 
@@ -941,7 +941,7 @@ namespace GalraRix
         {
             get
             {
-                return this.m_secondaryLogger;
+                return this.m_logOutput;
             }
             set
             {
@@ -949,11 +949,11 @@ namespace GalraRix
                 // happen under the same lock as LogData.
                 lock (this.file_lock)
                 {
-                    if (value != this.m_secondaryLogger)
+                    if (value != this.m_logOutput)
                     {
-                        if (this.m_secondaryLogger != null)
+                        if (this.m_logOutput != null)
                         {
-                            this.m_secondaryLogger.Dispose();
+                            this.m_logOutput.Dispose();
                         }
 
                         //
@@ -961,7 +961,7 @@ namespace GalraRix
                         //
                         this.m_inMeasurement = false;
 
-                        this.m_secondaryLogger = value;
+                        this.m_logOutput = value;
 
                         // Dump the DT message out since we know what time it is from the RTC
                         if (this.SessionInformation.IsRealTimeClockVerified != false)

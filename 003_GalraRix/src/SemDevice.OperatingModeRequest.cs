@@ -316,8 +316,8 @@ namespace GalraRix
     /// </summary>
     public SemSummaryReportingMode SummaryReportingMode
     {
-      get { return m_lastSummaryReportingMode; }
-      set { m_lastSummaryReportingMode = value; }
+      get { return m_summaryReportingMode; }
+      set { m_summaryReportingMode = value; }
     }
 
     /// <summary>
@@ -325,8 +325,8 @@ namespace GalraRix
     /// </summary>
     public bool SuppressIncompleteFirstSummaryMessage
     {
-      get { return m_flag12; }
-      set { m_flag12 = value; }
+      get { return m_suppressIncompleteFirstSummaryMessage; }
+      set { m_suppressIncompleteFirstSummaryMessage = value; }
     }
 
     /// <summary>
@@ -344,8 +344,8 @@ namespace GalraRix
     /// </summary>
     public bool HSIAutoResetOnConnectionStartEnabled
     {
-      get { return m_firstMessage; }
-      set { m_firstMessage = value; }
+      get { return m_hsiAutoResetOnConnectionStart; }
+      set { m_hsiAutoResetOnConnectionStart = value; }
     }
 
     /// <summary>
@@ -392,7 +392,7 @@ namespace GalraRix
     {
       get
       {
-        return m_optionalByte1;
+        return m_sensorTypeId;
       }
     }
 
@@ -403,7 +403,7 @@ namespace GalraRix
     {
       get
       {
-        return m_optionalByte2;
+        return m_sensorTypeVariantId;
       }      
     }
 
@@ -414,7 +414,7 @@ namespace GalraRix
     {
       get
       {
-        return m_summaryFlag;
+        return m_sensorTypeVariantSafeFlag;
       }
     }
 
@@ -423,9 +423,9 @@ namespace GalraRix
     /// </summary>
     public int OperationModeResponseTimeout
     {
-      get { return m_value8; }
+      get { return m_operationModeResponseTimeout; }
       set {
-        m_value8 = value; 
+        m_operationModeResponseTimeout = value; 
       }
     }
 
@@ -436,7 +436,7 @@ namespace GalraRix
     {
       get
       {
-        return m_text1;
+        return m_previousSensorId;
       }
     }
 
@@ -446,7 +446,7 @@ namespace GalraRix
     /// <param name="sensorId">SensorId to store</param>
     void SaveSensorId(string sensorId)
     {
-      m_text1 = sensorId;
+      m_previousSensorId = sensorId;
     }    
 
     /// <summary>
@@ -473,10 +473,10 @@ namespace GalraRix
             // GetSummaryInfo is called at most once every 5000 ms. In between, and whenever the
             // data stream is acquired, the previously fetched summaryData is returned, which may be stale
             // or null.
-            if (summaryData == null || Environment.TickCount - m_value6 > 5000)
+            if (summaryData == null || Environment.TickCount - m_lastSummaryFetchTick > 5000)
             {
               summaryData = onDemandConn.GetSummaryInfo();
-              m_value6 = Environment.TickCount;
+              m_lastSummaryFetchTick = Environment.TickCount;
             }
           }
         }
@@ -506,7 +506,7 @@ namespace GalraRix
             return onDemandConn.IsDataStreamAcquired;
         }
         else
-          return m_optionalFlag1.HasValue ? m_optionalFlag1.Value : true;
+          return m_dataSubscriptionEnabled.HasValue ? m_dataSubscriptionEnabled.Value : true;
       }
       set
       {
@@ -531,9 +531,9 @@ namespace GalraRix
               onDemandConn.DataStreamUnsubscribe();
             }
         
-            // m_optionalFlag1 is only updated on on-demand connections. Other connections report m_optionalFlag1, and
+            // m_dataSubscriptionEnabled is only updated on on-demand connections. Other connections report m_dataSubscriptionEnabled, and
             // default to true until it is set.
-            m_optionalFlag1 = value;
+            m_dataSubscriptionEnabled = value;
           }  
         }
       }
@@ -565,11 +565,11 @@ namespace GalraRix
     {
       get
       {
-        return m_flag10;
+        return m_enableSummaryData;
       }
       set
       {
-        if (value != m_flag10)
+        if (value != m_enableSummaryData)
         {
           // HSI is initialised with the current algorithm version only when summary data turns on
           // with HSI enabled and cte present. Every other change passes -1. summaryData is dereferenced here
@@ -583,7 +583,7 @@ namespace GalraRix
             summaryData.HSI.Reset(-1);       // invalidate
           }
 
-          m_flag10 = value;
+          m_enableSummaryData = value;
           // m_flag9 is cleared on every change of this setting.
           m_flag9 = false;
         }
@@ -595,10 +595,10 @@ namespace GalraRix
     /// </summary>
     public bool EnableHSI
     {
-      get { return m_flag11; }
+      get { return m_enableHSI; }
       set
       {
-        if (value == m_flag11)
+        if (value == m_enableHSI)
           return;
 
         // Enabling HSI needs a valid "HSI" license extension and throws otherwise. Disabling HSI
@@ -606,7 +606,7 @@ namespace GalraRix
         if( value && !License.ValidateExtension("HSI") )
           throw new BadLicenseException("EnableHSI");
 
-        m_flag11 = value;
+        m_enableHSI = value;
         // Any change resets the algorithm state as a new session.
         if (cte != null)
           cte.ResetAll(m_hsiPredictionMinutes, HSIStateFlags.NewSession, HSICorePillFilterId);

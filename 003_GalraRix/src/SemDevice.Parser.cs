@@ -112,13 +112,13 @@ namespace GalraRix
                             }
                             // Bootloader mode needs both a hardware-type match and the second
                             // marker in the same collected text. The hardware type found is stored
-                            // in uk before the connection state changes to Bootloader.
+                            // in m_sensorTypeId before the connection state changes to Bootloader.
                             if (deviceHardwareType.HasValue)
                             {
                                 if (str.Contains((ad.amv(-1462840766))))
                                 {
                                     m_flag15 = true;
-                                    m_optionalByte1 = (byte) deviceHardwareType.Value;
+                                    m_sensorTypeId = (byte) deviceHardwareType.Value;
                                     onDeviceConnectionStateChanged(SemDeviceConnectionState.Bootloader);
                                 }
                             }
@@ -442,7 +442,7 @@ namespace GalraRix
                                 releaseMessage = false;
 
                                 // Each vertical accelerometer message adds 39.0625, ten times the
-                                // ECG step, so 25.6 messages add 1000. up counts these messages
+                                // ECG step, so 25.6 messages add 1000. m_accelerometerMessageCount counts these messages
                                 // until the next synchronisation counter.
                                 SessionInformation.TimerACC += 39.0625;
 
@@ -453,7 +453,7 @@ namespace GalraRix
                                     summaryData.DisclosureMode = SemDataDisclosureMode.Full;
                                 }
 
-                                m_value7++;
+                                m_accelerometerMessageCount++;
                                 break;
                             case SemMessageType.AccelerometerLateralAxis:
                                 if (useCompression)
@@ -643,12 +643,12 @@ namespace GalraRix
 
                                         this.m_message14 = message;
                                         // The SensorTypeInformation word is split into three
-                                        // fields. Bits 6 to 11 go to m_optionalByte1, bits 1 to 5 go to m_optionalByte2, and
-                                        // m_summaryFlag is true when bit 0 is clear. For example, Data =
-                                        // 0x0083 gives m_optionalByte1 = 2, m_optionalByte2 = 1 and m_summaryFlag = false.
-                                        this.m_optionalByte1 = (byte) ((message.Data >> 6) & 0x3F);
-                                        this.m_optionalByte2 = (byte) ((message.Data & 0x003E) >> 1);
-                                        this.m_summaryFlag = (message.Data & 0x0001) == 0;
+                                        // fields. Bits 6 to 11 go to m_sensorTypeId, bits 1 to 5 go to m_sensorTypeVariantId, and
+                                        // m_sensorTypeVariantSafeFlag is true when bit 0 is clear. For example, Data =
+                                        // 0x0083 gives m_sensorTypeId = 2, m_sensorTypeVariantId = 1 and m_sensorTypeVariantSafeFlag = false.
+                                        this.m_sensorTypeId = (byte) ((message.Data >> 6) & 0x3F);
+                                        this.m_sensorTypeVariantId = (byte) ((message.Data & 0x003E) >> 1);
+                                        this.m_sensorTypeVariantSafeFlag = (message.Data & 0x0001) == 0;
                                         releaseMessage = false;
                                         break;
                                     case SemMessageSubType.SpO2Value:
@@ -682,7 +682,7 @@ namespace GalraRix
                                         // last synchronisation counter, reception is signalled as
                                         // lost and the summary is marked Partial. The counter is
                                         // then reset for the next interval.
-                                        if (this.m_value7 == 0)
+                                        if (this.m_accelerometerMessageCount == 0)
                                         {
                                             SetFullDisclosureTelemetry(false);
                                             if (summaryData != null)
@@ -691,7 +691,7 @@ namespace GalraRix
                                             }
                                         }
 
-                                        this.m_value7 = 0;
+                                        this.m_accelerometerMessageCount = 0;
                                         ProcessSyncrhonisationTimerMessage(message);
                                         break;
                                     case SemMessageSubType.PredictedCoreTemperature:

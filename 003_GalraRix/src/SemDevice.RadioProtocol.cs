@@ -71,14 +71,14 @@ namespace GalraRix
         /// <summary>
         /// Query current protocol mode state
         /// </summary>
-        public bool IsRadioProtocolEnabled => m_flag14;
+        public bool IsRadioProtocolEnabled => m_radioProtocolEnabled;
 
         /// <summary>
         /// Internal basis to indicate device has entered radio protocol mode.
         /// </summary>
         private void SetEnabledRadioProtocol(bool enabled)
         {
-            m_flag14 = enabled;
+            m_radioProtocolEnabled = enabled;
         }
 
         /// <summary>
