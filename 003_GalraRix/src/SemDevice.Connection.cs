@@ -51,14 +51,14 @@ namespace GalraRix
         /// </summary>
         private void clearParserState()
         {
-            this.m_inventoryIndex = 0;
+            this.m_blockNumber = 0;
             this.converse_lock.Clear();
             this.summaryData = new SemSummaryInfo();
             this.m_flag9 = false;
             this.m_transparentMode = false;
-            this.m_lastIndicationIndex = -1;
-            this.m_flag16 = false;
-            this.m_flag1 = false;
+            this.m_lastECGSequenceNumber = -1;
+            this.m_ecgFrameDropped = false;
+            this.m_integrityFaultActive = false;
             this.SetFullDisclosureTelemetry(null);
             this.m_accelerometerMessageCount = 0;
 
@@ -96,9 +96,9 @@ namespace GalraRix
             // All three timestamps start from the same tick so that the stall, connection and
             // parser idle windows are measured from this reset rather than from a previous
             // session.
-            this.m_waitingForAck = Environment.TickCount;
-            this.m_messageLength = Environment.TickCount;
-            this.m_sockAckRetry = Environment.TickCount;
+            this.m_lastDataReceivedTick = Environment.TickCount;
+            this.m_lastStateChangeTick = Environment.TickCount;
+            this.m_lastParseTick = Environment.TickCount;
 
             // Setup system idle timer to detect lost connection
             this.m_streamTransferTimer = new Timer((a) =>
@@ -129,7 +129,7 @@ namespace GalraRix
 
                         // Environment.TickCount wraps, but subtracting two ticks still gives the
                         // right elapsed time for gaps under about 24.8 days.
-                        int periodicRuntimeDuration = currentTime - this.m_waitingForAck;
+                        int periodicRuntimeDuration = currentTime - this.m_lastDataReceivedTick;
 
                         // on firmware update, the sensor will not respond with data until later resulting in a stalled state.
                         if ((this.DeviceState != SemDeviceOperationState.FirmwareTransferMode) && (periodicRuntimeDuration >= TimerTimeoutDataReceiveDuration))
@@ -160,7 +160,7 @@ namespace GalraRix
                         if (this.DeviceState == SemDeviceOperationState.CommandMode)
                         {
                             // Idle timeout
-                            int diff = currentTime - this.m_messageLength;
+                            int diff = currentTime - this.m_lastStateChangeTick;
 
                             switch (this.ConnectionState)
                             {
@@ -187,7 +187,7 @@ namespace GalraRix
                                     break;
                             }
 
-                            diff = currentTime - this.m_sockAckRetry;
+                            diff = currentTime - this.m_lastParseTick;
 
                             // The parser idle handler runs only after 60000 ms without a parse.
                             // Because of the && operator, the handler is not called at all before
@@ -342,19 +342,19 @@ namespace GalraRix
                 // Three registry values are tried in turn: the lowercased module name, then that
                 // name without ".vshost", then that name without spaces. For example, "My
                 // App.vshost.exe" tries "my app.vshost.exe", then "my app.exe", then "myapp.exe".
-                if ((this.RadioInitialized = reg.GetBoolean(modName = Process.GetCurrentProcess().MainModule.ModuleName.ToLower(), false)) == false)
+                if ((this.LogFileEnabled = reg.GetBoolean(modName = Process.GetCurrentProcess().MainModule.ModuleName.ToLower(), false)) == false)
                 {
-                    if ((this.RadioInitialized = reg.GetBoolean(modName = modName.Replace(".vshost", string.Empty), false)) == false)
+                    if ((this.LogFileEnabled = reg.GetBoolean(modName = modName.Replace(".vshost", string.Empty), false)) == false)
                     {
-                        this.RadioInitialized = reg.GetBoolean(modName.Replace(" ", string.Empty), false);
+                        this.LogFileEnabled = reg.GetBoolean(modName.Replace(" ", string.Empty), false);
                     }
                 }
 
-                if (this.RadioInitialized)
+                if (this.LogFileEnabled)
                 {
                     // The second flag is only read when logging is enabled. Otherwise it keeps its
                     // previous value.
-                    this.MeasurementInProgress = reg.GetBoolean("Enable key search enhancim", false);
+                    this.ParseBufferCheckEnabled = reg.GetBoolean("Enable key search enhancim", false);
                 }
             }
             catch
@@ -369,10 +369,10 @@ namespace GalraRix
 
             this.m_hsiResetFlag = setHSIResetFlag;
 
-            this.m_flag5 = false;
+            this.m_operationModeCompleteReceived = false;
 
-            this.m_value3 = 0;
-            this.m_value4 = 0;
+            this.m_completedMode = 0;
+            this.m_expectedResponseCount = 0;
 
             this.Firmware = new FirmwareInfo();
 
@@ -412,8 +412,8 @@ namespace GalraRix
             this.m_surrogateId = string.Format("unknown (wire: P{0:N02})", ThreadID());
 
             // Setup and start
-            this.m_firmwareTransferAck = null;
-            this.m_counter1 = 0;
+            this.m_playbackStopped = null;
+            this.m_expectedDataLength = 0;
 
             this.m_inMeasurement = false;
 
@@ -425,7 +425,7 @@ namespace GalraRix
             this.m_sensorTypeId = null;
             this.m_sensorTypeVariantId = null;
 
-            this.m_flag18 = false;
+            this.m_summaryBlockOpen = false;
 
             this.m_flag17 = false;
 
@@ -455,8 +455,8 @@ namespace GalraRix
 
                 if (autoBlocking)
                 {
-                    this.m_firmwareTransferAck = new ManualResetEvent(false);
-                    this.m_counter1 = staticConnection.DataLength;
+                    this.m_playbackStopped = new ManualResetEvent(false);
+                    this.m_expectedDataLength = staticConnection.DataLength;
                 }
 
                 staticConnection.Start();
@@ -521,7 +521,7 @@ namespace GalraRix
             if (autoBlocking)
             {
                 // Wait for a stopped event
-                ManualResetEvent ack = this.m_firmwareTransferAck;
+                ManualResetEvent ack = this.m_playbackStopped;
                 if (ack != null)
                 {
                     ack.WaitOne();
@@ -699,12 +699,12 @@ namespace GalraRix
         {
             // The receive time is updated before the empty-data check, so even an empty
             // notification resets the stall and idle timers.
-            this.m_waitingForAck = Environment.TickCount;
+            this.m_lastDataReceivedTick = Environment.TickCount;
             this.SetTotalBytesReceived(TotalBytesReceived + e.Count);
 
             if (e.Data != null && e.Data.Length > 0)
             {
-                if (this.RadioInitialized == true)
+                if (this.LogFileEnabled == true)
                 {
                     this.LogReceivedData(e);
                 }
@@ -714,7 +714,7 @@ namespace GalraRix
                     // Decoding holds this lock and records the thread ID for the duration, so
                     // AsyncInvokeRequired is true only on the thread that is decoding. The ID goes
                     // back to 0 afterwards.
-                    lock (this.radio_receive_queue_lock)
+                    lock (this.decode_lock)
                     {
                         this.m_decodingThreadId = Thread.CurrentThread.ManagedThreadId;
 
@@ -737,7 +737,7 @@ namespace GalraRix
                     // notification received in command mode.
                     SemDeviceDataBlockEventArgs cancelEvent = new SemDeviceDataBlockEventArgs()
                     {
-                        BlockNumber = this.m_inventoryIndex++,
+                        BlockNumber = this.m_blockNumber++,
                         BlockSize = e.Count,
                         CancelOperation = false
                     };
@@ -751,7 +751,7 @@ namespace GalraRix
 
                     // A cancel request is honored only in blocking static playback. Elsewhere it
                     // is ignored.
-                    if ((this.m_firmwareTransferAck != null) && cancelEvent.CancelOperation)
+                    if ((this.m_playbackStopped != null) && cancelEvent.CancelOperation)
                     {
                         this.Stop();
                     }
@@ -777,7 +777,7 @@ namespace GalraRix
                 if (value != this.m_preventConnectedStateChanges)
                 {
                     // Reset the state so we keep the connection alive...
-                    this.m_messageLength = Environment.TickCount;
+                    this.m_lastStateChangeTick = Environment.TickCount;
 
                     // Releasing the hold reports Connected again, but only if connection data
                     // exists and the state is not Disconnected.
@@ -824,12 +824,12 @@ namespace GalraRix
 
             if (changeConnectionState == true)
             {
-                if (this.RadioInitialized == true)
+                if (this.LogFileEnabled == true)
                 {
                     this.LogConnectionState();
                 }
 
-                this.m_messageLength = Environment.TickCount;
+                this.m_lastStateChangeTick = Environment.TickCount;
 
                 EventHandler<SemDeviceConnectionStateChangingEventArgs> evc = this.ConnectionStateChanging;
 
@@ -1017,7 +1017,7 @@ namespace GalraRix
 
                     buffer.AddRange(data, startOffset, dataLength);
 
-                    this.radio_receive_queue.Enqueue(buffer);
+                    this.log_queue.Enqueue(buffer);
 
                     return true;
                 }
@@ -1099,7 +1099,7 @@ namespace GalraRix
         /// <param name="e">Supplies the data read notification event arguments</param>
         private void LogReceivedData(SemDataReceivedEventArgs e)
         {
-            if (this.RadioInitialized == false)
+            if (this.LogFileEnabled == false)
             {
                 return;
             }

@@ -199,7 +199,7 @@ namespace GalraRix
           this.SessionInformation.TimerECG = 0;
 
           // Setting this to -1 is also done after every synchronisation timer message.
-          this.m_lastIndicationIndex = -1;
+          this.m_lastECGSequenceNumber = -1;
           this.LogStateDataOut("[PDM] - Entering Partial Disclosure Mode", true);
           // summaryData is checked for null here, but the summary block further down dereferences summaryData
           // without a check. So summaryData must be non-null whenever a handler is attached or
@@ -317,9 +317,9 @@ namespace GalraRix
       {
         if (args.State == IndicationEventArgs.IndicationState.Set)
         {
-          this.m_flag18 = true;
+          this.m_summaryBlockOpen = true;
         }
-        else if (this.m_flag18)
+        else if (this.m_summaryBlockOpen)
         {
           if (this.SummaryReportingMode == SemSummaryReportingMode.OnSummaryBlock)
           {
@@ -331,7 +331,7 @@ namespace GalraRix
             this.m_flag17 = false;
           }
 
-          this.m_flag18 = false;
+          this.m_summaryBlockOpen = false;
         }
       }
     }
@@ -532,7 +532,7 @@ namespace GalraRix
             lock (this.converse_lock)
             {
                 // Every response is queued. In synchronous mode the waiter is woken only once the
-                // queue holds at least m_value4 items.
+                // queue holds at least m_expectedResponseCount items.
                 this.converse_lock.Enqueue(args.Response);
 
                 // If we are not processing requests asynchronously, notify thread that something arrived.
@@ -543,7 +543,7 @@ namespace GalraRix
                     {
                         // The converse_lock lock is taken before memory_locker here. Any other code that holds both
                         // locks must take them in the same order, or the two threads can deadlock.
-                        if (this.converse_lock.Count >= this.m_value4)
+                        if (this.converse_lock.Count >= this.m_expectedResponseCount)
                         {
                             Monitor.Pulse(this.memory_locker);
                         }
@@ -569,15 +569,15 @@ namespace GalraRix
     /// </summary>
     private void ProcessOperationModeResponse(SemMessage message)
     {
-      // m_flag5 is set before the lock is taken, so a waiter that wakes up sees the mode change as
+      // m_operationModeCompleteReceived is set before the lock is taken, so a waiter that wakes up sees the mode change as
       // finished.
-      this.m_flag5 = true;
+      this.m_operationModeCompleteReceived = true;
 
       if (!this.AreIndicationResponseTypesPopulated)
         {
             lock (this.converse_lock)
             {
-                this.m_value3 = message.Data;
+                this.m_completedMode = message.Data;
         DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, this.GetLogPrefix(this.SensorId, this.m_lastTickCount) + "[Operation Mode Complete] : set: " + (SemOperatingModeType)message.Data + ".  Queued response size: " + this.converse_lock.Count);
 
                 // give control back to the requesting thread.
@@ -671,13 +671,13 @@ namespace GalraRix
         this.SessionInformation.IsRealTimeClockVerified = false;
         this.OnDataIntegrityChanged(SemDataIntegrityEventArgs.IntegrityReason.DropCoarse, syncDelta * 1000);
       }
-      else if (this.m_flag1 && !this.m_flag16)
+      else if (this.m_integrityFaultActive && !this.m_ecgFrameDropped)
       {
         this.OnDataIntegrityChanged(SemDataIntegrityEventArgs.IntegrityReason.Restored, null);
                 }
 
-      this.m_flag16 = false;
-      this.m_lastIndicationIndex = -1;
+      this.m_ecgFrameDropped = false;
+      this.m_lastECGSequenceNumber = -1;
 
       EventHandler<SyncrhonisationTimerEventArgs> handler = this.SynchronisationTimerDataReceived;
 

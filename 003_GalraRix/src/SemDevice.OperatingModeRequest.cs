@@ -55,7 +55,7 @@ namespace GalraRix
         throw new IllegalSynchronousOperationException("Async calls are not supported.");
 
       // We support a synchronous request-respond cycle when Echo Full is set by user. 
-      if (req == RequestOperatingModeModel.EchoTermination && !m_flag5)
+      if (req == RequestOperatingModeModel.EchoTermination && !m_operationModeCompleteReceived)
         throw new IllegalSynchronousOperationException("'EchoTermination' requires that 'EnableEchoOptions.Full' is selected explicitly.");
 
       if (req == RequestOperatingModeModel.NotifyAsync)
@@ -66,9 +66,9 @@ namespace GalraRix
 
       if( req == RequestOperatingModeModel.Automatic )
       {
-        // Automatic resolves to EchoTermination when m_flag5 is set, otherwise to ResponseCounter. It
+        // Automatic resolves to EchoTermination when m_operationModeCompleteReceived is set, otherwise to ResponseCounter. It
         // never stays Automatic, so the branches below never see that value.
-        req = (m_flag5 ? RequestOperatingModeModel.EchoTermination : RequestOperatingModeModel.ResponseCounter );
+        req = (m_operationModeCompleteReceived ? RequestOperatingModeModel.EchoTermination : RequestOperatingModeModel.ResponseCounter );
       }
 
       // The requested mode is only written while in command mode with a live connection that
@@ -116,7 +116,7 @@ namespace GalraRix
             for (int i = 0; !succeeded && i < 3; ++i)
             {
               succeeded = false;
-              m_value2 = opMode;
+              m_requestedMode = opMode;
 
               if (op == SemOperatingModeType.Undefined && req == RequestOperatingModeModel.NotifyAsync)
                 DebugOutputFilter.Log(
@@ -146,12 +146,12 @@ namespace GalraRix
                 }
               }
 
-              if (req == RequestOperatingModeModel.EchoTermination || (req == RequestOperatingModeModel.TimedSession && m_flag5))
+              if (req == RequestOperatingModeModel.EchoTermination || (req == RequestOperatingModeModel.TimedSession && m_operationModeCompleteReceived))
               {
                 lock (converse_lock)
                 {
                   converse_lock.Clear();
-                  m_value4 = respCount;
+                  m_expectedResponseCount = respCount;
                   if (work != null)
                     work.Invoke();
                   Write('m', (uint)opMode);
@@ -163,7 +163,7 @@ namespace GalraRix
                   if (!IsConnectionShared && !res && OperationModeResponseTimeout > 200)
                   {
                     DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_lastTickCount) + ": Received " + respCount
-                      + " when " + ((SemOperatingModeType)m_value2) + " response expected"
+                      + " when " + ((SemOperatingModeType)m_requestedMode) + " response expected"
                       );
 
                     // Sends "q" and waits for whatever remains of the timeout. With a timeout of
@@ -175,7 +175,7 @@ namespace GalraRix
                   if (!res)
                   {
                     DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_lastTickCount) + ": Received " + respCount
-                      + " when " + ((SemOperatingModeType)m_value2) + " response expected and only " + converse_lock.Count + " message(s) fit in queue"
+                      + " when " + ((SemOperatingModeType)m_requestedMode) + " response expected and only " + converse_lock.Count + " message(s) fit in queue"
                       );
                   }
 
@@ -186,21 +186,21 @@ namespace GalraRix
 
                   if (res)
                   {
-                    // Success needs both the mode that was answered (m_value3) to match the mode that
-                    // was requested (m_value2) and at least respCount replies. Extra replies are trimmed
+                    // Success needs both the mode that was answered (m_completedMode) to match the mode that
+                    // was requested (m_requestedMode) and at least respCount replies. Extra replies are trimmed
                     // later, keeping the last ones.
-                    if (m_value2 == m_value3 && converse_lock.Count >= respCount)
+                    if (m_requestedMode == m_completedMode && converse_lock.Count >= respCount)
                     {
                       DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_lastTickCount) + ": Expected response count reached: " + converse_lock.Count);
                       succeeded = true;
                     }
-                    else if (IsConnectionShared && m_value2 == m_value3 && converse_lock.Count == 0)
+                    else if (IsConnectionShared && m_requestedMode == m_completedMode && converse_lock.Count == 0)
                     {
                       // the current mode has been requested but no responses were received
                       break;
                     }
                     else
-                      DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_lastTickCount) + ": Expected " + respCount + " message(s) when entering '" + ((SemOperatingModeType)m_value2) + "' but received response count " + converse_lock.Count + " and the mode we must change into was " + ((SemOperatingModeType)m_value3));
+                      DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_lastTickCount) + ": Expected " + respCount + " message(s) when entering '" + ((SemOperatingModeType)m_requestedMode) + "' but received response count " + converse_lock.Count + " and the mode we must change into was " + ((SemOperatingModeType)m_completedMode));
                   }
                 }
               }
@@ -211,7 +211,7 @@ namespace GalraRix
                   lock (converse_lock)
                   {
                     converse_lock.Clear();
-                    m_value4 = respCount;
+                    m_expectedResponseCount = respCount;
                     // On a shared connection the request is written only on the first attempt.
                     // Later attempts just wait again for replies that another client's request may
                     // produce.
@@ -242,7 +242,7 @@ namespace GalraRix
                     }
                     else if (respCount >= 0 && converse_lock.Count != respCount)
                     {
-                      DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_lastTickCount) + ": Expected " + respCount + " message(s) when entering '" + ((SemOperatingModeType)m_value2) + "' but received " + converse_lock.Count + "; ignoring response messages.");
+                      DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_lastTickCount) + ": Expected " + respCount + " message(s) when entering '" + ((SemOperatingModeType)m_requestedMode) + "' but received " + converse_lock.Count + "; ignoring response messages.");
                       return null;
                     }
                     else
@@ -252,7 +252,7 @@ namespace GalraRix
                   }
                   else if (converse_lock.Count < respCount)
                   {
-                    DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_lastTickCount) + ": Expected " + respCount + " message(s) when entering '" + ((SemOperatingModeType)m_value2) + "' but received " + converse_lock.Count + "; ignoring response messages.");
+                    DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_lastTickCount) + ": Expected " + respCount + " message(s) when entering '" + ((SemOperatingModeType)m_requestedMode) + "' but received " + converse_lock.Count + "; ignoring response messages.");
                     // Too few replies causes a retry, up to three attempts in total. If all three
                     // fall short, succeeded stays false and the method returns null.
                     continue;

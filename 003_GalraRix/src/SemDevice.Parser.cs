@@ -24,7 +24,7 @@ namespace GalraRix
             if (IsRadioProtocolEnabled)
             {
                 radioProtocolParser.Parse(data, offset, count, OnSemRadioProtocolEvent);
-                m_sockAckRetry = Environment.TickCount;
+                m_lastParseTick = Environment.TickCount;
             }
             else
             {
@@ -72,9 +72,9 @@ namespace GalraRix
                 bool flushSavedData = true;
                 int end = offset + count;
 
-                // When MeasurementInProgress is set, the input is copied before parsing so that the comparison after
+                // When ParseBufferCheckEnabled is set, the input is copied before parsing so that the comparison after
                 // the loop can tell whether dst_buffer changed while this call was running.
-                if (MeasurementInProgress)
+                if (ParseBufferCheckEnabled)
                 {
                     m_parseBuffer.Clear(count);
                     m_parseBuffer.AddRange(dst_buffer, offset, count);
@@ -299,7 +299,7 @@ namespace GalraRix
                             invalidStart = -1;
                         }
 
-                        // Before the first valid message is forwarded, all data waiting in radio_receive_queue is
+                        // Before the first valid message is forwarded, all data waiting in log_queue is
                         // written to LogOutput so that it comes out in order ahead of this buffer.
                         // Each buffer is returned to memoryPool after it is written. A queued buffer that
                         // starts with "DT:" sets m_inMeasurement. Unless high-resolution session timing is
@@ -310,11 +310,11 @@ namespace GalraRix
                             {
                                 if (LogOutput != null)
                                 {
-                                    if (radio_receive_queue.Count > 0)
+                                    if (log_queue.Count > 0)
                                     {
-                                        while (radio_receive_queue.Count > 0)
+                                        while (log_queue.Count > 0)
                                         {
-                                            MemoryBuffer memoryBuffer = radio_receive_queue.Dequeue();
+                                            MemoryBuffer memoryBuffer = log_queue.Dequeue();
 
                                             if (memoryBuffer.Count > 3 && 
                                                 memoryBuffer[0] == (byte)'D' && 
@@ -354,7 +354,7 @@ namespace GalraRix
                         // Every valid message is announced before the type-specific handling. The
                         // handling may release the message back to the pool.
                         OnRawMessage(message);
-                        m_sockAckRetry = Environment.TickCount;
+                        m_lastParseTick = Environment.TickCount;
                         switch (message.Message)
                         {
                             case SemMessageType.PrimaryECG:
@@ -1027,7 +1027,7 @@ namespace GalraRix
 
                 // A mismatch means dst_buffer was changed while this call ran. The first differing
                 // position, the bounds, the thread and both buffers are logged.
-                if (MeasurementInProgress)
+                if (ParseBufferCheckEnabled)
                 {
                     byte[] buffer = m_parseBuffer.GetBuffer();
                     int compareIndex = offset;
@@ -1235,9 +1235,9 @@ namespace GalraRix
 
         private void OnDataIntegrityChanged(SemDataIntegrityEventArgs.IntegrityReason reason, int? value)
         {
-            // m_flag1 records whether a fault is active. CheckECGSequence uses it so that a dropped frame is reported
+            // m_integrityFaultActive records whether a fault is active. CheckECGSequence uses it so that a dropped frame is reported
             // only while no other reason is signalled.
-            m_flag1 = reason != SemDataIntegrityEventArgs.IntegrityReason.None;
+            m_integrityFaultActive = reason != SemDataIntegrityEventArgs.IntegrityReason.None;
             EventHandler<SemDataIntegrityEventArgs> handler = DataIntegrityUpdated;
 
             if (handler != null)
@@ -1254,7 +1254,7 @@ namespace GalraRix
             ECGSemMessageEventArgs hecgEvent = new ECGSemMessageEventArgs(primary, secondary, this.IsEQ01);
 
             // Sequence checking only runs when the integrity event has a subscriber. Without one,
-            // m_lastIndicationIndex is not updated.
+            // m_lastECGSequenceNumber is not updated.
             if (DataIntegrityUpdated != null)
             {
                 CheckECGSequence(hecgEvent);
@@ -1279,17 +1279,17 @@ namespace GalraRix
         {
             int newSequence;
             newSequence = ecgArgs.SequenceNumber;
-            // m_lastIndicationIndex = -1 means no frame has been seen yet, so the first frame never counts as a gap.
+            // m_lastECGSequenceNumber = -1 means no frame has been seen yet, so the first frame never counts as a gap.
             // The new sequence number is always stored, so one gap is reported once and counting
             // then continues from it.
-            bool sequenceBroken = m_lastIndicationIndex != -1 && newSequence != (m_lastIndicationIndex + 1) % 16;
-            m_lastIndicationIndex = newSequence;
+            bool sequenceBroken = m_lastECGSequenceNumber != -1 && newSequence != (m_lastECGSequenceNumber + 1) % 16;
+            m_lastECGSequenceNumber = newSequence;
 
             if (sequenceBroken)
             {
-                // m_flag16 stays set after a gap, even when the event is not raised.
-                m_flag16 = true;
-                if (m_flag1 == false)
+                // m_ecgFrameDropped stays set after a gap, even when the event is not raised.
+                m_ecgFrameDropped = true;
+                if (m_integrityFaultActive == false)
                 {
                     OnDataIntegrityChanged(SemDataIntegrityEventArgs.IntegrityReason.DropFine, null);
                 }

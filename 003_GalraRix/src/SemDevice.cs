@@ -28,10 +28,10 @@ namespace GalraRix
         // radio state
         private           ISemConnection m_connection;
         private           Timer m_streamTransferTimer;
-        private           int m_messageLength;
+        private           int m_lastStateChangeTick;
         private           bool m_transparentMode;
-        private           int m_waitingForAck;
-        private           int m_sockAckRetry;
+        private           int m_lastDataReceivedTick;
+        private           int m_lastParseTick;
         private           byte m_hsiPredictionMinutes;
         private           int m_partialMessageLength;
         private           byte[] m_joinedBuffer;
@@ -39,11 +39,11 @@ namespace GalraRix
         private           int m_decodingThreadId;
         private           uint m_decoderChunkSize;
         private           bool m_inMeasurement;
-        private           int m_inventoryIndex;
+        private           int m_blockNumber;
         private           bool m_isConnectionStatic;
         private           bool m_isConnectionShared;
-        private              ManualResetEvent m_firmwareTransferAck;
-        private              long m_counter1;
+        private              ManualResetEvent m_playbackStopped;
+        private              long m_expectedDataLength;
         private              StreamWriter LogFileWriter;
         private              bool? m_dataSubscriptionEnabled;
         private              CTE cte;
@@ -77,16 +77,16 @@ namespace GalraRix
         private                 int m_iDevKey;
         private                 int m_iLicStatus;
         private                 bool rseqInProgress;
-        private                 bool m_flag1;
+        private                 bool m_integrityFaultActive;
         private                 string m_surrogateId;
         private                 bool m_overrideTime;
-        private readonly        object radio_receive_queue_lock = new object();
+        private readonly        object decode_lock = new object();
         private                 bool m_preventConnectedStateChanges;
-        private readonly        Queue<MemoryBuffer> radio_receive_queue = new Queue<MemoryBuffer>();
+        private readonly        Queue<MemoryBuffer> log_queue = new Queue<MemoryBuffer>();
         private                 bool m_hsiResetFlag;
         private                 object file_lock = new object();
-        private                 bool RadioInitialized;
-        private                 bool MeasurementInProgress;
+        private                 bool LogFileEnabled;
+        private                 bool ParseBufferCheckEnabled;
         private                 bool m_logThrowExceptions;
         private                 ISemLogger m_logOutput;
         private                 object state_lock = new object();
@@ -95,11 +95,11 @@ namespace GalraRix
         private                 List<SemOperatingModeType> dirtyCacheExclusionTable = SemOperatingModeTypeUtility.DirtyCacheExclusionTable;
         private                 List<SemOperatingModeType> commonReportTable = SemOperatingModeTypeUtility.CommonReportTable;
         private                 Queue<int> converse_lock = new Queue<int>();
-        private                 int m_value2;
-        private                 int m_value3;
+        private                 int m_requestedMode;
+        private                 int m_completedMode;
         private                 object memory_locker = new object();
-        private                 int m_value4;
-        private                 bool m_flag5;
+        private                 int m_expectedResponseCount;
+        private                 bool m_operationModeCompleteReceived;
         private                 Dictionary<SemOperatingModeType, int[]> m_operatingModeValues;
         private                 object response_lock = new object();
         private                 bool m_flag6;
@@ -154,10 +154,10 @@ namespace GalraRix
         private                 bool m_flag15;
         public                  StringBuilder _sbBLValidator = new StringBuilder();
         private                 SemWaveformInfo dataCollector = new SemWaveformInfo();
-        private                 bool m_flag16;
-        private                 int m_lastIndicationIndex = -1;
+        private                 bool m_ecgFrameDropped;
+        private                 int m_lastECGSequenceNumber = -1;
         private                 bool m_flag17;
-        private                 bool m_flag18;
+        private                 bool m_summaryBlockOpen;
         private                 IndicationType? m_lastIndication;
         private                 IndicationType[] m_indications;
         private                 bool summaryDataGenerated;
@@ -474,7 +474,7 @@ namespace GalraRix
                 LogOutput = null;
             }
 
-            radio_receive_queue.Clear();
+            log_queue.Clear();
 
             // Detach handlers so late data or close notifications from this connection no longer
             // reach this device.
@@ -489,13 +489,13 @@ namespace GalraRix
             try { if (LogFileWriter != null) { LogFileWriter.Dispose(); LogFileWriter = null; } }
             catch { }
 
-            ManualResetEvent ack = m_firmwareTransferAck;
+            ManualResetEvent ack = m_playbackStopped;
             if (ack != null)
             {
                 // Release anyone waiting on a firmware-transfer acknowledgement only once the stop
                 // is complete, and drop the field first, so a waiter that starts again at once
                 // gets a device this stop no longer touches.
-                m_firmwareTransferAck = null;
+                m_playbackStopped = null;
                 ack.Set();
             }
         }
