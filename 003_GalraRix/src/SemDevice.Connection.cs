@@ -67,20 +67,20 @@ namespace GalraRix
 
             radioProtocolParser.Reset();
 
-            this.m_message1 = null;
-            this.m_message2 = null;
-            this.m_message3 = null;
-            this.m_message6 = null;
-            this.m_message7 = null;
-            this.m_message8 = null;
-            this.m_message9 = null;
-            this.m_message10 = null;
-            this.m_message12 = null;
-            this.m_message13 = null;
-            this.m_message14 = null;
-            this.m_message17 = null;
-            this.m_message18 = null;
-            this.m_message19 = null;
+            this.m_primaryECGMessage = null;
+            this.m_accelerometerVerticalMessage = null;
+            this.m_accelerometerLateralMessage = null;
+            this.m_corePillSerialNumberMessage = null;
+            this.m_coreTemperatureMessage = null;
+            this.m_sensorIdLSBMessage = null;
+            this.m_btOverflowTimeLSBMessage = null;
+            this.m_altimeterPressureMessage = null;
+            this.m_dermalPatchTemperatureMessage = null;
+            this.m_unknownSourceTemperatureMessage = null;
+            this.m_sensorTypeInformationMessage = null;
+            this.m_dateTimeHourMinuteMessage = null;
+            this.m_dateTimeSecondDayMessage = null;
+            this.m_spo2PlethMessage = null;
 
             this.rseqInProgress = false;
             this.m_flag15 = false;

@@ -387,12 +387,12 @@ namespace GalraRix
                                 // The primary ECG message is held and only released when a
                                 // secondary message pairs with it in HandleECGMessage. A secondary message with
                                 // no held primary is passed on alone without pairing.
-                                if (this.m_message1 != null)
+                                if (this.m_primaryECGMessage != null)
                                 {
-                                    m_messagePool.FlagFreeItem(this.m_message1);
+                                    m_messagePool.FlagFreeItem(this.m_primaryECGMessage);
                                 }
 
-                                this.m_message1 = message;
+                                this.m_primaryECGMessage = message;
                                 releaseMessage = false;
                                 break;
                             case SemMessageType.SecondaryECG:
@@ -415,11 +415,11 @@ namespace GalraRix
                                     passThroughStart += 3;
                                 }
 
-                                if (this.m_message1 != null)
+                                if (this.m_primaryECGMessage != null)
                                 {
-                                    HandleECGMessage(this.m_message1, message);
-                                    m_messagePool.FlagFreeItem(this.m_message1);
-                                    this.m_message1 = null;
+                                    HandleECGMessage(this.m_primaryECGMessage, message);
+                                    m_messagePool.FlagFreeItem(this.m_primaryECGMessage);
+                                    this.m_primaryECGMessage = null;
                                 }
                                 break;
                             case SemMessageType.AccelerometerVerticalAxis:
@@ -433,12 +433,12 @@ namespace GalraRix
                                     passThroughStart += 3;
                                 }
 
-                                if (this.m_message2 != null)
+                                if (this.m_accelerometerVerticalMessage != null)
                                 {
-                                    m_messagePool.FlagFreeItem(this.m_message2);
+                                    m_messagePool.FlagFreeItem(this.m_accelerometerVerticalMessage);
                                 }
 
-                                this.m_message2 = message;
+                                this.m_accelerometerVerticalMessage = message;
                                 releaseMessage = false;
 
                                 // Each vertical accelerometer message adds 39.0625, ten times the
@@ -467,12 +467,12 @@ namespace GalraRix
                                     passThroughStart += 3;
                                 }
 
-                                if (this.m_message3 != null)
+                                if (this.m_accelerometerLateralMessage != null)
                                 {
-                                    m_messagePool.FlagFreeItem(this.m_message3);
+                                    m_messagePool.FlagFreeItem(this.m_accelerometerLateralMessage);
                                 }
 
-                                this.m_message3 = message;
+                                this.m_accelerometerLateralMessage = message;
                                 releaseMessage = false;
                                 break;
                             case SemMessageType.AccelerometerLongitudinalAxis:
@@ -491,12 +491,12 @@ namespace GalraRix
                                 // vertical and the lateral messages are held. Otherwise the
                                 // longitudinal message is released without an event, and the held
                                 // ones stay until replaced.
-                                if (m_message2 != null && m_message3 != null)
+                                if (m_accelerometerVerticalMessage != null && m_accelerometerLateralMessage != null)
                                 {
-                                    HandleAccelerometerMessage(m_message2, m_message3, message);
-                                    m_messagePool.FlagFreeItem(this.m_message2);
-                                    m_messagePool.FlagFreeItem(this.m_message3);
-                                    this.m_message2 = (this.m_message3 = null);
+                                    HandleAccelerometerMessage(m_accelerometerVerticalMessage, m_accelerometerLateralMessage, message);
+                                    m_messagePool.FlagFreeItem(this.m_accelerometerVerticalMessage);
+                                    m_messagePool.FlagFreeItem(this.m_accelerometerLateralMessage);
+                                    this.m_accelerometerVerticalMessage = (this.m_accelerometerLateralMessage = null);
                                 }
 
                                 break;
@@ -554,22 +554,22 @@ namespace GalraRix
                             // core-temperature or dermal-patch first halves belong to the old
                             // serial, so they are released.
                             case SemMessageType.CorePillSerialNumber:
-                                if (m_message6 != null)
+                                if (m_corePillSerialNumberMessage != null)
                                 {
-                                    m_messagePool.FlagFreeItem(this.m_message6);
+                                    m_messagePool.FlagFreeItem(this.m_corePillSerialNumberMessage);
                                 }
 
-                                this.m_message6 = message;
-                                if (this.m_message7 != null)
+                                this.m_corePillSerialNumberMessage = message;
+                                if (this.m_coreTemperatureMessage != null)
                                 {
-                                    m_messagePool.FlagFreeItem(this.m_message7);
-                                    this.m_message7 = null;
+                                    m_messagePool.FlagFreeItem(this.m_coreTemperatureMessage);
+                                    this.m_coreTemperatureMessage = null;
                                 }
 
-                                if (this.m_message12 != null)
+                                if (this.m_dermalPatchTemperatureMessage != null)
                                 {
-                                    m_messagePool.FlagFreeItem(this.m_message12);
-                                    this.m_message12 = null;
+                                    m_messagePool.FlagFreeItem(this.m_dermalPatchTemperatureMessage);
+                                    this.m_dermalPatchTemperatureMessage = null;
                                 }
 
                                 releaseMessage = false;
@@ -582,47 +582,47 @@ namespace GalraRix
                                 // first half is dropped.
                                 if (message.Data >= 2048)
                                 {
-                                    if (this.m_message7 != null)
+                                    if (this.m_coreTemperatureMessage != null)
                                     {
-                                        m_messagePool.FlagFreeItem(this.m_message7);
+                                        m_messagePool.FlagFreeItem(this.m_coreTemperatureMessage);
                                     }
 
-                                    this.m_message7 = message;
+                                    this.m_coreTemperatureMessage = message;
                                     releaseMessage = false;
                                 }
-                                else if (m_message7 != null && m_message6 != null)
+                                else if (m_coreTemperatureMessage != null && m_corePillSerialNumberMessage != null)
                                 {
-                                    HandleCorePillTemperatureMessage(this.m_message6, this.m_message7, message);
-                                    m_messagePool.FlagFreeItem(this.m_message6);
-                                    m_messagePool.FlagFreeItem(this.m_message7);
-                                    this.m_message6 = (this.m_message7 = null);
+                                    HandleCorePillTemperatureMessage(this.m_corePillSerialNumberMessage, this.m_coreTemperatureMessage, message);
+                                    m_messagePool.FlagFreeItem(this.m_corePillSerialNumberMessage);
+                                    m_messagePool.FlagFreeItem(this.m_coreTemperatureMessage);
+                                    this.m_corePillSerialNumberMessage = (this.m_coreTemperatureMessage = null);
                                 }
 
                                 break;
                             case SemMessageType.SensorIdLSB:
-                                if (this.m_message8 != null)
+                                if (this.m_sensorIdLSBMessage != null)
                                 {
-                                    m_messagePool.FlagFreeItem(this.m_message8);
+                                    m_messagePool.FlagFreeItem(this.m_sensorIdLSBMessage);
                                 }
 
-                                this.m_message8 = message;
+                                this.m_sensorIdLSBMessage = message;
                                 releaseMessage = false;
                                 break;
                             case SemMessageType.SensorIdMSB:
                                 // The sensor id is only raised when the LSB half is held. The held
                                 // sensor type information is passed along with it, then both are
                                 // released.
-                                if (this.m_message8 != null)
+                                if (this.m_sensorIdLSBMessage != null)
                                 {
-                                    ProcessSensorIdentificationMessage(message, this.m_message8, this.m_message14);
-                                    m_messagePool.FlagFreeItem(this.m_message8);
-                                    this.m_message8 = null;
+                                    ProcessSensorIdentificationMessage(message, this.m_sensorIdLSBMessage, this.m_sensorTypeInformationMessage);
+                                    m_messagePool.FlagFreeItem(this.m_sensorIdLSBMessage);
+                                    this.m_sensorIdLSBMessage = null;
                                 }
 
-                                if (this.m_message14 != null)
+                                if (this.m_sensorTypeInformationMessage != null)
                                 {
-                                    m_messagePool.FlagFreeItem(this.m_message14);
-                                    this.m_message14 = null;
+                                    m_messagePool.FlagFreeItem(this.m_sensorTypeInformationMessage);
+                                    this.m_sensorTypeInformationMessage = null;
                                 }
 
                                 break;
@@ -636,12 +636,12 @@ namespace GalraRix
                                         ProcessOperationModeResponse(message);
                                         break;
                                     case SemMessageSubType.SensorTypeInformation:
-                                        if (this.m_message14 != null)
+                                        if (this.m_sensorTypeInformationMessage != null)
                                         {
-                                            m_messagePool.FlagFreeItem(this.m_message14);
+                                            m_messagePool.FlagFreeItem(this.m_sensorTypeInformationMessage);
                                         }
 
-                                        this.m_message14 = message;
+                                        this.m_sensorTypeInformationMessage = message;
                                         // The SensorTypeInformation word is split into three
                                         // fields. Bits 6 to 11 go to m_sensorTypeId, bits 1 to 5 go to m_sensorTypeVariantId, and
                                         // m_sensorTypeVariantSafeFlag is true when bit 0 is clear. For example, Data =
@@ -659,23 +659,23 @@ namespace GalraRix
                                         break;
                                     case SemMessageSubType.BTOverflowTimeLSB:
                                         releaseMessage = false;
-                                        if (this.m_message9 != null)
+                                        if (this.m_btOverflowTimeLSBMessage != null)
                                         {
-                                            m_messagePool.FlagFreeItem(this.m_message9);
+                                            m_messagePool.FlagFreeItem(this.m_btOverflowTimeLSBMessage);
                                         }
 
-                                        this.m_message9 = message;
+                                        this.m_btOverflowTimeLSBMessage = message;
                                         break;
                                     case SemMessageSubType.BTOverflowTimeMSB:
                                         // A lone MSB without a held LSB is released and dropped.
-                                        if (this.m_message9 == null)
+                                        if (this.m_btOverflowTimeLSBMessage == null)
                                         {
                                             break;
                                         }
 
-                                        ProcessSerialOverflowMessage(this.m_message9, message);
-                                        m_messagePool.FlagFreeItem(this.m_message9);
-                                        this.m_message9 = null;
+                                        ProcessSerialOverflowMessage(this.m_btOverflowTimeLSBMessage, message);
+                                        m_messagePool.FlagFreeItem(this.m_btOverflowTimeLSBMessage);
+                                        this.m_btOverflowTimeLSBMessage = null;
                                         break;
                                     case SemMessageSubType.SynchronisationTimeCounter:
                                         // If no vertical accelerometer messages arrived since the
@@ -697,68 +697,68 @@ namespace GalraRix
                                     case SemMessageSubType.PredictedCoreTemperature:
                                         if (message.Data >= 2048)
                                         {
-                                            if (this.m_message11 != null)
+                                            if (this.m_predictedCoreTemperatureMessage != null)
                                             {
-                                                m_messagePool.FlagFreeItem(this.m_message11);
+                                                m_messagePool.FlagFreeItem(this.m_predictedCoreTemperatureMessage);
                                             }
 
-                                            this.m_message11 = message;
+                                            this.m_predictedCoreTemperatureMessage = message;
                                             releaseMessage = false;
                                             break;
                                         }
 
-                                        if (this.m_message11 == null)
+                                        if (this.m_predictedCoreTemperatureMessage == null)
                                         {
                                             break;
                                         }
 
-                                        ProcessPredictedCoreTemperatureMessage(this.m_message11, message);
-                                        m_messagePool.FlagFreeItem(this.m_message11);
-                                        this.m_message11 = null;
+                                        ProcessPredictedCoreTemperatureMessage(this.m_predictedCoreTemperatureMessage, message);
+                                        m_messagePool.FlagFreeItem(this.m_predictedCoreTemperatureMessage);
+                                        this.m_predictedCoreTemperatureMessage = null;
                                         break;
                                     case SemMessageSubType.CoreTemperatureEstimate:
                                         if (message.Data >= 2048)
                                         {
-                                            if (this.m_message16 != null)
+                                            if (this.m_coreTemperatureEstimateMessage != null)
                                             {
-                                                m_messagePool.FlagFreeItem(this.m_message16);
+                                                m_messagePool.FlagFreeItem(this.m_coreTemperatureEstimateMessage);
                                             }
 
-                                            this.m_message16 = message;
+                                            this.m_coreTemperatureEstimateMessage = message;
                                             releaseMessage = false;
                                             break;
                                         }
 
-                                        if (this.m_message16 == null)
+                                        if (this.m_coreTemperatureEstimateMessage == null)
                                         {
                                             break;
                                         }
 
-                                        ProcessCoreTemperatureEstimateMessage(this.m_message16, message);
-                                        m_messagePool.FlagFreeItem(this.m_message16);
-                                        this.m_message16 = null;
+                                        ProcessCoreTemperatureEstimateMessage(this.m_coreTemperatureEstimateMessage, message);
+                                        m_messagePool.FlagFreeItem(this.m_coreTemperatureEstimateMessage);
+                                        this.m_coreTemperatureEstimateMessage = null;
                                         break;
                                     case SemMessageSubType.StepCount:
                                         if (message.Data >= 2048)
                                         {
-                                            if (this.m_message15 != null)
+                                            if (this.m_stepCountMessage != null)
                                             {
-                                                m_messagePool.FlagFreeItem(this.m_message15);
+                                                m_messagePool.FlagFreeItem(this.m_stepCountMessage);
                                             }
 
-                                            this.m_message15 = message;
+                                            this.m_stepCountMessage = message;
                                             releaseMessage = false;
                                             break;
                                         }
 
-                                        if (this.m_message15 == null)
+                                        if (this.m_stepCountMessage == null)
                                         {
                                             break;
                                         }
 
-                                        ProcessStepCountMessage(this.m_message15, message);
-                                        m_messagePool.FlagFreeItem(this.m_message15);
-                                        this.m_message15 = null;
+                                        ProcessStepCountMessage(this.m_stepCountMessage, message);
+                                        m_messagePool.FlagFreeItem(this.m_stepCountMessage);
+                                        this.m_stepCountMessage = null;
                                         break;
                                     case SemMessageSubType.PhysiologicalStrainIndex:
                                         ProcessPhysiologicalStrainIndexMessage(message);
@@ -774,53 +774,53 @@ namespace GalraRix
                                     case SemMessageSubType.SPO2Pleth:
                                         if (message.Data >= 2048)
                                         {
-                                            if (this.m_message19 != null)
+                                            if (this.m_spo2PlethMessage != null)
                                             {
-                                                m_messagePool.FlagFreeItem(this.m_message19);
+                                                m_messagePool.FlagFreeItem(this.m_spo2PlethMessage);
                                             }
 
-                                            this.m_message19 = message;
+                                            this.m_spo2PlethMessage = message;
                                             releaseMessage = false;
                                             break;
                                         }
 
-                                        if (this.m_message19 == null)
+                                        if (this.m_spo2PlethMessage == null)
                                         {
                                             break;
                                         }
 
-                                        HandlePlethMessage(this.m_message19, message);
-                                        m_messagePool.FlagFreeItem(this.m_message19);
-                                        this.m_message19 = null;
+                                        HandlePlethMessage(this.m_spo2PlethMessage, message);
+                                        m_messagePool.FlagFreeItem(this.m_spo2PlethMessage);
+                                        this.m_spo2PlethMessage = null;
                                         break;
                                     case SemMessageSubType.FastAccelerometerVertical:
-                                        if (this.m_message4 != null)
+                                        if (this.m_fastAccelerometerVerticalMessage != null)
                                         {
-                                            m_messagePool.FlagFreeItem(this.m_message4);
+                                            m_messagePool.FlagFreeItem(this.m_fastAccelerometerVerticalMessage);
                                         }
 
-                                        this.m_message4 = message;
+                                        this.m_fastAccelerometerVerticalMessage = message;
                                         releaseMessage = false;
                                         break;
                                     case SemMessageSubType.FastAccelerometerLateral:
-                                        if (this.m_message5 != null)
+                                        if (this.m_fastAccelerometerLateralMessage != null)
                                         {
-                                            m_messagePool.FlagFreeItem(this.m_message5);
+                                            m_messagePool.FlagFreeItem(this.m_fastAccelerometerLateralMessage);
                                         }
 
-                                        this.m_message5 = message;
+                                        this.m_fastAccelerometerLateralMessage = message;
                                         releaseMessage = false;
                                         break;
                                     case SemMessageSubType.FastAccelerometerLongitudinal:
-                                        if (this.m_message4 == null || this.m_message5 == null)
+                                        if (this.m_fastAccelerometerVerticalMessage == null || this.m_fastAccelerometerLateralMessage == null)
                                         {
                                             break;
                                         }
 
-                                        HandleHighResolutionAccelerometerMessage(this.m_message4, this.m_message5, message);
-                                        m_messagePool.FlagFreeItem(this.m_message4);
-                                        m_messagePool.FlagFreeItem(this.m_message5);
-                                        this.m_message4 = (this.m_message5 = null);
+                                        HandleHighResolutionAccelerometerMessage(this.m_fastAccelerometerVerticalMessage, this.m_fastAccelerometerLateralMessage, message);
+                                        m_messagePool.FlagFreeItem(this.m_fastAccelerometerVerticalMessage);
+                                        m_messagePool.FlagFreeItem(this.m_fastAccelerometerLateralMessage);
+                                        this.m_fastAccelerometerVerticalMessage = (this.m_fastAccelerometerLateralMessage = null);
                                         break;
                                     case SemMessageSubType.HeatFluxSensor1:
                                     case SemMessageSubType.HeatFluxSensor2:
@@ -835,70 +835,70 @@ namespace GalraRix
                                     case SemMessageSubType.AltimeterPressureValue:
                                         if (message.Data >= 2048)
                                         {
-                                            if (this.m_message10 != null)
+                                            if (this.m_altimeterPressureMessage != null)
                                             {
-                                                m_messagePool.FlagFreeItem(this.m_message10);
+                                                m_messagePool.FlagFreeItem(this.m_altimeterPressureMessage);
                                             }
 
-                                            this.m_message10 = message;
+                                            this.m_altimeterPressureMessage = message;
                                             releaseMessage = false;
                                             break;
                                         }
 
-                                        if (this.m_message10 == null)
+                                        if (this.m_altimeterPressureMessage == null)
                                         {
                                             break;
                                         }
 
-                                        ProcessAltimeterPressure(this.m_message10, message);
-                                        m_messagePool.FlagFreeItem(this.m_message10);
-                                        this.m_message10 = null;
+                                        ProcessAltimeterPressure(this.m_altimeterPressureMessage, message);
+                                        m_messagePool.FlagFreeItem(this.m_altimeterPressureMessage);
+                                        this.m_altimeterPressureMessage = null;
                                         break;
                                     case SemMessageSubType.DermalPatchTemperature:
                                         if (message.Data >= 2048)
                                         {
-                                            if (this.m_message12 != null)
+                                            if (this.m_dermalPatchTemperatureMessage != null)
                                             {
-                                                m_messagePool.FlagFreeItem(this.m_message12);
+                                                m_messagePool.FlagFreeItem(this.m_dermalPatchTemperatureMessage);
                                             }
 
-                                            this.m_message12 = message;
+                                            this.m_dermalPatchTemperatureMessage = message;
                                             releaseMessage = false;
                                             break;
                                         }
 
-                                        if (this.m_message12 == null || this.m_message6 == null)
+                                        if (this.m_dermalPatchTemperatureMessage == null || this.m_corePillSerialNumberMessage == null)
                                         {
                                             break;
                                         }
 
-                                        HandleDermalPatchTemperatureMessage(this.m_message6, this.m_message12, message);
-                                        m_messagePool.FlagFreeItem(this.m_message6);
-                                        m_messagePool.FlagFreeItem(this.m_message12);
-                                        this.m_message12 = null;
-                                        this.m_message6 = null;
+                                        HandleDermalPatchTemperatureMessage(this.m_corePillSerialNumberMessage, this.m_dermalPatchTemperatureMessage, message);
+                                        m_messagePool.FlagFreeItem(this.m_corePillSerialNumberMessage);
+                                        m_messagePool.FlagFreeItem(this.m_dermalPatchTemperatureMessage);
+                                        this.m_dermalPatchTemperatureMessage = null;
+                                        this.m_corePillSerialNumberMessage = null;
                                         break;
                                     case SemMessageSubType.UnknownSourceTemperature:
                                         if (message.Data >= 2048)
                                         {
-                                            if (this.m_message13 != null)
+                                            if (this.m_unknownSourceTemperatureMessage != null)
                                             {
-                                                m_messagePool.FlagFreeItem(this.m_message13);
+                                                m_messagePool.FlagFreeItem(this.m_unknownSourceTemperatureMessage);
                                             }
 
-                                            this.m_message13 = message;
+                                            this.m_unknownSourceTemperatureMessage = message;
                                             releaseMessage = false;
                                             break;
                                         }
 
-                                        if (this.m_message13 == null)
+                                        if (this.m_unknownSourceTemperatureMessage == null)
                                         {
                                             break;
                                         }
 
-                                        ProcessDiagnosticTemps(this.m_message13, message);
-                                        m_messagePool.FlagFreeItem(this.m_message13);
-                                        this.m_message13 = null;
+                                        ProcessDiagnosticTemps(this.m_unknownSourceTemperatureMessage, message);
+                                        m_messagePool.FlagFreeItem(this.m_unknownSourceTemperatureMessage);
+                                        this.m_unknownSourceTemperatureMessage = null;
                                         break;
                                     case SemMessageSubType.AmbientTemperatureTopThermistor:
                                     case SemMessageSubType.AmbientTemperatureIR:
@@ -910,63 +910,63 @@ namespace GalraRix
                                     // second/day message. The month/year message completes it only
                                     // when both earlier parts are held.
                                     case SemMessageSubType.DateTime1HourMinute:
-                                        if (this.m_message17 != null)
+                                        if (this.m_dateTimeHourMinuteMessage != null)
                                         {
-                                            m_messagePool.FlagFreeItem(this.m_message17);
+                                            m_messagePool.FlagFreeItem(this.m_dateTimeHourMinuteMessage);
                                         }
 
-                                        if (this.m_message18 != null)
+                                        if (this.m_dateTimeSecondDayMessage != null)
                                         {
-                                            m_messagePool.FlagFreeItem(this.m_message18);
+                                            m_messagePool.FlagFreeItem(this.m_dateTimeSecondDayMessage);
                                         }
 
-                                        this.m_message17 = message;
-                                        this.m_message18 = null;
+                                        this.m_dateTimeHourMinuteMessage = message;
+                                        this.m_dateTimeSecondDayMessage = null;
                                         releaseMessage = false;
                                         break;
                                     case SemMessageSubType.DateTime2SecondDay:
-                                        if (this.m_message17 == null)
+                                        if (this.m_dateTimeHourMinuteMessage == null)
                                         {
                                             break;
                                         }
 
-                                        if (this.m_message18 != null)
+                                        if (this.m_dateTimeSecondDayMessage != null)
                                         {
-                                            m_messagePool.FlagFreeItem(this.m_message18);
+                                            m_messagePool.FlagFreeItem(this.m_dateTimeSecondDayMessage);
                                         }
 
-                                        this.m_message18 = message;
+                                        this.m_dateTimeSecondDayMessage = message;
                                         releaseMessage = false;
                                         break;
                                     case SemMessageSubType.DateTime3MonthYear:
-                                        if (this.m_message17 == null || this.m_message18 == null)
+                                        if (this.m_dateTimeHourMinuteMessage == null || this.m_dateTimeSecondDayMessage == null)
                                         {
                                             break;
                                         }
 
-                                        HandleDateTimeMessage(this.m_message17, this.m_message18, message);
-                                        m_messagePool.FlagFreeItem(this.m_message17);
-                                        m_messagePool.FlagFreeItem(this.m_message18);
-                                        this.m_message17 = null;
-                                        this.m_message18 = null;
+                                        HandleDateTimeMessage(this.m_dateTimeHourMinuteMessage, this.m_dateTimeSecondDayMessage, message);
+                                        m_messagePool.FlagFreeItem(this.m_dateTimeHourMinuteMessage);
+                                        m_messagePool.FlagFreeItem(this.m_dateTimeSecondDayMessage);
+                                        this.m_dateTimeHourMinuteMessage = null;
+                                        this.m_dateTimeSecondDayMessage = null;
                                         break;
                                     case SemMessageSubType.ExternalBatteryRawVoltage:
-                                        if (this.m_message21 != null)
+                                        if (this.m_externalBatteryRawVoltageMessage != null)
                                         {
-                                            m_messagePool.FlagFreeItem(this.m_message21);
+                                            m_messagePool.FlagFreeItem(this.m_externalBatteryRawVoltageMessage);
                                         }
 
-                                        this.m_message21 = message;
+                                        this.m_externalBatteryRawVoltageMessage = message;
                                         releaseMessage = false;
                                         break;
                                     // A held raw voltage is reported together with the scaled one.
                                     // Without it, the scaled voltage is reported alone.
                                     case SemMessageSubType.ExternalBatteryVoltage:
-                                        if (this.m_message21 != null)
+                                        if (this.m_externalBatteryRawVoltageMessage != null)
                                         {
-                                            HandleExternalBatteryVoltageMessage(message, m_message21);
-                                            m_messagePool.FlagFreeItem(this.m_message21);
-                                            this.m_message21 = null;
+                                            HandleExternalBatteryVoltageMessage(message, m_externalBatteryRawVoltageMessage);
+                                            m_messagePool.FlagFreeItem(this.m_externalBatteryRawVoltageMessage);
+                                            this.m_externalBatteryRawVoltageMessage = null;
                                             break;
                                         }
 
@@ -976,22 +976,22 @@ namespace GalraRix
                                         HandleExternalBatteryDetectedStatusMessage(message);
                                         break;
                                     case SemMessageSubType.ThresholdReportingType:
-                                        if (this.m_message20 != null)
+                                        if (this.m_thresholdReportingTypeMessage != null)
                                         {
-                                            m_messagePool.FlagFreeItem(this.m_message20);
+                                            m_messagePool.FlagFreeItem(this.m_thresholdReportingTypeMessage);
                                         }
 
-                                        this.m_message20 = message;
+                                        this.m_thresholdReportingTypeMessage = message;
                                         releaseMessage = false;
                                         break;
                                     // A threshold value is only reported when its type message is
                                     // held. Otherwise it is released with no event.
                                     case SemMessageSubType.ThresholdReportingValue:
-                                        if (this.m_message20 != null)
+                                        if (this.m_thresholdReportingTypeMessage != null)
                                         {
-                                            HandleThresholdDisclosureMessage(this.m_message20, message);
-                                            m_messagePool.FlagFreeItem(this.m_message20);
-                                            this.m_message20 = null;
+                                            HandleThresholdDisclosureMessage(this.m_thresholdReportingTypeMessage, message);
+                                            m_messagePool.FlagFreeItem(this.m_thresholdReportingTypeMessage);
+                                            this.m_thresholdReportingTypeMessage = null;
                                         }
 
                                         break;
