@@ -52,7 +52,7 @@ namespace GalraRix
         private void clearParserState()
         {
             this.m_blockNumber = 0;
-            this.converse_lock.Clear();
+            this.response_queue.Clear();
             this.summaryData = new SemSummaryInfo();
             this.m_flag9 = false;
             this.m_transparentMode = false;

@@ -260,15 +260,15 @@ namespace GalraRix
       }
 
       // When expected indication codes are registered, a matching indication is stored in m_lastIndication and
-      // the waiting thread is woken. The lock on memory_locker must be held for Monitor.Pulse.
+      // the waiting thread is woken. The lock on responses_ready_lock must be held for Monitor.Pulse.
       if (this.AreIndicationResponseTypesPopulated                         &&
           this.m_indications.Contains(args.Code))
       {
-        lock (this.memory_locker)
+        lock (this.responses_ready_lock)
         {
           DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, this.GetLogPrefix(this.SensorId, this.m_lastTickCount) + "[Indication Response] : " + args.Code);
           this.m_lastIndication = args.Code;
-          Monitor.Pulse(this.memory_locker);
+          Monitor.Pulse(this.responses_ready_lock);
         }
       }
 
@@ -529,23 +529,23 @@ namespace GalraRix
             }
 
             // Then notify the update thread that a response arrived if we are not in async processing mode.
-            lock (this.converse_lock)
+            lock (this.response_queue)
             {
                 // Every response is queued. In synchronous mode the waiter is woken only once the
                 // queue holds at least m_expectedResponseCount items.
-                this.converse_lock.Enqueue(args.Response);
+                this.response_queue.Enqueue(args.Response);
 
                 // If we are not processing requests asynchronously, notify thread that something arrived.
           if (!this.AreIndicationResponseTypesPopulated)
                 {
                     // Pulse the wait pattern thread.
-                    lock (this.memory_locker)
+                    lock (this.responses_ready_lock)
                     {
-                        // The converse_lock lock is taken before memory_locker here. Any other code that holds both
+                        // The response_queue lock is taken before responses_ready_lock here. Any other code that holds both
                         // locks must take them in the same order, or the two threads can deadlock.
-                        if (this.converse_lock.Count >= this.m_expectedResponseCount)
+                        if (this.response_queue.Count >= this.m_expectedResponseCount)
                         {
-                            Monitor.Pulse(this.memory_locker);
+                            Monitor.Pulse(this.responses_ready_lock);
                         }
                     }
                 }
@@ -575,13 +575,13 @@ namespace GalraRix
 
       if (!this.AreIndicationResponseTypesPopulated)
         {
-            lock (this.converse_lock)
+            lock (this.response_queue)
             {
                 this.m_completedMode = message.Data;
-        DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, this.GetLogPrefix(this.SensorId, this.m_lastTickCount) + "[Operation Mode Complete] : set: " + (SemOperatingModeType)message.Data + ".  Queued response size: " + this.converse_lock.Count);
+        DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, this.GetLogPrefix(this.SensorId, this.m_lastTickCount) + "[Operation Mode Complete] : set: " + (SemOperatingModeType)message.Data + ".  Queued response size: " + this.response_queue.Count);
 
                 // give control back to the requesting thread.
-                Monitor.Pulse(this.converse_lock);
+                Monitor.Pulse(this.response_queue);
             }
         }
 

@@ -148,9 +148,9 @@ namespace GalraRix
 
               if (req == RequestOperatingModeModel.EchoTermination || (req == RequestOperatingModeModel.TimedSession && m_operationModeCompleteReceived))
               {
-                lock (converse_lock)
+                lock (response_queue)
                 {
-                  converse_lock.Clear();
+                  response_queue.Clear();
                   m_expectedResponseCount = respCount;
                   if (work != null)
                     work.Invoke();
@@ -158,7 +158,7 @@ namespace GalraRix
                   // When the connection is not shared the first wait is capped at 200 ms so that a
                   // stalled reply can be nudged before the full timeout is spent. On a shared
                   // connection the whole timeout is used at once.
-                  bool res = Monitor.Wait(converse_lock, IsConnectionShared ? OperationModeResponseTimeout : Math.Min(200, OperationModeResponseTimeout));
+                  bool res = Monitor.Wait(response_queue, IsConnectionShared ? OperationModeResponseTimeout : Math.Min(200, OperationModeResponseTimeout));
 
                   if (!IsConnectionShared && !res && OperationModeResponseTimeout > 200)
                   {
@@ -169,13 +169,13 @@ namespace GalraRix
                     // Sends "q" and waits for whatever remains of the timeout. With a timeout of
                     // 1000 ms the total wait is 200 + 800 ms, so the overall timeout is kept.
                     Write("q");
-                    res = Monitor.Wait(converse_lock, OperationModeResponseTimeout - 200);
+                    res = Monitor.Wait(response_queue, OperationModeResponseTimeout - 200);
                   }
 
                   if (!res)
                   {
                     DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_lastTickCount) + ": Received " + respCount
-                      + " when " + ((SemOperatingModeType)m_requestedMode) + " response expected and only " + converse_lock.Count + " message(s) fit in queue"
+                      + " when " + ((SemOperatingModeType)m_requestedMode) + " response expected and only " + response_queue.Count + " message(s) fit in queue"
                       );
                   }
 
@@ -189,28 +189,28 @@ namespace GalraRix
                     // Success needs both the mode that was answered (m_completedMode) to match the mode that
                     // was requested (m_requestedMode) and at least respCount replies. Extra replies are trimmed
                     // later, keeping the last ones.
-                    if (m_requestedMode == m_completedMode && converse_lock.Count >= respCount)
+                    if (m_requestedMode == m_completedMode && response_queue.Count >= respCount)
                     {
-                      DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_lastTickCount) + ": Expected response count reached: " + converse_lock.Count);
+                      DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_lastTickCount) + ": Expected response count reached: " + response_queue.Count);
                       succeeded = true;
                     }
-                    else if (IsConnectionShared && m_requestedMode == m_completedMode && converse_lock.Count == 0)
+                    else if (IsConnectionShared && m_requestedMode == m_completedMode && response_queue.Count == 0)
                     {
                       // the current mode has been requested but no responses were received
                       break;
                     }
                     else
-                      DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_lastTickCount) + ": Expected " + respCount + " message(s) when entering '" + ((SemOperatingModeType)m_requestedMode) + "' but received response count " + converse_lock.Count + " and the mode we must change into was " + ((SemOperatingModeType)m_completedMode));
+                      DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_lastTickCount) + ": Expected " + respCount + " message(s) when entering '" + ((SemOperatingModeType)m_requestedMode) + "' but received response count " + response_queue.Count + " and the mode we must change into was " + ((SemOperatingModeType)m_completedMode));
                   }
                 }
               }
               else
               {
-                lock (memory_locker)
+                lock (responses_ready_lock)
                 {
-                  lock (converse_lock)
+                  lock (response_queue)
                   {
-                    converse_lock.Clear();
+                    response_queue.Clear();
                     m_expectedResponseCount = respCount;
                     // On a shared connection the request is written only on the first attempt.
                     // Later attempts just wait again for replies that another client's request may
@@ -230,9 +230,9 @@ namespace GalraRix
                     }
                   }
 
-                  // The wait is on memory_locker, not converse_lock. converse_lock is released before waiting so that the receive
+                  // The wait is on responses_ready_lock, not response_queue. response_queue is released before waiting so that the receive
                   // side can fill the queue while this thread blocks.
-                  bool res = Monitor.Wait(memory_locker, OperationModeResponseTimeout);
+                  bool res = Monitor.Wait(responses_ready_lock, OperationModeResponseTimeout);
                   if (req == RequestOperatingModeModel.NotifyAsync)
                   {
                     if (!res)
@@ -240,9 +240,9 @@ namespace GalraRix
                       DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_lastTickCount) + ": Failed to complete operation.");
                       return null;
                     }
-                    else if (respCount >= 0 && converse_lock.Count != respCount)
+                    else if (respCount >= 0 && response_queue.Count != respCount)
                     {
-                      DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_lastTickCount) + ": Expected " + respCount + " message(s) when entering '" + ((SemOperatingModeType)m_requestedMode) + "' but received " + converse_lock.Count + "; ignoring response messages.");
+                      DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_lastTickCount) + ": Expected " + respCount + " message(s) when entering '" + ((SemOperatingModeType)m_requestedMode) + "' but received " + response_queue.Count + "; ignoring response messages.");
                       return null;
                     }
                     else
@@ -250,32 +250,32 @@ namespace GalraRix
                       indication = m_lastIndication;
                     }
                   }
-                  else if (converse_lock.Count < respCount)
+                  else if (response_queue.Count < respCount)
                   {
-                    DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_lastTickCount) + ": Expected " + respCount + " message(s) when entering '" + ((SemOperatingModeType)m_requestedMode) + "' but received " + converse_lock.Count + "; ignoring response messages.");
+                    DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_lastTickCount) + ": Expected " + respCount + " message(s) when entering '" + ((SemOperatingModeType)m_requestedMode) + "' but received " + response_queue.Count + "; ignoring response messages.");
                     // Too few replies causes a retry, up to three attempts in total. If all three
                     // fall short, succeeded stays false and the method returns null.
                     continue;
                   }
                 }
 
-                DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_lastTickCount) + ": Ready, responses received: " + converse_lock.Count);
+                DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_lastTickCount) + ": Ready, responses received: " + response_queue.Count);
                 succeeded = true;
               }
             }
 
             if (succeeded && respCount > 0 && opMode > 0 && req != RequestOperatingModeModel.TimedSession)
             {
-              lock (converse_lock)
+              lock (response_queue)
               {
                 // Only the last respCount replies are kept. For example, with 5 queued and
                 // respCount 3, iFirst is 2, so the first two are dequeued and dropped and three
                 // are returned. The queue is always drained completely.
-                int iFirst = converse_lock.Count - respCount;
+                int iFirst = response_queue.Count - respCount;
 
-                for (int p = 0, pLen = converse_lock.Count; p < pLen; p++)
+                for (int p = 0, pLen = response_queue.Count; p < pLen; p++)
                 {
-                  int reg = converse_lock.Dequeue();
+                  int reg = response_queue.Dequeue();
                   if (p < iFirst)
                     continue; // iFirst-p responses are ignored
 

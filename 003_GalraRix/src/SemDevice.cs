@@ -94,10 +94,10 @@ namespace GalraRix
         private                 Dictionary<string, SemOperatingModeType[]> dirtyCacheTable = SemOperatingModeTypeUtility.DirtyCacheTable;
         private                 List<SemOperatingModeType> dirtyCacheExclusionTable = SemOperatingModeTypeUtility.DirtyCacheExclusionTable;
         private                 List<SemOperatingModeType> commonReportTable = SemOperatingModeTypeUtility.CommonReportTable;
-        private                 Queue<int> converse_lock = new Queue<int>();
+        private                 Queue<int> response_queue = new Queue<int>();
         private                 int m_requestedMode;
         private                 int m_completedMode;
-        private                 object memory_locker = new object();
+        private                 object responses_ready_lock = new object();
         private                 int m_expectedResponseCount;
         private                 bool m_operationModeCompleteReceived;
         private                 Dictionary<SemOperatingModeType, int[]> m_operatingModeValues;
@@ -455,15 +455,15 @@ namespace GalraRix
             }
             // Pulse the waiters before closing, so threads blocked on these monitors wake up and
             // see the stop instead of waiting out their timeouts.
-            lock (converse_lock)
+            lock (response_queue)
             {
-                Monitor.PulseAll(converse_lock);
+                Monitor.PulseAll(response_queue);
             }
 
             // Prematurely exit any convers() calls.
-            lock (memory_locker)
+            lock (responses_ready_lock)
             {
-                Monitor.PulseAll(memory_locker); // Prematurely exit any waitForData() calls.
+                Monitor.PulseAll(responses_ready_lock); // Prematurely exit any waitForData() calls.
             }
             // Logged before Close so the entry is written while the connection still exists.
             if (closeConnection) { LogStateDataOut("-Operation Completed", true); m_connection.Close(); }
