@@ -447,7 +447,7 @@ namespace GalraRix
             }
             if (Lock())
             {
-                this.Write('r', (uint)0);
+                this.Write('r', 0);
                 Unlock();
             }
         }

@@ -239,14 +239,14 @@ namespace GalraRix
       }
 
       // BPTA time is controlled incrementally by the HDP unless sessions or gateway lie in the middle.
-      if (message.Data == 163 && !this.IsConnectionShared && this.ConnectionState == SemDeviceConnectionState.Connected && this.IsEQ01)
+      if (args.Code == IndicationType.BroadPulseTachycardiaAlarm && !this.IsConnectionShared && this.ConnectionState == SemDeviceConnectionState.Connected && this.IsEQ01)
       {
         this.SessionInformation.TimerBPTA += 5000;
       }
 
       // Data value 170 is a user button press. It is recorded and also raised as an event marker
       // at the message's session time.
-      if (message.Data == 170)
+      if (args.Code == IndicationType.UserGeneratedPanicAlarm)
       {
         this.HandleUserButtonMarker(message);
         this.OnEventMarker(message.SessionTime, SemEventMarkerEventArgs.Type.UserButton);

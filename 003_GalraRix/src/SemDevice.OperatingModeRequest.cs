@@ -33,8 +33,7 @@ namespace GalraRix
       IndicationType? indication;
       // No work callback, no explicit response count and no indications are passed, so this
       // overload cannot be used with NotifyAsync. That combination throws.
-      int[] result = RequestOperatingMode(op, null, req, null, out indication, new IndicationType[0]);
-      return result;
+      return RequestOperatingMode(op, null, req, null, out indication, new IndicationType[0]);
     }
 
     /// <summary>

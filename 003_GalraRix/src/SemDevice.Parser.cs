@@ -99,16 +99,16 @@ namespace GalraRix
 
                             if (str.Contains(ad.amv(-1462840646)))
                             {
-                                deviceHardwareType = new DeviceHardwareType?(DeviceHardwareType.EQ02);
+                                deviceHardwareType = DeviceHardwareType.EQ02;
                             }
                             else if (str.Contains(ad.amv(-1462840654)))
                             {
                                 deviceHardwareType =
-                                    new DeviceHardwareType?(DeviceHardwareType.EQ02_GiantGecko);
+                                    DeviceHardwareType.EQ02_GiantGecko;
                             }
                             else if (str.Contains(ad.amv(-1462840758)))
                             {
-                                deviceHardwareType = new DeviceHardwareType?(DeviceHardwareType.EQ02_Atmel);
+                                deviceHardwareType = DeviceHardwareType.EQ02_Atmel;
                             }
                             // Bootloader mode needs both a hardware-type match and the second
                             // marker in the same collected text. The hardware type found is stored

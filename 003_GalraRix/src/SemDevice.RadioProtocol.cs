@@ -151,9 +151,7 @@ namespace GalraRix
             Int32.TryParse(data.Substring(subStringStartOffset + 17, 2), out int seconds);
             Int32.TryParse(data.Substring(subStringStartOffset + 20, 3), out int milliseconds);
 
-            var dateTime = new DateTime(year, month, day, hour, minute, seconds, milliseconds);
-
-            return dateTime;
+            return new DateTime(year, month, day, hour, minute, seconds, milliseconds);
         }
 
         #endregion

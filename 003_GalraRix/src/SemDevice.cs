@@ -59,16 +59,16 @@ namespace GalraRix
         /// </summary>
         public long TotalBytesReceived { get { return m_iTotalBytesReceived; } }
 
-        private void SetTotalBytesReceived(long a) { this.m_iTotalBytesReceived = a; }
+        private void SetTotalBytesReceived(long value) { this.m_iTotalBytesReceived = value; }
         private byte whichFailurePacket = 0xf;
         private readonly byte[] FailurePacket = new byte[256];
         private uint speedOverride = 0xffff;
         private  System.Nullable<bool> m_IsFullDisclosureTelemetry = null;
         public  System.Nullable<bool> IsFullDisclosureTelemetry { get { return m_IsFullDisclosureTelemetry; } }
-        private void SetFullDisclosureTelemetry(System.Nullable<bool> a) { this.m_IsFullDisclosureTelemetry = a; }
+        private void SetFullDisclosureTelemetry(System.Nullable<bool> value) { this.m_IsFullDisclosureTelemetry = value; }
         private SessionTimer m_session;
         public SessionTimer SessionInformation { get { return m_session; } }
-        private void SetSessionInformation(SessionTimer a) { this.m_session = a; }
+        private void SetSessionInformation(SessionTimer value) { this.m_session = value; }
 
         public              ISemConnection Connection { get { return m_connection; } }
         public              bool IsConnected { get { return m_connection != null ? m_connection.IsConnected : false; } }
@@ -256,7 +256,7 @@ namespace GalraRix
         /// Gets the connection state of the radio.
         /// </summary>
         public SemDeviceConnectionState ConnectionState { get { return m_connectionState; } }
-        private void SetConnectionState(SemDeviceConnectionState a) { this.m_connectionState = a; }
+        private void SetConnectionState(SemDeviceConnectionState value) { this.m_connectionState = value; }
         #endregion
 
         #region Events for Connection State Changing
