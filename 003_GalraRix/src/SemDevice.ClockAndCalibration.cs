@@ -576,12 +576,12 @@ namespace GalraRix
                         Firmware.MajorRelease = response[0];
                         if (Firmware.MajorRelease.HasValue)
                         {
-                            // Major releases below 7 are sent a synchronisation message, and m_lastSequenceNumber is
+                            // Major releases below 7 are sent a synchronisation message, and m_lastSyncCounter is
                             // set to -1.
                             if (Firmware.MajorRelease.Value < 7)
                             {
                                 SetOperatingMode(SemOperatingModeType.SendSynchronisationMessage);
-                                m_lastSequenceNumber = -1;
+                                m_lastSyncCounter = -1;
                             }
                         }
                         break;

@@ -409,7 +409,7 @@ namespace GalraRix
 
             this.CorePillFilterId = null;
 
-            this.m_surrogateId = string.Format("unknown (wire: P{0:N02})", ThreadID());
+            this.m_surrogateId = string.Format("unknown (wire: P{0:N02})", NextSurrogateNumber());
 
             // Setup and start
             this.m_playbackStopped = null;

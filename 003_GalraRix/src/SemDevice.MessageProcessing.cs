@@ -256,7 +256,7 @@ namespace GalraRix
       if (args.Code == IndicationType.SynchronisationMessage)
       {
         // Pre-seed this value so the decoder does not treat this as a reset wraparound event.
-        this.m_lastSequenceNumber = 3599;
+        this.m_lastSyncCounter = 3599;
       }
 
       // When expected indication codes are registered, a matching indication is stored in m_lastIndication and
@@ -266,7 +266,7 @@ namespace GalraRix
       {
         lock (this.responses_ready_lock)
         {
-          DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, this.GetLogPrefix(this.SensorId, this.m_lastTickCount) + "[Indication Response] : " + args.Code);
+          DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, this.GetLogPrefix(this.SensorId, this.m_logInstance) + "[Indication Response] : " + args.Code);
           this.m_lastIndication = args.Code;
           Monitor.Pulse(this.responses_ready_lock);
         }
@@ -519,7 +519,7 @@ namespace GalraRix
       // The public handler runs before the response is queued for the waiting request thread.
       ConfigurationResponseEventArgs args = new ConfigurationResponseEventArgs(message);
 
-      DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, this.GetLogPrefix(this.SensorId, this.m_lastTickCount) + "[Data Response] : " + message.Data);
+      DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, this.GetLogPrefix(this.SensorId, this.m_logInstance) + "[Data Response] : " + message.Data);
 
             // Execute the handler for anyone interested.
             EventHandler<ConfigurationResponseEventArgs> handler = this.ConfigurationResponseRecorded;
@@ -578,7 +578,7 @@ namespace GalraRix
             lock (this.response_queue)
             {
                 this.m_completedMode = message.Data;
-        DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, this.GetLogPrefix(this.SensorId, this.m_lastTickCount) + "[Operation Mode Complete] : set: " + (SemOperatingModeType)message.Data + ".  Queued response size: " + this.response_queue.Count);
+        DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, this.GetLogPrefix(this.SensorId, this.m_logInstance) + "[Operation Mode Complete] : set: " + (SemOperatingModeType)message.Data + ".  Queued response size: " + this.response_queue.Count);
 
                 // give control back to the requesting thread.
                 Monitor.Pulse(this.response_queue);
@@ -658,8 +658,8 @@ namespace GalraRix
     {
       // Both counters are cast to short before the delta is computed, so only their low 16 bits
       // are compared.
-      int syncDelta = SemUtility.CalculateSyncDelta((short)this.m_lastSequenceNumber, (short)isync.Data);
-      this.m_lastSequenceNumber = isync.Data;
+      int syncDelta = SemUtility.CalculateSyncDelta((short)this.m_lastSyncCounter, (short)isync.Data);
+      this.m_lastSyncCounter = isync.Data;
       // Each synchronisation message adds 1000 to TimerSYNC, even when some ticks were lost.
       this.SessionInformation.TimerSYNC += 1000;
 

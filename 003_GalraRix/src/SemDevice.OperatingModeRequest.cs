@@ -98,7 +98,7 @@ namespace GalraRix
             if (req != RequestOperatingModeModel.NotifyAsync && respCount < 0)
             {
               // a negative response count sends the request without awaiting any responses
-              DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_lastTickCount) + ": Request " + op);
+              DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_logInstance) + ": Request " + op);
               if (work != null)
                 work.Invoke();
               Write('m', (uint)opMode);
@@ -120,13 +120,13 @@ namespace GalraRix
               if (op == SemOperatingModeType.Undefined && req == RequestOperatingModeModel.NotifyAsync)
                 DebugOutputFilter.Log(
                   DebugOutputFilter.SemRequestResponse,
-                  GetLogPrefix(SensorId, m_lastTickCount) + ": Notify request " + req + " " +
+                  GetLogPrefix(SensorId, m_logInstance) + ": Notify request " + req + " " +
                   (i > 0 ? (" (attempt " + (i + 1) + ")") : string.Empty)
                   );
               else
                 DebugOutputFilter.Log(
                   DebugOutputFilter.SemRequestResponse,
-                  GetLogPrefix(SensorId, m_lastTickCount) + ": Request " + req + " " + op +
+                  GetLogPrefix(SensorId, m_logInstance) + ": Request " + req + " " + op +
                   (i > 0 ? (" (attempt " + (i + 1) + ")") : string.Empty)
                   );
 
@@ -139,7 +139,7 @@ namespace GalraRix
                     // A cached array is returned as is, with no request sent and no retry. Callers
                     // share the same array instance that is stored in m_operatingModeValues.
                     int[] cached = m_operatingModeValues[op];
-                    DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_lastTickCount) + ": Cached response(s): " + cached.Length);
+                    DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_logInstance) + ": Cached response(s): " + cached.Length);
                     return cached;
                   }
                 }
@@ -161,7 +161,7 @@ namespace GalraRix
 
                   if (!IsConnectionShared && !res && OperationModeResponseTimeout > 200)
                   {
-                    DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_lastTickCount) + ": Received " + respCount
+                    DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_logInstance) + ": Received " + respCount
                       + " when " + ((SemOperatingModeType)m_requestedMode) + " response expected"
                       );
 
@@ -173,7 +173,7 @@ namespace GalraRix
 
                   if (!res)
                   {
-                    DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_lastTickCount) + ": Received " + respCount
+                    DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_logInstance) + ": Received " + respCount
                       + " when " + ((SemOperatingModeType)m_requestedMode) + " response expected and only " + response_queue.Count + " message(s) fit in queue"
                       );
                   }
@@ -190,7 +190,7 @@ namespace GalraRix
                     // later, keeping the last ones.
                     if (m_requestedMode == m_completedMode && response_queue.Count >= respCount)
                     {
-                      DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_lastTickCount) + ": Expected response count reached: " + response_queue.Count);
+                      DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_logInstance) + ": Expected response count reached: " + response_queue.Count);
                       succeeded = true;
                     }
                     else if (IsConnectionShared && m_requestedMode == m_completedMode && response_queue.Count == 0)
@@ -199,7 +199,7 @@ namespace GalraRix
                       break;
                     }
                     else
-                      DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_lastTickCount) + ": Expected " + respCount + " message(s) when entering '" + ((SemOperatingModeType)m_requestedMode) + "' but received response count " + response_queue.Count + " and the mode we must change into was " + ((SemOperatingModeType)m_completedMode));
+                      DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_logInstance) + ": Expected " + respCount + " message(s) when entering '" + ((SemOperatingModeType)m_requestedMode) + "' but received response count " + response_queue.Count + " and the mode we must change into was " + ((SemOperatingModeType)m_completedMode));
                   }
                 }
               }
@@ -224,7 +224,7 @@ namespace GalraRix
 
                     if (req == RequestOperatingModeModel.TimedSession || respCount == 0)
                     {
-                      DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_lastTickCount) + ": No waiting for respond messages.");
+                      DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_logInstance) + ": No waiting for respond messages.");
                       return null;
                     }
                   }
@@ -236,12 +236,12 @@ namespace GalraRix
                   {
                     if (!res)
                     {
-                      DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_lastTickCount) + ": Failed to complete operation.");
+                      DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_logInstance) + ": Failed to complete operation.");
                       return null;
                     }
                     else if (respCount >= 0 && response_queue.Count != respCount)
                     {
-                      DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_lastTickCount) + ": Expected " + respCount + " message(s) when entering '" + ((SemOperatingModeType)m_requestedMode) + "' but received " + response_queue.Count + "; ignoring response messages.");
+                      DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_logInstance) + ": Expected " + respCount + " message(s) when entering '" + ((SemOperatingModeType)m_requestedMode) + "' but received " + response_queue.Count + "; ignoring response messages.");
                       return null;
                     }
                     else
@@ -251,14 +251,14 @@ namespace GalraRix
                   }
                   else if (response_queue.Count < respCount)
                   {
-                    DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_lastTickCount) + ": Expected " + respCount + " message(s) when entering '" + ((SemOperatingModeType)m_requestedMode) + "' but received " + response_queue.Count + "; ignoring response messages.");
+                    DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_logInstance) + ": Expected " + respCount + " message(s) when entering '" + ((SemOperatingModeType)m_requestedMode) + "' but received " + response_queue.Count + "; ignoring response messages.");
                     // Too few replies causes a retry, up to three attempts in total. If all three
                     // fall short, succeeded stays false and the method returns null.
                     continue;
                   }
                 }
 
-                DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_lastTickCount) + ": Ready, responses received: " + response_queue.Count);
+                DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_logInstance) + ": Ready, responses received: " + response_queue.Count);
                 succeeded = true;
               }
             }

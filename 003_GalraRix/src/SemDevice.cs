@@ -140,8 +140,8 @@ namespace GalraRix
         private                 int m_lastSummaryFetchTick;
         private                 double accelerometerMultiplier = 25.6;
         private                 int m_accelerometerMessageCount;
-        private                 int m_lastSequenceNumber = -1;
-        private                 int m_lastTickCount = Environment.TickCount;
+        private                 int m_lastSyncCounter = -1;
+        private                 int m_logInstance = Environment.TickCount;
         private                 SemSummaryReportingMode m_summaryReportingMode;
         private                 bool m_suppressIncompleteFirstSummaryMessage;
         private                 bool m_hsiAutoResetOnConnectionStart = true;
@@ -276,7 +276,7 @@ namespace GalraRix
 
         public static SDKLicense License { get; internal set; }
 
-        private static int sm_iLastThread = 0;
+        private static int sm_lastSurrogateNumber = 0;
 
         private void ValidateLicense()
         {
@@ -361,11 +361,11 @@ namespace GalraRix
         /// returns a threadsafe incrementing integer value
         /// </summary>
         /// <returns>0 to infinite</returns>
-        private static int ThreadID()
+        private static int NextSurrogateNumber()
         {
             // The first call returns 1. Each call gives a distinct value across threads until the
             // counter wraps past int.MaxValue.
-            return Interlocked.Increment(ref sm_iLastThread);
+            return Interlocked.Increment(ref sm_lastSurrogateNumber);
         }
 
         private void ProcessSensorId(SensorIdEventArgs response)
