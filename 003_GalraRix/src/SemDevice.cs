@@ -28,24 +28,24 @@ namespace GalraRix
         // radio state
         private           ISemConnection m_connection;
         private           Timer m_streamTransferTimer;
-        private           int m_messageLength;
+        private           int m_lastStateChangeTick;
         private           bool m_transparentMode;
-        private           int m_waitingForAck;
-        private           int m_sockAckRetry;
-        private           byte qu;
-        private           int m_measurementSetSize;
-        private           byte[] m_bufferRetryPayload;
-        private readonly  byte[] qx = new byte[1024];
-        private           int m_socketNumber;
-        private           uint qz;
+        private           int m_lastDataReceivedTick;
+        private           int m_lastParseTick;
+        private           byte m_hsiPredictionMinutes;
+        private           int m_partialMessageLength;
+        private           byte[] m_joinedBuffer;
+        private readonly  byte[] m_partialMessage = new byte[1024];
+        private           int m_decodingThreadId;
+        private           uint m_decoderChunkSize;
         private           bool m_inMeasurement;
-        private           int m_inventoryIndex;
-        private           bool m_transferingStreamData;
-        private           bool m_transferLabel;
-        private              ManualResetEvent m_firmwareTransferAck;
-        private              long m_counter1;
+        private           int m_blockNumber;
+        private           bool m_isConnectionStatic;
+        private           bool m_isConnectionShared;
+        private              ManualResetEvent m_playbackStopped;
+        private              long m_expectedDataLength;
         private              StreamWriter LogFileWriter;
-        private              bool? m_optionalFlag1;
+        private              bool? m_dataSubscriptionEnabled;
         private              CTE cte;
         private              int m_value1;
         internal              object ReservedState { get; set; }
@@ -59,16 +59,16 @@ namespace GalraRix
         /// </summary>
         public long TotalBytesReceived { get { return m_iTotalBytesReceived; } }
 
-        private void SetTotalBytesReceived(long a) { this.m_iTotalBytesReceived = a; }
+        private void SetTotalBytesReceived(long value) { this.m_iTotalBytesReceived = value; }
         private byte whichFailurePacket = 0xf;
         private readonly byte[] FailurePacket = new byte[256];
         private uint speedOverride = 0xffff;
         private  System.Nullable<bool> m_IsFullDisclosureTelemetry = null;
         public  System.Nullable<bool> IsFullDisclosureTelemetry { get { return m_IsFullDisclosureTelemetry; } }
-        private void SetFullDisclosureTelemetry(System.Nullable<bool> a) { this.m_IsFullDisclosureTelemetry = a; }
+        private void SetFullDisclosureTelemetry(System.Nullable<bool> value) { this.m_IsFullDisclosureTelemetry = value; }
         private SessionTimer m_session;
         public SessionTimer SessionInformation { get { return m_session; } }
-        private void SetSessionInformation(SessionTimer a) { this.m_session = a; }
+        private void SetSessionInformation(SessionTimer value) { this.m_session = value; }
 
         public              ISemConnection Connection { get { return m_connection; } }
         public              bool IsConnected { get { return m_connection != null ? m_connection.IsConnected : false; } }
@@ -77,29 +77,29 @@ namespace GalraRix
         private                 int m_iDevKey;
         private                 int m_iLicStatus;
         private                 bool rseqInProgress;
-        private                 bool m_flag1;
+        private                 bool m_integrityFaultActive;
         private                 string m_surrogateId;
-        private                 bool m_flag2;
-        private readonly        object radio_receive_queue_lock = new object();
-        private                 bool m_flag3;
-        private readonly        Queue<MemoryBuffer> radio_receive_queue = new Queue<MemoryBuffer>();
-        private                 bool m_flag4;
+        private                 bool m_overrideTime;
+        private readonly        object decode_lock = new object();
+        private                 bool m_preventConnectedStateChanges;
+        private readonly        Queue<MemoryBuffer> log_queue = new Queue<MemoryBuffer>();
+        private                 bool m_hsiResetFlag;
         private                 object file_lock = new object();
-        private                 bool RadioInitialized;
-        private                 bool MeasurementInProgress;
-        private                 bool ackChangingOperationMode;
-        private                 ISemLogger m_secondaryLogger;
+        private                 bool LogFileEnabled;
+        private                 bool ParseBufferCheckEnabled;
+        private                 bool m_logThrowExceptions;
+        private                 ISemLogger m_logOutput;
         private                 object state_lock = new object();
         private                 Dictionary<SemOperatingModeType, int> reportTable = SemOperatingModeTypeUtility.ReportTable;
         private                 Dictionary<string, SemOperatingModeType[]> dirtyCacheTable = SemOperatingModeTypeUtility.DirtyCacheTable;
         private                 List<SemOperatingModeType> dirtyCacheExclusionTable = SemOperatingModeTypeUtility.DirtyCacheExclusionTable;
         private                 List<SemOperatingModeType> commonReportTable = SemOperatingModeTypeUtility.CommonReportTable;
-        private                 Queue<int> converse_lock = new Queue<int>();
-        private                 int m_value2;
-        private                 int m_value3;
-        private                 object memory_locker = new object();
-        private                 int m_value4;
-        private                 bool m_flag5;
+        private                 Queue<int> response_queue = new Queue<int>();
+        private                 int m_requestedMode;
+        private                 int m_completedMode;
+        private                 object responses_ready_lock = new object();
+        private                 int m_expectedResponseCount;
+        private                 bool m_operationModeCompleteReceived;
         private                 Dictionary<SemOperatingModeType, int[]> m_operatingModeValues;
         private                 object response_lock = new object();
         private                 bool m_flag6;
@@ -110,54 +110,54 @@ namespace GalraRix
         private                 uint? m_optionalValue2;
         private                 SemSummaryInfo summaryData;
         private                 bool m_flag9;
-        private                 bool m_flag10;
-        private                 bool m_flag11;
-        private                 SemMessage m_message1;
-        private                 SemMessage m_message2;
-        private                 SemMessage m_message3;
-        private                 SemMessage m_message4;
-        private                 SemMessage m_message5;
-        private                 SemMessage m_message6;
-        private                 SemMessage m_message7;
-        private                 SemMessage m_message8;
-        private                 SemMessage m_message9;
-        private                 SemMessage m_message10;
-        private                 SemMessage m_message11;
-        private                 SemMessage m_message12;
-        private                 SemMessage m_message13;
-        private                 SemMessage m_message14;
-        private                 SemMessage m_message15;
-        private                 SemMessage m_message16;
-        private                 SemMessage m_message17;
-        private                 SemMessage m_message18;
-        private                 SemMessage m_message19;
-        private                 SemMessage m_message20;
-        private                 SemMessage m_message21;
+        private                 bool m_enableSummaryData;
+        private                 bool m_enableHSI;
+        private                 SemMessage m_primaryECGMessage;
+        private                 SemMessage m_accelerometerVerticalMessage;
+        private                 SemMessage m_accelerometerLateralMessage;
+        private                 SemMessage m_fastAccelerometerVerticalMessage;
+        private                 SemMessage m_fastAccelerometerLateralMessage;
+        private                 SemMessage m_corePillSerialNumberMessage;
+        private                 SemMessage m_coreTemperatureMessage;
+        private                 SemMessage m_sensorIdLSBMessage;
+        private                 SemMessage m_btOverflowTimeLSBMessage;
+        private                 SemMessage m_altimeterPressureMessage;
+        private                 SemMessage m_predictedCoreTemperatureMessage;
+        private                 SemMessage m_dermalPatchTemperatureMessage;
+        private                 SemMessage m_unknownSourceTemperatureMessage;
+        private                 SemMessage m_sensorTypeInformationMessage;
+        private                 SemMessage m_stepCountMessage;
+        private                 SemMessage m_coreTemperatureEstimateMessage;
+        private                 SemMessage m_dateTimeHourMinuteMessage;
+        private                 SemMessage m_dateTimeSecondDayMessage;
+        private                 SemMessage m_spo2PlethMessage;
+        private                 SemMessage m_thresholdReportingTypeMessage;
+        private                 SemMessage m_externalBatteryRawVoltageMessage;
         private                 string SensorIdCache = null;
-        private                 byte? m_optionalByte1;
-        private                 byte? m_optionalByte2;
-        private                 bool? m_summaryFlag = new bool?(true);
-        private                 int m_value6;
+        private                 byte? m_sensorTypeId;
+        private                 byte? m_sensorTypeVariantId;
+        private                 bool? m_sensorTypeVariantSafeFlag = new bool?(true);
+        private                 int m_lastSummaryFetchTick;
         private                 double accelerometerMultiplier = 25.6;
-        private                 int m_value7;
-        private                 int m_lastSequenceNumber = -1;
-        private                 int m_lastTickCount = Environment.TickCount;
-        private                 SemSummaryReportingMode m_lastSummaryReportingMode;
-        private                 bool m_flag12;
-        private                 bool m_firstMessage = true;
-        private                 int m_value8;
-        private                 string m_text1;
+        private                 int m_accelerometerMessageCount;
+        private                 int m_lastSyncCounter = -1;
+        private                 int m_logInstance = Environment.TickCount;
+        private                 SemSummaryReportingMode m_summaryReportingMode;
+        private                 bool m_suppressIncompleteFirstSummaryMessage;
+        private                 bool m_hsiAutoResetOnConnectionStart = true;
+        private                 int m_operationModeResponseTimeout;
+        private                 string m_previousSensorId;
         private                 bool m_flag13;
-        private                 bool m_flag14;
+        private                 bool m_radioProtocolEnabled;
         private readonly        MemoryBuffer m_parseBuffer = new MemoryBuffer(256);
         private readonly        Pool<SemMessage> m_messagePool = new Pool<SemMessage>(() => new SemMessage());
         private                 bool m_flag15;
         public                  StringBuilder _sbBLValidator = new StringBuilder();
         private                 SemWaveformInfo dataCollector = new SemWaveformInfo();
-        private                 bool m_flag16;
-        private                 int m_lastIndicationIndex = -1;
+        private                 bool m_ecgFrameDropped;
+        private                 int m_lastECGSequenceNumber = -1;
         private                 bool m_flag17;
-        private                 bool m_flag18;
+        private                 bool m_summaryBlockOpen;
         private                 IndicationType? m_lastIndication;
         private                 IndicationType[] m_indications;
         private                 bool summaryDataGenerated;
@@ -256,7 +256,7 @@ namespace GalraRix
         /// Gets the connection state of the radio.
         /// </summary>
         public SemDeviceConnectionState ConnectionState { get { return m_connectionState; } }
-        private void SetConnectionState(SemDeviceConnectionState a) { this.m_connectionState = a; }
+        private void SetConnectionState(SemDeviceConnectionState value) { this.m_connectionState = value; }
         #endregion
 
         #region Events for Connection State Changing
@@ -276,7 +276,7 @@ namespace GalraRix
 
         public static SDKLicense License { get; internal set; }
 
-        private static int sm_iLastThread = 0;
+        private static int sm_lastSurrogateNumber = 0;
 
         private void ValidateLicense()
         {
@@ -361,11 +361,11 @@ namespace GalraRix
         /// returns a threadsafe incrementing integer value
         /// </summary>
         /// <returns>0 to infinite</returns>
-        private static int ThreadID()
+        private static int NextSurrogateNumber()
         {
             // The first call returns 1. Each call gives a distinct value across threads until the
             // counter wraps past int.MaxValue.
-            return Interlocked.Increment(ref sm_iLastThread);
+            return Interlocked.Increment(ref sm_lastSurrogateNumber);
         }
 
         private void ProcessSensorId(SensorIdEventArgs response)
@@ -455,15 +455,15 @@ namespace GalraRix
             }
             // Pulse the waiters before closing, so threads blocked on these monitors wake up and
             // see the stop instead of waiting out their timeouts.
-            lock (converse_lock)
+            lock (response_queue)
             {
-                Monitor.PulseAll(converse_lock);
+                Monitor.PulseAll(response_queue);
             }
 
             // Prematurely exit any convers() calls.
-            lock (memory_locker)
+            lock (responses_ready_lock)
             {
-                Monitor.PulseAll(memory_locker); // Prematurely exit any waitForData() calls.
+                Monitor.PulseAll(responses_ready_lock); // Prematurely exit any waitForData() calls.
             }
             // Logged before Close so the entry is written while the connection still exists.
             if (closeConnection) { LogStateDataOut("-Operation Completed", true); m_connection.Close(); }
@@ -474,7 +474,7 @@ namespace GalraRix
                 LogOutput = null;
             }
 
-            radio_receive_queue.Clear();
+            log_queue.Clear();
 
             // Detach handlers so late data or close notifications from this connection no longer
             // reach this device.
@@ -489,13 +489,13 @@ namespace GalraRix
             try { if (LogFileWriter != null) { LogFileWriter.Dispose(); LogFileWriter = null; } }
             catch { }
 
-            ManualResetEvent ack = m_firmwareTransferAck;
+            ManualResetEvent ack = m_playbackStopped;
             if (ack != null)
             {
                 // Release anyone waiting on a firmware-transfer acknowledgement only once the stop
                 // is complete, and drop the field first, so a waiter that starts again at once
                 // gets a device this stop no longer touches.
-                m_firmwareTransferAck = null;
+                m_playbackStopped = null;
                 ack.Set();
             }
         }
@@ -685,7 +685,7 @@ namespace GalraRix
         /// <summary>
         /// Opens the radio message log file when it is not open yet.
         /// </summary>
-        private void yl()
+        private void OpenLogFile()
         {
             if (LogFileWriter == null)
             {
@@ -696,11 +696,11 @@ namespace GalraRix
         /// <summary>
         /// Writes the new connection state to the radio message log file.
         /// </summary>
-        private void yn()
+        private void LogConnectionState()
         {
             try
             {
-                yl();
+                OpenLogFile();
                 LogFileWriter.WriteLine("[" + DateTime.Now.ToString("yy-MM-dd HH:mm:ss") + " State {" + (SensorId ?? "unknown@") + "} " + connectionStateAsString());
                 LogFileWriter.Flush();
             }
@@ -710,21 +710,21 @@ namespace GalraRix
             }
         }
 
-        private sealed partial class v
+        private sealed partial class ConnectionInitialization
         {
             /// <summary>
             /// Reads the sensor's clock so the session clock is verified, after locking the session
             /// to the computer's time when a clock setting is asked for, then raises the completion handler.
             /// </summary>
-            internal void abj(object state)
+            internal void InitializeClock(object state)
             {
                 if ((SetRealTimeClock)state != SetRealTimeClock.None)
                 {
-                    abg.SetOverrideTimeToCurrent(true);
+                    device.SetOverrideTimeToCurrent(true);
                 }
 
-                abg.GetRealTimeClock(true);
-                abh?.Invoke(abg, new EventArgs());
+                device.GetRealTimeClock(true);
+                connectionInitialized?.Invoke(device, new EventArgs());
             }
         }
 

@@ -20,7 +20,7 @@ namespace GalraRix
     /// <summary>
     /// Sets the summary body orientation based on incoming indications.
     /// </summary>
-    private void HandleOnOffIndication(IndicationType indication)
+    private void HandleOrientationIndication(IndicationType indication)
     {
       switch (indication)
       {
@@ -199,7 +199,7 @@ namespace GalraRix
           this.SessionInformation.TimerECG = 0;
 
           // Setting this to -1 is also done after every synchronisation timer message.
-          this.m_lastIndicationIndex = -1;
+          this.m_lastECGSequenceNumber = -1;
           this.LogStateDataOut("[PDM] - Entering Partial Disclosure Mode", true);
           // summaryData is checked for null here, but the summary block further down dereferences summaryData
           // without a check. So summaryData must be non-null whenever a handler is attached or
@@ -239,14 +239,14 @@ namespace GalraRix
       }
 
       // BPTA time is controlled incrementally by the HDP unless sessions or gateway lie in the middle.
-      if (message.Data == 163 && !this.IsConnectionShared && this.ConnectionState == SemDeviceConnectionState.Connected && this.IsEQ01)
+      if (args.Code == IndicationType.BroadPulseTachycardiaAlarm && !this.IsConnectionShared && this.ConnectionState == SemDeviceConnectionState.Connected && this.IsEQ01)
       {
         this.SessionInformation.TimerBPTA += 5000;
       }
 
       // Data value 170 is a user button press. It is recorded and also raised as an event marker
       // at the message's session time.
-      if (message.Data == 170)
+      if (args.Code == IndicationType.UserGeneratedPanicAlarm)
       {
         this.HandleUserButtonMarker(message);
         this.OnEventMarker(message.SessionTime, SemEventMarkerEventArgs.Type.UserButton);
@@ -256,25 +256,25 @@ namespace GalraRix
       if (args.Code == IndicationType.SynchronisationMessage)
       {
         // Pre-seed this value so the decoder does not treat this as a reset wraparound event.
-        this.m_lastSequenceNumber = 3599;
+        this.m_lastSyncCounter = 3599;
       }
 
       // When expected indication codes are registered, a matching indication is stored in m_lastIndication and
-      // the waiting thread is woken. The lock on memory_locker must be held for Monitor.Pulse.
+      // the waiting thread is woken. The lock on responses_ready_lock must be held for Monitor.Pulse.
       if (this.AreIndicationResponseTypesPopulated                         &&
           this.m_indications.Contains(args.Code))
       {
-        lock (this.memory_locker)
+        lock (this.responses_ready_lock)
         {
-          DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, this.GetLogPrefix(this.SensorId, this.m_lastTickCount) + "[Indication Response] : " + args.Code);
+          DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, this.GetLogPrefix(this.SensorId, this.m_logInstance) + "[Indication Response] : " + args.Code);
           this.m_lastIndication = args.Code;
-          Monitor.Pulse(this.memory_locker);
+          Monitor.Pulse(this.responses_ready_lock);
         }
       }
 
             // The handler is copied to a local first so that an unsubscribe on another thread
             // between the null check and the call cannot cause a null reference.
-            EventHandler<IndicationEventArgs> handler = this.vy;
+            EventHandler<IndicationEventArgs> handler = this.IndicationRecorded;
 
             // If the device is being queried for configuration, chances are someone needs to know the data, summary or otherwise.
             if (handler != null || this.EnableSummaryData)
@@ -284,7 +284,7 @@ namespace GalraRix
               // The handlers below run in sequence. Each one only acts on its own indication codes
               // and ignores all the others.
               this.UpdateActivityProperty(args.Code);
-              this.HandleOnOffIndication(args.Code);
+              this.HandleOrientationIndication(args.Code);
               this.HandlePhysiologicalWelfareIndexIndication(args.Code);
               this.HandleDesignationIndication(args.Code);
 
@@ -317,9 +317,9 @@ namespace GalraRix
       {
         if (args.State == IndicationEventArgs.IndicationState.Set)
         {
-          this.m_flag18 = true;
+          this.m_summaryBlockOpen = true;
         }
-        else if (this.m_flag18)
+        else if (this.m_summaryBlockOpen)
         {
           if (this.SummaryReportingMode == SemSummaryReportingMode.OnSummaryBlock)
           {
@@ -331,7 +331,7 @@ namespace GalraRix
             this.m_flag17 = false;
           }
 
-          this.m_flag18 = false;
+          this.m_summaryBlockOpen = false;
         }
       }
     }
@@ -519,33 +519,33 @@ namespace GalraRix
       // The public handler runs before the response is queued for the waiting request thread.
       ConfigurationResponseEventArgs args = new ConfigurationResponseEventArgs(message);
 
-      DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, this.GetLogPrefix(this.SensorId, this.m_lastTickCount) + "[Data Response] : " + message.Data);
+      DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, this.GetLogPrefix(this.SensorId, this.m_logInstance) + "[Data Response] : " + message.Data);
 
             // Execute the handler for anyone interested.
-            EventHandler<ConfigurationResponseEventArgs> handler = this.wb;
+            EventHandler<ConfigurationResponseEventArgs> handler = this.ConfigurationResponseRecorded;
             if (handler != null)
             {
                 handler(this, args);
             }
 
             // Then notify the update thread that a response arrived if we are not in async processing mode.
-            lock (this.converse_lock)
+            lock (this.response_queue)
             {
                 // Every response is queued. In synchronous mode the waiter is woken only once the
-                // queue holds at least m_value4 items.
-                this.converse_lock.Enqueue(args.Response);
+                // queue holds at least m_expectedResponseCount items.
+                this.response_queue.Enqueue(args.Response);
 
                 // If we are not processing requests asynchronously, notify thread that something arrived.
           if (!this.AreIndicationResponseTypesPopulated)
                 {
                     // Pulse the wait pattern thread.
-                    lock (this.memory_locker)
+                    lock (this.responses_ready_lock)
                     {
-                        // The converse_lock lock is taken before memory_locker here. Any other code that holds both
+                        // The response_queue lock is taken before responses_ready_lock here. Any other code that holds both
                         // locks must take them in the same order, or the two threads can deadlock.
-                        if (this.converse_lock.Count >= this.m_value4)
+                        if (this.response_queue.Count >= this.m_expectedResponseCount)
                         {
-                            Monitor.Pulse(this.memory_locker);
+                            Monitor.Pulse(this.responses_ready_lock);
                         }
                     }
                 }
@@ -569,25 +569,25 @@ namespace GalraRix
     /// </summary>
     private void ProcessOperationModeResponse(SemMessage message)
     {
-      // m_flag5 is set before the lock is taken, so a waiter that wakes up sees the mode change as
+      // m_operationModeCompleteReceived is set before the lock is taken, so a waiter that wakes up sees the mode change as
       // finished.
-      this.m_flag5 = true;
+      this.m_operationModeCompleteReceived = true;
 
       if (!this.AreIndicationResponseTypesPopulated)
         {
-            lock (this.converse_lock)
+            lock (this.response_queue)
             {
-                this.m_value3 = message.Data;
-        DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, this.GetLogPrefix(this.SensorId, this.m_lastTickCount) + "[Operation Mode Complete] : set: " + (SemOperatingModeType)message.Data + ".  Queued response size: " + this.converse_lock.Count);
+                this.m_completedMode = message.Data;
+        DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, this.GetLogPrefix(this.SensorId, this.m_logInstance) + "[Operation Mode Complete] : set: " + (SemOperatingModeType)message.Data + ".  Queued response size: " + this.response_queue.Count);
 
                 // give control back to the requesting thread.
-                Monitor.Pulse(this.converse_lock);
+                Monitor.Pulse(this.response_queue);
             }
         }
 
       // Queue event args.
             // This mimics other event driven semantics for handshake style asynchronous operation.
-            EventHandler<OperationModeCompleteEventArgs> handler = this.wc;
+            EventHandler<OperationModeCompleteEventArgs> handler = this.OperationModeCompleteRecorded;
             if (handler != null)
             {
                 OperationModeCompleteEventArgs completeArgs = new OperationModeCompleteEventArgs(message);
@@ -658,8 +658,8 @@ namespace GalraRix
     {
       // Both counters are cast to short before the delta is computed, so only their low 16 bits
       // are compared.
-      int syncDelta = SemUtility.CalculateSyncDelta((short)this.m_lastSequenceNumber, (short)isync.Data);
-      this.m_lastSequenceNumber = isync.Data;
+      int syncDelta = SemUtility.CalculateSyncDelta((short)this.m_lastSyncCounter, (short)isync.Data);
+      this.m_lastSyncCounter = isync.Data;
       // Each synchronisation message adds 1000 to TimerSYNC, even when some ticks were lost.
       this.SessionInformation.TimerSYNC += 1000;
 
@@ -669,15 +669,15 @@ namespace GalraRix
       if (syncDelta > 0)
       {
         this.SessionInformation.IsRealTimeClockVerified = false;
-        this.LogAndroidAdvancedDebugOutputData(SemDataIntegrityEventArgs.IntegrityReason.DropCoarse, syncDelta * 1000);
+        this.OnDataIntegrityChanged(SemDataIntegrityEventArgs.IntegrityReason.DropCoarse, syncDelta * 1000);
       }
-      else if (this.m_flag1 && !this.m_flag16)
+      else if (this.m_integrityFaultActive && !this.m_ecgFrameDropped)
       {
-        this.LogAndroidAdvancedDebugOutputData(SemDataIntegrityEventArgs.IntegrityReason.Restored, null);
+        this.OnDataIntegrityChanged(SemDataIntegrityEventArgs.IntegrityReason.Restored, null);
                 }
 
-      this.m_flag16 = false;
-      this.m_lastIndicationIndex = -1;
+      this.m_ecgFrameDropped = false;
+      this.m_lastECGSequenceNumber = -1;
 
       EventHandler<SyncrhonisationTimerEventArgs> handler = this.SynchronisationTimerDataReceived;
 
@@ -877,7 +877,7 @@ namespace GalraRix
     /// </summary>
     private void OnSemRadioProtocolEvent(SemRadioProtocolEventArgs args)
     {
-      EventHandler<SemRadioProtocolEventArgs> handler = this.xf;
+      EventHandler<SemRadioProtocolEventArgs> handler = this.RadioProtocolMessageRecorded;
       if (handler == null)
       {
         return;

@@ -51,36 +51,36 @@ namespace GalraRix
         /// </summary>
         private void clearParserState()
         {
-            this.m_inventoryIndex = 0;
-            this.converse_lock.Clear();
+            this.m_blockNumber = 0;
+            this.response_queue.Clear();
             this.summaryData = new SemSummaryInfo();
             this.m_flag9 = false;
             this.m_transparentMode = false;
-            this.m_lastIndicationIndex = -1;
-            this.m_flag16 = false;
-            this.m_flag1 = false;
+            this.m_lastECGSequenceNumber = -1;
+            this.m_ecgFrameDropped = false;
+            this.m_integrityFaultActive = false;
             this.SetFullDisclosureTelemetry(null);
-            this.m_value7 = 0;
+            this.m_accelerometerMessageCount = 0;
 
             this.SessionInformation.Reset();
             this.LogStateDataOut("Session information reset.", true);
 
             radioProtocolParser.Reset();
 
-            this.m_message1 = null;
-            this.m_message2 = null;
-            this.m_message3 = null;
-            this.m_message6 = null;
-            this.m_message7 = null;
-            this.m_message8 = null;
-            this.m_message9 = null;
-            this.m_message10 = null;
-            this.m_message12 = null;
-            this.m_message13 = null;
-            this.m_message14 = null;
-            this.m_message17 = null;
-            this.m_message18 = null;
-            this.m_message19 = null;
+            this.m_primaryECGMessage = null;
+            this.m_accelerometerVerticalMessage = null;
+            this.m_accelerometerLateralMessage = null;
+            this.m_corePillSerialNumberMessage = null;
+            this.m_coreTemperatureMessage = null;
+            this.m_sensorIdLSBMessage = null;
+            this.m_btOverflowTimeLSBMessage = null;
+            this.m_altimeterPressureMessage = null;
+            this.m_dermalPatchTemperatureMessage = null;
+            this.m_unknownSourceTemperatureMessage = null;
+            this.m_sensorTypeInformationMessage = null;
+            this.m_dateTimeHourMinuteMessage = null;
+            this.m_dateTimeSecondDayMessage = null;
+            this.m_spo2PlethMessage = null;
 
             this.rseqInProgress = false;
             this.m_flag15 = false;
@@ -89,16 +89,16 @@ namespace GalraRix
 
             // Clean out cached responses
             this.ClearResponseCache();
-            this.m_optionalFlag1 = null;
+            this.m_dataSubscriptionEnabled = null;
 
             this.SetTotalBytesReceived(0L);
 
             // All three timestamps start from the same tick so that the stall, connection and
             // parser idle windows are measured from this reset rather than from a previous
             // session.
-            this.m_waitingForAck = Environment.TickCount;
-            this.m_messageLength = Environment.TickCount;
-            this.m_sockAckRetry = Environment.TickCount;
+            this.m_lastDataReceivedTick = Environment.TickCount;
+            this.m_lastStateChangeTick = Environment.TickCount;
+            this.m_lastParseTick = Environment.TickCount;
 
             // Setup system idle timer to detect lost connection
             this.m_streamTransferTimer = new Timer((a) =>
@@ -129,13 +129,13 @@ namespace GalraRix
 
                         // Environment.TickCount wraps, but subtracting two ticks still gives the
                         // right elapsed time for gaps under about 24.8 days.
-                        int periodicRuntimeDuration = currentTime - this.m_waitingForAck;
+                        int periodicRuntimeDuration = currentTime - this.m_lastDataReceivedTick;
 
                         // on firmware update, the sensor will not respond with data until later resulting in a stalled state.
                         if ((this.DeviceState != SemDeviceOperationState.FirmwareTransferMode) && (periodicRuntimeDuration >= TimerTimeoutDataReceiveDuration))
                         {
                             // Signal a stall in receiving data from the sensor
-                            this.LogAndroidAdvancedDebugOutputData(SemDataIntegrityEventArgs.IntegrityReason.Stalled, null);
+                            this.OnDataIntegrityChanged(SemDataIntegrityEventArgs.IntegrityReason.Stalled, null);
                         }
 
                         // Timeout in which data hasn't been seen
@@ -160,7 +160,7 @@ namespace GalraRix
                         if (this.DeviceState == SemDeviceOperationState.CommandMode)
                         {
                             // Idle timeout
-                            int diff = currentTime - this.m_messageLength;
+                            int diff = currentTime - this.m_lastStateChangeTick;
 
                             switch (this.ConnectionState)
                             {
@@ -187,7 +187,7 @@ namespace GalraRix
                                     break;
                             }
 
-                            diff = currentTime - this.m_sockAckRetry;
+                            diff = currentTime - this.m_lastParseTick;
 
                             // The parser idle handler runs only after 60000 ms without a parse.
                             // Because of the && operator, the handler is not called at all before
@@ -214,7 +214,7 @@ namespace GalraRix
         {
             // The session timer is locked first and then reset. A disabled override resets the
             // timer without a time, while an enabled one resets it to the current UTC time.
-            this.m_flag2 = overrideTime;
+            this.m_overrideTime = overrideTime;
             
             this.SessionInformation.LockToCurrent(overrideTime);
             
@@ -327,7 +327,7 @@ namespace GalraRix
                 throw new ArgumentException("Start command already invoked - invoke Stop first");
             }
 
-            this.m_transferingStreamData = false;
+            this.m_isConnectionStatic = false;
             this.SetEnabledRadioProtocol(false);
             this.m_flag13 = false;
 
@@ -342,19 +342,19 @@ namespace GalraRix
                 // Three registry values are tried in turn: the lowercased module name, then that
                 // name without ".vshost", then that name without spaces. For example, "My
                 // App.vshost.exe" tries "my app.vshost.exe", then "my app.exe", then "myapp.exe".
-                if ((this.RadioInitialized = reg.GetBoolean(modName = Process.GetCurrentProcess().MainModule.ModuleName.ToLower(), false)) == false)
+                if ((this.LogFileEnabled = reg.GetBoolean(modName = Process.GetCurrentProcess().MainModule.ModuleName.ToLower(), false)) == false)
                 {
-                    if ((this.RadioInitialized = reg.GetBoolean(modName = modName.Replace(".vshost", string.Empty), false)) == false)
+                    if ((this.LogFileEnabled = reg.GetBoolean(modName = modName.Replace(".vshost", string.Empty), false)) == false)
                     {
-                        this.RadioInitialized = reg.GetBoolean(modName.Replace(" ", string.Empty), false);
+                        this.LogFileEnabled = reg.GetBoolean(modName.Replace(" ", string.Empty), false);
                     }
                 }
 
-                if (this.RadioInitialized)
+                if (this.LogFileEnabled)
                 {
                     // The second flag is only read when logging is enabled. Otherwise it keeps its
                     // previous value.
-                    this.MeasurementInProgress = reg.GetBoolean("Enable key search enhancim", false);
+                    this.ParseBufferCheckEnabled = reg.GetBoolean("Enable key search enhancim", false);
                 }
             }
             catch
@@ -365,14 +365,14 @@ namespace GalraRix
             // The filter ID also sets the decoder chunk size used in Port_DataReceived and the
             // size of the buffer allocated below. The public Start passes UInt16.MaxValue, which
             // is 65535.
-            this.qz = filterId;
+            this.m_decoderChunkSize = filterId;
 
-            this.m_flag4 = setHSIResetFlag;
+            this.m_hsiResetFlag = setHSIResetFlag;
 
-            this.m_flag5 = false;
+            this.m_operationModeCompleteReceived = false;
 
-            this.m_value3 = 0;
-            this.m_value4 = 0;
+            this.m_completedMode = 0;
+            this.m_expectedResponseCount = 0;
 
             this.Firmware = new FirmwareInfo();
 
@@ -404,32 +404,32 @@ namespace GalraRix
 
             if (this.HSIAutoResetOnConnectionStartEnabled)
             {
-                (this.cte)?.ResetAll(this.qu, HSIStateFlags.NewSession, this.HSICorePillFilterId);
+                (this.cte)?.ResetAll(this.m_hsiPredictionMinutes, HSIStateFlags.NewSession, this.HSICorePillFilterId);
             }
 
             this.CorePillFilterId = null;
 
-            this.m_surrogateId = string.Format("unknown (wire: P{0:N02})", ThreadID());
+            this.m_surrogateId = string.Format("unknown (wire: P{0:N02})", NextSurrogateNumber());
 
             // Setup and start
-            this.m_firmwareTransferAck = null;
-            this.m_counter1 = 0;
+            this.m_playbackStopped = null;
+            this.m_expectedDataLength = 0;
 
             this.m_inMeasurement = false;
 
             // The buffer holds one full decoder chunk plus the suffix, which matches the chunking
             // in Port_DataReceived.
-            this.m_bufferRetryPayload = new byte[this.qz + this.qx.Length];
+            this.m_joinedBuffer = new byte[this.m_decoderChunkSize + this.m_partialMessage.Length];
 
             this.SensorIdCache = null;
-            this.m_optionalByte1 = null;
-            this.m_optionalByte2 = null;
+            this.m_sensorTypeId = null;
+            this.m_sensorTypeVariantId = null;
 
-            this.m_flag18 = false;
+            this.m_summaryBlockOpen = false;
 
             this.m_flag17 = false;
 
-            this.m_transferLabel = connectedDevice.IsSharedConnection;
+            this.m_isConnectionShared = connectedDevice.IsSharedConnection;
             this.m_connection = connectedDevice;
 
             // The handlers are attached before any command is written, so replies to the start-up
@@ -437,12 +437,12 @@ namespace GalraRix
             this.m_connection.ConnectionClosed += this.Port_Disconnected;
             this.m_connection.DataReceived += this.Port_DataReceived;
 
-            this.m_optionalFlag1 = this.EnableDataSubscription;
+            this.m_dataSubscriptionEnabled = this.EnableDataSubscription;
 
             if (staticConnection != null)
             {
                 // Playback of static data
-                this.m_transferingStreamData = true;
+                this.m_isConnectionStatic = true;
                 this.m_inMeasurement = true;
 
                 DebugOutputFilter.Log(DebugOutputFilter.SemDeviceGeneral, "Reading data from static file.  Session time: " + staticConnection.SessionTime.ToString("T"));
@@ -455,15 +455,15 @@ namespace GalraRix
 
                 if (autoBlocking)
                 {
-                    this.m_firmwareTransferAck = new ManualResetEvent(false);
-                    this.m_counter1 = staticConnection.DataLength;
+                    this.m_playbackStopped = new ManualResetEvent(false);
+                    this.m_expectedDataLength = staticConnection.DataLength;
                 }
 
                 staticConnection.Start();
             }
             else
             {
-                this.m_transferingStreamData = false;
+                this.m_isConnectionStatic = false;
 
                 // Serial port connection
                 this.onDeviceConnectionStateChanged(SemDeviceConnectionState.Establishing);
@@ -521,7 +521,7 @@ namespace GalraRix
             if (autoBlocking)
             {
                 // Wait for a stopped event
-                ManualResetEvent ack = this.m_firmwareTransferAck;
+                ManualResetEvent ack = this.m_playbackStopped;
                 if (ack != null)
                 {
                     ack.WaitOne();
@@ -558,10 +558,10 @@ namespace GalraRix
         /// <param name="rtcConfig">Supplies the rtc configuration</param>
         internal void InitializeConnection(bool initFromUI, SetRealTimeClock rtcConfig)
         {
-            v callbackState = new v();
-            callbackState.abg = this;
-            callbackState.abi = initFromUI;
-            callbackState.abh = this.ConnectionInitialized;
+            ConnectionInitialization callbackState = new ConnectionInitialization();
+            callbackState.device = this;
+            callbackState.initFromUI = initFromUI;
+            callbackState.connectionInitialized = this.ConnectionInitialized;
 
             // A shared connection sends no RTC commands; only the completion handler is raised.
             if (this.IsConnectionShared == false)
@@ -569,7 +569,7 @@ namespace GalraRix
                 this.LogStateDataOut("RTC: " + ((initFromUI) ? "forcing initialization..." : "setting to system time only...") + " (device re-configured)", true);
 
                 // Sensors need to adapt to the time change and then expect commands
-                WaitCallback signalStart = new WaitCallback(callbackState.abj);
+                WaitCallback signalStart = new WaitCallback(callbackState.InitializeClock);
                 
                 // A UI call runs the initialization on the thread pool so the caller isn't blocked
                 // while the sensor adapts to the time change. Other callers run it on the current
@@ -585,9 +585,9 @@ namespace GalraRix
             }
             else
             {
-                if (callbackState.abh != null)
+                if (callbackState.connectionInitialized != null)
                 {
-                    callbackState.abh(this, new EventArgs());
+                    callbackState.connectionInitialized(this, new EventArgs());
                 }
             }
         }
@@ -641,11 +641,11 @@ namespace GalraRix
         {
             get
             {
-                ISemWiredConnection wireless = (this.m_connection as ISemWiredConnection);
+                ISemWiredConnection wired = (this.m_connection as ISemWiredConnection);
 
-                if (wireless != null)
+                if (wired != null)
                 {
-                    return wireless.IsWired;
+                    return wired.IsWired;
                 }
 
                 return false;
@@ -699,14 +699,14 @@ namespace GalraRix
         {
             // The receive time is updated before the empty-data check, so even an empty
             // notification resets the stall and idle timers.
-            this.m_waitingForAck = Environment.TickCount;
+            this.m_lastDataReceivedTick = Environment.TickCount;
             this.SetTotalBytesReceived(TotalBytesReceived + e.Count);
 
             if (e.Data != null && e.Data.Length > 0)
             {
-                if (this.RadioInitialized == true)
+                if (this.LogFileEnabled == true)
                 {
-                    this.m_logRadioMessages(e);
+                    this.LogReceivedData(e);
                 }
 
                 if (this.DeviceState == SemDeviceOperationState.CommandMode)
@@ -714,9 +714,9 @@ namespace GalraRix
                     // Decoding holds this lock and records the thread ID for the duration, so
                     // AsyncInvokeRequired is true only on the thread that is decoding. The ID goes
                     // back to 0 afterwards.
-                    lock (this.radio_receive_queue_lock)
+                    lock (this.decode_lock)
                     {
-                        this.m_socketNumber = Thread.CurrentThread.ManagedThreadId;
+                        this.m_decodingThreadId = Thread.CurrentThread.ManagedThreadId;
 
                         int dataLength = e.Count;
                         int absOffset = e.Offset;
@@ -724,20 +724,20 @@ namespace GalraRix
                         while (dataLength > 0)
                         {
                             // We must remain below the buffer size of our decoder (including suffix)
-                            int length = Math.Min(dataLength, (int) this.qz);
-                            this.yv(e.Data, absOffset, length);
+                            int length = Math.Min(dataLength, (int) this.m_decoderChunkSize);
+                            this.ParseReceivedData(e.Data, absOffset, length);
                             absOffset += length;
                             dataLength -= length;
                         }
 
-                        this.m_socketNumber = 0;
+                        this.m_decodingThreadId = 0;
                     }
 
                     // Block numbers count up from 0 after each parser reset, one for each
                     // notification received in command mode.
                     SemDeviceDataBlockEventArgs cancelEvent = new SemDeviceDataBlockEventArgs()
                     {
-                        BlockNumber = this.m_inventoryIndex++,
+                        BlockNumber = this.m_blockNumber++,
                         BlockSize = e.Count,
                         CancelOperation = false
                     };
@@ -751,7 +751,7 @@ namespace GalraRix
 
                     // A cancel request is honored only in blocking static playback. Elsewhere it
                     // is ignored.
-                    if ((this.m_firmwareTransferAck != null) && cancelEvent.CancelOperation)
+                    if ((this.m_playbackStopped != null) && cancelEvent.CancelOperation)
                     {
                         this.Stop();
                     }
@@ -769,19 +769,19 @@ namespace GalraRix
         {
             get
             {
-                return this.m_flag3;
+                return this.m_preventConnectedStateChanges;
             }
 
             set
             {
-                if (value != this.m_flag3)
+                if (value != this.m_preventConnectedStateChanges)
                 {
                     // Reset the state so we keep the connection alive...
-                    this.m_messageLength = Environment.TickCount;
+                    this.m_lastStateChangeTick = Environment.TickCount;
 
                     // Releasing the hold reports Connected again, but only if connection data
                     // exists and the state is not Disconnected.
-                    if ((this.m_flag3 = value) == false)
+                    if ((this.m_preventConnectedStateChanges = value) == false)
                     {
                         // Verify we are still connected...
                         if ((this.SensorIdCache != null) && (this.ConnectionState != SemDeviceConnectionState.Disconnected))
@@ -824,12 +824,12 @@ namespace GalraRix
 
             if (changeConnectionState == true)
             {
-                if (this.RadioInitialized == true)
+                if (this.LogFileEnabled == true)
                 {
-                    this.yn();
+                    this.LogConnectionState();
                 }
 
-                this.m_messageLength = Environment.TickCount;
+                this.m_lastStateChangeTick = Environment.TickCount;
 
                 EventHandler<SemDeviceConnectionStateChangingEventArgs> evc = this.ConnectionStateChanging;
 
@@ -864,7 +864,7 @@ namespace GalraRix
         {
             get
             {
-                return this.m_transferLabel;
+                return this.m_isConnectionShared;
             }
         }
 
@@ -892,18 +892,18 @@ namespace GalraRix
         {
             get
             {
-                return this.m_transferingStreamData;
+                return this.m_isConnectionStatic;
             }
         }
 
         /// <summary>
         /// Retrieves the ID of the thread currently decoding received data
         /// </summary>
-        private int m_threadSyncBreakDoNotUse
+        private int DecodingThreadId
         {
             get
             {
-                return this.m_socketNumber;
+                return this.m_decodingThreadId;
             }
         }
 
@@ -915,7 +915,7 @@ namespace GalraRix
             get
             {
                 // Managed thread IDs are never 0, so this is false outside decoding.
-                return this.m_threadSyncBreakDoNotUse == Thread.CurrentThread.ManagedThreadId;
+                return this.DecodingThreadId == Thread.CurrentThread.ManagedThreadId;
             }
         }
 
@@ -926,11 +926,11 @@ namespace GalraRix
         {
             get
             {
-                return this.ackChangingOperationMode;
+                return this.m_logThrowExceptions;
             }
             set
             {
-                this.ackChangingOperationMode = value;
+                this.m_logThrowExceptions = value;
             }
         }
 
@@ -941,7 +941,7 @@ namespace GalraRix
         {
             get
             {
-                return this.m_secondaryLogger;
+                return this.m_logOutput;
             }
             set
             {
@@ -949,11 +949,11 @@ namespace GalraRix
                 // happen under the same lock as LogData.
                 lock (this.file_lock)
                 {
-                    if (value != this.m_secondaryLogger)
+                    if (value != this.m_logOutput)
                     {
-                        if (this.m_secondaryLogger != null)
+                        if (this.m_logOutput != null)
                         {
-                            this.m_secondaryLogger.Dispose();
+                            this.m_logOutput.Dispose();
                         }
 
                         //
@@ -961,7 +961,7 @@ namespace GalraRix
                         //
                         this.m_inMeasurement = false;
 
-                        this.m_secondaryLogger = value;
+                        this.m_logOutput = value;
 
                         // Dump the DT message out since we know what time it is from the RTC
                         if (this.SessionInformation.IsRealTimeClockVerified != false)
@@ -1017,7 +1017,7 @@ namespace GalraRix
 
                     buffer.AddRange(data, startOffset, dataLength);
 
-                    this.radio_receive_queue.Enqueue(buffer);
+                    this.log_queue.Enqueue(buffer);
 
                     return true;
                 }
@@ -1097,16 +1097,16 @@ namespace GalraRix
         /// Logs communication in relation to the radio packet stream
         /// </summary>
         /// <param name="e">Supplies the data read notification event arguments</param>
-        private void m_logRadioMessages(SemDataReceivedEventArgs e)
+        private void LogReceivedData(SemDataReceivedEventArgs e)
         {
-            if (this.RadioInitialized == false)
+            if (this.LogFileEnabled == false)
             {
                 return;
             }
 
             try
             {
-                this.yl();
+                this.OpenLogFile();
 
                 if (this.LogFileWriter == null)
                 {
@@ -1211,13 +1211,13 @@ namespace GalraRix
         /// <summary>
         /// Carries the state handed to the connection initialization callback
         /// </summary>
-        private sealed partial class v
+        private sealed partial class ConnectionInitialization
         {
-            internal SemDevice abg;
+            internal SemDevice device;
 
-            internal EventHandler abh;
+            internal EventHandler connectionInitialized;
 
-            internal bool abi;
+            internal bool initFromUI;
         }
     }
 }

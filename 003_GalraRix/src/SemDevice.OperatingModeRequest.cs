@@ -12,10 +12,10 @@ namespace GalraRix
   {
     // Backing fields of the events below.
     private EventHandler<SemSummaryDataEventArgs> SummaryDataRecorded;
-    private EventHandler<ECGSemMessageEventArgs> uy;
+    private EventHandler<ECGSemMessageEventArgs> ECGSampleRecorded;
     private EventHandler<AccelerometerSemMessageEventArgs> AccelerometerSampleRecorded;
-    private EventHandler<SemMessageEventArgs> va;
-    private EventHandler<UnparsedSemDataEventArgs> vb;
+    private EventHandler<SemMessageEventArgs> RawMessageRecorded;
+    private EventHandler<UnparsedSemDataEventArgs> UnparsedDataRecorded;
     private EventHandler<ImpedanceRespirationEventArgs> ImpedanceRespirationWaveformSampleRecorded;
     private EventHandler<BeltSensorEventArgs> BeltSensorSampleRecorded;
     private EventHandler<SkinTemperatureEventArgs> SkinTemperatureRecorded;
@@ -33,8 +33,7 @@ namespace GalraRix
       IndicationType? indication;
       // No work callback, no explicit response count and no indications are passed, so this
       // overload cannot be used with NotifyAsync. That combination throws.
-      int[] result = RequestOperatingMode(op, null, req, null, out indication, new IndicationType[0]);
-      return result;
+      return RequestOperatingMode(op, null, req, null, out indication, new IndicationType[0]);
     }
 
     /// <summary>
@@ -55,7 +54,7 @@ namespace GalraRix
         throw new IllegalSynchronousOperationException("Async calls are not supported.");
 
       // We support a synchronous request-respond cycle when Echo Full is set by user. 
-      if (req == RequestOperatingModeModel.EchoTermination && !m_flag5)
+      if (req == RequestOperatingModeModel.EchoTermination && !m_operationModeCompleteReceived)
         throw new IllegalSynchronousOperationException("'EchoTermination' requires that 'EnableEchoOptions.Full' is selected explicitly.");
 
       if (req == RequestOperatingModeModel.NotifyAsync)
@@ -66,9 +65,9 @@ namespace GalraRix
 
       if( req == RequestOperatingModeModel.Automatic )
       {
-        // Automatic resolves to EchoTermination when m_flag5 is set, otherwise to ResponseCounter. It
+        // Automatic resolves to EchoTermination when m_operationModeCompleteReceived is set, otherwise to ResponseCounter. It
         // never stays Automatic, so the branches below never see that value.
-        req = (m_flag5 ? RequestOperatingModeModel.EchoTermination : RequestOperatingModeModel.ResponseCounter );
+        req = (m_operationModeCompleteReceived ? RequestOperatingModeModel.EchoTermination : RequestOperatingModeModel.ResponseCounter );
       }
 
       // The requested mode is only written while in command mode with a live connection that
@@ -99,7 +98,7 @@ namespace GalraRix
             if (req != RequestOperatingModeModel.NotifyAsync && respCount < 0)
             {
               // a negative response count sends the request without awaiting any responses
-              DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_lastTickCount) + ": Request " + op);
+              DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_logInstance) + ": Request " + op);
               if (work != null)
                 work.Invoke();
               Write('m', (uint)opMode);
@@ -116,18 +115,18 @@ namespace GalraRix
             for (int i = 0; !succeeded && i < 3; ++i)
             {
               succeeded = false;
-              m_value2 = opMode;
+              m_requestedMode = opMode;
 
               if (op == SemOperatingModeType.Undefined && req == RequestOperatingModeModel.NotifyAsync)
                 DebugOutputFilter.Log(
                   DebugOutputFilter.SemRequestResponse,
-                  GetLogPrefix(SensorId, m_lastTickCount) + ": Notify request " + req + " " +
+                  GetLogPrefix(SensorId, m_logInstance) + ": Notify request " + req + " " +
                   (i > 0 ? (" (attempt " + (i + 1) + ")") : string.Empty)
                   );
               else
                 DebugOutputFilter.Log(
                   DebugOutputFilter.SemRequestResponse,
-                  GetLogPrefix(SensorId, m_lastTickCount) + ": Request " + req + " " + op +
+                  GetLogPrefix(SensorId, m_logInstance) + ": Request " + req + " " + op +
                   (i > 0 ? (" (attempt " + (i + 1) + ")") : string.Empty)
                   );
 
@@ -140,42 +139,42 @@ namespace GalraRix
                     // A cached array is returned as is, with no request sent and no retry. Callers
                     // share the same array instance that is stored in m_operatingModeValues.
                     int[] cached = m_operatingModeValues[op];
-                    DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_lastTickCount) + ": Cached response(s): " + cached.Length);
+                    DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_logInstance) + ": Cached response(s): " + cached.Length);
                     return cached;
                   }
                 }
               }
 
-              if (req == RequestOperatingModeModel.EchoTermination || (req == RequestOperatingModeModel.TimedSession && m_flag5))
+              if (req == RequestOperatingModeModel.EchoTermination || (req == RequestOperatingModeModel.TimedSession && m_operationModeCompleteReceived))
               {
-                lock (converse_lock)
+                lock (response_queue)
                 {
-                  converse_lock.Clear();
-                  m_value4 = respCount;
+                  response_queue.Clear();
+                  m_expectedResponseCount = respCount;
                   if (work != null)
                     work.Invoke();
                   Write('m', (uint)opMode);
                   // When the connection is not shared the first wait is capped at 200 ms so that a
                   // stalled reply can be nudged before the full timeout is spent. On a shared
                   // connection the whole timeout is used at once.
-                  bool res = Monitor.Wait(converse_lock, IsConnectionShared ? OperationModeResponseTimeout : Math.Min(200, OperationModeResponseTimeout));
+                  bool res = Monitor.Wait(response_queue, IsConnectionShared ? OperationModeResponseTimeout : Math.Min(200, OperationModeResponseTimeout));
 
                   if (!IsConnectionShared && !res && OperationModeResponseTimeout > 200)
                   {
-                    DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_lastTickCount) + ": Received " + respCount
-                      + " when " + ((SemOperatingModeType)m_value2) + " response expected"
+                    DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_logInstance) + ": Received " + respCount
+                      + " when " + ((SemOperatingModeType)m_requestedMode) + " response expected"
                       );
 
                     // Sends "q" and waits for whatever remains of the timeout. With a timeout of
                     // 1000 ms the total wait is 200 + 800 ms, so the overall timeout is kept.
                     Write("q");
-                    res = Monitor.Wait(converse_lock, OperationModeResponseTimeout - 200);
+                    res = Monitor.Wait(response_queue, OperationModeResponseTimeout - 200);
                   }
 
                   if (!res)
                   {
-                    DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_lastTickCount) + ": Received " + respCount
-                      + " when " + ((SemOperatingModeType)m_value2) + " response expected and only " + converse_lock.Count + " message(s) fit in queue"
+                    DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_logInstance) + ": Received " + respCount
+                      + " when " + ((SemOperatingModeType)m_requestedMode) + " response expected and only " + response_queue.Count + " message(s) fit in queue"
                       );
                   }
 
@@ -186,32 +185,32 @@ namespace GalraRix
 
                   if (res)
                   {
-                    // Success needs both the mode that was answered (m_value3) to match the mode that
-                    // was requested (m_value2) and at least respCount replies. Extra replies are trimmed
+                    // Success needs both the mode that was answered (m_completedMode) to match the mode that
+                    // was requested (m_requestedMode) and at least respCount replies. Extra replies are trimmed
                     // later, keeping the last ones.
-                    if (m_value2 == m_value3 && converse_lock.Count >= respCount)
+                    if (m_requestedMode == m_completedMode && response_queue.Count >= respCount)
                     {
-                      DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_lastTickCount) + ": Expected response count reached: " + converse_lock.Count);
+                      DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_logInstance) + ": Expected response count reached: " + response_queue.Count);
                       succeeded = true;
                     }
-                    else if (IsConnectionShared && m_value2 == m_value3 && converse_lock.Count == 0)
+                    else if (IsConnectionShared && m_requestedMode == m_completedMode && response_queue.Count == 0)
                     {
                       // the current mode has been requested but no responses were received
                       break;
                     }
                     else
-                      DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_lastTickCount) + ": Expected " + respCount + " message(s) when entering '" + ((SemOperatingModeType)m_value2) + "' but received response count " + converse_lock.Count + " and the mode we must change into was " + ((SemOperatingModeType)m_value3));
+                      DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_logInstance) + ": Expected " + respCount + " message(s) when entering '" + ((SemOperatingModeType)m_requestedMode) + "' but received response count " + response_queue.Count + " and the mode we must change into was " + ((SemOperatingModeType)m_completedMode));
                   }
                 }
               }
               else
               {
-                lock (memory_locker)
+                lock (responses_ready_lock)
                 {
-                  lock (converse_lock)
+                  lock (response_queue)
                   {
-                    converse_lock.Clear();
-                    m_value4 = respCount;
+                    response_queue.Clear();
+                    m_expectedResponseCount = respCount;
                     // On a shared connection the request is written only on the first attempt.
                     // Later attempts just wait again for replies that another client's request may
                     // produce.
@@ -225,24 +224,24 @@ namespace GalraRix
 
                     if (req == RequestOperatingModeModel.TimedSession || respCount == 0)
                     {
-                      DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_lastTickCount) + ": No waiting for respond messages.");
+                      DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_logInstance) + ": No waiting for respond messages.");
                       return null;
                     }
                   }
 
-                  // The wait is on memory_locker, not converse_lock. converse_lock is released before waiting so that the receive
+                  // The wait is on responses_ready_lock, not response_queue. response_queue is released before waiting so that the receive
                   // side can fill the queue while this thread blocks.
-                  bool res = Monitor.Wait(memory_locker, OperationModeResponseTimeout);
+                  bool res = Monitor.Wait(responses_ready_lock, OperationModeResponseTimeout);
                   if (req == RequestOperatingModeModel.NotifyAsync)
                   {
                     if (!res)
                     {
-                      DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_lastTickCount) + ": Failed to complete operation.");
+                      DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_logInstance) + ": Failed to complete operation.");
                       return null;
                     }
-                    else if (respCount >= 0 && converse_lock.Count != respCount)
+                    else if (respCount >= 0 && response_queue.Count != respCount)
                     {
-                      DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_lastTickCount) + ": Expected " + respCount + " message(s) when entering '" + ((SemOperatingModeType)m_value2) + "' but received " + converse_lock.Count + "; ignoring response messages.");
+                      DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_logInstance) + ": Expected " + respCount + " message(s) when entering '" + ((SemOperatingModeType)m_requestedMode) + "' but received " + response_queue.Count + "; ignoring response messages.");
                       return null;
                     }
                     else
@@ -250,32 +249,32 @@ namespace GalraRix
                       indication = m_lastIndication;
                     }
                   }
-                  else if (converse_lock.Count < respCount)
+                  else if (response_queue.Count < respCount)
                   {
-                    DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_lastTickCount) + ": Expected " + respCount + " message(s) when entering '" + ((SemOperatingModeType)m_value2) + "' but received " + converse_lock.Count + "; ignoring response messages.");
+                    DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_logInstance) + ": Expected " + respCount + " message(s) when entering '" + ((SemOperatingModeType)m_requestedMode) + "' but received " + response_queue.Count + "; ignoring response messages.");
                     // Too few replies causes a retry, up to three attempts in total. If all three
                     // fall short, succeeded stays false and the method returns null.
                     continue;
                   }
                 }
 
-                DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_lastTickCount) + ": Ready, responses received: " + converse_lock.Count);
+                DebugOutputFilter.Log(DebugOutputFilter.SemRequestResponse, GetLogPrefix(SensorId, m_logInstance) + ": Ready, responses received: " + response_queue.Count);
                 succeeded = true;
               }
             }
 
             if (succeeded && respCount > 0 && opMode > 0 && req != RequestOperatingModeModel.TimedSession)
             {
-              lock (converse_lock)
+              lock (response_queue)
               {
                 // Only the last respCount replies are kept. For example, with 5 queued and
                 // respCount 3, iFirst is 2, so the first two are dequeued and dropped and three
                 // are returned. The queue is always drained completely.
-                int iFirst = converse_lock.Count - respCount;
+                int iFirst = response_queue.Count - respCount;
 
-                for (int p = 0, pLen = converse_lock.Count; p < pLen; p++)
+                for (int p = 0, pLen = response_queue.Count; p < pLen; p++)
                 {
-                  int reg = converse_lock.Dequeue();
+                  int reg = response_queue.Dequeue();
                   if (p < iFirst)
                     continue; // iFirst-p responses are ignored
 
@@ -316,8 +315,8 @@ namespace GalraRix
     /// </summary>
     public SemSummaryReportingMode SummaryReportingMode
     {
-      get { return m_lastSummaryReportingMode; }
-      set { m_lastSummaryReportingMode = value; }
+      get { return m_summaryReportingMode; }
+      set { m_summaryReportingMode = value; }
     }
 
     /// <summary>
@@ -325,8 +324,8 @@ namespace GalraRix
     /// </summary>
     public bool SuppressIncompleteFirstSummaryMessage
     {
-      get { return m_flag12; }
-      set { m_flag12 = value; }
+      get { return m_suppressIncompleteFirstSummaryMessage; }
+      set { m_suppressIncompleteFirstSummaryMessage = value; }
     }
 
     /// <summary>
@@ -344,8 +343,8 @@ namespace GalraRix
     /// </summary>
     public bool HSIAutoResetOnConnectionStartEnabled
     {
-      get { return m_firstMessage; }
-      set { m_firstMessage = value; }
+      get { return m_hsiAutoResetOnConnectionStart; }
+      set { m_hsiAutoResetOnConnectionStart = value; }
     }
 
     /// <summary>
@@ -354,7 +353,7 @@ namespace GalraRix
     public void ResetHSIAlgorithm()
     {
       if (cte != null)
-        cte.ResetAll(qu, HSIStateFlags.Explicit, HSICorePillFilterId);
+        cte.ResetAll(m_hsiPredictionMinutes, HSIStateFlags.Explicit, HSICorePillFilterId);
     }
 
     /// <summary>
@@ -392,7 +391,7 @@ namespace GalraRix
     {
       get
       {
-        return m_optionalByte1;
+        return m_sensorTypeId;
       }
     }
 
@@ -403,7 +402,7 @@ namespace GalraRix
     {
       get
       {
-        return m_optionalByte2;
+        return m_sensorTypeVariantId;
       }      
     }
 
@@ -414,7 +413,7 @@ namespace GalraRix
     {
       get
       {
-        return m_summaryFlag;
+        return m_sensorTypeVariantSafeFlag;
       }
     }
 
@@ -423,9 +422,9 @@ namespace GalraRix
     /// </summary>
     public int OperationModeResponseTimeout
     {
-      get { return m_value8; }
+      get { return m_operationModeResponseTimeout; }
       set {
-        m_value8 = value; 
+        m_operationModeResponseTimeout = value; 
       }
     }
 
@@ -436,7 +435,7 @@ namespace GalraRix
     {
       get
       {
-        return m_text1;
+        return m_previousSensorId;
       }
     }
 
@@ -446,7 +445,7 @@ namespace GalraRix
     /// <param name="sensorId">SensorId to store</param>
     void SaveSensorId(string sensorId)
     {
-      m_text1 = sensorId;
+      m_previousSensorId = sensorId;
     }    
 
     /// <summary>
@@ -473,10 +472,10 @@ namespace GalraRix
             // GetSummaryInfo is called at most once every 5000 ms. In between, and whenever the
             // data stream is acquired, the previously fetched summaryData is returned, which may be stale
             // or null.
-            if (summaryData == null || Environment.TickCount - m_value6 > 5000)
+            if (summaryData == null || Environment.TickCount - m_lastSummaryFetchTick > 5000)
             {
               summaryData = onDemandConn.GetSummaryInfo();
-              m_value6 = Environment.TickCount;
+              m_lastSummaryFetchTick = Environment.TickCount;
             }
           }
         }
@@ -506,7 +505,7 @@ namespace GalraRix
             return onDemandConn.IsDataStreamAcquired;
         }
         else
-          return m_optionalFlag1.HasValue ? m_optionalFlag1.Value : true;
+          return m_dataSubscriptionEnabled.HasValue ? m_dataSubscriptionEnabled.Value : true;
       }
       set
       {
@@ -518,8 +517,8 @@ namespace GalraRix
             if (value)
             {
               onDemandConn.DataStreamSubscribe();
-              // If the clock is not yet verified, ra marks that the time meta message is still
-              // owed. Unsubscribing clears ra so a pending message is not logged later.
+              // If the clock is not yet verified, m_inMeasurement marks that the time meta message is still
+              // owed. Unsubscribing clears m_inMeasurement so a pending message is not logged later.
               if (SessionInformation.IsRealTimeClockVerified)
                 LogData(SessionTimer.CreateDTMetaMessage(SessionInformation.CurrentTime));
               else  //queue to set DT after session time is initialized.
@@ -531,9 +530,9 @@ namespace GalraRix
               onDemandConn.DataStreamUnsubscribe();
             }
         
-            // m_optionalFlag1 is only updated on on-demand connections. Other connections report m_optionalFlag1, and
+            // m_dataSubscriptionEnabled is only updated on on-demand connections. Other connections report m_dataSubscriptionEnabled, and
             // default to true until it is set.
-            m_optionalFlag1 = value;
+            m_dataSubscriptionEnabled = value;
           }  
         }
       }
@@ -565,11 +564,11 @@ namespace GalraRix
     {
       get
       {
-        return m_flag10;
+        return m_enableSummaryData;
       }
       set
       {
-        if (value != m_flag10)
+        if (value != m_enableSummaryData)
         {
           // HSI is initialised with the current algorithm version only when summary data turns on
           // with HSI enabled and cte present. Every other change passes -1. summaryData is dereferenced here
@@ -583,7 +582,7 @@ namespace GalraRix
             summaryData.HSI.Reset(-1);       // invalidate
           }
 
-          m_flag10 = value;
+          m_enableSummaryData = value;
           // m_flag9 is cleared on every change of this setting.
           m_flag9 = false;
         }
@@ -595,10 +594,10 @@ namespace GalraRix
     /// </summary>
     public bool EnableHSI
     {
-      get { return m_flag11; }
+      get { return m_enableHSI; }
       set
       {
-        if (value == m_flag11)
+        if (value == m_enableHSI)
           return;
 
         // Enabling HSI needs a valid "HSI" license extension and throws otherwise. Disabling HSI
@@ -606,10 +605,10 @@ namespace GalraRix
         if( value && !License.ValidateExtension("HSI") )
           throw new BadLicenseException("EnableHSI");
 
-        m_flag11 = value;
+        m_enableHSI = value;
         // Any change resets the algorithm state as a new session.
         if (cte != null)
-          cte.ResetAll(qu, HSIStateFlags.NewSession, HSICorePillFilterId);
+          cte.ResetAll(m_hsiPredictionMinutes, HSIStateFlags.NewSession, HSICorePillFilterId);
       }
     }
 
@@ -627,8 +626,8 @@ namespace GalraRix
     /// </summary>
     public event EventHandler<ECGSemMessageEventArgs> ECGDataReceived
     {
-      add { uy += value; }
-      remove { uy -= value; }
+      add { ECGSampleRecorded += value; }
+      remove { ECGSampleRecorded -= value; }
     }
 
     /// <summary>
@@ -645,8 +644,8 @@ namespace GalraRix
     /// </summary>
     public event EventHandler<SemMessageEventArgs> RawDataReceived
     {
-      add { va += value; }
-      remove { va -= value; }
+      add { RawMessageRecorded += value; }
+      remove { RawMessageRecorded -= value; }
     }
 
     /// <summary>
@@ -654,8 +653,8 @@ namespace GalraRix
     /// </summary>
     public event EventHandler<UnparsedSemDataEventArgs> UnparsedDataReceived
     {
-      add { vb += value; }
-      remove { vb -= value; }
+      add { UnparsedDataRecorded += value; }
+      remove { UnparsedDataRecorded -= value; }
     }
 
     /// <summary>

@@ -17,14 +17,14 @@ namespace GalraRix
         /// <param name="data">The data buffer to parse, as an encoding radio data or encapsulated SEM data.</param>
         /// <param name="offset">The offset to the first byte of data that can be parsed.</param>
         /// <param name="count">The length of the data to parse.</param>
-        private void yv(byte[] data, int offset, int count)
+        private void ParseReceivedData(byte[] data, int offset, int count)
         {
             // Radio data goes straight to radioProtocolParser. The receive tick is updated so that the time since
             // data last arrived is measured from this call.
             if (IsRadioProtocolEnabled)
             {
                 radioProtocolParser.Parse(data, offset, count, OnSemRadioProtocolEvent);
-                m_sockAckRetry = Environment.TickCount;
+                m_lastParseTick = Environment.TickCount;
             }
             else
             {
@@ -44,23 +44,23 @@ namespace GalraRix
                 dst_buffer = data;
 
                 // A partial message held back by the previous call comes first. The saved bytes
-                // from qx go at the front of m_bufferRetryPayload and the new data follows, so parsing restarts at
-                // offset 0. For example, 2 saved bytes plus 10 new ones give count = 12. m_bufferRetryPayload must
-                // have room for m_measurementSetSize + count bytes.
-                if (m_measurementSetSize > 0)
+                // from m_partialMessage go at the front of m_joinedBuffer and the new data follows, so parsing restarts at
+                // offset 0. For example, 2 saved bytes plus 10 new ones give count = 12. m_joinedBuffer must
+                // have room for m_partialMessageLength + count bytes.
+                if (m_partialMessageLength > 0)
                 {
-                    int carryOver = (count + m_measurementSetSize);
+                    int carryOver = (count + m_partialMessageLength);
 
-                    dst_buffer = m_bufferRetryPayload;
-                    Buffer.BlockCopy(qx, 0, dst_buffer, 0, m_measurementSetSize);
-                    Buffer.BlockCopy(data, offset, dst_buffer, m_measurementSetSize, count);
+                    dst_buffer = m_joinedBuffer;
+                    Buffer.BlockCopy(m_partialMessage, 0, dst_buffer, 0, m_partialMessageLength);
+                    Buffer.BlockCopy(data, offset, dst_buffer, m_partialMessageLength, count);
                     offset = 0;
                     count = carryOver;
                 }
 
                 // The held-back bytes are now part of dst_buffer, so the counter is cleared. Only
                 // the incomplete-message break below sets it again.
-                m_measurementSetSize = 0;
+                m_partialMessageLength = 0;
                 invalidStart = -1;
                 passThroughStart = offset;
 
@@ -72,9 +72,9 @@ namespace GalraRix
                 bool flushSavedData = true;
                 int end = offset + count;
 
-                // When MeasurementInProgress is set, the input is copied before parsing so that the comparison after
+                // When ParseBufferCheckEnabled is set, the input is copied before parsing so that the comparison after
                 // the loop can tell whether dst_buffer changed while this call was running.
-                if (MeasurementInProgress)
+                if (ParseBufferCheckEnabled)
                 {
                     m_parseBuffer.Clear(count);
                     m_parseBuffer.AddRange(dst_buffer, offset, count);
@@ -99,26 +99,26 @@ namespace GalraRix
 
                             if (str.Contains(ad.amv(-1462840646)))
                             {
-                                deviceHardwareType = new DeviceHardwareType?(DeviceHardwareType.EQ02);
+                                deviceHardwareType = DeviceHardwareType.EQ02;
                             }
                             else if (str.Contains(ad.amv(-1462840654)))
                             {
                                 deviceHardwareType =
-                                    new DeviceHardwareType?(DeviceHardwareType.EQ02_GiantGecko);
+                                    DeviceHardwareType.EQ02_GiantGecko;
                             }
                             else if (str.Contains(ad.amv(-1462840758)))
                             {
-                                deviceHardwareType = new DeviceHardwareType?(DeviceHardwareType.EQ02_Atmel);
+                                deviceHardwareType = DeviceHardwareType.EQ02_Atmel;
                             }
                             // Bootloader mode needs both a hardware-type match and the second
                             // marker in the same collected text. The hardware type found is stored
-                            // in uk before the connection state changes to Bootloader.
+                            // in m_sensorTypeId before the connection state changes to Bootloader.
                             if (deviceHardwareType.HasValue)
                             {
                                 if (str.Contains((ad.amv(-1462840766))))
                                 {
                                     m_flag15 = true;
-                                    m_optionalByte1 = (byte) deviceHardwareType.Value;
+                                    m_sensorTypeId = (byte) deviceHardwareType.Value;
                                     onDeviceConnectionStateChanged(SemDeviceConnectionState.Bootloader);
                                 }
                             }
@@ -154,8 +154,8 @@ namespace GalraRix
                             passThroughStart = index;
                         }
 
-                        m_measurementSetSize = end - index;
-                        Buffer.BlockCopy(dst_buffer, index, qx, 0, m_measurementSetSize);
+                        m_partialMessageLength = end - index;
+                        Buffer.BlockCopy(dst_buffer, index, m_partialMessage, 0, m_partialMessageLength);
                         break;
                     }
 
@@ -208,7 +208,7 @@ namespace GalraRix
                             if (IsConnectionStatic)
                             {
                                 clearParserState();
-                                cte?.ResetAll(qu, HSIStateFlags.NewSession, HSICorePillFilterId);
+                                cte?.ResetAll(m_hsiPredictionMinutes, HSIStateFlags.NewSession, HSICorePillFilterId);
                             }
 
                             // A malformed time in the meta message is ignored, and parsing goes on
@@ -219,11 +219,11 @@ namespace GalraRix
 
                                 utc = ParseDateStamp(metamessage, 3);
                                 SessionInformation.Reset(utc);
-                                cte?.ResetAll(qu, HSIStateFlags.NewSession, HSICorePillFilterId);
+                                cte?.ResetAll(m_hsiPredictionMinutes, HSIStateFlags.NewSession, HSICorePillFilterId);
                                 LogStateDataOut(ad.amv(-1462840715) + utc.ToString(ad.amv(-1462838745)), true);
                                 DebugOutputFilter.Log(DebugOutputFilter.SemDeviceGeneral,
                                     (ad.amv(-1462840812)) + utc.ToString(ad.amv(-1462838745)));
-                                yy(utc);
+                                OnDateStampMetaMessage(utc);
                             }
                             catch
                             {
@@ -262,7 +262,7 @@ namespace GalraRix
 
                             try
                             {
-                                za(metamessage);
+                                OnHdpAncillaryData(metamessage);
                             }
                             catch
                             {
@@ -295,14 +295,14 @@ namespace GalraRix
                         // The invalid run ends at the byte before this valid message.
                         if (invalidStart >= 0)
                         {
-                            yx(dst_buffer, invalidStart, index - 1);
+                            OnUnparsedData(dst_buffer, invalidStart, index - 1);
                             invalidStart = -1;
                         }
 
-                        // Before the first valid message is forwarded, all data waiting in radio_receive_queue is
+                        // Before the first valid message is forwarded, all data waiting in log_queue is
                         // written to LogOutput so that it comes out in order ahead of this buffer.
                         // Each buffer is returned to memoryPool after it is written. A queued buffer that
-                        // starts with "DT:" sets ra. Unless high-resolution session timing is
+                        // starts with "DT:" sets m_inMeasurement. Unless high-resolution session timing is
                         // used, this stops later flushes in this call.
                         if (flushSavedData)
                         {
@@ -310,11 +310,11 @@ namespace GalraRix
                             {
                                 if (LogOutput != null)
                                 {
-                                    if (radio_receive_queue.Count > 0)
+                                    if (log_queue.Count > 0)
                                     {
-                                        while (radio_receive_queue.Count > 0)
+                                        while (log_queue.Count > 0)
                                         {
-                                            MemoryBuffer memoryBuffer = radio_receive_queue.Dequeue();
+                                            MemoryBuffer memoryBuffer = log_queue.Dequeue();
 
                                             if (memoryBuffer.Count > 3 && 
                                                 memoryBuffer[0] == (byte)'D' && 
@@ -353,8 +353,8 @@ namespace GalraRix
                         bool releaseMessage = true;
                         // Every valid message is announced before the type-specific handling. The
                         // handling may release the message back to the pool.
-                        zd(message);
-                        m_sockAckRetry = Environment.TickCount;
+                        OnRawMessage(message);
+                        m_lastParseTick = Environment.TickCount;
                         switch (message.Message)
                         {
                             case SemMessageType.PrimaryECG:
@@ -385,14 +385,14 @@ namespace GalraRix
                                 SessionInformation.TimerECG += 3.90625;
 
                                 // The primary ECG message is held and only released when a
-                                // secondary message pairs with it in zg. A secondary message with
+                                // secondary message pairs with it in HandleECGMessage. A secondary message with
                                 // no held primary is passed on alone without pairing.
-                                if (this.m_message1 != null)
+                                if (this.m_primaryECGMessage != null)
                                 {
-                                    m_messagePool.FlagFreeItem(this.m_message1);
+                                    m_messagePool.FlagFreeItem(this.m_primaryECGMessage);
                                 }
 
-                                this.m_message1 = message;
+                                this.m_primaryECGMessage = message;
                                 releaseMessage = false;
                                 break;
                             case SemMessageType.SecondaryECG:
@@ -415,11 +415,11 @@ namespace GalraRix
                                     passThroughStart += 3;
                                 }
 
-                                if (this.m_message1 != null)
+                                if (this.m_primaryECGMessage != null)
                                 {
-                                    zg(this.m_message1, message);
-                                    m_messagePool.FlagFreeItem(this.m_message1);
-                                    this.m_message1 = null;
+                                    HandleECGMessage(this.m_primaryECGMessage, message);
+                                    m_messagePool.FlagFreeItem(this.m_primaryECGMessage);
+                                    this.m_primaryECGMessage = null;
                                 }
                                 break;
                             case SemMessageType.AccelerometerVerticalAxis:
@@ -433,16 +433,16 @@ namespace GalraRix
                                     passThroughStart += 3;
                                 }
 
-                                if (this.m_message2 != null)
+                                if (this.m_accelerometerVerticalMessage != null)
                                 {
-                                    m_messagePool.FlagFreeItem(this.m_message2);
+                                    m_messagePool.FlagFreeItem(this.m_accelerometerVerticalMessage);
                                 }
 
-                                this.m_message2 = message;
+                                this.m_accelerometerVerticalMessage = message;
                                 releaseMessage = false;
 
                                 // Each vertical accelerometer message adds 39.0625, ten times the
-                                // ECG step, so 25.6 messages add 1000. up counts these messages
+                                // ECG step, so 25.6 messages add 1000. m_accelerometerMessageCount counts these messages
                                 // until the next synchronisation counter.
                                 SessionInformation.TimerACC += 39.0625;
 
@@ -453,7 +453,7 @@ namespace GalraRix
                                     summaryData.DisclosureMode = SemDataDisclosureMode.Full;
                                 }
 
-                                m_value7++;
+                                m_accelerometerMessageCount++;
                                 break;
                             case SemMessageType.AccelerometerLateralAxis:
                                 if (useCompression)
@@ -467,12 +467,12 @@ namespace GalraRix
                                     passThroughStart += 3;
                                 }
 
-                                if (this.m_message3 != null)
+                                if (this.m_accelerometerLateralMessage != null)
                                 {
-                                    m_messagePool.FlagFreeItem(this.m_message3);
+                                    m_messagePool.FlagFreeItem(this.m_accelerometerLateralMessage);
                                 }
 
-                                this.m_message3 = message;
+                                this.m_accelerometerLateralMessage = message;
                                 releaseMessage = false;
                                 break;
                             case SemMessageType.AccelerometerLongitudinalAxis:
@@ -491,12 +491,12 @@ namespace GalraRix
                                 // vertical and the lateral messages are held. Otherwise the
                                 // longitudinal message is released without an event, and the held
                                 // ones stay until replaced.
-                                if (m_message2 != null && m_message3 != null)
+                                if (m_accelerometerVerticalMessage != null && m_accelerometerLateralMessage != null)
                                 {
-                                    HandleImpedanceRespirationSensorSample5Message(m_message2, m_message3, message);
-                                    m_messagePool.FlagFreeItem(this.m_message2);
-                                    m_messagePool.FlagFreeItem(this.m_message3);
-                                    this.m_message2 = (this.m_message3 = null);
+                                    HandleAccelerometerMessage(m_accelerometerVerticalMessage, m_accelerometerLateralMessage, message);
+                                    m_messagePool.FlagFreeItem(this.m_accelerometerVerticalMessage);
+                                    m_messagePool.FlagFreeItem(this.m_accelerometerLateralMessage);
+                                    this.m_accelerometerVerticalMessage = (this.m_accelerometerLateralMessage = null);
                                 }
 
                                 break;
@@ -515,13 +515,13 @@ namespace GalraRix
                                 HandleBeltSensorSampleMessage(message);
                                 break;
                             case SemMessageType.ImpedanceRespiration:
-                                HandleImpedanceRespirationWaveformSample12Message(message);
+                                HandleImpedanceRespirationMessage(message);
                                 break;
                             case SemMessageType.SkinTemperature:
                                 HandleSkinTemperatureMessage(message);
                                 break;
                             case SemMessageType.RRInterval:
-                                HandleDataOutligerMessage(message);
+                                HandleRRIntervalMessage(message);
                                 break;
                             case SemMessageType.HeartRate:
                                 HandleHeartRateMessage(message);
@@ -554,22 +554,22 @@ namespace GalraRix
                             // core-temperature or dermal-patch first halves belong to the old
                             // serial, so they are released.
                             case SemMessageType.CorePillSerialNumber:
-                                if (m_message6 != null)
+                                if (m_corePillSerialNumberMessage != null)
                                 {
-                                    m_messagePool.FlagFreeItem(this.m_message6);
+                                    m_messagePool.FlagFreeItem(this.m_corePillSerialNumberMessage);
                                 }
 
-                                this.m_message6 = message;
-                                if (this.m_message7 != null)
+                                this.m_corePillSerialNumberMessage = message;
+                                if (this.m_coreTemperatureMessage != null)
                                 {
-                                    m_messagePool.FlagFreeItem(this.m_message7);
-                                    this.m_message7 = null;
+                                    m_messagePool.FlagFreeItem(this.m_coreTemperatureMessage);
+                                    this.m_coreTemperatureMessage = null;
                                 }
 
-                                if (this.m_message12 != null)
+                                if (this.m_dermalPatchTemperatureMessage != null)
                                 {
-                                    m_messagePool.FlagFreeItem(this.m_message12);
-                                    this.m_message12 = null;
+                                    m_messagePool.FlagFreeItem(this.m_dermalPatchTemperatureMessage);
+                                    this.m_dermalPatchTemperatureMessage = null;
                                 }
 
                                 releaseMessage = false;
@@ -582,47 +582,47 @@ namespace GalraRix
                                 // first half is dropped.
                                 if (message.Data >= 2048)
                                 {
-                                    if (this.m_message7 != null)
+                                    if (this.m_coreTemperatureMessage != null)
                                     {
-                                        m_messagePool.FlagFreeItem(this.m_message7);
+                                        m_messagePool.FlagFreeItem(this.m_coreTemperatureMessage);
                                     }
 
-                                    this.m_message7 = message;
+                                    this.m_coreTemperatureMessage = message;
                                     releaseMessage = false;
                                 }
-                                else if (m_message7 != null && m_message6 != null)
+                                else if (m_coreTemperatureMessage != null && m_corePillSerialNumberMessage != null)
                                 {
-                                    HandleCorePillTemperatureMessage(this.m_message6, this.m_message7, message);
-                                    m_messagePool.FlagFreeItem(this.m_message6);
-                                    m_messagePool.FlagFreeItem(this.m_message7);
-                                    this.m_message6 = (this.m_message7 = null);
+                                    HandleCorePillTemperatureMessage(this.m_corePillSerialNumberMessage, this.m_coreTemperatureMessage, message);
+                                    m_messagePool.FlagFreeItem(this.m_corePillSerialNumberMessage);
+                                    m_messagePool.FlagFreeItem(this.m_coreTemperatureMessage);
+                                    this.m_corePillSerialNumberMessage = (this.m_coreTemperatureMessage = null);
                                 }
 
                                 break;
                             case SemMessageType.SensorIdLSB:
-                                if (this.m_message8 != null)
+                                if (this.m_sensorIdLSBMessage != null)
                                 {
-                                    m_messagePool.FlagFreeItem(this.m_message8);
+                                    m_messagePool.FlagFreeItem(this.m_sensorIdLSBMessage);
                                 }
 
-                                this.m_message8 = message;
+                                this.m_sensorIdLSBMessage = message;
                                 releaseMessage = false;
                                 break;
                             case SemMessageType.SensorIdMSB:
                                 // The sensor id is only raised when the LSB half is held. The held
                                 // sensor type information is passed along with it, then both are
                                 // released.
-                                if (this.m_message8 != null)
+                                if (this.m_sensorIdLSBMessage != null)
                                 {
-                                    ProcessSensorIdentificationMessage(message, this.m_message8, this.m_message14);
-                                    m_messagePool.FlagFreeItem(this.m_message8);
-                                    this.m_message8 = null;
+                                    ProcessSensorIdentificationMessage(message, this.m_sensorIdLSBMessage, this.m_sensorTypeInformationMessage);
+                                    m_messagePool.FlagFreeItem(this.m_sensorIdLSBMessage);
+                                    this.m_sensorIdLSBMessage = null;
                                 }
 
-                                if (this.m_message14 != null)
+                                if (this.m_sensorTypeInformationMessage != null)
                                 {
-                                    m_messagePool.FlagFreeItem(this.m_message14);
-                                    this.m_message14 = null;
+                                    m_messagePool.FlagFreeItem(this.m_sensorTypeInformationMessage);
+                                    this.m_sensorTypeInformationMessage = null;
                                 }
 
                                 break;
@@ -636,19 +636,19 @@ namespace GalraRix
                                         ProcessOperationModeResponse(message);
                                         break;
                                     case SemMessageSubType.SensorTypeInformation:
-                                        if (this.m_message14 != null)
+                                        if (this.m_sensorTypeInformationMessage != null)
                                         {
-                                            m_messagePool.FlagFreeItem(this.m_message14);
+                                            m_messagePool.FlagFreeItem(this.m_sensorTypeInformationMessage);
                                         }
 
-                                        this.m_message14 = message;
+                                        this.m_sensorTypeInformationMessage = message;
                                         // The SensorTypeInformation word is split into three
-                                        // fields. Bits 6 to 11 go to m_optionalByte1, bits 1 to 5 go to m_optionalByte2, and
-                                        // m_summaryFlag is true when bit 0 is clear. For example, Data =
-                                        // 0x0083 gives m_optionalByte1 = 2, m_optionalByte2 = 1 and m_summaryFlag = false.
-                                        this.m_optionalByte1 = (byte) ((message.Data >> 6) & 0x3F);
-                                        this.m_optionalByte2 = (byte) ((message.Data & 0x003E) >> 1);
-                                        this.m_summaryFlag = (message.Data & 0x0001) == 0;
+                                        // fields. Bits 6 to 11 go to m_sensorTypeId, bits 1 to 5 go to m_sensorTypeVariantId, and
+                                        // m_sensorTypeVariantSafeFlag is true when bit 0 is clear. For example, Data =
+                                        // 0x0083 gives m_sensorTypeId = 2, m_sensorTypeVariantId = 1 and m_sensorTypeVariantSafeFlag = false.
+                                        this.m_sensorTypeId = (byte) ((message.Data >> 6) & 0x3F);
+                                        this.m_sensorTypeVariantId = (byte) ((message.Data & 0x003E) >> 1);
+                                        this.m_sensorTypeVariantSafeFlag = (message.Data & 0x0001) == 0;
                                         releaseMessage = false;
                                         break;
                                     case SemMessageSubType.SpO2Value:
@@ -659,30 +659,30 @@ namespace GalraRix
                                         break;
                                     case SemMessageSubType.BTOverflowTimeLSB:
                                         releaseMessage = false;
-                                        if (this.m_message9 != null)
+                                        if (this.m_btOverflowTimeLSBMessage != null)
                                         {
-                                            m_messagePool.FlagFreeItem(this.m_message9);
+                                            m_messagePool.FlagFreeItem(this.m_btOverflowTimeLSBMessage);
                                         }
 
-                                        this.m_message9 = message;
+                                        this.m_btOverflowTimeLSBMessage = message;
                                         break;
                                     case SemMessageSubType.BTOverflowTimeMSB:
                                         // A lone MSB without a held LSB is released and dropped.
-                                        if (this.m_message9 == null)
+                                        if (this.m_btOverflowTimeLSBMessage == null)
                                         {
                                             break;
                                         }
 
-                                        ProcessSerialOverflowMessage(this.m_message9, message);
-                                        m_messagePool.FlagFreeItem(this.m_message9);
-                                        this.m_message9 = null;
+                                        ProcessSerialOverflowMessage(this.m_btOverflowTimeLSBMessage, message);
+                                        m_messagePool.FlagFreeItem(this.m_btOverflowTimeLSBMessage);
+                                        this.m_btOverflowTimeLSBMessage = null;
                                         break;
                                     case SemMessageSubType.SynchronisationTimeCounter:
                                         // If no vertical accelerometer messages arrived since the
                                         // last synchronisation counter, reception is signalled as
                                         // lost and the summary is marked Partial. The counter is
                                         // then reset for the next interval.
-                                        if (this.m_value7 == 0)
+                                        if (this.m_accelerometerMessageCount == 0)
                                         {
                                             SetFullDisclosureTelemetry(false);
                                             if (summaryData != null)
@@ -691,74 +691,74 @@ namespace GalraRix
                                             }
                                         }
 
-                                        this.m_value7 = 0;
+                                        this.m_accelerometerMessageCount = 0;
                                         ProcessSyncrhonisationTimerMessage(message);
                                         break;
                                     case SemMessageSubType.PredictedCoreTemperature:
                                         if (message.Data >= 2048)
                                         {
-                                            if (this.m_message11 != null)
+                                            if (this.m_predictedCoreTemperatureMessage != null)
                                             {
-                                                m_messagePool.FlagFreeItem(this.m_message11);
+                                                m_messagePool.FlagFreeItem(this.m_predictedCoreTemperatureMessage);
                                             }
 
-                                            this.m_message11 = message;
+                                            this.m_predictedCoreTemperatureMessage = message;
                                             releaseMessage = false;
                                             break;
                                         }
 
-                                        if (this.m_message11 == null)
+                                        if (this.m_predictedCoreTemperatureMessage == null)
                                         {
                                             break;
                                         }
 
-                                        ProcessPredictedCoreTemperatureMessage(this.m_message11, message);
-                                        m_messagePool.FlagFreeItem(this.m_message11);
-                                        this.m_message11 = null;
+                                        ProcessPredictedCoreTemperatureMessage(this.m_predictedCoreTemperatureMessage, message);
+                                        m_messagePool.FlagFreeItem(this.m_predictedCoreTemperatureMessage);
+                                        this.m_predictedCoreTemperatureMessage = null;
                                         break;
                                     case SemMessageSubType.CoreTemperatureEstimate:
                                         if (message.Data >= 2048)
                                         {
-                                            if (this.m_message16 != null)
+                                            if (this.m_coreTemperatureEstimateMessage != null)
                                             {
-                                                m_messagePool.FlagFreeItem(this.m_message16);
+                                                m_messagePool.FlagFreeItem(this.m_coreTemperatureEstimateMessage);
                                             }
 
-                                            this.m_message16 = message;
+                                            this.m_coreTemperatureEstimateMessage = message;
                                             releaseMessage = false;
                                             break;
                                         }
 
-                                        if (this.m_message16 == null)
+                                        if (this.m_coreTemperatureEstimateMessage == null)
                                         {
                                             break;
                                         }
 
-                                        ProcessCoreTemperatureEstimateMessage(this.m_message16, message);
-                                        m_messagePool.FlagFreeItem(this.m_message16);
-                                        this.m_message16 = null;
+                                        ProcessCoreTemperatureEstimateMessage(this.m_coreTemperatureEstimateMessage, message);
+                                        m_messagePool.FlagFreeItem(this.m_coreTemperatureEstimateMessage);
+                                        this.m_coreTemperatureEstimateMessage = null;
                                         break;
                                     case SemMessageSubType.StepCount:
                                         if (message.Data >= 2048)
                                         {
-                                            if (this.m_message15 != null)
+                                            if (this.m_stepCountMessage != null)
                                             {
-                                                m_messagePool.FlagFreeItem(this.m_message15);
+                                                m_messagePool.FlagFreeItem(this.m_stepCountMessage);
                                             }
 
-                                            this.m_message15 = message;
+                                            this.m_stepCountMessage = message;
                                             releaseMessage = false;
                                             break;
                                         }
 
-                                        if (this.m_message15 == null)
+                                        if (this.m_stepCountMessage == null)
                                         {
                                             break;
                                         }
 
-                                        ProcessStepCountMessage(this.m_message15, message);
-                                        m_messagePool.FlagFreeItem(this.m_message15);
-                                        this.m_message15 = null;
+                                        ProcessStepCountMessage(this.m_stepCountMessage, message);
+                                        m_messagePool.FlagFreeItem(this.m_stepCountMessage);
+                                        this.m_stepCountMessage = null;
                                         break;
                                     case SemMessageSubType.PhysiologicalStrainIndex:
                                         ProcessPhysiologicalStrainIndexMessage(message);
@@ -774,53 +774,53 @@ namespace GalraRix
                                     case SemMessageSubType.SPO2Pleth:
                                         if (message.Data >= 2048)
                                         {
-                                            if (this.m_message19 != null)
+                                            if (this.m_spo2PlethMessage != null)
                                             {
-                                                m_messagePool.FlagFreeItem(this.m_message19);
+                                                m_messagePool.FlagFreeItem(this.m_spo2PlethMessage);
                                             }
 
-                                            this.m_message19 = message;
+                                            this.m_spo2PlethMessage = message;
                                             releaseMessage = false;
                                             break;
                                         }
 
-                                        if (this.m_message19 == null)
+                                        if (this.m_spo2PlethMessage == null)
                                         {
                                             break;
                                         }
 
-                                        zb(this.m_message19, message);
-                                        m_messagePool.FlagFreeItem(this.m_message19);
-                                        this.m_message19 = null;
+                                        HandlePlethMessage(this.m_spo2PlethMessage, message);
+                                        m_messagePool.FlagFreeItem(this.m_spo2PlethMessage);
+                                        this.m_spo2PlethMessage = null;
                                         break;
                                     case SemMessageSubType.FastAccelerometerVertical:
-                                        if (this.m_message4 != null)
+                                        if (this.m_fastAccelerometerVerticalMessage != null)
                                         {
-                                            m_messagePool.FlagFreeItem(this.m_message4);
+                                            m_messagePool.FlagFreeItem(this.m_fastAccelerometerVerticalMessage);
                                         }
 
-                                        this.m_message4 = message;
+                                        this.m_fastAccelerometerVerticalMessage = message;
                                         releaseMessage = false;
                                         break;
                                     case SemMessageSubType.FastAccelerometerLateral:
-                                        if (this.m_message5 != null)
+                                        if (this.m_fastAccelerometerLateralMessage != null)
                                         {
-                                            m_messagePool.FlagFreeItem(this.m_message5);
+                                            m_messagePool.FlagFreeItem(this.m_fastAccelerometerLateralMessage);
                                         }
 
-                                        this.m_message5 = message;
+                                        this.m_fastAccelerometerLateralMessage = message;
                                         releaseMessage = false;
                                         break;
                                     case SemMessageSubType.FastAccelerometerLongitudinal:
-                                        if (this.m_message4 == null || this.m_message5 == null)
+                                        if (this.m_fastAccelerometerVerticalMessage == null || this.m_fastAccelerometerLateralMessage == null)
                                         {
                                             break;
                                         }
 
-                                        HandleImpedanceRespirationSensorSample12Message(this.m_message4, this.m_message5, message);
-                                        m_messagePool.FlagFreeItem(this.m_message4);
-                                        m_messagePool.FlagFreeItem(this.m_message5);
-                                        this.m_message4 = (this.m_message5 = null);
+                                        HandleHighResolutionAccelerometerMessage(this.m_fastAccelerometerVerticalMessage, this.m_fastAccelerometerLateralMessage, message);
+                                        m_messagePool.FlagFreeItem(this.m_fastAccelerometerVerticalMessage);
+                                        m_messagePool.FlagFreeItem(this.m_fastAccelerometerLateralMessage);
+                                        this.m_fastAccelerometerVerticalMessage = (this.m_fastAccelerometerLateralMessage = null);
                                         break;
                                     case SemMessageSubType.HeatFluxSensor1:
                                     case SemMessageSubType.HeatFluxSensor2:
@@ -835,70 +835,70 @@ namespace GalraRix
                                     case SemMessageSubType.AltimeterPressureValue:
                                         if (message.Data >= 2048)
                                         {
-                                            if (this.m_message10 != null)
+                                            if (this.m_altimeterPressureMessage != null)
                                             {
-                                                m_messagePool.FlagFreeItem(this.m_message10);
+                                                m_messagePool.FlagFreeItem(this.m_altimeterPressureMessage);
                                             }
 
-                                            this.m_message10 = message;
+                                            this.m_altimeterPressureMessage = message;
                                             releaseMessage = false;
                                             break;
                                         }
 
-                                        if (this.m_message10 == null)
+                                        if (this.m_altimeterPressureMessage == null)
                                         {
                                             break;
                                         }
 
-                                        ProcessAltimeterPressure(this.m_message10, message);
-                                        m_messagePool.FlagFreeItem(this.m_message10);
-                                        this.m_message10 = null;
+                                        ProcessAltimeterPressure(this.m_altimeterPressureMessage, message);
+                                        m_messagePool.FlagFreeItem(this.m_altimeterPressureMessage);
+                                        this.m_altimeterPressureMessage = null;
                                         break;
                                     case SemMessageSubType.DermalPatchTemperature:
                                         if (message.Data >= 2048)
                                         {
-                                            if (this.m_message12 != null)
+                                            if (this.m_dermalPatchTemperatureMessage != null)
                                             {
-                                                m_messagePool.FlagFreeItem(this.m_message12);
+                                                m_messagePool.FlagFreeItem(this.m_dermalPatchTemperatureMessage);
                                             }
 
-                                            this.m_message12 = message;
+                                            this.m_dermalPatchTemperatureMessage = message;
                                             releaseMessage = false;
                                             break;
                                         }
 
-                                        if (this.m_message12 == null || this.m_message6 == null)
+                                        if (this.m_dermalPatchTemperatureMessage == null || this.m_corePillSerialNumberMessage == null)
                                         {
                                             break;
                                         }
 
-                                        HandleDermalPatchTemperatureMessage(this.m_message6, this.m_message12, message);
-                                        m_messagePool.FlagFreeItem(this.m_message6);
-                                        m_messagePool.FlagFreeItem(this.m_message12);
-                                        this.m_message12 = null;
-                                        this.m_message6 = null;
+                                        HandleDermalPatchTemperatureMessage(this.m_corePillSerialNumberMessage, this.m_dermalPatchTemperatureMessage, message);
+                                        m_messagePool.FlagFreeItem(this.m_corePillSerialNumberMessage);
+                                        m_messagePool.FlagFreeItem(this.m_dermalPatchTemperatureMessage);
+                                        this.m_dermalPatchTemperatureMessage = null;
+                                        this.m_corePillSerialNumberMessage = null;
                                         break;
                                     case SemMessageSubType.UnknownSourceTemperature:
                                         if (message.Data >= 2048)
                                         {
-                                            if (this.m_message13 != null)
+                                            if (this.m_unknownSourceTemperatureMessage != null)
                                             {
-                                                m_messagePool.FlagFreeItem(this.m_message13);
+                                                m_messagePool.FlagFreeItem(this.m_unknownSourceTemperatureMessage);
                                             }
 
-                                            this.m_message13 = message;
+                                            this.m_unknownSourceTemperatureMessage = message;
                                             releaseMessage = false;
                                             break;
                                         }
 
-                                        if (this.m_message13 == null)
+                                        if (this.m_unknownSourceTemperatureMessage == null)
                                         {
                                             break;
                                         }
 
-                                        ProcessDiagnosticTemps(this.m_message13, message);
-                                        m_messagePool.FlagFreeItem(this.m_message13);
-                                        this.m_message13 = null;
+                                        ProcessDiagnosticTemps(this.m_unknownSourceTemperatureMessage, message);
+                                        m_messagePool.FlagFreeItem(this.m_unknownSourceTemperatureMessage);
+                                        this.m_unknownSourceTemperatureMessage = null;
                                         break;
                                     case SemMessageSubType.AmbientTemperatureTopThermistor:
                                     case SemMessageSubType.AmbientTemperatureIR:
@@ -910,88 +910,88 @@ namespace GalraRix
                                     // second/day message. The month/year message completes it only
                                     // when both earlier parts are held.
                                     case SemMessageSubType.DateTime1HourMinute:
-                                        if (this.m_message17 != null)
+                                        if (this.m_dateTimeHourMinuteMessage != null)
                                         {
-                                            m_messagePool.FlagFreeItem(this.m_message17);
+                                            m_messagePool.FlagFreeItem(this.m_dateTimeHourMinuteMessage);
                                         }
 
-                                        if (this.m_message18 != null)
+                                        if (this.m_dateTimeSecondDayMessage != null)
                                         {
-                                            m_messagePool.FlagFreeItem(this.m_message18);
+                                            m_messagePool.FlagFreeItem(this.m_dateTimeSecondDayMessage);
                                         }
 
-                                        this.m_message17 = message;
-                                        this.m_message18 = null;
+                                        this.m_dateTimeHourMinuteMessage = message;
+                                        this.m_dateTimeSecondDayMessage = null;
                                         releaseMessage = false;
                                         break;
                                     case SemMessageSubType.DateTime2SecondDay:
-                                        if (this.m_message17 == null)
+                                        if (this.m_dateTimeHourMinuteMessage == null)
                                         {
                                             break;
                                         }
 
-                                        if (this.m_message18 != null)
+                                        if (this.m_dateTimeSecondDayMessage != null)
                                         {
-                                            m_messagePool.FlagFreeItem(this.m_message18);
+                                            m_messagePool.FlagFreeItem(this.m_dateTimeSecondDayMessage);
                                         }
 
-                                        this.m_message18 = message;
+                                        this.m_dateTimeSecondDayMessage = message;
                                         releaseMessage = false;
                                         break;
                                     case SemMessageSubType.DateTime3MonthYear:
-                                        if (this.m_message17 == null || this.m_message18 == null)
+                                        if (this.m_dateTimeHourMinuteMessage == null || this.m_dateTimeSecondDayMessage == null)
                                         {
                                             break;
                                         }
 
-                                        zc(this.m_message17, this.m_message18, message);
-                                        m_messagePool.FlagFreeItem(this.m_message17);
-                                        m_messagePool.FlagFreeItem(this.m_message18);
-                                        this.m_message17 = null;
-                                        this.m_message18 = null;
+                                        HandleDateTimeMessage(this.m_dateTimeHourMinuteMessage, this.m_dateTimeSecondDayMessage, message);
+                                        m_messagePool.FlagFreeItem(this.m_dateTimeHourMinuteMessage);
+                                        m_messagePool.FlagFreeItem(this.m_dateTimeSecondDayMessage);
+                                        this.m_dateTimeHourMinuteMessage = null;
+                                        this.m_dateTimeSecondDayMessage = null;
                                         break;
                                     case SemMessageSubType.ExternalBatteryRawVoltage:
-                                        if (this.m_message21 != null)
+                                        if (this.m_externalBatteryRawVoltageMessage != null)
                                         {
-                                            m_messagePool.FlagFreeItem(this.m_message21);
+                                            m_messagePool.FlagFreeItem(this.m_externalBatteryRawVoltageMessage);
                                         }
 
-                                        this.m_message21 = message;
+                                        this.m_externalBatteryRawVoltageMessage = message;
                                         releaseMessage = false;
                                         break;
                                     // A held raw voltage is reported together with the scaled one.
                                     // Without it, the scaled voltage is reported alone.
                                     case SemMessageSubType.ExternalBatteryVoltage:
-                                        if (this.m_message21 != null)
+                                        if (this.m_externalBatteryRawVoltageMessage != null)
                                         {
-                                            HandleExternalBatteryCurrentMessage(message, m_message21);
-                                            m_messagePool.FlagFreeItem(this.m_message21);
-                                            this.m_message21 = null;
+                                            HandleExternalBatteryVoltageMessage(message, m_externalBatteryRawVoltageMessage);
+                                            m_messagePool.FlagFreeItem(this.m_externalBatteryRawVoltageMessage);
+                                            this.m_externalBatteryRawVoltageMessage = null;
                                             break;
                                         }
 
-                                        HandleExternalBatteryCurrentMessage(message);
+                                        HandleExternalBatteryVoltageMessage(message);
                                         break;
                                     case SemMessageSubType.ExternalBatteryDetectStatus:
                                         HandleExternalBatteryDetectedStatusMessage(message);
                                         break;
                                     case SemMessageSubType.ThresholdReportingType:
-                                        if (this.m_message20 != null)
+                                        if (this.m_thresholdReportingTypeMessage != null)
                                         {
-                                            m_messagePool.FlagFreeItem(this.m_message20);
+                                            m_messagePool.FlagFreeItem(this.m_thresholdReportingTypeMessage);
                                         }
 
-                                        this.m_message20 = message;
+                                        this.m_thresholdReportingTypeMessage = message;
                                         releaseMessage = false;
                                         break;
                                     // A threshold value is only reported when its type message is
                                     // held. Otherwise it is released with no event.
                                     case SemMessageSubType.ThresholdReportingValue:
-                                        if (this.m_message20 != null)
+                                        if (this.m_thresholdReportingTypeMessage != null)
                                         {
-                                            HandleThresholdDisclosureMessage(this.m_message20, message);
-                                            m_messagePool.FlagFreeItem(this.m_message20);
-                                            this.m_message20 = null;
+                                            HandleThresholdDisclosureMessage(this.m_thresholdReportingTypeMessage, message);
+                                            m_messagePool.FlagFreeItem(this.m_thresholdReportingTypeMessage);
+                                            this.m_thresholdReportingTypeMessage = null;
                                         }
 
                                         break;
@@ -1022,12 +1022,12 @@ namespace GalraRix
                 // any held-back message (the last byte of the buffer when none is held back).
                 if (invalidStart >= 0)
                 {
-                    yx(dst_buffer, invalidStart, index - 1);
+                    OnUnparsedData(dst_buffer, invalidStart, index - 1);
                 }
 
                 // A mismatch means dst_buffer was changed while this call ran. The first differing
                 // position, the bounds, the thread and both buffers are logged.
-                if (MeasurementInProgress)
+                if (ParseBufferCheckEnabled)
                 {
                     byte[] buffer = m_parseBuffer.GetBuffer();
                     int compareIndex = offset;
@@ -1054,7 +1054,7 @@ namespace GalraRix
         /// </summary>
         private void UpdateDateTimeInfo()
         {
-            // m_flag15 being set here also stops the wired bootloader text check in yv.
+            // m_flag15 being set here also stops the wired bootloader text check in ParseReceivedData.
             m_flag15 = true;
             if (summaryData != null)
             {
@@ -1085,9 +1085,9 @@ namespace GalraRix
             }
         }
 
-        private void yx(byte[] data, int start, int end)
+        private void OnUnparsedData(byte[] data, int start, int end)
         {
-            EventHandler<UnparsedSemDataEventArgs> handler = vb;
+            EventHandler<UnparsedSemDataEventArgs> handler = UnparsedDataRecorded;
 
             if (handler != null)
             {
@@ -1096,9 +1096,9 @@ namespace GalraRix
             }
         }
 
-        private void yy(DateTime timestamp)
+        private void OnDateStampMetaMessage(DateTime timestamp)
         {
-            EventHandler<SemFileDateTimeMarkerEventArgs> handler = xd;
+            EventHandler<SemFileDateTimeMarkerEventArgs> handler = DateStampMetaMessageRecorded;
 
             if (handler != null)
             {
@@ -1109,7 +1109,7 @@ namespace GalraRix
 
         private void OnEventMarker(DateTime timestamp, SemEventMarkerEventArgs.Type markerType)
         {
-            EventHandler<SemEventMarkerEventArgs> h = this.xa;
+            EventHandler<SemEventMarkerEventArgs> h = this.EventMarkerRecorded;
 
             if (h != null)
             {
@@ -1119,9 +1119,9 @@ namespace GalraRix
             }
         }
 
-        private void za(string hdpMessage)
+        private void OnHdpAncillaryData(string hdpMessage)
         {
-            EventHandler<HdpDataEventArgs> h = this.xb;
+            EventHandler<HdpDataEventArgs> h = this.HdpAncillaryDataRecorded;
 
             // An event args object is built when summary data is enabled, even with no subscriber,
             // so that the summary can be updated.
@@ -1144,7 +1144,7 @@ namespace GalraRix
             }
         }
 
-        private void zb(SemMessage first, SemMessage second)
+        private void HandlePlethMessage(SemMessage first, SemMessage second)
         {
             EventHandler<SemDataFrameReceivedEventArgs> h2 = DataFramePacketReceived;
             EventHandler<SemPlethEventArgs> h = this.PlethDataReceived;
@@ -1163,7 +1163,7 @@ namespace GalraRix
             }
         }
 
-        private void zc(SemMessage hourMinute, SemMessage secondDay, SemMessage monthYear)
+        private void HandleDateTimeMessage(SemMessage hourMinute, SemMessage secondDay, SemMessage monthYear)
         {
             SEMDateTimeDataEventArgs args = new SEMDateTimeDataEventArgs(hourMinute, secondDay, monthYear);
 
@@ -1203,9 +1203,9 @@ namespace GalraRix
             handler?.Invoke(this, args);
         }
 
-        private void zd(SemMessage message)
+        private void OnRawMessage(SemMessage message)
         {
-            EventHandler<SemMessageEventArgs> handler = va;
+            EventHandler<SemMessageEventArgs> handler = RawMessageRecorded;
 
             if (handler != null)
             {
@@ -1220,7 +1220,7 @@ namespace GalraRix
 
         private void HandleUserButtonMarker(SemMessage message)
         {
-            EventHandler<SemMessageEventArgs> handler = xc;
+            EventHandler<SemMessageEventArgs> handler = UserPanicAlarmRecorded;
 
             if (handler != null)
             {
@@ -1233,12 +1233,12 @@ namespace GalraRix
             }
         }
 
-        private void LogAndroidAdvancedDebugOutputData(SemDataIntegrityEventArgs.IntegrityReason reason, int? value)
+        private void OnDataIntegrityChanged(SemDataIntegrityEventArgs.IntegrityReason reason, int? value)
         {
-            // m_flag1 records whether a fault is active. zh uses it so that a dropped frame is reported
+            // m_integrityFaultActive records whether a fault is active. CheckECGSequence uses it so that a dropped frame is reported
             // only while no other reason is signalled.
-            m_flag1 = reason != SemDataIntegrityEventArgs.IntegrityReason.None;
-            EventHandler<SemDataIntegrityEventArgs> handler = xe;
+            m_integrityFaultActive = reason != SemDataIntegrityEventArgs.IntegrityReason.None;
+            EventHandler<SemDataIntegrityEventArgs> handler = DataIntegrityUpdated;
 
             if (handler != null)
             {
@@ -1247,17 +1247,17 @@ namespace GalraRix
             }
         }
 
-        private void zg(SemMessage primary, SemMessage secondary)
+        private void HandleECGMessage(SemMessage primary, SemMessage secondary)
         {
             EventHandler<SemDataFrameReceivedEventArgs> h2 = this.DataFramePacketReceived;
-            EventHandler<ECGSemMessageEventArgs> h = this.uy;
+            EventHandler<ECGSemMessageEventArgs> h = this.ECGSampleRecorded;
             ECGSemMessageEventArgs hecgEvent = new ECGSemMessageEventArgs(primary, secondary, this.IsEQ01);
 
             // Sequence checking only runs when the integrity event has a subscriber. Without one,
-            // m_lastIndicationIndex is not updated.
-            if (xe != null)
+            // m_lastECGSequenceNumber is not updated.
+            if (DataIntegrityUpdated != null)
             {
-                zh(hecgEvent);
+                CheckECGSequence(hecgEvent);
             }
 
             // If no-one is subscribed to the event we don't have to bother generating it.
@@ -1275,23 +1275,23 @@ namespace GalraRix
         /// Compares sequence numbers to detect dropped ECG frames and signals a data integrity fault
         /// when no fault is signalled yet.
         /// </summary>
-        private void zh(ECGSemMessageEventArgs ecgArgs)
+        private void CheckECGSequence(ECGSemMessageEventArgs ecgArgs)
         {
             int newSequence;
             newSequence = ecgArgs.SequenceNumber;
-            // m_lastIndicationIndex = -1 means no frame has been seen yet, so the first frame never counts as a gap.
+            // m_lastECGSequenceNumber = -1 means no frame has been seen yet, so the first frame never counts as a gap.
             // The new sequence number is always stored, so one gap is reported once and counting
             // then continues from it.
-            bool sequenceBroken = m_lastIndicationIndex != -1 && newSequence != (m_lastIndicationIndex + 1) % 16;
-            m_lastIndicationIndex = newSequence;
+            bool sequenceBroken = m_lastECGSequenceNumber != -1 && newSequence != (m_lastECGSequenceNumber + 1) % 16;
+            m_lastECGSequenceNumber = newSequence;
 
             if (sequenceBroken)
             {
-                // m_flag16 stays set after a gap, even when the event is not raised.
-                m_flag16 = true;
-                if (m_flag1 == false)
+                // m_ecgFrameDropped stays set after a gap, even when the event is not raised.
+                m_ecgFrameDropped = true;
+                if (m_integrityFaultActive == false)
                 {
-                    LogAndroidAdvancedDebugOutputData(SemDataIntegrityEventArgs.IntegrityReason.DropFine, null);
+                    OnDataIntegrityChanged(SemDataIntegrityEventArgs.IntegrityReason.DropFine, null);
                 }
             }
         }
