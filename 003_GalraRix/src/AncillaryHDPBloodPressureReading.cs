@@ -1,5 +1,4 @@
 using System;
-using Sem = System.String;
 
 // ReSharper disable once CheckNamespace
 namespace GalraRix
@@ -42,16 +41,16 @@ namespace GalraRix
         /// <returns> A new string instance representing the object state.</returns>
         public override string ToString()
         {
-            // A missing value prints as Sem.Empty, keeping the "sys/dia, (MAP: m), P: p" layout.
+            // A missing value prints as String.Empty, keeping the "sys/dia, (MAP: m), P: p" layout.
             return
 
-                (Systolic.HasValue ? Systolic.ToString() : Sem.Empty) +
+                (Systolic.HasValue ? Systolic.ToString() : String.Empty) +
                 "/" +
-                (Diastolic.HasValue ? Diastolic.ToString() : Sem.Empty) +
+                (Diastolic.HasValue ? Diastolic.ToString() : String.Empty) +
                 ", (MAP: " +
-                (MAP.HasValue ? MAP.ToString() : Sem.Empty) +
+                (MAP.HasValue ? MAP.ToString() : String.Empty) +
                 "), P: " +
-                (Pulse.HasValue ? Pulse.ToString() : Sem.Empty) +
+                (Pulse.HasValue ? Pulse.ToString() : String.Empty) +
                 "";
 
 

@@ -1,5 +1,4 @@
 using System;
-using Sem = System.String;
 
 // ReSharper disable once CheckNamespace
 namespace GalraRix
@@ -24,11 +23,11 @@ namespace GalraRix
         /// <returns> A new string instance representing the object state.</returns>
         public override string ToString()
         {
-            // A missing value prints as Sem.Empty while keeping the "sat, (P: p)" layout.
+            // A missing value prints as String.Empty while keeping the "sat, (P: p)" layout.
             return
-                (Saturation.HasValue ? Saturation.ToString() : Sem.Empty) +
+                (Saturation.HasValue ? Saturation.ToString() : String.Empty) +
                 ", (P: " +
-                (Pulse.HasValue ? Pulse.ToString() : Sem.Empty) +
+                (Pulse.HasValue ? Pulse.ToString() : String.Empty) +
                 ")";
         }
     }

@@ -1,5 +1,4 @@
 using System;
-using Sem = System.String;
 
 // ReSharper disable once CheckNamespace
 namespace GalraRix
@@ -23,7 +22,7 @@ namespace GalraRix
         {
             // The unit is always written as pounds.
             return
-                (Weight.HasValue ? Weight.ToString() : Sem.Empty) + 
+                (Weight.HasValue ? Weight.ToString() : String.Empty) + 
                 "lb";
         }
     }
