@@ -97,7 +97,6 @@ namespace GalraRix
         private static bool iWrapDeviceConnection;
         private static bool iWrapDeviceConnectionRawData;
 
-        // Filter Part 1
         public static bool FileTransfers
         {
             get { return ReleaseBuildLogging && fileTransfers; }
@@ -128,7 +127,6 @@ namespace GalraRix
             set { usbConnectionManager = value; }
         }
         
-        // Filter Part 2
         public static bool UsbConnection
         {
             get { return ReleaseBuildLogging && usbConnection; }
@@ -153,7 +151,6 @@ namespace GalraRix
             set { semRequestResponse = value; }
         }
 
-        // Filter Part 3
         public static bool SemDeviceGeneral
         {
             get { return ReleaseBuildLogging && semDeviceGeneral; }
@@ -178,7 +175,6 @@ namespace GalraRix
             set { ednConnection = value; }
         }
 
-        // Filter Part 4
         public static bool EDNConnectionRawData
         {
             get { return ReleaseBuildLogging && ednConnectionRawData; }
