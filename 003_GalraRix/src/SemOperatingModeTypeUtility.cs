@@ -30,7 +30,7 @@ namespace GalraRix
         /// <summary>
         /// Backs DirtyCacheTable; left null until first read.
         /// </summary>
-        private static Dictionary<string, SemOperatingModeType[]> _semOperatingModeTypeUARTTripletDecodingTable;
+        private static Dictionary<string, SemOperatingModeType[]> _semOperatingModeTypeDirtyCacheTable;
         /// <summary>
         /// Backs SetOperatingModeValue. Links each set command to the report it changes and the
         /// value that report then holds; left null until first read.
@@ -416,14 +416,14 @@ namespace GalraRix
             {
                 lock (_locker)
                 {
-                    if (_semOperatingModeTypeUARTTripletDecodingTable == null)
+                    if (_semOperatingModeTypeDirtyCacheTable == null)
                     {
-                        _semOperatingModeTypeUARTTripletDecodingTable = SetOperatingModeValue.ToDictionary(
+                        _semOperatingModeTypeDirtyCacheTable = SetOperatingModeValue.ToDictionary(
                             item => ConvertSemOperatingModeTypeToReportString(item.Key),
                             item => new SemOperatingModeType[] { item.Value.ReportMode });
                     }
 
-                    return _semOperatingModeTypeUARTTripletDecodingTable;
+                    return _semOperatingModeTypeDirtyCacheTable;
                 }
             }
         }
