@@ -56,7 +56,7 @@ namespace GalraRix
             corePillId = knownCorePillId;
 
             // Fire StateChanged event so that listeners reset their own state also.
-            OnStateChanged_(HSIStateFlags.Reset | extraFlags);
+            RaiseStateChanged(HSIStateFlags.Reset | extraFlags);
         }
 
         // Determines if the data contained is 'viable' when compared to the time that the caller
@@ -124,7 +124,7 @@ namespace GalraRix
 
         #endregion
 
-        private void OnStateChanged_(HSIStateFlags state)
+        private void RaiseStateChanged(HSIStateFlags state)
         {
             EventHandler<HSIStateArgs> handler = OnStateChanged;
             if (handler != null)
@@ -268,16 +268,16 @@ namespace GalraRix
 
                 // Temperature rise from the start temperature up to 39.5 and heart rate rise between the limits
                 // each contribute up to 5, the result is kept between 0 and 12.
-                int degressFromHRRise = (int)(averageHeartRate - minHR);
-                float hsiRisingDegrees = 5f * degressFromHRRise / (maxHR - minHR);
+                int heartRateRise = (int)(averageHeartRate - minHR);
+                float hsiFromHeartRate = 5f * heartRateRise / (maxHR - minHR);
 
-                float minEstimatedTemp = 5f * (cteEstimate - minCteTemp.Value) / (39.5f - minCteTemp.Value);
+                float hsi = 5f * (cteEstimate - minCteTemp.Value) / (39.5f - minCteTemp.Value);
 
-                minEstimatedTemp += hsiRisingDegrees;
+                hsi += hsiFromHeartRate;
 
                 // The result is rounded to 2 decimals and clamped to 0 to 12, so a heart rate
                 // below minHR or a temperature below the start can only pull it down to 0.
-                return (float)Math.Min(12, Math.Max(0, Math.Round(minEstimatedTemp, 2, MidpointRounding.AwayFromZero)));
+                return (float)Math.Min(12, Math.Max(0, Math.Round(hsi, 2, MidpointRounding.AwayFromZero)));
             }
             else
                 return -1.0f;
@@ -320,14 +320,14 @@ namespace GalraRix
             if ((minCteTemp == null) || (minCteTemp <= 0.0f) || (averageHeartRate < 0))
                 return -1;
 
-            int degressFromHRRise = (int)(averageHeartRate - minHR);
-            float hsiRisingDegrees = 5f * degressFromHRRise / (maxHR - minHR);
+            int heartRateRise = (int)(averageHeartRate - minHR);
+            float hsiFromHeartRate = 5f * heartRateRise / (maxHR - minHR);
 
-            float minEstimatedTemp = 5f * (cteEstimate - minCteTemp.Value) / (39.5f - minCteTemp.Value);
+            float hsi = 5f * (cteEstimate - minCteTemp.Value) / (39.5f - minCteTemp.Value);
 
-            minEstimatedTemp += hsiRisingDegrees;
+            hsi += hsiFromHeartRate;
 
-            return (float)Math.Min(12, Math.Max(0, Math.Round(minEstimatedTemp, 2, MidpointRounding.AwayFromZero)));
+            return (float)Math.Min(12, Math.Max(0, Math.Round(hsi, 2, MidpointRounding.AwayFromZero)));
         }
 
         /// <summary>
@@ -488,7 +488,7 @@ namespace GalraRix
                     }
                 }
 
-                float sma = calc == null ? -1 : (float)calc.AverageHeartRateLastMinute;
+                float sma = calc == null ? -1 : calc.AverageHeartRateLastMinute;
 
                 bool recomputedState = false;
 
@@ -533,7 +533,7 @@ namespace GalraRix
                     latest1MinAverageCoreTemp = null;
                     sma = -1;
 
-                    OnStateChanged_(HSIStateFlags.Reset | HSIStateFlags.TimeOut);
+                    RaiseStateChanged(HSIStateFlags.Reset | HSIStateFlags.TimeOut);
                 }
                 else
                 {
@@ -633,7 +633,7 @@ namespace GalraRix
                 // This block runs on every exit from the try, including the early returns and
                 // resets. Each call therefore writes the current state, or the state just reset,
                 // onto the summary. Absent values are written as -1, and a missing pill id as 0.
-                estimatedData.HSI.CorePillSerialId = (uint)(currentData.CorePillSerialId ?? 0);
+                estimatedData.HSI.CorePillSerialId = currentData.CorePillSerialId ?? 0;
                 estimatedData.HSI.AlgVersion = currentData.AlgorithmVersion;
                 // DataAgeInSeconds is cast to short, so it must stay below 32768 seconds to keep
                 // its value.

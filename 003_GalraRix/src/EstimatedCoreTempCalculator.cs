@@ -178,13 +178,13 @@ namespace GalraRix
             this.IsStale = false;
         }
 
-        public void StepBuller(float temperature, DateTime? timeStamp)
+        public void StepBuller(float heartRate, DateTime? timeStamp)
         {
             // The incoming value is stored as the average heart rate and fed to the filter as the
             // heart-rate measurement.
-            this.AverageHeartRateLastMinute = temperature;
+            this.AverageHeartRateLastMinute = heartRate;
             // N of 0 runs exactly one filter iteration.
-            this.StepKalmanFilter(temperature, 0);
+            this.StepKalmanFilter(heartRate, 0);
 
             this.LastUpdated = timeStamp; //Last updated tracked by last valid step
 
@@ -284,7 +284,7 @@ namespace GalraRix
         {
             // The start temperature is clamped to 36.5..40.99, so an out-of-range or default input
             // still yields a bounded estimate.
-            this.CoreTempEstimate = Math.Max(36.5f, Math.Min(40.99f, fStart));
+            this.CoreTempEstimate = Math.Max(CTE.EST_TEMPERATURE_LOW_LIMIT, Math.Min(CTE.EST_TEMPERATURE_HIGH_LIMIT, fStart));
 
             this.CTEStartTemperature = this.CoreTempEstimate;
 
