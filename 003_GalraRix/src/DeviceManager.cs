@@ -92,30 +92,30 @@ namespace GalraRix
             {
                 Guid guidClass = Guid.Empty;
                 // DIGCF_PRESENT | DIGCF_ALLCLASSES
-                IntPtr hWnd = Native.SetupDiGetClassDevs(ref guidClass, 0, IntPtr.Zero, 6);
-                if (hWnd.ToInt64() == -1)
+                IntPtr hDevInfo = Native.SetupDiGetClassDevs(ref guidClass, 0, IntPtr.Zero, 6);
+                if (hDevInfo.ToInt64() == -1)
                 {
                     return false;
                 }
 
-                Native.SP_DEVINFO_DATA Structure = new Native.SP_DEVINFO_DATA();
+                Native.SP_DEVINFO_DATA deviceInfoData = new Native.SP_DEVINFO_DATA();
 
-                Structure.cbSize = Marshal.SizeOf(typeof(Native.SP_DEVINFO_DATA));
-                Structure.devInst = 0;
-                Structure.classGuid = Guid.Empty;
-                Structure.reserved = 0;
+                deviceInfoData.cbSize = Marshal.SizeOf(typeof(Native.SP_DEVINFO_DATA));
+                deviceInfoData.devInst = 0;
+                deviceInfoData.classGuid = Guid.Empty;
+                deviceInfoData.reserved = 0;
 
-                StringBuilder sbClass = new StringBuilder();
-                sbClass.Capacity = 1000;
-                for (uint u = 0; Native.SetupDiEnumDeviceInfo(hWnd, u, Structure) == true; u++)
+                StringBuilder sbDescription = new StringBuilder();
+                sbDescription.Capacity = 1000;
+                for (uint u = 0; Native.SetupDiEnumDeviceInfo(hDevInfo, u, deviceInfoData) == true; u++)
                 {
                     // SPDRP_DEVICEDESC
-                    if (Native.SetupDiGetDeviceRegistryProperty(hWnd, Structure, 0, 0, sbClass, 1000, IntPtr.Zero) == true)
+                    if (Native.SetupDiGetDeviceRegistryProperty(hDevInfo, deviceInfoData, 0, 0, sbDescription, 1000, IntPtr.Zero) == true)
                     {
                         bool full_match = true;
                         foreach (string m in match)
                         {
-                            if (!sbClass.ToString().ToLower().Contains(m.ToLower()))
+                            if (!sbDescription.ToString().ToLower().Contains(m.ToLower()))
                             {
                                 full_match = false;
                                 break;
@@ -126,12 +126,12 @@ namespace GalraRix
                         {
                             // The result of each device change is ignored, so a true return only
                             // means enumeration finished.
-                            bool ret = SetDevInfo(hWnd, Structure, bEnable);
+                            SetDevInfo(hDevInfo, deviceInfoData, bEnable);
                         }
                     }
                 }
 
-                Native.SetupDiDestroyDeviceInfoList(hWnd);
+                Native.SetupDiDestroyDeviceInfoList(hDevInfo);
                 return true;
             }
             catch
@@ -175,7 +175,7 @@ namespace GalraRix
         {
             try
             {
-                UInt32 stat = Native.UnregisterDeviceNotification(notificationHandle);
+                Native.UnregisterDeviceNotification(notificationHandle);
             }
             catch
             {
@@ -201,19 +201,19 @@ namespace GalraRix
                     structPropertyChangeParameters.Scope = 1;
                     structPropertyChangeParameters.HwProfile = 0;
 
-                    IntPtr prt1 = Marshal.AllocHGlobal(Marshal.SizeOf(structPropertyChangeParameters));
+                    IntPtr ptrGlobalParameters = Marshal.AllocHGlobal(Marshal.SizeOf(structPropertyChangeParameters));
                     // The third argument tells StructureToPtr to free the old contents first, but
                     // these blocks are freshly allocated and uninitialised.
-                    Marshal.StructureToPtr(structPropertyChangeParameters, prt1, true);
+                    Marshal.StructureToPtr(structPropertyChangeParameters, ptrGlobalParameters, true);
 
-                    IntPtr prt2 = Marshal.AllocHGlobal(Marshal.SizeOf(DeviceInfoData));
-                    Marshal.StructureToPtr(DeviceInfoData, prt2, true);
-                    if (Native.SetupDiSetClassInstallParams(hDevInfo, prt2, prt1, Marshal.SizeOf(typeof(Native.SP_PROPCHANGE_PARAMS))))
+                    IntPtr ptrGlobalDeviceInfoData = Marshal.AllocHGlobal(Marshal.SizeOf(DeviceInfoData));
+                    Marshal.StructureToPtr(DeviceInfoData, ptrGlobalDeviceInfoData, true);
+                    if (Native.SetupDiSetClassInstallParams(hDevInfo, ptrGlobalDeviceInfoData, ptrGlobalParameters, Marshal.SizeOf(typeof(Native.SP_PROPCHANGE_PARAMS))))
                     {
-                        Native.SetupDiCallClassInstaller(18, hDevInfo, prt2);
+                        Native.SetupDiCallClassInstaller(18, hDevInfo, ptrGlobalDeviceInfoData);
                     }
-                    Marshal.FreeHGlobal(prt1);
-                    Marshal.FreeHGlobal(prt2);
+                    Marshal.FreeHGlobal(ptrGlobalParameters);
+                    Marshal.FreeHGlobal(ptrGlobalDeviceInfoData);
 
                     // Enable for the current configuration (DICS_ENABLE, DICS_FLAG_CONFIGSPECIFIC)
                     structPropertyChangeParameters.ClassInstallHeader.cbSize = Marshal.SizeOf(typeof(Native.SP_CLASSINSTALL_HEADER));
