@@ -61,10 +61,10 @@ namespace GalraRix
 			}
 			try
 			{
-				List<string> list;
-				list = new List<string>();
-				List<string> list2;
-				list2 = new List<string>();
+				List<string> wiredPorts;
+				wiredPorts = new List<string>();
+				List<string> donglePorts;
+				donglePorts = new List<string>();
 				using ManagementObjectSearcher managementObjectSearcher = new ManagementObjectSearcher("root\\CIMV2", "Select * From Win32_SerialPort Where PNPDeviceID Like '%&0&'");
 				using ManagementObjectCollection managementObjects = managementObjectSearcher.Get();
 				foreach (ManagementObject managementObject in managementObjects)
@@ -73,58 +73,58 @@ namespace GalraRix
 					// the second list; all other matching ports go into the first.
 					if (managementObject["PNPDeviceID"].ToString().ToUpper().Contains("VID_BC8&PID_3731"))
 					{
-						list2.Add(managementObject["DeviceID"].ToString());
+						donglePorts.Add(managementObject["DeviceID"].ToString());
 					}
 					else
 					{
-						list.Add(managementObject["DeviceID"].ToString());
+						wiredPorts.Add(managementObject["DeviceID"].ToString());
 					}
 				}
 				if ((serialConnectionType & SerialConnectionType.Bluetooth) == SerialConnectionType.Bluetooth)
 				{
-					List<string> list3;
+					List<string> ports;
 					// Bluetooth starts from the full system list and removes the groups that were
 					// not asked for, so ports that WMI did not report stay in.
-					list3 = new List<string>(SerialPort.GetPortNames());
+					ports = new List<string>(SerialPort.GetPortNames());
 					if ((serialConnectionType & SerialConnectionType.IWrapDongle) == 0)
 					{
-						foreach (string item2 in list2)
+						foreach (string port in donglePorts)
 						{
-							list3.Remove(item2);
+							ports.Remove(port);
 						}
 					}
 					if ((serialConnectionType & SerialConnectionType.Wired) == 0)
 					{
-						foreach (string item3 in list)
+						foreach (string port in wiredPorts)
 						{
-							list3.Remove(item3);
+							ports.Remove(port);
 						}
 					}
 					// The Blueone ports come from the registry and are added on top, so a name can
 					// appear twice if another branch already listed it.
 					if ((serialConnectionType & SerialConnectionType.BlueoneBT) > SerialConnectionType.None)
 					{
-						list3.AddRange(FindBlueoneDevice());
+						ports.AddRange(FindBlueoneDevice());
 					}
-					return list3;
+					return ports;
 				}
 				if ((serialConnectionType & SerialConnectionType.Wired) == SerialConnectionType.Wired)
 				{
 					if ((serialConnectionType & SerialConnectionType.IWrapDongle) == SerialConnectionType.IWrapDongle)
 					{
-						list.AddRange(list2);
+						wiredPorts.AddRange(donglePorts);
 					}
 					if ((serialConnectionType & SerialConnectionType.BlueoneBT) > SerialConnectionType.None)
 					{
-						list.AddRange(FindBlueoneDevice());
+						wiredPorts.AddRange(FindBlueoneDevice());
 					}
-					return list;
+					return wiredPorts;
 				}
 				if ((serialConnectionType & SerialConnectionType.BlueoneBT) > SerialConnectionType.None)
 				{
-					list2.AddRange(FindBlueoneDevice());
+					donglePorts.AddRange(FindBlueoneDevice());
 				}
-				return list2;
+				return donglePorts;
 			}
 			catch (ManagementException)
 			{
@@ -147,39 +147,39 @@ namespace GalraRix
 				{
 					try
 					{
-						string[] array;
-						array = registryKey.GetSubKeyNames();
-						int num;
-						num = 0;
+						string[] subKeyNames;
+						subKeyNames = registryKey.GetSubKeyNames();
+						int index;
+						index = 0;
 						while (true)
 						{
-							if (num >= array.Length)
+							if (index >= subKeyNames.Length)
 							{
 								return list;
 							}
-							string text;
-							text = array[num];
-							using RegistryKey registryKey2 = registryKey.OpenSubKey(text + "\\0000\\Device Parameters");
-							if (registryKey2 != null)
+							string subKeyName;
+							subKeyName = subKeyNames[index];
+							using RegistryKey parametersKey = registryKey.OpenSubKey(subKeyName + "\\0000\\Device Parameters");
+							if (parametersKey != null)
 							{
 								string[] valueNames;
-								valueNames = registryKey2.GetValueNames();
-								foreach (string text2 in valueNames)
+								valueNames = parametersKey.GetValueNames();
+								foreach (string valueName in valueNames)
 								{
 									// Only values named like "Port...Name" whose data starts with
 									// "COM" count, for example "COM7".
-									if (text2.StartsWith("Port") && text2.EndsWith("Name"))
+									if (valueName.StartsWith("Port") && valueName.EndsWith("Name"))
 									{
-										string text3;
-										text3 = (registryKey2.GetValue(text2) as string);
-										if (text3 != null && text3.StartsWith("COM"))
+										string portName;
+										portName = (parametersKey.GetValue(valueName) as string);
+										if (portName != null && portName.StartsWith("COM"))
 										{
-											list.Add(text3);
+											list.Add(portName);
 										}
 									}
 								}
 							}
-							num++;
+							index++;
 						}
 					}
 					catch
@@ -201,72 +201,70 @@ namespace GalraRix
 		{
 			List<DeviceManagerSerialPortInfo> list;
 			list = new List<DeviceManagerSerialPortInfo>();
-			bool flag = (serialConnectionType & SerialConnectionType.Wired) == SerialConnectionType.Wired;
-			bool flag2 = (serialConnectionType & SerialConnectionType.Bluetooth) == SerialConnectionType.Bluetooth;
-			bool flag3 = (serialConnectionType & SerialConnectionType.IWrapDongle) == SerialConnectionType.IWrapDongle;
-			bool flag4 = (serialConnectionType & SerialConnectionType.BlueoneBT) == SerialConnectionType.BlueoneBT;
+			bool wired = (serialConnectionType & SerialConnectionType.Wired) == SerialConnectionType.Wired;
+			bool bluetooth = (serialConnectionType & SerialConnectionType.Bluetooth) == SerialConnectionType.Bluetooth;
+			bool iWrapDongle = (serialConnectionType & SerialConnectionType.IWrapDongle) == SerialConnectionType.IWrapDongle;
+			bool blueoneBT = (serialConnectionType & SerialConnectionType.BlueoneBT) == SerialConnectionType.BlueoneBT;
 			try
 			{
-				IList<string> list2;
-				list2 = DeviceManager.Instance.GetAll();
-				if (list2 != null)
+				IList<string> deviceNames;
+				deviceNames = DeviceManager.Instance.GetAll();
+				if (deviceNames != null)
 				{
-					foreach (string item in list2)
+					foreach (string item in deviceNames)
 					{
 						if (item.ToUpper().Contains("(COM"))
 						{
-							int num;
-							num = item.IndexOf('(');
-							int num2;
-							num2 = item.IndexOf(')');
+							int openParen;
+							openParen = item.IndexOf('(');
+							int closeParen;
+							closeParen = item.IndexOf(')');
 							// For "USB Serial Port (COM12)" the id becomes "COM12" and the name
 							// "USB Serial Port ". Entries whose text after "COM" is not a number
 							// are skipped.
-							if (num2 > num)
+							if (closeParen > openParen)
 							{
-								string text;
-								text = item.Substring(num + 1, num2 - num - 1).ToUpper();
+								string portId;
+								portId = item.Substring(openParen + 1, closeParen - openParen - 1).ToUpper();
 								string name;
-								name = item.Substring(0, num);
+								name = item.Substring(0, openParen);
 								int result;
 								result = 0;
-								if (int.TryParse(text.Replace("COM", string.Empty), out result))
+								if (int.TryParse(portId.Replace("COM", string.Empty), out result))
 								{
 									DeviceManagerSerialPortInfo deviceManagerSerialPortInfo;
 									deviceManagerSerialPortInfo = new DeviceManagerSerialPortInfo();
-									deviceManagerSerialPortInfo.Id = text;
+									deviceManagerSerialPortInfo.Id = portId;
 									deviceManagerSerialPortInfo.Name = name;
-									DeviceManagerSerialPortInfo deviceManagerSerialPortInfo2;
-									deviceManagerSerialPortInfo2 = deviceManagerSerialPortInfo;
-									string text2;
-									text2 = item.ToUpper();
+									string upperItem;
+									upperItem = item.ToUpper();
 									// Note that this pair maps to Bluetooth here and to the second
 									// WMI list there, while the 0403/6001 pair maps to the dongle
 									// flag.
-									if (text2.Contains("VID_BC8&PID_3731"))
+									if (upperItem.Contains("VID_BC8&PID_3731"))
 									{
-										if (flag2)
+										if (bluetooth)
 										{
-											list.Add(deviceManagerSerialPortInfo2);
+											list.Add(deviceManagerSerialPortInfo);
 										}
 									}
-									else if (text2.Contains("VID_0403&PID_6001"))
+									else if (upperItem.Contains("VID_0403&PID_6001"))
 									{
-										if (flag3)
+										if (iWrapDongle)
 										{
-											list.Add(deviceManagerSerialPortInfo2);
+											list.Add(deviceManagerSerialPortInfo);
 										}
 									}
-									else if (flag)
+									else if (wired)
 									{
-										list.Add(deviceManagerSerialPortInfo2);
+										list.Add(deviceManagerSerialPortInfo);
 									}
 								}
 							}
 						}
 					}
 				}
-				if (flag4)
+				if (blueoneBT)
 				{
 					list.AddRange(FindBlueoneDevice().ConvertAll((string deviceId) => new DeviceManagerSerialPortInfo
 					{
@@ -334,9 +332,7 @@ namespace GalraRix
 				}
 				catch (Exception ex)
 				{
-					Exception ex2;
-					ex2 = ex;
-					Trace.Write(ex2.Message);
+					Trace.Write(ex.Message);
 				}
 				// The base is disposed last, after the stream has been handed back for
 				// finalization.
