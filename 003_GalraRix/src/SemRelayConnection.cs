@@ -41,7 +41,7 @@ namespace GalraRix
     {
       get
       {
-        return (ISemConnectionManager) null;
+        return null;
       }
     }
 
@@ -62,7 +62,7 @@ namespace GalraRix
         do
         {
           comparand = eventHandler;
-          EventHandler value2 = (EventHandler) Delegate.Combine((Delegate) comparand, (Delegate) value);
+          EventHandler value2 = (EventHandler) Delegate.Combine(comparand, value);
           eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.connectionClosed, value2, comparand);
         }
         while (eventHandler != comparand);
@@ -74,7 +74,7 @@ namespace GalraRix
         do
         {
           comparand = eventHandler;
-          EventHandler value2 = (EventHandler) Delegate.Remove((Delegate) comparand, (Delegate) value);
+          EventHandler value2 = (EventHandler) Delegate.Remove(comparand, value);
           eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.connectionClosed, value2, comparand);
         }
         while (eventHandler != comparand);
@@ -90,7 +90,7 @@ namespace GalraRix
         do
         {
           comparand = eventHandler;
-          EventHandler<SemDataReceivedEventArgs> value2 = (EventHandler<SemDataReceivedEventArgs>) Delegate.Combine((Delegate) comparand, (Delegate) value);
+          EventHandler<SemDataReceivedEventArgs> value2 = (EventHandler<SemDataReceivedEventArgs>) Delegate.Combine(comparand, value);
           eventHandler = Interlocked.CompareExchange<EventHandler<SemDataReceivedEventArgs>>(ref this.dataReceived, value2, comparand);
         }
         while (eventHandler != comparand);
@@ -102,7 +102,7 @@ namespace GalraRix
         do
         {
           comparand = eventHandler;
-          EventHandler<SemDataReceivedEventArgs> value2 = (EventHandler<SemDataReceivedEventArgs>) Delegate.Remove((Delegate) comparand, (Delegate) value);
+          EventHandler<SemDataReceivedEventArgs> value2 = (EventHandler<SemDataReceivedEventArgs>) Delegate.Remove(comparand, value);
           eventHandler = Interlocked.CompareExchange<EventHandler<SemDataReceivedEventArgs>>(ref this.dataReceived, value2, comparand);
         }
         while (eventHandler != comparand);
@@ -118,7 +118,7 @@ namespace GalraRix
         do
         {
           comparand = eventHandler;
-          EventHandler<SemDataReceivedEventArgs> value2 = (EventHandler<SemDataReceivedEventArgs>) Delegate.Combine((Delegate) comparand, (Delegate) value);
+          EventHandler<SemDataReceivedEventArgs> value2 = (EventHandler<SemDataReceivedEventArgs>) Delegate.Combine(comparand, value);
           eventHandler = Interlocked.CompareExchange<EventHandler<SemDataReceivedEventArgs>>(ref this.relayOut, value2, comparand);
         }
         while (eventHandler != comparand);
@@ -130,7 +130,7 @@ namespace GalraRix
         do
         {
           comparand = eventHandler;
-          EventHandler<SemDataReceivedEventArgs> value2 = (EventHandler<SemDataReceivedEventArgs>) Delegate.Remove((Delegate) comparand, (Delegate) value);
+          EventHandler<SemDataReceivedEventArgs> value2 = (EventHandler<SemDataReceivedEventArgs>) Delegate.Remove(comparand, value);
           eventHandler = Interlocked.CompareExchange<EventHandler<SemDataReceivedEventArgs>>(ref this.relayOut, value2, comparand);
         }
         while (eventHandler != comparand);
@@ -186,7 +186,7 @@ namespace GalraRix
         {
           this.isRunning = true;
           this.isConnected = true;
-          ThreadPool.QueueUserWorkItem(new WaitCallback(this.RunReadLoop), (object) null);
+          ThreadPool.QueueUserWorkItem(new WaitCallback(this.RunReadLoop), null);
         }
       }
       finally
@@ -206,7 +206,7 @@ namespace GalraRix
         // between the check and the call.
         EventHandler<SemDataReceivedEventArgs> handler = this.relayOut;
         if (handler != null)
-          handler((object) this, new SemDataReceivedEventArgs()
+          handler(this, new SemDataReceivedEventArgs()
           {
             Data = dataToWrite,
             Offset = 0,
@@ -241,7 +241,7 @@ namespace GalraRix
       }
       EventHandler handler = this.connectionClosed;
       if (handler != null)
-        handler((object) this, new EventArgs());
+        handler(this, new EventArgs());
     }
 
     private void ReadOnce()
@@ -253,18 +253,18 @@ namespace GalraRix
         Monitor.Enter(syncRoot, ref lockTaken);
         // Each call waits at most 5000 ms, so the loop checks isRunning at least that often even
         // with no data.
-        int num = this.buffer.WaitRead(this.readBuffer, 0, (uint) this.readBuffer.Length, 5000);
-        if (num > 0)
+        int count = this.buffer.WaitRead(this.readBuffer, 0, (uint) this.readBuffer.Length, 5000);
+        if (count > 0)
         {
           EventHandler<SemDataReceivedEventArgs> handler = this.dataReceived;
           // Listeners get the shared read buffer, and the next read overwrites it. A handler must
           // copy out Count bytes before it returns.
           if (handler != null)
-            handler((object) this, new SemDataReceivedEventArgs()
+            handler(this, new SemDataReceivedEventArgs()
             {
               Data = this.readBuffer,
               Offset = 0,
-              Count = num
+              Count = count
             });
           // This short pause after each delivered chunk lets writers blocked on a full buffer get
           // in before the next read.

@@ -133,7 +133,7 @@ namespace GalraRix
         do
         {
           comparand = eventHandler;
-          EventHandler<SemDataReceivedEventArgs> value2 = (EventHandler<SemDataReceivedEventArgs>) Delegate.Combine((Delegate) comparand, (Delegate) value);
+          EventHandler<SemDataReceivedEventArgs> value2 = (EventHandler<SemDataReceivedEventArgs>) Delegate.Combine(comparand, value);
           eventHandler = Interlocked.CompareExchange<EventHandler<SemDataReceivedEventArgs>>(ref this.dataReceived, value2, comparand);
         }
         while (eventHandler != comparand);
@@ -145,7 +145,7 @@ namespace GalraRix
         do
         {
           comparand = eventHandler;
-          EventHandler<SemDataReceivedEventArgs> value2 = (EventHandler<SemDataReceivedEventArgs>) Delegate.Remove((Delegate) comparand, (Delegate) value);
+          EventHandler<SemDataReceivedEventArgs> value2 = (EventHandler<SemDataReceivedEventArgs>) Delegate.Remove(comparand, value);
           eventHandler = Interlocked.CompareExchange<EventHandler<SemDataReceivedEventArgs>>(ref this.dataReceived, value2, comparand);
         }
         while (eventHandler != comparand);
@@ -161,7 +161,7 @@ namespace GalraRix
         do
         {
           comparand = eventHandler;
-          EventHandler value2 = (EventHandler) Delegate.Combine((Delegate) comparand, (Delegate) value);
+          EventHandler value2 = (EventHandler) Delegate.Combine(comparand, value);
           eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.connectionClosed, value2, comparand);
         }
         while (eventHandler != comparand);
@@ -173,7 +173,7 @@ namespace GalraRix
         do
         {
           comparand = eventHandler;
-          EventHandler value2 = (EventHandler) Delegate.Remove((Delegate) comparand, (Delegate) value);
+          EventHandler value2 = (EventHandler) Delegate.Remove(comparand, value);
           eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.connectionClosed, value2, comparand);
         }
         while (eventHandler != comparand);
@@ -187,10 +187,10 @@ namespace GalraRix
 
     public static ISemConnection CreateConnection(string portName)
     {
-      SemSerialConnection connection = new SemSerialConnection((ISemConnectionManager) null);
+      SemSerialConnection connection = new SemSerialConnection(null);
       if (connection.Connect(new SemSerialPort(portName)))
-        return (ISemConnection) connection;
-      return (ISemConnection) null;
+        return connection;
+      return null;
     }
 
     internal SemSerialPort Port
@@ -277,11 +277,11 @@ namespace GalraRix
       catch (TimeoutException)
       {
         DebugOutputFilter.Log(DebugOutputFilter.SerialConnection, ad.amv(-1462842993) + this.portName + ad.amv(-1462842984) + dataToWrite);
-        int num = this.writeTimeoutCount + 1;
-        this.writeTimeoutCount = num;
+        int timeouts = this.writeTimeoutCount + 1;
+        this.writeTimeoutCount = timeouts;
         // With the 100 ms write timeout, three timeouts in a row close the port, about 300 ms of
         // blocked writes.
-        if (num >= 3)
+        if (timeouts >= 3)
           this.Close();
       }
       catch (Exception ex)
@@ -344,7 +344,7 @@ namespace GalraRix
       {
         // The flag records whether this call did the close. ConnectionClosed is then raised
         // outside the lock and only once, even when Close and a read error race.
-        bool flag = false;
+        bool closed = false;
         object lockObject = this.closeLock;
         bool lockTaken = false;
         try
@@ -371,8 +371,8 @@ namespace GalraRix
             catch
             {
             }
-            this.port = (SemSerialPort) null;
-            flag = true;
+            this.port = null;
+            closed = true;
           }
         }
         finally
@@ -380,12 +380,12 @@ namespace GalraRix
           if (lockTaken)
             Monitor.Exit(lockObject);
         }
-        if (!flag)
+        if (!closed)
           return;
         EventHandler handler = this.connectionClosed;
         if (handler == null)
           return;
-        handler((object) this, new EventArgs());
+        handler(this, new EventArgs());
       }
       catch
       {
@@ -424,7 +424,7 @@ namespace GalraRix
       EventHandler<SemDataReceivedEventArgs> handler = this.dataReceived;
       if (handler == null)
         return;
-      handler((object) this, new SemDataReceivedEventArgs()
+      handler(this, new SemDataReceivedEventArgs()
       {
         Data = buffer,
         Count = count,
