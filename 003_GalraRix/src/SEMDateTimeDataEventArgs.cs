@@ -73,10 +73,10 @@ namespace GalraRix
 
             // Example 13:45:30 on 2024-06-07: part1 = 13 | 45<<5 = 1453, part2 = 30 | 7<<6 = 478,
             // part3 = 6 | 24<<4 = 390; the three parts must mirror the unpacking above.
-            data_ref.AddRange(SemUtility.EncodeExtendedMessageData('(', (uint)(dtc.Hour | (dtc.Minute << 5)))); // time hi
-            data_ref.AddRange(SemUtility.EncodeExtendedMessageData(')', (uint)(dtc.Second | (dtc.Day << 6)))); // date hi
+            data_ref.AddRange(SemUtility.EncodeExtendedMessageData((char)SemMessageSubType.DateTime1HourMinute, (uint)(dtc.Hour | (dtc.Minute << 5)))); // time hi
+            data_ref.AddRange(SemUtility.EncodeExtendedMessageData((char)SemMessageSubType.DateTime2SecondDay, (uint)(dtc.Second | (dtc.Day << 6)))); // date hi
             // Years before 2000 give a negative shift that the uint cast turns into a large value.
-            data_ref.AddRange(SemUtility.EncodeExtendedMessageData('*', (uint)(dtc.Month | ((dtc.Year - 2000) << 4)))); // year lo
+            data_ref.AddRange(SemUtility.EncodeExtendedMessageData((char)SemMessageSubType.DateTime3MonthYear, (uint)(dtc.Month | ((dtc.Year - 2000) << 4)))); // year lo
             return data_ref.ToArray();
 
         }

@@ -68,7 +68,7 @@ namespace GalraRix
         /// </summary>
         public static ISemConnection CreateConnection()
         {
-            return CreateConnection((string)null, true, SemMessageSubType.SynchronisationTimeCounter, 1000.0);
+            return CreateConnection(null, true, SemMessageSubType.SynchronisationTimeCounter, 1000.0);
         }
 
         /// <summary>
@@ -76,7 +76,7 @@ namespace GalraRix
         /// </summary>
         public static ISemConnection CreateConnection(bool createDynamicSyncMarkers)
         {
-            return CreateConnection((string)null, createDynamicSyncMarkers, SemMessageSubType.SynchronisationTimeCounter, 1000.0);
+            return CreateConnection(null, createDynamicSyncMarkers, SemMessageSubType.SynchronisationTimeCounter, 1000.0);
         }
 
         /// <summary>
@@ -427,7 +427,7 @@ namespace GalraRix
         {
             // Sleeping 1 ms per step for pace intervals under 10 ms and 3 ms otherwise keeps short
             // intervals from being overshot, while longer ones use less CPU.
-            int segmentsPerRevolution = this.PaceFrequency < 10.0 ? 1 : 3;
+            int sleepMilliseconds = this.PaceFrequency < 10.0 ? 1 : 3;
             byte[] staticSensorIdData = this.SensorId != null ? Encoding.ASCII.GetBytes(this.SensorId) : null;
             int index = 0, offset = 0;
             int? hr = null, confidence = null;
@@ -482,7 +482,7 @@ namespace GalraRix
                 // fudging where we overwrite with the correct counter.
                 while ((index = buf.IndexOf((char)SemMessageSubType.BatteryAndDeviceStatus, offset)) >= 0 && index + 2 < length)
                 {
-                    byte[] extCounter = SemUtility.EncodeExtendedMessageData('E', m_eventIndex);
+                    byte[] extCounter = SemUtility.EncodeExtendedMessageData((char)SemMessageSubType.SynchronisationTimeCounter, m_eventIndex);
                     buffer[index + 1] = extCounter[2];
                     buffer[index + 2] = extCounter[3];
                     // Reset the message counter index if necessary.
@@ -501,12 +501,12 @@ namespace GalraRix
             if (hr != HeartRateOverride)
             {
                 hr = HeartRateOverride;
-                PerformHeartRateOverride(buffer, buf, 'h', (uint?)(hr * 10));
+                PerformHeartRateOverride(buffer, buf, (char)SemMessageType.HeartRate, (uint?)(hr * 10));
             }
             if (confidence != HeartRateConfidenceOverride)
             {
                 confidence = HeartRateConfidenceOverride;
-                PerformHeartRateOverride(buffer, buf, 'g', (uint?)confidence);
+                PerformHeartRateOverride(buffer, buf, (char)SemMessageType.HeartRateConfidence, (uint?)confidence);
             }
 
             // completed is the offset just past the last parcel that was fully sent. It is what
@@ -529,12 +529,12 @@ namespace GalraRix
                     if (hr != HeartRateOverride)
                     {
                         hr = HeartRateOverride;
-                        PerformHeartRateOverride(buffer, buf, 'h', (uint?)(hr * 10));
+                        PerformHeartRateOverride(buffer, buf, (char)SemMessageType.HeartRate, (uint?)(hr * 10));
                     }
                     if (confidence != HeartRateConfidenceOverride)
                     {
                         confidence = HeartRateConfidenceOverride;
-                        PerformHeartRateOverride(buffer, buf, 'g', (uint?)confidence);
+                        PerformHeartRateOverride(buffer, buf, (char)SemMessageType.HeartRateConfidence, (uint?)confidence);
                     }
                     // A parcel reaches from completed to the end of the next pace marker, plus two
                     // data bytes. It is spread out over PaceFrequency milliseconds.
@@ -555,7 +555,7 @@ namespace GalraRix
                         // parcel is 396 + 4 - 100 = 300 bytes. At 1000 ms that is 0.3 bytes per
                         // ms.
                         int totalParcelSize = nextIndex + (this.m_paceMarker.Length + 2) - completed;
-                        double unitsPerMs = (double)(totalParcelSize) / this.PaceFrequency;
+                        double unitsPerMs = totalParcelSize / this.PaceFrequency;
                         while (sent < totalParcelSize && this.m_shouldExit == false)
                         {
                             long currentTick = watch.ElapsedMilliseconds;
@@ -564,7 +564,7 @@ namespace GalraRix
                             // across calls and buffers. Time that was not used on one parcel is
                             // charged to the next one.
                             prevTick += diff;
-                            double offsetToDo = (double)unitsPerMs * diff + prevRemainder;
+                            double offsetToDo = unitsPerMs * diff + prevRemainder;
                             double leftToPass = (totalParcelSize - updatedSent);
                             // Any time beyond what this parcel needs is kept as prevRemainder for
                             // the next parcel. For example, 0.3 bytes/ms over 20 ms with 4 bytes
@@ -607,7 +607,7 @@ namespace GalraRix
                                 sent += writeSize;
                             }
                             // This results in jittery ticking because the stopwatch has millisecond resolution.
-                            Thread.Sleep(segmentsPerRevolution);
+                            Thread.Sleep(sleepMilliseconds);
                         }
                         // completed only advances when a whole parcel was sent. A marker cut off
                         // at the end of the buffer is therefore read again from the file on the
