@@ -20,13 +20,13 @@ namespace GalraRix
                 }
                 else
                 {
-                    Charge_mV = (short)System.Math.Round((double)(0.0029325513f * (msg.Data & 0x7FF) * 2000f), 0, System.MidpointRounding.AwayFromZero);
+                    Charge_mV = (short)System.Math.Round(0.0029325513f * (msg.Data & 0x7FF) * 2000f, 0, System.MidpointRounding.AwayFromZero);
                 }
             }
             else
             {
                 Type = VoltageBatteryType.SEM;
-                Charge_mV = (short)System.Math.Round((double)(0.0029325513f * msg.Data * 2000f), 0, System.MidpointRounding.AwayFromZero);
+                Charge_mV = (short)System.Math.Round(0.0029325513f * msg.Data * 2000f, 0, System.MidpointRounding.AwayFromZero);
             }
             MessageInfo = new SemMessage[] { msg };
         }
@@ -37,7 +37,7 @@ namespace GalraRix
             // V2 data already holds millivolts, so it is taken directly without scaling; only the
             // regulated input is converted.
             Charge_mV = (short)externalBatteryRawVoltage.Data;
-            Regulated_mV = (short)System.Math.Round((double)(0.0029325513f * (regulatedVoltage.Data & 0x7FF) * 2000f), 0, System.MidpointRounding.AwayFromZero);
+            Regulated_mV = (short)System.Math.Round(0.0029325513f * (regulatedVoltage.Data & 0x7FF) * 2000f, 0, System.MidpointRounding.AwayFromZero);
             MessageInfo = new SemMessage[] { regulatedVoltage, externalBatteryRawVoltage };
         }
 

@@ -91,7 +91,7 @@ namespace GalraRix
             // Temperatures within 1e-6 degC count as equal, e.g. 37.0000001 and 37.0000005; serial
             // and update time must match exactly.
             return  (Math.Abs(this.Temperature - p2.Temperature) < 0.000001) &&
-                    ((long)this.SerialId == p2.SerialId) &&
+                    (this.SerialId == p2.SerialId) &&
                     (this.LastUpdatedTime == p2.LastUpdatedTime);
         }
 

@@ -24,12 +24,9 @@ namespace GalraRix
             // -100.
             this.Reading_Wm2 = (msg.Data - 1000);
             // Any sub-type other than HeatFluxSensor1 is reported as sensor 2.
-            short returnedSensorNumber = (msg.SubMessage == SemMessageSubType.HeatFluxSensor1) ? (short)1 : (short)2;
+            this.SensorNumber = (msg.SubMessage == SemMessageSubType.HeatFluxSensor1) ? (short)1 : (short)2;
 
-            SemMessage[] returnedInfo = new SemMessage[] { msg };
-
-            this.SensorNumber = returnedSensorNumber;
-            this.MessageInfo = returnedInfo;
+            this.MessageInfo = new SemMessage[] { msg };
         }
 
         /// <summary>

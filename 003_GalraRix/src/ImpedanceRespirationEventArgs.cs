@@ -19,7 +19,7 @@ namespace GalraRix
         public ImpedanceRespirationEventArgs(SemMessage msg)
         {
             // The cast keeps only the low 16 bits of Data.
-            this.Impedance = (ushort)msg.Data;
+            this.Impedance = msg.Data;
             // The originating message is kept as the single entry of MessageInfo.
             this.MessageInfo = new SemMessage[] { msg };
         }

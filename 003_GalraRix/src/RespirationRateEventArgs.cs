@@ -14,7 +14,7 @@ namespace GalraRix
         public RespirationRateEventArgs(SemMessage msg)
         {
             // Message arrives in non-packed format.
-            BreathsPerMinute = (double)msg.Data / 10.0;
+            BreathsPerMinute = msg.Data / 10.0;
             // The source message is kept so callers can inspect the raw data.
             MessageInfo = new SemMessage[] { msg };
         }

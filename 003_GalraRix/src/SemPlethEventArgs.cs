@@ -16,7 +16,7 @@ namespace GalraRix
 
             // Bits 8-9 of the low message hold the perfusion code; note that codes 1 and 3 map to
             // the opposite colours from the enum's numeric values.
-            switch ((ushort)((msgLo.Data >> 8) % 4))
+            switch ((msgLo.Data >> 8) % 4)
             {
                 case 0: Perfusion = PerfusionState.NoPerfusionReported; break;
                 case 1: Perfusion = PerfusionState.GreenPerfusion; break;

@@ -14,7 +14,7 @@ namespace GalraRix
         {
             // High byte carries the upper 8 bits, so high 2 and low 16 give 2 * 256 + 16 = 528
             // ticks. Data is not masked here, unlike StepCountEventArgs.
-            this.OverflowTicks = ((Int32)overflowHigh.Data * 256) + (Int32)overflowLow.Data;
+            this.OverflowTicks = (overflowHigh.Data * 256) + overflowLow.Data;
             this.MessageInfo = new SemMessage[] { overflowLow, overflowHigh };
 
         }
@@ -25,7 +25,7 @@ namespace GalraRix
         /// Converts at 0.256 ticks per millisecond, rounding halves away from zero; 528 ticks gives
         /// 528 / 0.256 = 2062.5, reported as 2063 ms.
         /// </summary>
-        public Int32 OverflowMs { get { return (Int32)Math.Round((double)((double)this.OverflowTicks / 0.256), 0, MidpointRounding.AwayFromZero); } }
+        public Int32 OverflowMs { get { return (Int32)Math.Round(this.OverflowTicks / 0.256, 0, MidpointRounding.AwayFromZero); } }
 
         public override string ToString()
         {

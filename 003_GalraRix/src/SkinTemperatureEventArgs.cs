@@ -16,7 +16,7 @@ namespace GalraRix
         {
             // The raw data is read as a signed value in tenths of a degree; a two's complement
             // value of -15 gives -1.5.
-            this.TemperatureDeg = (Single)( SemUtility.TwosComplement( msg.Data ) ) / 10.0;
+            this.TemperatureDeg = SemUtility.TwosComplement( msg.Data ) / 10.0;
             this.MessageInfo = new[] { msg };
         }
         #endregion

@@ -5,7 +5,7 @@ using System.Text;
 namespace GalraRix
 {
     #region TEMPERATURE_EVENTS
-    public sealed partial class ThermistorEventArgs : SemMessageEventArgs
+    public sealed class ThermistorEventArgs : SemMessageEventArgs
     {
         public ThermistorEventArgs(SemMessage msg)
             : base()
