@@ -20,7 +20,7 @@ namespace GalraRix
             _lastUpdatedTime = respironicsPill.LastUpdatedTime;
             _temperatureDeg = respironicsPill.Temperature;
             // Negative ids, including the -1 default of a fresh CorePatchInfo, become 0.
-            _serialId = ConvertSigned32BittoUnsignedLong(respironicsPill.SerialId);
+            _serialId = ConvertSigned32BitToUnsigned(respironicsPill.SerialId);
             _sourceType = CorePillReadingType.Respironics;
         }
 
@@ -32,12 +32,11 @@ namespace GalraRix
             _sourceType = CorePillReadingType.BodyCap;
         }
 
-        private uint ConvertSigned32BittoUnsignedLong(int value)
+        private uint ConvertSigned32BitToUnsigned(int value)
         {
             if (value < 0)
                 return 0;
-            var val = (uint)value;
-            return val;
+            return (uint)value;
         }
 
         /// <summary>
@@ -47,7 +46,7 @@ namespace GalraRix
         public bool Equals(CorePatchInfo s)
         {
             if (LastUpdatedTime == s.LastUpdatedTime &&
-                SerialId == ConvertSigned32BittoUnsignedLong(s.SerialId) &&
+                SerialId == ConvertSigned32BitToUnsigned(s.SerialId) &&
                 Math.Abs(TemperatureDegC - s.Temperature) < 0.000001)
                 return SourceType == CorePillReadingType.Respironics;
             return false;

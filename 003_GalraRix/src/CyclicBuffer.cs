@@ -344,12 +344,12 @@ namespace GalraRix
                 Buffer.BlockCopy(inBuffer, startOffset, this.m_buffer, ToModuloEndIndex(), transferCount);
 
                 // Continue writing at the front of the buffer
-                int count2 = (int)dataLength - transferCount;
+                int wrappedCount = (int)dataLength - transferCount;
                 // The second copy covers the part that wraps to slot 0. With capacity 8, write
                 // slot 6 and 5 bytes, 2 bytes go to slots 6 and 7 and 3 bytes go to slots 0 to 2.
-                if (count2 > 0)
+                if (wrappedCount > 0)
                 {
-                    Buffer.BlockCopy(inBuffer, startOffset + transferCount, this.m_buffer, 0, count2);
+                    Buffer.BlockCopy(inBuffer, startOffset + transferCount, this.m_buffer, 0, wrappedCount);
                 }
 
                 // Let the next task know the operation has completed
@@ -399,10 +399,10 @@ namespace GalraRix
                 Buffer.BlockCopy(this.m_buffer, ToModuloStartIndex(), outBuffer, startOffset, transferCount);
 
                 // Grab the rest of the data at the beginning of the cyclic buffer
-                int count2 = (int)maxDataLength - transferCount;
-                if (count2 > 0)
+                int wrappedCount = (int)maxDataLength - transferCount;
+                if (wrappedCount > 0)
                 {
-                    Buffer.BlockCopy(this.m_buffer, 0, outBuffer, startOffset + transferCount, count2);
+                    Buffer.BlockCopy(this.m_buffer, 0, outBuffer, startOffset + transferCount, wrappedCount);
                 }
 
                 // Guard the read bounds
