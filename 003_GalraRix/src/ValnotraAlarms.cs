@@ -291,9 +291,9 @@ namespace GalraRix
                         // A combined enum value is reported only when all of its bits are set; a
                         // value with no case below still clears first, so the next label gets a
                         // leading comma.
-                        if (bit != EquipmentBufferAlarm.None && (SensorBuffer & (EquipmentBufferAlarm)bit) == (EquipmentBufferAlarm)bit)
+                        if (bit != EquipmentBufferAlarm.None && (SensorBuffer & bit) == bit)
                         {
-                            switch ((EquipmentBufferAlarm)bit)
+                            switch (bit)
                             {
                                 case EquipmentBufferAlarm.ECGSaturation: b.Append((first ? string.Empty : ", ") + "ECG Saturation"); break;
                                 case EquipmentBufferAlarm.Accelerometer: b.Append((first ? string.Empty : ", ") + "Accelerometer"); break;
@@ -326,9 +326,9 @@ namespace GalraRix
                 {
                     // A set bit with no case below writes no label, but it still stops "None" from
                     // being written.
-                    if (bit != SpO2Alarm.None && (val & (SpO2Alarm)bit) == (SpO2Alarm)bit)
+                    if (bit != SpO2Alarm.None && (val & bit) == bit)
                     {
-                        switch ((SpO2Alarm)bit)
+                        switch (bit)
                         {
                             case SpO2Alarm.BadPulse: b.Append((first ? string.Empty : ", ") + "Bad Pulse"); break;
                             case SpO2Alarm.LowPerfusion: b.Append((first ? string.Empty : ", ") + "Low Perfusion"); break;
@@ -360,9 +360,9 @@ namespace GalraRix
                 EquipmentAlarm val = Sensor;
                 foreach (EquipmentAlarm bit in Enum.GetValues(typeof(EquipmentAlarm)))
                 {
-                    if (bit != EquipmentAlarm.None && (val & (EquipmentAlarm)bit) == (EquipmentAlarm)bit)
+                    if (bit != EquipmentAlarm.None && (val & bit) == bit)
                     {
-                        var enumVal = (EquipmentAlarm)bit;
+                        var enumVal = bit;
                         // Splits the switch by numeric value: members below CannedDataMode are
                         // named in the first switch, the rest in the second.
                         if (enumVal < EquipmentAlarm.CannedDataMode)
@@ -409,9 +409,9 @@ namespace GalraRix
                 GeneralAlarm val = General;
                 foreach (GeneralAlarm bit in Enum.GetValues(typeof(GeneralAlarm)))
                 {
-                    if (bit != GeneralAlarm.None && ((GeneralAlarm)val & (GeneralAlarm)bit) == (GeneralAlarm)bit)
+                    if (bit != GeneralAlarm.None && (val & bit) == bit)
                     {
-                        switch ((GeneralAlarm)bit)
+                        switch (bit)
                         {
                             case GeneralAlarm.Cardiac: b.Append((first ? string.Empty : ", ") + "Cardiac"); break;
                             case GeneralAlarm.Fall: b.Append((first ? string.Empty : ", ") + "Fall"); break;
@@ -441,9 +441,9 @@ namespace GalraRix
                 SubjectAlarm val = Subject;
                 foreach (SubjectAlarm bit in Enum.GetValues(typeof(SubjectAlarm)))
                 {
-                    if (bit != SubjectAlarm.None && (val & (SubjectAlarm)bit) == (SubjectAlarm)bit)
+                    if (bit != SubjectAlarm.None && (val & bit) == bit)
                     {
-                        var eVal = (SubjectAlarm)bit;
+                        var eVal = bit;
                         // Splits into three ranges by numeric value around the apnea members;
                         // each member is named in the switch of the range it falls in.
                         if (eVal < SubjectAlarm.BreathingRateApnea_Impedance)
@@ -507,7 +507,7 @@ namespace GalraRix
             GeneralAlarm gVal = General;
             foreach (GeneralAlarm bit in Enum.GetValues(typeof(GeneralAlarm)))
             {
-                GeneralAlarm gVal2 = (GeneralAlarm)bit;
+                GeneralAlarm gVal2 = bit;
                 if (bit != GeneralAlarm.None)
                 {
                     if ((gVal & gVal2) == gVal2)
@@ -528,7 +528,7 @@ namespace GalraRix
             SubjectAlarm sVal = Subject;
             foreach (SubjectAlarm bit in Enum.GetValues(typeof(SubjectAlarm)))
             {
-                SubjectAlarm sVal2 = (SubjectAlarm)bit;
+                SubjectAlarm sVal2 = bit;
                 if (bit != SubjectAlarm.None && (sVal & sVal2) == sVal2)
                 {
                     b.Append((first ? string.Empty : ", ") + sVal2.ToString());
@@ -543,7 +543,7 @@ namespace GalraRix
             EquipmentAlarm eVal = Sensor;
             foreach (EquipmentAlarm bit in Enum.GetValues(typeof(EquipmentAlarm)))
             {
-                EquipmentAlarm eVal2 = (EquipmentAlarm)bit;
+                EquipmentAlarm eVal2 = bit;
                 if (bit != EquipmentAlarm.None && (eVal & eVal2) == eVal2)
                 {
                     b.Append((first ? string.Empty : ", ") + eVal2.ToString());
@@ -557,7 +557,7 @@ namespace GalraRix
             EquipmentBufferAlarm ebVal = SensorBuffer;
             foreach (EquipmentBufferAlarm bit in Enum.GetValues(typeof(EquipmentBufferAlarm)))
             {
-                EquipmentBufferAlarm ebVal2 = (EquipmentBufferAlarm)bit;
+                EquipmentBufferAlarm ebVal2 = bit;
                 if (bit != EquipmentBufferAlarm.None && (ebVal & ebVal2) == ebVal2)
                 {
                     b.Append((first ? string.Empty : ", ") + ebVal2.ToString());
@@ -571,8 +571,8 @@ namespace GalraRix
             SpO2Alarm oval = OxygenSaturation;
             foreach (SpO2Alarm bit in Enum.GetValues(typeof(SpO2Alarm)))
             {
-                SpO2Alarm oval2 = (SpO2Alarm)bit;
-                if (bit != SpO2Alarm.None && (oval & (SpO2Alarm)bit) == oval2)
+                SpO2Alarm oval2 = bit;
+                if (bit != SpO2Alarm.None && (oval & bit) == oval2)
                 {
                     b.Append((first ? string.Empty : ", ") + oval2.ToString());
                     first = false;
