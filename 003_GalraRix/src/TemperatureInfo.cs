@@ -143,7 +143,7 @@ namespace GalraRix
         /// <summary>
         /// There is one slot per calibration point. null means the point has not been set.
         /// </summary>
-        private int?[] alt = new int?[SUPPORTED_POINT_COUNT];
+        private int?[] calibrationPoints = new int?[SUPPORTED_POINT_COUNT];
 
         public Temperature17PointCalibrationInfo()
         {
@@ -155,12 +155,12 @@ namespace GalraRix
             {
                 // Valid indexes are 0 to 16. Anything else throws IndexOutOfRangeException.
                 if (index < 0 || index > SUPPORTED_POINT_COUNT - 1) throw new IndexOutOfRangeException("index");
-                return  alt[index];
+                return  calibrationPoints[index];
             }
             set
             {
                 if (index < 0 || index > SUPPORTED_POINT_COUNT - 1) throw new IndexOutOfRangeException("index");
-                this.alt[index] = value;
+                this.calibrationPoints[index] = value;
             }
         }
 
@@ -173,7 +173,7 @@ namespace GalraRix
                 i = this[j];
                 sb.Append(i.HasValue ? i.ToString() : "null");
                 // 16 is the last index, so no separator follows the final point.
-                if (j < 16) sb.Append(", ");
+                if (j < SUPPORTED_POINT_COUNT - 1) sb.Append(", ");
             }
             return sb.ToString();
         }
