@@ -28,8 +28,7 @@ namespace GalraRix
 			{
 				try
 				{
-					List<string> list;
-					list = new List<string>();
+					List<string> list = new List<string>();
 					// Only the query matters here: if WMI cannot run it, a ManagementException is
 					// raised and the property reports false. The collected names are not used.
 					using ManagementObjectSearcher managementObjectSearcher = new ManagementObjectSearcher("root\\CIMV2", "Select * From Win32_SerialPort Where PNPDeviceID Like '%&0&'");
@@ -61,10 +60,8 @@ namespace GalraRix
 			}
 			try
 			{
-				List<string> wiredPorts;
-				wiredPorts = new List<string>();
-				List<string> donglePorts;
-				donglePorts = new List<string>();
+				List<string> wiredPorts = new List<string>();
+				List<string> donglePorts = new List<string>();
 				using ManagementObjectSearcher managementObjectSearcher = new ManagementObjectSearcher("root\\CIMV2", "Select * From Win32_SerialPort Where PNPDeviceID Like '%&0&'");
 				using ManagementObjectCollection managementObjects = managementObjectSearcher.Get();
 				foreach (ManagementObject managementObject in managementObjects)
@@ -82,10 +79,9 @@ namespace GalraRix
 				}
 				if ((serialConnectionType & SerialConnectionType.Bluetooth) == SerialConnectionType.Bluetooth)
 				{
-					List<string> ports;
 					// Bluetooth starts from the full system list and removes the groups that were
 					// not asked for, so ports that WMI did not report stay in.
-					ports = new List<string>(SerialPort.GetPortNames());
+					List<string> ports = new List<string>(SerialPort.GetPortNames());
 					if ((serialConnectionType & SerialConnectionType.IWrapDongle) == 0)
 					{
 						foreach (string port in donglePorts)
@@ -139,39 +135,33 @@ namespace GalraRix
 		/// </summary>
 		private static List<string> FindBlueoneDevice()
 		{
-			List<string> list;
-			list = new List<string>();
+			List<string> list = new List<string>();
 			using (RegistryKey registryKey = Registry.LocalMachine.OpenSubKey("System\\CurrentControlSet\\Enum\\FTDIBUS"))
 			{
 				if (registryKey != null)
 				{
 					try
 					{
-						string[] subKeyNames;
-						subKeyNames = registryKey.GetSubKeyNames();
-						int index;
-						index = 0;
+						string[] subKeyNames = registryKey.GetSubKeyNames();
+						int index = 0;
 						while (true)
 						{
 							if (index >= subKeyNames.Length)
 							{
 								return list;
 							}
-							string subKeyName;
-							subKeyName = subKeyNames[index];
+							string subKeyName = subKeyNames[index];
 							using RegistryKey parametersKey = registryKey.OpenSubKey(subKeyName + "\\0000\\Device Parameters");
 							if (parametersKey != null)
 							{
-								string[] valueNames;
-								valueNames = parametersKey.GetValueNames();
+								string[] valueNames = parametersKey.GetValueNames();
 								foreach (string valueName in valueNames)
 								{
 									// Only values named like "Port...Name" whose data starts with
 									// "COM" count, for example "COM7".
 									if (valueName.StartsWith("Port") && valueName.EndsWith("Name"))
 									{
-										string portName;
-										portName = (parametersKey.GetValue(valueName) as string);
+										string portName = (parametersKey.GetValue(valueName) as string);
 										if (portName != null && portName.StartsWith("COM"))
 										{
 											list.Add(portName);
@@ -199,45 +189,36 @@ namespace GalraRix
 
 		public static List<DeviceManagerSerialPortInfo> GetPortInfoFromDeviceManager(SerialConnectionType serialConnectionType)
 		{
-			List<DeviceManagerSerialPortInfo> list;
-			list = new List<DeviceManagerSerialPortInfo>();
+			List<DeviceManagerSerialPortInfo> list = new List<DeviceManagerSerialPortInfo>();
 			bool wired = (serialConnectionType & SerialConnectionType.Wired) == SerialConnectionType.Wired;
 			bool bluetooth = (serialConnectionType & SerialConnectionType.Bluetooth) == SerialConnectionType.Bluetooth;
 			bool iWrapDongle = (serialConnectionType & SerialConnectionType.IWrapDongle) == SerialConnectionType.IWrapDongle;
 			bool blueoneBT = (serialConnectionType & SerialConnectionType.BlueoneBT) == SerialConnectionType.BlueoneBT;
 			try
 			{
-				IList<string> deviceNames;
-				deviceNames = DeviceManager.Instance.GetAll();
+				IList<string> deviceNames = DeviceManager.Instance.GetAll();
 				if (deviceNames != null)
 				{
 					foreach (string item in deviceNames)
 					{
 						if (item.ToUpper().Contains("(COM"))
 						{
-							int openParen;
-							openParen = item.IndexOf('(');
-							int closeParen;
-							closeParen = item.IndexOf(')');
+							int openParen = item.IndexOf('(');
+							int closeParen = item.IndexOf(')');
 							// For "USB Serial Port (COM12)" the id becomes "COM12" and the name
 							// "USB Serial Port ". Entries whose text after "COM" is not a number
 							// are skipped.
 							if (closeParen > openParen)
 							{
-								string portId;
-								portId = item.Substring(openParen + 1, closeParen - openParen - 1).ToUpper();
-								string name;
-								name = item.Substring(0, openParen);
-								int result;
-								result = 0;
+								string portId = item.Substring(openParen + 1, closeParen - openParen - 1).ToUpper();
+								string name = item.Substring(0, openParen);
+								int result = 0;
 								if (int.TryParse(portId.Replace("COM", string.Empty), out result))
 								{
-									DeviceManagerSerialPortInfo deviceManagerSerialPortInfo;
-									deviceManagerSerialPortInfo = new DeviceManagerSerialPortInfo();
+									DeviceManagerSerialPortInfo deviceManagerSerialPortInfo = new DeviceManagerSerialPortInfo();
 									deviceManagerSerialPortInfo.Id = portId;
 									deviceManagerSerialPortInfo.Name = name;
-									string upperItem;
-									upperItem = item.ToUpper();
+									string upperItem = item.ToUpper();
 									// Note that this pair maps to Bluetooth here and to the second
 									// WMI list there, while the 0403/6001 pair maps to the dongle
 									// flag.
@@ -320,8 +301,7 @@ namespace GalraRix
 				}
 				try
 				{
-					Stream stream;
-					stream = streamContainer;
+					Stream stream = streamContainer;
 					if (stream != null)
 					{
 						// The field is cleared before re-registering so a second Dispose does not
