@@ -69,11 +69,9 @@ namespace GalraRix
             if (!currentCteData_Private.LastCTEUpdateTimestamp.HasValue)
                 return false;
 
-            DateTime dataWhen;
-            dataWhen = when.Value;
+            DateTime dataWhen = when.Value;
 
-            DateTime cteData;
-            cteData = currentCteData_Private.LastCTEUpdateTimestamp.Value;
+            DateTime cteData = currentCteData_Private.LastCTEUpdateTimestamp.Value;
 
             // Data is viable from the last CTE update time up to, but not including, 2 minutes
             // after it. Times before the update are not viable.
@@ -388,9 +386,7 @@ namespace GalraRix
             // Don't store data if the belt is off.
             if ((estData.Alarms.Sensor & EquipmentAlarm.BeltOff) == 0)
             {
-                HRBuffer front;
-
-                front = new HRBuffer();
+                HRBuffer front = new HRBuffer();
                 front.Time = currentTimestamp;
 
                 // HR 

@@ -123,8 +123,7 @@ namespace GalraRix
                 }
             }
 
-            SemRealTimeFileConnection conn;
-            conn = new SemRealTimeFileConnection(pathName);
+            SemRealTimeFileConnection conn = new SemRealTimeFileConnection(pathName);
             conn.SetGenerateDynamicCounterMarkers(createDynamicSyncMarkers);
             conn.SetPaceFrequency(paceFrequencyMs);
             // A standard message type paces on its single character.
