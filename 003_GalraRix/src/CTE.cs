@@ -52,7 +52,7 @@ namespace GalraRix
         public void ResetAll(byte minToPredict, HSIStateFlags extraFlags, uint? knownCorePillId) {
             hsiPredictionPeriod = minToPredict;
             currentData.Reset(CTE.CurrentVersion);
-            currentCteData_Private.Reset();
+            currentCteState.Reset();
             corePillId = knownCorePillId;
 
             // Fire StateChanged event so that listeners reset their own state also.
@@ -66,12 +66,12 @@ namespace GalraRix
             if (!when.HasValue)
                 return false;
 
-            if (!currentCteData_Private.LastCTEUpdateTimestamp.HasValue)
+            if (!currentCteState.LastCTEUpdateTimestamp.HasValue)
                 return false;
 
             DateTime dataWhen = when.Value;
 
-            DateTime cteData = currentCteData_Private.LastCTEUpdateTimestamp.Value;
+            DateTime cteData = currentCteState.LastCTEUpdateTimestamp.Value;
 
             // Data is viable from the last CTE update time up to, but not including, 2 minutes
             // after it. Times before the update are not viable.
@@ -97,7 +97,7 @@ namespace GalraRix
 
         // Per update data
         private readonly CoreTempEstimationData currentData = new CoreTempEstimationData(CurrentVersion);
-        private readonly CTEState currentCteData_Private = new CTEState();
+        private readonly CTEState currentCteState = new CTEState();
 
         #region Private Classes
 
@@ -335,7 +335,7 @@ namespace GalraRix
         private void StoreLast30sCoreTempAndHR(SemSummaryInfo estData)
         {
             //Caller is free to catch the exception
-            if ((currentCteData_Private == null) || (estData == null))
+            if ((currentCteState == null) || (estData == null))
                 throw new ArgumentNullException();
 
             DateTime currentTimestamp;
@@ -358,7 +358,7 @@ namespace GalraRix
                 // With no configured pill, the pill of the newest buffered temperature from the
                 // last minute is kept. A different pill is taken only when no temperature is
                 // buffered.
-                HRBuffer firstTempBuffer = currentCteData_Private.HeartRateBuffers == null ? null : currentCteData_Private.HeartRateBuffers.FirstOrDefault(x => (x.CoreTemperature != null) && (x.Time > currentTimestamp.AddMinutes(-1)));
+                HRBuffer firstTempBuffer = currentCteState.HeartRateBuffers == null ? null : currentCteState.HeartRateBuffers.FirstOrDefault(x => (x.CoreTemperature != null) && (x.Time > currentTimestamp.AddMinutes(-1)));
 
                 if (firstTempBuffer != null)
                 {
@@ -402,7 +402,7 @@ namespace GalraRix
                 {
                     // A pill reading with an update time already buffered is skipped, so one
                     // reading is not averaged twice.
-                    if (currentCteData_Private.HeartRateBuffers == null || currentCteData_Private.HeartRateBuffers.All(x => x.PillLastUpdatedTime != currentPill.LastUpdatedTime))
+                    if (currentCteState.HeartRateBuffers == null || currentCteState.HeartRateBuffers.All(x => x.PillLastUpdatedTime != currentPill.LastUpdatedTime))
                     {
                         if ((currentPill.TemperatureDegC >= CTE.CORE_TEMPERATURE_LOW_LIMIT) &&
                             (currentPill.TemperatureDegC <= CTE.CORE_TEMPERATURE_HIGH_LIMIT))
@@ -417,18 +417,18 @@ namespace GalraRix
                 // Only buffer when we have a value of HR or CT
                 if (front.HeartRate.HasValue || front.CoreTemperature.HasValue)
                 {
-                    if (currentCteData_Private.HeartRateBuffers == null)
-                        currentCteData_Private.HeartRateBuffers = new List<HRBuffer>();
+                    if (currentCteState.HeartRateBuffers == null)
+                        currentCteState.HeartRateBuffers = new List<HRBuffer>();
 
                     // Newest entries go to the front. The FirstOrDefault and First calls that
                     // follow rely on this order to pick the newest entry.
-                    currentCteData_Private.HeartRateBuffers.Insert(0, front);
+                    currentCteState.HeartRateBuffers.Insert(0, front);
                 }
             }
 
             // prune older ones... whatever may be the reason for not being able to create a buffer above
-            if (currentCteData_Private.HeartRateBuffers != null)
-                currentCteData_Private.HeartRateBuffers = currentCteData_Private.HeartRateBuffers.Where(x => x.Time > currentTimestamp.AddMinutes(-1)).ToList();
+            if (currentCteState.HeartRateBuffers != null)
+                currentCteState.HeartRateBuffers = currentCteState.HeartRateBuffers.Where(x => x.Time > currentTimestamp.AddMinutes(-1)).ToList();
         }
 
         public bool Update(SemSummaryInfo estimatedData, float minHR = 60, float maxHR = 180)
@@ -449,21 +449,21 @@ namespace GalraRix
                 }
 
                 EstimatedCoreTempCalculator calc = null;
-                if (currentCteData_Private.IsInitialized())
+                if (currentCteState.IsInitialized())
                 {
-                    calc = currentCteData_Private.Calculator;
-                    latest1MinAverageCoreTemp = currentCteData_Private.GetLatest1MinAverageCT(now.Value);
+                    calc = currentCteState.Calculator;
+                    latest1MinAverageCoreTemp = currentCteState.GetLatest1MinAverageCT(now.Value);
                 }
 
-                if (currentCteData_Private.SensorId == null)
+                if (currentCteState.SensorId == null)
                 {
                     // We don't know the sensor for the current pairing yet.
-                    currentCteData_Private.SensorId = estimatedData.SensorId;
+                    currentCteState.SensorId = estimatedData.SensorId;
                 }
 
                 // On a sensor change all state is cleared, but the known pill id is kept. The
                 // summary that showed the change is not used.
-                if (currentCteData_Private.SensorId != estimatedData.SensorId)
+                if (currentCteState.SensorId != estimatedData.SensorId)
                 {
                     // Sensor has changed. Yet another new session.
                     ResetAll(hsiPredictionPeriod, HSIStateFlags.NewSession, corePillId);
@@ -472,10 +472,10 @@ namespace GalraRix
                     return false;
                 }
 
-                if (currentCteData_Private.LastCTEUpdateTimestamp.HasValue)
+                if (currentCteState.LastCTEUpdateTimestamp.HasValue)
                 {
                     // Timestamp must be increasing, otherwise the session time was reset.
-                    if (now <= currentCteData_Private.LastCTEUpdateTimestamp)
+                    if (now <= currentCteState.LastCTEUpdateTimestamp)
                     {
                         ResetAll(hsiPredictionPeriod, HSIStateFlags.NewSession, corePillId);
 
@@ -489,7 +489,7 @@ namespace GalraRix
                 bool recomputedState = false;
 
                 // Calculator == null means that it's a fresh calculation; also start over after 20 minutes without updates.
-                if ((calc == null) || (currentCteData_Private.LastCTEUpdateTimestamp == null) || (now > currentCteData_Private.LastCTEUpdateTimestamp.Value.AddMinutes(20)) || ((calc.LastUpdated != null) && (now > calc.LastUpdated.Value.AddMinutes(20))))
+                if ((calc == null) || (currentCteState.LastCTEUpdateTimestamp == null) || (now > currentCteState.LastCTEUpdateTimestamp.Value.AddMinutes(20)) || ((calc.LastUpdated != null) && (now > calc.LastUpdated.Value.AddMinutes(20))))
                 {
                     // Listeners may fill StartTemperature and StartTemperatureTTL in the event
                     // args. The calculator below is created or reset from whatever they leave
@@ -511,12 +511,12 @@ namespace GalraRix
 
                     // Reset clears the calculator and timestamps, so they are assigned again right
                     // after. Swapping this order would leave the state uninitialized.
-                    currentCteData_Private.Reset();
-                    currentCteData_Private.Calculator = calc;
-                    currentCteData_Private.LastCTEUpdateTimestamp = estimatedData.SessionTime;
-                    currentCteData_Private.FirstHeartRateValueTimestamp = estimatedData.SessionTime;
-                    if (currentCteData_Private.HeartRateBuffers != null)
-                        currentCteData_Private.HeartRateBuffers.Clear();
+                    currentCteState.Reset();
+                    currentCteState.Calculator = calc;
+                    currentCteState.LastCTEUpdateTimestamp = estimatedData.SessionTime;
+                    currentCteState.FirstHeartRateValueTimestamp = estimatedData.SessionTime;
+                    if (currentCteState.HeartRateBuffers != null)
+                        currentCteState.HeartRateBuffers.Clear();
 
                     currentData.Reset(CTE.CurrentVersion);
                     currentData.CTEStartTemperature = calc.CTEStartTemperature;
@@ -537,14 +537,14 @@ namespace GalraRix
 
                     // The model is stepped at most once per minute of session time since the last
                     // CTE update. Summaries in between only fill the buffer.
-                    if (estimatedData.SessionTime >= currentCteData_Private.LastCTEUpdateTimestamp.Value.AddMinutes(1))
+                    if (estimatedData.SessionTime >= currentCteState.LastCTEUpdateTimestamp.Value.AddMinutes(1))
                     {
-                        latest1MinAverageCoreTemp = currentCteData_Private.GetLatest1MinAverageCT(estimatedData.SessionTime.Value);
-                        sma = currentCteData_Private.SMA(estimatedData.SessionTime.Value);
+                        latest1MinAverageCoreTemp = currentCteState.GetLatest1MinAverageCT(estimatedData.SessionTime.Value);
+                        sma = currentCteState.SMA(estimatedData.SessionTime.Value);
 
                         if (sma >= 0)
                         {
-                            if (currentCteData_Private.FirstHeartRateValueTimestamp != null)
+                            if (currentCteState.FirstHeartRateValueTimestamp != null)
                             {
                                 // Get the number of missed minutes, rounded, and step the variance for them.
                                 DateTime now1 = estimatedData.SessionTime.Value;
@@ -552,7 +552,7 @@ namespace GalraRix
                                 // recomputed step, rounded half away from zero. Example: last step
                                 // at 0:00 and now at 3:20 gives 1:00 to 3:20, which is 2.33, so 2
                                 // variance steps.
-                                DateTime last = currentCteData_Private.FirstHeartRateValueTimestamp.Value.AddMinutes(1);
+                                DateTime last = currentCteState.FirstHeartRateValueTimestamp.Value.AddMinutes(1);
                                 int numMissedMinutes = (int)Math.Round((now1 - last).TotalMinutes, MidpointRounding.AwayFromZero);
                                 if (numMissedMinutes > 0)
                                 {
@@ -563,7 +563,7 @@ namespace GalraRix
                         }
 
                         currentData.CTEVariance = calc.CoreTempVariance;
-                        currentCteData_Private.LastCTEUpdateTimestamp = estimatedData.SessionTime;
+                        currentCteState.LastCTEUpdateTimestamp = estimatedData.SessionTime;
                         currentData.CTEFlags = calc.Flags;
 
                         // Version 1 always counts a one-minute tick as recomputed. From version 2
@@ -574,17 +574,17 @@ namespace GalraRix
 
                         if (recomputedState)
                         {
-                            currentCteData_Private.FirstHeartRateValueTimestamp = now;
+                            currentCteState.FirstHeartRateValueTimestamp = now;
                         }
 
                     }
 
                     if (calc.AverageHeartRateLastMinute >= 0)
                     {
-                        if (currentCteData_Private.FirstHeartRateValueTimestamp != null)
+                        if (currentCteState.FirstHeartRateValueTimestamp != null)
                         {
                             currentData.CoreTemperatureEstimate = calc.CoreTempEstimate;
-                            currentData.DataAgeInSeconds = (int)(now - currentCteData_Private.FirstHeartRateValueTimestamp).Value.TotalSeconds;
+                            currentData.DataAgeInSeconds = (int)(now - currentCteState.FirstHeartRateValueTimestamp).Value.TotalSeconds;
                         }
                     }
                 }
@@ -595,19 +595,19 @@ namespace GalraRix
                 // above created it.
                 if (calc.AverageHeartRateLastMinute >= 0)
                 {
-                    float estimatedHSI = EstimateHSI(currentCteData_Private, calc.CoreTempEstimate, CTE.EST_TEMPERATURE_LOW_LIMIT, CTE.EST_TEMPERATURE_HIGH_LIMIT, calc.AverageHeartRateLastMinute, minHR, maxHR);
+                    float estimatedHSI = EstimateHSI(currentCteState, calc.CoreTempEstimate, CTE.EST_TEMPERATURE_LOW_LIMIT, CTE.EST_TEMPERATURE_HIGH_LIMIT, calc.AverageHeartRateLastMinute, minHR, maxHR);
                     currentData.EstimatedHSI = (estimatedHSI < 0) ? (float?)null : estimatedHSI;
 
-                    float estimatedPredictHSI = EstimatePredictedHSI(currentCteData_Private, calc.CoreTempEstimate, CTE.EST_TEMPERATURE_LOW_LIMIT, CTE.EST_TEMPERATURE_HIGH_LIMIT, calc.AverageHeartRateLastMinute, minHR, maxHR, hsiPredictionPeriod, calc.CoreTempVariance);
+                    float estimatedPredictHSI = EstimatePredictedHSI(currentCteState, calc.CoreTempEstimate, CTE.EST_TEMPERATURE_LOW_LIMIT, CTE.EST_TEMPERATURE_HIGH_LIMIT, calc.AverageHeartRateLastMinute, minHR, maxHR, hsiPredictionPeriod, calc.CoreTempVariance);
                     currentData.EstimatedPredictedHSI = ((estimatedHSI < 0) || (estimatedPredictHSI < 0)) ? (float?)null : estimatedPredictHSI;
                 }
 
                 if ((latest1MinAverageCoreTemp != null) && (calc.AverageHeartRateLastMinute >= 0))
                 {
-                    float hsi = EstimateHSI(currentCteData_Private, latest1MinAverageCoreTemp.temperature, CTE.CORE_TEMPERATURE_LOW_LIMIT, CTE.CORE_TEMPERATURE_HIGH_LIMIT, calc.AverageHeartRateLastMinute, minHR, maxHR);
+                    float hsi = EstimateHSI(currentCteState, latest1MinAverageCoreTemp.temperature, CTE.CORE_TEMPERATURE_LOW_LIMIT, CTE.CORE_TEMPERATURE_HIGH_LIMIT, calc.AverageHeartRateLastMinute, minHR, maxHR);
                     currentData.HSI = (hsi < 0) ? (float?)null : hsi;
 
-                    float predictedHSI = EstimatePredictedHSI(currentCteData_Private, latest1MinAverageCoreTemp.temperature, CTE.CORE_TEMPERATURE_LOW_LIMIT, CTE.CORE_TEMPERATURE_HIGH_LIMIT, calc.AverageHeartRateLastMinute, minHR, maxHR, hsiPredictionPeriod, 0f);
+                    float predictedHSI = EstimatePredictedHSI(currentCteState, latest1MinAverageCoreTemp.temperature, CTE.CORE_TEMPERATURE_LOW_LIMIT, CTE.CORE_TEMPERATURE_HIGH_LIMIT, calc.AverageHeartRateLastMinute, minHR, maxHR, hsiPredictionPeriod, 0f);
                     currentData.PredictedHSI = ((hsi < 0) || (predictedHSI < 0)) ? (float?)null : predictedHSI;
 
                     currentData.CorePillSerialId = latest1MinAverageCoreTemp.pillSerialId;
